@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace welsania.html.pcUtility
+{
+    internal class ptList
+    {
+       internal static Dictionary<string, int> ptNumby;
+    }
+}

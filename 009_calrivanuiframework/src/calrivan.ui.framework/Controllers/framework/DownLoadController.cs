@@ -1,0 +1,71 @@
+using System.Web;
+using System.Web.Mvc;
+using calrivan.model.framework;
+
+namespace calrivan.ui.framework
+{
+    public class DownLoadController : Controller
+    {
+        public ActionResult IndexDownLoad(string id, string fileName, string directoryName)
+        {
+            try
+            {
+                string filePath = calrivan.tools.WebSite.EnterpriceVirtualPath + "/" + directoryName + "/" + id + "/file/" + fileName;
+                string realPath = Server.MapPath(filePath);
+                System.IO.FileStream stream = new System.IO.FileStream(realPath, System.IO.FileMode.Open);
+                byte[] bytes = new byte[(int)stream.Length];
+                stream.Read(bytes, 0, bytes.Length);
+                stream.Close();
+
+                Response.Charset = "UTF-8";
+                Response.ContentEncoding = System.Text.Encoding.GetEncoding("UTF-8");
+                Response.ContentType = "application/octet-stream";
+
+                Response.AddHeader("Content-Disposition", "attachment;filename=" +
+                    Server.UrlEncode(fileName));
+
+                Response.BinaryWrite(bytes);
+                Response.Flush();
+                Response.End();
+            }
+            catch
+            {
+                Response.Write("<script type=\"text/javascript\">alert('文件下载失败！');window.close()</script>");
+                Response.Flush();
+                Response.End();
+            }
+            return new EmptyResult();
+        }
+
+        public ActionResult DownLoadFile(string filePath, string fileName)
+        {
+            try
+            {
+                filePath = Server.MapPath(filePath);
+                calrivan.tools.FileOperate.RemoveFileReadOnly(filePath);
+                System.IO.FileStream stream = new System.IO.FileStream(filePath, System.IO.FileMode.Open);
+                byte[] bytes = new byte[(int)stream.Length];
+                stream.Read(bytes, 0, bytes.Length);
+                stream.Close();
+
+                Response.Charset = "UTF-8";
+                Response.ContentEncoding = System.Text.Encoding.GetEncoding("UTF-8");
+                Response.ContentType = "application/octet-stream";
+
+                Response.AddHeader("Content-Disposition", "attachment;filename=" +
+                    Server.UrlEncode(fileName));
+
+                Response.BinaryWrite(bytes);
+                Response.Flush();
+                Response.End();
+            }
+            catch
+            {
+                Response.Write("<script type=\"text/javascript\">alert('文件下载失败！');window.close()</script>");
+                Response.Flush();
+                Response.End();
+            }
+            return new EmptyResult();
+        }
+    }
+}
