@@ -69,6 +69,7 @@ namespace calrivan.ui.framework
         {
             AreaRegistration.RegisterAllAreas();
             RegisterViewEngine();
+            DatabaseConfig.RegisterDatabases(HttpRuntime.AppDomainAppPath + "SQLScript");//创建缺少的数据库
 
             WebApiConfig.Register(GlobalConfiguration.Configuration);//注册StartConfig.Config.cs
             FilterConfig.RegisterGlobalFilters(GlobalFilters.Filters);//注册过滤器

@@ -1,4 +1,3 @@
-using hg.control;
 using calrivan.entity.framework;
 using calrivan.entity.hr;
 using calrivan.tools;

@@ -1,4 +1,3 @@
-using hg.control;
 using calrivan.entity.framework;
 using calrivan.tools;
 using System;

@@ -3,8 +3,6 @@ using calrivan.entity.framework;
 using calrivan.entity.hr;
 using calrivan.entity.hr.ViewEntity;
 using calrivan.model.framework;
-using calrivan.model.framework.CmsInfo;
-using calrivan.model.framework.ViewPageModel;
 using calrivan.tools;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,5 @@
 using System.Data;
+using System.Data.Common;
 using System.Data.SqlClient;
 using System.Web;
 
@@ -12,6 +13,24 @@ namespace calrivan.model.manage
         public SqlHelper(string databaseName)
         {
             connectionString = "data source=" + WebSite.DatabaseServer + ";initial catalog=" + databaseName + ";user id=" + WebSite.DatabaseUser + ";password=" + WebSite.DatabasePwd + ";Pooling=false;multipleactiveresultsets=False";
+        }
+
+        /// <summary>
+        /// 数据库提供程序（System.Data.SqlClient）
+        /// </summary>
+        private static DbProviderFactory Factory
+        {
+            get { return DbProviderFactories.GetFactory("System.Data.SqlClient"); }
+        }
+
+        /// <summary>
+        /// 由提供程序创建数据库连接
+        /// </summary>
+        public static DbConnection CreateConnection(string connectionString)
+        {
+            DbConnection conn = Factory.CreateConnection();
+            conn.ConnectionString = connectionString;
+            return conn;
         }
 
         public string ConnectionString
@@ -76,8 +95,8 @@ namespace calrivan.model.manage
         /// <returns>返回受影响的行数</returns>
         public int ExecteNonQuery(string connectionString, CommandType cmdType, string cmdText, params SqlParameter[] commandParameters)
         {
-            SqlCommand cmd = new SqlCommand();
-            using (SqlConnection conn = new SqlConnection(connectionString))
+            DbCommand cmd = Factory.CreateCommand();
+            using (DbConnection conn = CreateConnection(connectionString))
             {
                 PrepareCommand(cmd, conn, null, cmdType, cmdText, commandParameters);
                 int val = cmd.ExecuteNonQuery();
@@ -94,9 +113,9 @@ namespace calrivan.model.manage
         /// <param name="cmdText">语句内容</param>
         /// <param name="commandParameters">语句插入参数</param>
         /// <returns>返回受影响的行数</returns>
-        public int ExecteNonQuery(SqlConnection connection, CommandType cmdType, string cmdText, params SqlParameter[] commandParameters)
+        public int ExecteNonQuery(DbConnection connection, CommandType cmdType, string cmdText, params SqlParameter[] commandParameters)
         {
-            SqlCommand cmd = new SqlCommand();
+            DbCommand cmd = Factory.CreateCommand();
             PrepareCommand(cmd, connection, null, cmdType, cmdText, commandParameters);
             int val = cmd.ExecuteNonQuery();
             cmd.Parameters.Clear();
@@ -113,7 +132,7 @@ namespace calrivan.model.manage
         /////// <param name="cmdType">命令类型 StoreProcedur Text</param>
         /////// <param name="cmdText">语句内容</param>
         /////// <param name="cmdParms">参数数组</param>
-        private void PrepareCommand(SqlCommand cmd, SqlConnection conn, SqlTransaction trans, CommandType cmdType, string cmdText, SqlParameter[] cmdParms)
+        private void PrepareCommand(DbCommand cmd, DbConnection conn, DbTransaction trans, CommandType cmdType, string cmdText, SqlParameter[] cmdParms)
         {
             if (conn.State != System.Data.ConnectionState.Open)
                 conn.Open();
@@ -141,14 +160,14 @@ namespace calrivan.model.manage
         /// <param name="cmdText">命令内容</param>
         /// <param name="commandParameters">命令参数</param>
         /// <returns>返回一个数据阅读器</returns>
-        public SqlDataReader ExecuteReader(string connectionString, CommandType cmdType, string cmdText, params SqlParameter[] commandParameters)
+        public DbDataReader ExecuteReader(string connectionString, CommandType cmdType, string cmdText, params SqlParameter[] commandParameters)
         {
-            SqlCommand cmd = new SqlCommand();
-            SqlConnection conn = new SqlConnection(connectionString);
+            DbCommand cmd = Factory.CreateCommand();
+            DbConnection conn = CreateConnection(connectionString);
             try
             {
                 PrepareCommand(cmd, conn, null, cmdType, cmdText, commandParameters);
-                SqlDataReader sdr = cmd.ExecuteReader(CommandBehavior.CloseConnection);
+                DbDataReader sdr = cmd.ExecuteReader(CommandBehavior.CloseConnection);
                 cmd.Parameters.Clear();
                 return sdr;
             }
@@ -191,9 +210,9 @@ namespace calrivan.model.manage
         /// <returns>返回的信息</returns>
         public object ExecuteScalar(string connectionString, CommandType cmdType, string cmdText, params SqlParameter[] commandParameters)
         {
-            SqlCommand cmd = new SqlCommand();
+            DbCommand cmd = Factory.CreateCommand();
 
-            using (SqlConnection conn = new SqlConnection(connectionString))
+            using (DbConnection conn = CreateConnection(connectionString))
             {
                 PrepareCommand(cmd, conn, null, cmdType, cmdText, commandParameters);
                 object val = cmd.ExecuteScalar();
@@ -211,9 +230,9 @@ namespace calrivan.model.manage
         /// <param name="cmdText"></param>
         /// <param name="commandParameters"></param>
         /// <returns></returns>
-        public object ExecuteScalar(SqlConnection connection, CommandType cmdType, string cmdText, params SqlParameter[] commandParameters)
+        public object ExecuteScalar(DbConnection connection, CommandType cmdType, string cmdText, params SqlParameter[] commandParameters)
         {
-            SqlCommand cmd = new SqlCommand();
+            DbCommand cmd = Factory.CreateCommand();
             PrepareCommand(cmd, connection, null, cmdType, cmdText, commandParameters);
             object val = cmd.ExecuteScalar();
             cmd.Parameters.Clear();

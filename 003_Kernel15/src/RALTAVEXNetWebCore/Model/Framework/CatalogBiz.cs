@@ -4,9 +4,7 @@ using System.Linq;
 using System.Web;
 using calrivan.entity.framework;
 using calrivan.tools;
-using calrivan.control.Class.EnumControl;
 using System.Linq.Expressions;
-using calrivan.control.Helper;
 using System.Web.Mvc;
 namespace calrivan.model.framework{
 	public class CatalogBiz

@@ -69,7 +69,7 @@ namespace calrivan.model.framework
         /// <param name="keyValaue">表中操作内容的标记值</param>
         /// <param name="contentTable">操作的内容是存储于哪张表中，即表名</param>
         /// <param name="context">操作标题，用于构造初始化操作日志中内容的标题</param>
-        public static void SubmitCreateOperateLog(int userId, string creator, string operateTitle, string permissionCode, string keyValaue, string contentTable, string context)
+        public static void SubmitCreateOperateLog(int userId, string creator, string operateTitle, string permissionCode, string keyValaue, string contentTable, string context = "")
         {
             using (EntityFrameworkContainer db = new EntityFrameworkContainer())
             {

@@ -424,21 +424,21 @@ namespace calrivan.model.manage
                         return result;
                     }
                     #region 连接业务数据库,建立业务表,初始化数据
-                    SqlConnection conn = null;
+                    System.Data.Common.DbConnection conn = null;
                     try
                     {
                         //加载sql脚本
                         string scriptFilePath = WebSite.CurrentHttpContext.Server.MapPath("~/SQLScript");
                         List<string> scriptList = new List<string> 
                         {
-                            "framework\\DataTable.sql",
-                            "framework\\Initialize.sql",
-                            "RsExam\\DataTable.sql",
-                            "RsExam\\Initialize.sql",
+                            "framework/DataTable.sql",
+                            "framework/Initialize.sql",
+                            "RsExam/DataTable.sql",
+                            "RsExam/Initialize.sql",
                         };
 
                         var helper = SqlHelper.GetInstance(databaseName);
-                        conn = new System.Data.SqlClient.SqlConnection(helper.ConnectionString);
+                        conn = SqlHelper.CreateConnection(helper.ConnectionString);
 
                         foreach (string script in scriptList)
                         {
@@ -767,7 +767,7 @@ namespace calrivan.model.manage
         /// </summary>
         /// <param name="_reader">sql脚本的读取流</param>
         /// <returns>返回从流中读取的字符串</returns>
-        private static string ReadNextStatementFromStream(StreamReader _reader)
+        internal static string ReadNextStatementFromStream(StreamReader _reader)
         {
             try
             {

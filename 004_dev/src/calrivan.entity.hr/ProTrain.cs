@@ -1,0 +1,38 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+
+namespace calrivan.entity.hr
+{
+    /// <summary>
+    /// 培训活动
+    /// </summary>
+    public class ProTrain
+    {
+        [Key]
+        public long TrainId { get; set; }
+
+        public string TrainNo { get; set; }
+
+        public string TrainName { get; set; }
+
+        public string TrainExt01 { get; set; }
+
+        public string Introduction { get; set; }
+
+        public long TrainTypeId { get; set; }
+
+        public int CatalogId { get; set; }
+
+        public DateTime? BeginTime { get; set; }
+
+        public DateTime? EndTime { get; set; }
+
+        public int? LearnCount { get; set; }
+
+        public int Creator { get; set; }
+
+        public DateTime CreateTime { get; set; }
+
+        public DateTime UpdateTime { get; set; }
+    }
+}

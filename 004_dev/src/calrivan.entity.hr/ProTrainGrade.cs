@@ -1,0 +1,38 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+
+namespace calrivan.entity.hr
+{
+    /// <summary>
+    /// 课程学习成绩
+    /// </summary>
+    public class ProTrainGrade
+    {
+        [Key]
+        public long TrainGradeId { get; set; }
+
+        public long TrainId { get; set; }
+
+        public long LessonId { get; set; }
+
+        public int AccountId { get; set; }
+
+        public DateTime? BeginTime { get; set; }
+
+        public DateTime? EndTime { get; set; }
+
+        public int? AttendTimes { get; set; }
+
+        public decimal? AttendHour { get; set; }
+
+        public DateTime? LessonUpdateTime { get; set; }
+
+        public string GradeStatusCode { get; set; }
+
+        public decimal EarnIntegral { get; set; }
+
+        public int Creator { get; set; }
+
+        public DateTime CreateTime { get; set; }
+    }
+}

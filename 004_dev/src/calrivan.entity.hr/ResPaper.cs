@@ -1,0 +1,42 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+
+namespace calrivan.entity.hr
+{
+    /// <summary>
+    /// 试卷
+    /// </summary>
+    public class ResPaper
+    {
+        [Key]
+        public long PaperId { get; set; }
+
+        public string PaperNo { get; set; }
+
+        public string PaperName { get; set; }
+
+        public string PaperClassCode { get; set; }
+
+        public int CatalogId { get; set; }
+
+        public int SelectQuestionModeCode { get; set; }
+
+        public EnumPaperStatus StatusCode { get; set; }
+
+        public int TestTime { get; set; }
+
+        public int QuestionNum { get; set; }
+
+        public decimal TotalScore { get; set; }
+
+        public DateTime? OutdatedDate { get; set; }
+
+        public string PaperNote { get; set; }
+
+        public string Remarks { get; set; }
+
+        public int Creator { get; set; }
+
+        public DateTime CreateTime { get; set; }
+    }
+}

@@ -1,0 +1,32 @@
+using System;
+
+namespace calrivan.entity.hr.ViewEntity
+{
+    /// <summary>
+    /// 学员的考试成绩
+    /// </summary>
+    public class ProUserTestGradeEntity
+    {
+        public decimal GradeScore { get; set; }
+
+        public string CatalogIdPath { get; set; }
+
+        public DateTime CreateTime { get; set; }
+
+        public long TrainId { get; set; }
+
+        public string TrainName { get; set; }
+
+        public int TestTime { get; set; }
+
+        public DateTime BeginTime { get; set; }
+
+        public DateTime EndTime { get; set; }
+
+        public decimal TotalScore { get; set; }
+
+        public long PaperId { get; set; }
+
+        public string PaperName { get; set; }
+    }
+}

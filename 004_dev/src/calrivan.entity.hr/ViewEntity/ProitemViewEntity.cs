@@ -1,0 +1,44 @@
+using System;
+
+namespace calrivan.entity.hr.ViewEntity
+{
+    /// <summary>
+    /// 活动（含类型项目与考试设置）
+    /// </summary>
+    public class ProitemViewEntity
+    {
+        public long TrainId { get; set; }
+
+        public string TrainNo { get; set; }
+
+        public string TrainName { get; set; }
+
+        public string TrainExt01 { get; set; }
+
+        public string Introduction { get; set; }
+
+        public long TrainTypeId { get; set; }
+
+        public int CatalogId { get; set; }
+
+        public DateTime? BeginTime { get; set; }
+
+        public DateTime? EndTime { get; set; }
+
+        public int? LearnCount { get; set; }
+
+        public int Creator { get; set; }
+
+        public DateTime CreateTime { get; set; }
+
+        public DateTime UpdateTime { get; set; }
+
+        public string ProItem { get; set; }
+
+        public int? LateTime { get; set; }
+
+        public int? ProhibitTime { get; set; }
+
+        public int? TestTime { get; set; }
+    }
+}

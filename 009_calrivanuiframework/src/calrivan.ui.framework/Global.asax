@@ -1,0 +1,1 @@
+<%@ Application Codebehind="Global.asax.cs" Inherits="calrivan.ui.framework.Global" Language="C#" %>
