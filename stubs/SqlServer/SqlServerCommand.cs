@@ -106,7 +106,7 @@ namespace stubs.SqlServer
             if (generated)
                 inner.CommandText = CommandText;
             else if (CommandType == CommandType.StoredProcedure)
-                inner.CommandText = TSql.Procedure(CommandText);
+                inner.CommandText = TSql.Rewrite(TSql.Procedure(CommandText), connection.IsMaster);
             else
                 inner.CommandText = TSql.Rewrite(CommandText, connection.IsMaster);
             inner.Parameters.Clear();

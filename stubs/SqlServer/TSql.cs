@@ -55,7 +55,7 @@ namespace stubs.SqlServer
                 return sql;
             Match call = ProcedureCall.Match(sql);
             if (call.Success && File.Exists(ProcedureFile(call.Groups[1].Value)))
-                return Procedure(call.Groups[1].Value);
+                return Rewrite(Procedure(call.Groups[1].Value), master);
 
             var tokens = Split(sql);
             var output = new StringBuilder();
@@ -92,6 +92,7 @@ namespace stubs.SqlServer
             code = Regex.Replace(code, @"\bwith\s*\(\s*nolock\s*\)", "", Options);
             code = Regex.Replace(code, @"\b(?:big)?int\s+IDENTITY\s*\(\s*\d+\s*,\s*\d+\s*\)(?:\s+NOT\s+NULL)?\s+PRIMARY\s+KEY", "INTEGER PRIMARY KEY AUTOINCREMENT", Options);
             code = Regex.Replace(code, @"\(\s*max\s*\)", "", Options);
+            code = Regex.Replace(code, @"\bDEFAULT\s*\(\s*getdate\s*\(\s*\)\s*\)", "DEFAULT (datetime('now','localtime'))", Options);
             code = Regex.Replace(code, @"@@IDENTITY|\bSCOPE_IDENTITY\s*\(\s*\)", "last_insert_rowid()", Options);
             code = Regex.Replace(code, @"\bdbo\.", "", Options);
             code = Regex.Replace(code, @"\bISNULL\s*\(", "IFNULL(", Options);
@@ -103,7 +104,7 @@ namespace stubs.SqlServer
         private static readonly Regex Top = new Regex(@"\bselect\s+(distinct\s+)?top\s*(?:\(\s*(\d+)\s*\)|(\d+))\s*", Options);
 
         /// <summary>
-        /// select top n ... -> select ... limit n（limit 加在该 select 所在括号或语句的末尾）
+        /// select top n ... -> select * from (select ... limit n)（范围到所在括号、语句或 union 的末尾）
         /// </summary>
         private static string RewriteTop(string sql)
         {
@@ -124,11 +125,15 @@ namespace stubs.SqlServer
                     if (c == '(') depth++;
                     else if (c == ')' && --depth < 0) break;
                     else if (c == ';' && depth == 0) break;
+                    else if (depth == 0 && (end == 0 || !char.IsLetterOrDigit(sql[end - 1])) && SetOperator.IsMatch(sql.Substring(end, Math.Min(10, sql.Length - end))))
+                        break;
                 }
-                sql = sql.Substring(0, m.Index) + "select " + m.Groups[1].Value + sql.Substring(m.Index + m.Length, end - m.Index - m.Length).TrimEnd()
-                    + " limit " + count + sql.Substring(end);
+                string body = sql.Substring(m.Index + m.Length, end - m.Index - m.Length).TrimEnd();
+                sql = sql.Substring(0, m.Index) + "select * from (select " + m.Groups[1].Value + body + " limit " + count + ") " + sql.Substring(end);
             }
         }
+
+        private static readonly Regex SetOperator = new Regex(@"^(union|except|intersect)\b", Options);
 
         private enum Kind { Code, Literal, Identifier, Comment }
 

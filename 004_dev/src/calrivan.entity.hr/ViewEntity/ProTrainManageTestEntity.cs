@@ -39,6 +39,5 @@ namespace calrivan.entity.hr.ViewEntity
 
         public DateTime? CreateTime { get; set; }
 
-        public int ExamCount { get; set; }
     }
 }

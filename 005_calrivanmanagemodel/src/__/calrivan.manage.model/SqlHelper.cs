@@ -16,21 +16,12 @@ namespace calrivan.model.manage
         }
 
         /// <summary>
-        /// 数据库提供程序（System.Data.SqlClient）
-        /// </summary>
-        private static DbProviderFactory Factory
-        {
-            get { return DbProviderFactories.GetFactory("System.Data.SqlClient"); }
-        }
-
-        /// <summary>
-        /// 由提供程序创建数据库连接
+        /// 由 EF 配置的连接工厂（提供程序 System.Data.SqlClient）创建数据库连接
         /// </summary>
         public static DbConnection CreateConnection(string connectionString)
         {
-            DbConnection conn = Factory.CreateConnection();
-            conn.ConnectionString = connectionString;
-            return conn;
+            System.Data.Entity.DbConfiguration.LoadConfiguration(typeof(SqlHelper).Assembly);
+            return System.Data.Entity.Database.DefaultConnectionFactory.CreateConnection(connectionString);
         }
 
         public string ConnectionString
@@ -95,9 +86,9 @@ namespace calrivan.model.manage
         /// <returns>返回受影响的行数</returns>
         public int ExecteNonQuery(string connectionString, CommandType cmdType, string cmdText, params SqlParameter[] commandParameters)
         {
-            DbCommand cmd = Factory.CreateCommand();
             using (DbConnection conn = CreateConnection(connectionString))
             {
+                DbCommand cmd = conn.CreateCommand();
                 PrepareCommand(cmd, conn, null, cmdType, cmdText, commandParameters);
                 int val = cmd.ExecuteNonQuery();
                 cmd.Parameters.Clear();
@@ -115,7 +106,7 @@ namespace calrivan.model.manage
         /// <returns>返回受影响的行数</returns>
         public int ExecteNonQuery(DbConnection connection, CommandType cmdType, string cmdText, params SqlParameter[] commandParameters)
         {
-            DbCommand cmd = Factory.CreateCommand();
+            DbCommand cmd = connection.CreateCommand();
             PrepareCommand(cmd, connection, null, cmdType, cmdText, commandParameters);
             int val = cmd.ExecuteNonQuery();
             cmd.Parameters.Clear();
@@ -162,8 +153,8 @@ namespace calrivan.model.manage
         /// <returns>返回一个数据阅读器</returns>
         public DbDataReader ExecuteReader(string connectionString, CommandType cmdType, string cmdText, params SqlParameter[] commandParameters)
         {
-            DbCommand cmd = Factory.CreateCommand();
             DbConnection conn = CreateConnection(connectionString);
+            DbCommand cmd = conn.CreateCommand();
             try
             {
                 PrepareCommand(cmd, conn, null, cmdType, cmdText, commandParameters);
@@ -210,10 +201,9 @@ namespace calrivan.model.manage
         /// <returns>返回的信息</returns>
         public object ExecuteScalar(string connectionString, CommandType cmdType, string cmdText, params SqlParameter[] commandParameters)
         {
-            DbCommand cmd = Factory.CreateCommand();
-
             using (DbConnection conn = CreateConnection(connectionString))
             {
+                DbCommand cmd = conn.CreateCommand();
                 PrepareCommand(cmd, conn, null, cmdType, cmdText, commandParameters);
                 object val = cmd.ExecuteScalar();
                 cmd.Parameters.Clear();
@@ -232,7 +222,7 @@ namespace calrivan.model.manage
         /// <returns></returns>
         public object ExecuteScalar(DbConnection connection, CommandType cmdType, string cmdText, params SqlParameter[] commandParameters)
         {
-            DbCommand cmd = Factory.CreateCommand();
+            DbCommand cmd = connection.CreateCommand();
             PrepareCommand(cmd, connection, null, cmdType, cmdText, commandParameters);
             object val = cmd.ExecuteScalar();
             cmd.Parameters.Clear();

@@ -1,0 +1,77 @@
+using System;
+using System.Collections.Specialized;
+using System.IO;
+using System.Web;
+using System.Web.Mvc;
+using System.Web.Routing;
+using System.Web.SessionState;
+using calrivan.ui.framework;
+
+namespace calrivan.tests
+{
+    /// <summary>
+    /// 测试站点：临时目录中由 SQLScript 的脚本创建的数据库，以及带会话的 HttpContext
+    /// </summary>
+    public static class TestSite
+    {
+        public static readonly string SitePath;
+
+        static TestSite()
+        {
+            string dir = AppDomain.CurrentDomain.BaseDirectory;
+            while (!Directory.Exists(Path.Combine(dir, "009_calrivanuiframework")))
+                dir = Path.GetDirectoryName(dir.TrimEnd('/'));
+            SitePath = Path.Combine(dir, "009_calrivanuiframework", "src", "calrivan.ui.framework");
+            // 站点的宿主信息：HttpRuntime 由此找到站点目录及其 Web.config
+            AppDomain.CurrentDomain.SetData(".appPath", SitePath + "/");
+            AppDomain.CurrentDomain.SetData(".appVPath", "/");
+            AppDomain.CurrentDomain.SetData(".appId", "calrivan.tests");
+            string data = Path.Combine(Path.GetTempPath(), "calrivan-tests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(data);
+            AppDomain.CurrentDomain.SetData("DataDirectory", data);
+            AppDomain.CurrentDomain.SetData("SQLScript", Path.Combine(SitePath, "SQLScript"));
+            DatabaseConfig.RegisterDatabases(Path.Combine(SitePath, "SQLScript"));
+        }
+
+        /// <summary>
+        /// 新的请求上下文（新会话）
+        /// </summary>
+        public static HttpContext NewRequest(string url = "http://127.0.0.1:8080/")
+        {
+            var context = new HttpContext(new HttpRequest("", url, ""), new HttpResponse(new StringWriter()));
+            SessionStateUtility.AddHttpSessionStateToContext(context, new HttpSessionStateContainer(Guid.NewGuid().ToString("N"),
+                new SessionStateItemCollection(), new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false));
+            HttpContext.Current = context;
+            return context;
+        }
+
+        /// <summary>
+        /// 以当前请求上下文（及给定的表单）构造控制器
+        /// </summary>
+        public static T Controller<T>(string controllerName, string actionName, NameValueCollection form = null) where T : Controller, new()
+        {
+            var routeData = new RouteData();
+            routeData.Values["controller"] = controllerName;
+            routeData.Values["action"] = actionName;
+            var httpContext = new TestHttpContext(HttpContext.Current, form ?? new NameValueCollection());
+            var controller = new T();
+            controller.ControllerContext = new ControllerContext(httpContext, routeData, controller);
+            return controller;
+        }
+
+        private class TestHttpContext : HttpContextWrapper
+        {
+            private readonly HttpRequestBase request;
+            public TestHttpContext(HttpContext context, NameValueCollection form) : base(context) { request = new TestRequest(context.Request, form); }
+            public override HttpRequestBase Request { get { return request; } }
+        }
+
+        private class TestRequest : HttpRequestWrapper
+        {
+            private readonly NameValueCollection form;
+            public TestRequest(HttpRequest request, NameValueCollection form) : base(request) { this.form = form; }
+            public override NameValueCollection Form { get { return form; } }
+            public override string this[string key] { get { return form[key] ?? base.QueryString[key]; } }
+        }
+    }
+}
