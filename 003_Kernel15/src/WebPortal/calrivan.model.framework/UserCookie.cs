@@ -66,6 +66,7 @@ namespace calrivan.model.framework
                 var enterpriseCode = jO.Property("EnterpriseCode").Value.ToString();
                 var databaseName = jO.Property("DatabaseName").Value.ToString();
 
+                new calrivan.model.manage.EnterpriseCache().LoadEnterpriseCache(enterpriseCode);//先恢复企业缓存及会话中的企业数据库
                 UserState userState = new UserState(userId);
 
                 if (userState.User != null)

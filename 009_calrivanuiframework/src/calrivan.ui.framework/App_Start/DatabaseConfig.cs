@@ -9,7 +9,8 @@ using calrivan.tools;
 namespace calrivan.ui.framework
 {
     /// <summary>
-    /// 数据库配置：启动时由 ~/SQLScript 的脚本创建缺少的数据库（平台管理库，以及已登记企业的业务库）
+    /// 数据库配置：启动时由 ~/SQLScript 的脚本创建缺少的数据库（平台管理库，以及已登记企业的业务库）。
+    /// 平台管理员的首页同样读取业务表，所以平台管理库也建有业务表
     /// </summary>
     public class DatabaseConfig
     {
@@ -17,7 +18,7 @@ namespace calrivan.ui.framework
         {
             if (!DatabaseBiz.CheckDatabase(WebSite.ManageDatabaseName))
                 CreateDatabase(WebSite.ManageDatabaseName, scriptPath,
-                    "framework/DataTable.sql", "framework/Initialize.sql", "manage/DataTable.sql", "manage/Initialize.sql");
+                    "framework/DataTable.sql", "framework/Initialize.sql", "RsExam/DataTable.sql", "RsExam/Initialize.sql", "manage/DataTable.sql", "manage/Initialize.sql");
 
             using (EntityManageContainer context = new EntityManageContainer())
             {
