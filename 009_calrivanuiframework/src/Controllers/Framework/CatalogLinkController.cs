@@ -1,4 +1,5 @@
 using calrivan.entity.framework;
+using ViewEntity = calrivan.entity.framework.ViewEntity;
 using calrivan.model.framework;
 using System.Collections.Generic;
 using System.Web.Mvc;
