@@ -161,7 +161,7 @@ namespace calrivan.ui.framework.Controllers.framework
             try
             {
                 int num = CatalogBiz.CheckCatalogName(checkValue.Trim(), id.Value, parentid.Value);
-               if(num==1)
+               if(num==-1)
                {
                     result.HasError = true;
                 }    

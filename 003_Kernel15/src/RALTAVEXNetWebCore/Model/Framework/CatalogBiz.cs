@@ -175,7 +175,7 @@ namespace calrivan.model.framework{
 						if (catalog == null)
 						{
 							result.HasError = true;
-							result.Message = string.Format("未发现编号为[{0}]的用户", catalogId);
+							result.Message = string.Format("未发现编号为[{0}]的目录", catalogId);
 							return result;
 						}
 						var type=context.HgCatalogType.Find(catalog.TypeCode);

@@ -43,8 +43,8 @@ namespace calrivan.ui.framework.Controllers.shared
                             var entry = db.Entry(mark);
                             entry.State = System.Data.Entity.EntityState.Modified;
                             mark.MarkKey = mark.MarkTitle;
-                            mark.Creator = UserState.User.RealName;
-                            mark.CreateTime = DateTime.Now;
+                            entry.Property(s => s.Creator).IsModified = false;
+                            entry.Property(s => s.CreateTime).IsModified = false;
                             entry.Property(s => s.IsSystem).IsModified = false;
                         }
                         else

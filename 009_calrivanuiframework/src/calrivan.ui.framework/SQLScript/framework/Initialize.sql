@@ -844,3 +844,26 @@ INSERT INTO HgPermission (PermissionCode, PermissionName, ParentPermissionCode, 
 (N'm_erpcustominfosyssetting', N'报关信息', N'erp_order', N'', N'', 0, 0),
 (N'm_erpcustominfosyssetting_erpcustominfosyssetting', N'报关信息-ErpCustomInfoSysSetting', N'm_erpcustominfosyssetting', N'Common', N'ErpCustomInfoSysSetting', 1, 0)
 GO
+-- issue3-b 分类、系统设置、字段设置、标签：报关信息设置、论坛标签、用户表的字段设置与选项、编号规则
+INSERT INTO HgSysSetting (SettingGroup, SettingKey, SettingValue, SettingTitle, SettingType, SettingOption, OrderNo, AllowEdit, Remarks) VALUES
+('ErpCustomInfo', 'DeclareCNName', N'礼品', N'申报中文名', 0, '', 1, 1, N''),
+('ErpCustomInfo', 'DeclareENName', 'Gift', N'申报英文名', 0, '', 2, 1, N''),
+('ErpCustomInfo', 'DeclareWeight', '0.1', N'申报重量(kg)', 2, '', 3, 1, N''),
+('ErpCustomInfo', 'DeclaredPrice', '10|0', N'申报价格', 5, N'固定金额(美元)|0|订单金额百分比|1', 4, 1, N''),
+('EbcForum', 'tech', 'tech', N'技术交流', 6, '', 1, 0, N''),
+('EbcForum', 'help', 'help', N'求助问答', 6, '', 2, 0, N'')
+GO
+INSERT INTO HgColumnSetting (TableName, ColumnName, TableTitle, ColumnTitle, DataType, IsActive, OrderNo) VALUES
+('HgUser', 'UserCode', N'用户', N'用户编号', 0, 1, 1),
+('HgUser', 'RealName', N'用户', N'姓名', 0, 1, 2),
+('HgUser', 'UserSex', N'用户', N'性别', 4, 1, 3),
+('HgUser', 'Email', N'用户', N'邮箱', 0, 1, 4)
+GO
+INSERT INTO HgColumnOption (TableName, ColumnName, OptionValue, TableTitle, ColumnTitle, OptionTitle, ParentValue, OrderNo, AllowEdit) VALUES
+('HgUser', 'UserSex', N'男', N'用户', N'性别', N'男', '', 1, 1),
+('HgUser', 'UserSex', N'女', N'用户', N'性别', N'女', '', 2, 1)
+GO
+INSERT INTO HgColumnCode (TableName, ColumnName, Prefixion, PrefixionConnect, DateFormat, IdentityBit) VALUES
+('HgUser', 'UserCode', 'E', '', 'yyyy', 3),
+('ResPaper', 'PaperNo', 'P', '-', 'yyyyMMdd', 3)
+GO
