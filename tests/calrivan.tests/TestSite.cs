@@ -31,6 +31,7 @@ namespace calrivan.tests
             AppDomain.CurrentDomain.SetData("DataDirectory", data);
             AppDomain.CurrentDomain.SetData("SQLScript", Path.Combine(SitePath, "SQLScript"));
             DatabaseConfig.RegisterDatabases(Path.Combine(SitePath, "SQLScript"));
+            stubs.SmtpServer.SmtpServer.Start();
         }
 
         /// <summary>
