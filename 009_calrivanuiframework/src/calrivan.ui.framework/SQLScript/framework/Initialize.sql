@@ -844,3 +844,49 @@ INSERT INTO HgPermission (PermissionCode, PermissionName, ParentPermissionCode, 
 (N'm_erpcustominfosyssetting', N'报关信息', N'erp_order', N'', N'', 0, 0),
 (N'm_erpcustominfosyssetting_erpcustominfosyssetting', N'报关信息-ErpCustomInfoSysSetting', N'm_erpcustominfosyssetting', N'Common', N'ErpCustomInfoSysSetting', 1, 0)
 GO
+-- issue3-c 邮件通知、定时任务、币种汇率、地区与国家: 通知模板（发送方 EnterpriseBiz、EnterpriseApplyBiz、ResetPwdBiz 按编码读取）、任务类型及其选项、币种、地区、国家
+INSERT INTO HgNotifyType (TypeCode, TypeName, MailTitleTemplate, MailContentTemplate) VALUES
+('EnterpriseSendEmail', N'企业群发邮件', N'[企业名称]：平台通知', N'<p>[联系人]，您好：</p><p>贵企业（编码 [企业编码]）在 [访问域名] 的账户已于 [申请时间] 开通，请使用电子邮件 [电子邮件] 联系我们。</p>'),
+('EnterpriseApplyVerify', N'企业申请验证', N'[企业名称]的帐号申请验证', N'<p>[联系人]，您好：</p><p>请在 [验证过期时间] 前打开 <a href="[验证链接地址]">[验证链接地址]</a> 完成验证，验证码 [验证码]。</p><p>申请进度：<a href="[查询进度地址]">[查询进度地址]</a>（[验证状态]）</p>'),
+('EnterpriseApplySuccess', N'企业申请审核通过', N'[企业名称]的帐号申请已通过', N'<p>[联系人]，您好：</p><p>贵企业的申请已于 [验证通过时间] 通过审核，企业编码 [企业编码]，访问地址 [访问域名]。</p>'),
+('ResetPasswordVerify', N'重置密码验证', N'[企业名称]：重置密码验证', N'<p>您好：</p><p>企业 [企业名称]（[企业编码]）于 [申请时间] 申请重置密码，请在 [验证过期时间] 前打开 <a href="[验证链接地址]">[验证链接地址]</a>，验证码 [验证码]。</p>')
+GO
+INSERT INTO HgTaskType (TypeCode, TypeName, Component) VALUES
+('AutoEvaluation', N'订单自动评价', 'calrivan.task.erp.AutoEvaluation'),
+('AutoRemindPayment', N'订单自动催付', 'calrivan.task.erp.AutoRemindPayment'),
+('SendNotify', N'发送邮件通知', 'calrivan.task.framework.SendNotify')
+GO
+INSERT INTO HgSysSetting (SettingGroup, SettingKey, SettingValue, SettingTitle, SettingType, SettingOption, OrderNo, AllowEdit, Remarks) VALUES
+('AutoEvaluation', 'EvaluationScore', '5', N'评价分数', 2, '', 5, 1, N'设置自动评价时自动评价分数'),
+('AutoRemindPayment', 'RemindTime', '24', N'下单后催付时间（小时）', 2, '', 1, 1, N''),
+('AutoRemindPayment', 'RemindOrderValue', '0-1000', N'催付订单金额范围', 0, '', 2, 1, N'')
+GO
+INSERT INTO HgCurrency (CurrencyName, CurrencyNameCN, Symbol, MiddleRate, SystemRate, IsMain, PubTime) VALUES
+('CNY', N'人民币', N'¥', 100, 100, 'Y', '2026-05-01 10:30:00'),
+('USD', N'美元', '$', 709.50, 710.00, 'N', '2026-05-01 10:30:00'),
+('EUR', N'欧元', N'€', 780.20, 780.00, 'N', '2026-05-01 10:30:00'),
+('JPY', N'日元', N'¥', 4.60, 4.60, 'N', '2026-05-01 10:30:00')
+GO
+INSERT INTO HgArea (ID, Name, ParentID, ParentName, Code, Level) VALUES
+('110000', N'北京市', '0', '', '110000', 1),
+('440000', N'广东省', '0', '', '440000', 1),
+('330000', N'浙江省', '0', '', '330000', 1),
+('110100', N'北京市', '110000', N'北京市', '110100', 2),
+('440100', N'广州市', '440000', N'广东省', '440100', 2),
+('440300', N'深圳市', '440000', N'广东省', '440300', 2),
+('330100', N'杭州市', '330000', N'浙江省', '330100', 2),
+('110101', N'东城区', '110100', N'北京市', '110101', 3),
+('110105', N'朝阳区', '110100', N'北京市', '110105', 3),
+('440104', N'越秀区', '440100', N'广州市', '440104', 3),
+('440106', N'天河区', '440100', N'广州市', '440106', 3),
+('440304', N'福田区', '440300', N'深圳市', '440304', 3),
+('440305', N'南山区', '440300', N'深圳市', '440305', 3),
+('330106', N'西湖区', '330100', N'杭州市', '330106', 3)
+GO
+INSERT INTO HgCountry (DoubleCharacterCode, ThreeCharacterCode, Abbreviation, Name, EnglishName) VALUES
+('CN', 'CHN', 'PRC', N'中国', 'China'),
+('US', 'USA', 'U.S.', N'美国', 'United States'),
+('GB', 'GBR', 'UK', N'英国', 'United Kingdom'),
+('DE', 'DEU', 'GER', N'德国', 'Germany'),
+('JP', 'JPN', 'JA', N'日本', 'Japan')
+GO

@@ -39,3 +39,12 @@ GO
 INSERT INTO CmsNews (CatalogId, Title, KeyBoard, Summary, NewPath, NewImg, BrowseNumber)
 SELECT CatalogId, N'年度培训计划发布', N'培训', N'2026年度培训计划', '', '', 0 FROM HgCatalog WHERE TypeCode = 'news' AND ParentCatalogId = 0
 GO
+-- issue3-c 邮件通知、定时任务: 演示企业的两条邮件发送记录（一条成功、一条地址有误而失败）和两个定时任务
+INSERT INTO HgNotifyMail (NotifyType, RelativeId, MallAddress, DisplayName, Title, Content, IsSend, IsSuccess, TrySendTimer, Message, Outtime, SendTime, CreateTime, Creator) VALUES
+('EnterpriseSendEmail', 0, 'zhangsan@calrivan.local', N'张三', N'演示企业：平台通知', N'<p>张三，您好：</p><p>贵企业（编码 demo）的账户已开通。</p>', 1, 1, 0, N'', '2099-12-31 00:00:00', '2026-05-01 09:00:00', '2026-05-01 09:00:00', N'系统管理员'),
+('EnterpriseSendEmail', 0, 'lisi#calrivan.local', N'李四', N'演示企业：平台通知', N'<p>李四，您好：</p><p>贵企业（编码 demo）的账户已开通。</p>', 1, 0, 1, N'邮件地址格式不正确', '2099-12-31 00:00:00', '2026-05-01 09:00:00', '2026-05-01 09:00:00', N'系统管理员')
+GO
+INSERT INTO HgTask (TaskName, TypeCode, TaskPeriod, PeriodUnit, PeriodValue, IsActive, CreateTime, Creator) VALUES
+(N'订单自动评价', 'AutoEvaluation', 0, 0, '1', 1, GETDATE(), N'系统管理员'),
+(N'订单自动催付', 'AutoRemindPayment', 0, 0, '1', 0, GETDATE(), N'系统管理员')
+GO
