@@ -34,7 +34,7 @@ namespace calrivan.model.framework
             {
                 using (EntityFrameworkContainer db = new EntityFrameworkContainer())
                 {
-                    if (db.HgNotifyType.Count(n => n.TypeCode.ToLower() == notifyType.TypeCode.ToString()) == 0)
+                    if (db.HgNotifyType.Count(n => n.TypeCode.ToLower() == notifyType.TypeCode.ToLower()) == 0)
                     {
                         result.HasError = true;
                         result.Message = "未发现指定的通知类型，请重新进行此操作";

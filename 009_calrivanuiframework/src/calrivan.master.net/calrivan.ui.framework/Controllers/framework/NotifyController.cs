@@ -53,7 +53,9 @@ namespace calrivan.ui.framework.Controllers.framework
 			string txtSearchKey = GetRequestFormValue("txtSearchKey");
 			if (!string.IsNullOrEmpty(txtSearchKey))
 			{
-				where = where.And(o => o.NotifyType.Contains(txtSearchKey) || o.IsSuccess.Equals(txtSearchKey));
+				bool isSuccess;
+				bool searchSuccess = bool.TryParse(txtSearchKey, out isSuccess);//输入true/false时按是否发送成功查询
+				where = where.And(o => o.NotifyType.Contains(txtSearchKey) || (searchSuccess && o.IsSuccess == isSuccess));
 			}
 
 			string txtMallAddress = GetRequestFormValue("txtMallAddress");
@@ -88,7 +90,6 @@ namespace calrivan.ui.framework.Controllers.framework
 					hgNotifyMail.IsSend = true;
 					if (result.HasError)
 					{
-						hgNotifyMail.TrySendTimer += 1;
 						hgNotifyMail.IsSuccess = false;
 					}
 					else
