@@ -132,6 +132,7 @@ namespace calrivan.model.framework
                     context.HgOperateLog.Add(operateLog);
 
                     context.SaveChanges();
+                    TriggerDeleteTaskEvent(task);
 
                 }
             }
