@@ -69,7 +69,7 @@ namespace calrivan.model.framework
                 db.HgCurrency.Attach(curser);
                  db.HgCurrency.Remove(curser);
                 db.SaveChanges();
-                result.HasError = true;
+                result.HasError = false;
                 result.Message = "已删除";
                 return result;
             }
@@ -150,7 +150,7 @@ namespace calrivan.model.framework
             StringBuilder html = new StringBuilder();
             try
             {
-                string url = "http://www.boc.cn/sourcedb/whpj/enindex.html";
+                string url = System.Configuration.ConfigurationManager.AppSettings["CurrencyRateUrl"];//中国银行外汇牌价页（原为 http://www.boc.cn/sourcedb/whpj/enindex.html）
                 HttpWebRequest hwr = (HttpWebRequest)WebRequest.Create(url);
                 HttpWebResponse hws = (HttpWebResponse)hwr.GetResponse();
                 Stream s = hws.GetResponseStream();
