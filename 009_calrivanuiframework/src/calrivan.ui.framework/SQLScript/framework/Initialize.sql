@@ -866,6 +866,7 @@ GO
 INSERT INTO HgColumnCode (TableName, ColumnName, Prefixion, PrefixionConnect, DateFormat, IdentityBit) VALUES
 ('HgUser', 'UserCode', 'E', '', 'yyyy', 3),
 ('ResPaper', 'PaperNo', 'P', '-', 'yyyyMMdd', 3)
+GO
 -- issue3-c 邮件通知、定时任务、币种汇率、地区与国家: 通知模板（发送方 EnterpriseBiz、EnterpriseApplyBiz、ResetPwdBiz 按编码读取）、任务类型及其选项、币种、地区、国家
 INSERT INTO HgNotifyType (TypeCode, TypeName, MailTitleTemplate, MailContentTemplate) VALUES
 ('EnterpriseSendEmail', N'企业群发邮件', N'[企业名称]：平台通知', N'<p>[联系人]，您好：</p><p>贵企业（编码 [企业编码]）在 [访问域名] 的账户已于 [申请时间] 开通，请使用电子邮件 [电子邮件] 联系我们。</p>'),

@@ -43,6 +43,7 @@ GO
 INSERT INTO HgMark (MarkGroup, MarkKey, MarkTitle, MarkColor, OrderNo, IsSystem, CreateTime, Creator) VALUES
 ('Lesson', N'必修', N'必修', '#cc0000', 1, 0, GETDATE(), N'系统管理员'),
 ('Lesson', N'选修', N'选修', '#009900', 2, 0, GETDATE(), N'系统管理员')
+GO
 -- issue3-c 邮件通知、定时任务: 演示企业的两条邮件发送记录（一条成功、一条地址有误而失败）和两个定时任务
 INSERT INTO HgNotifyMail (NotifyType, RelativeId, MallAddress, DisplayName, Title, Content, IsSend, IsSuccess, TrySendTimer, Message, Outtime, SendTime, CreateTime, Creator) VALUES
 ('EnterpriseSendEmail', 0, 'zhangsan@calrivan.local', N'张三', N'演示企业：平台通知', N'<p>张三，您好：</p><p>贵企业（编码 demo）的账户已开通。</p>', 1, 1, 0, N'', '2099-12-31 00:00:00', '2026-05-01 09:00:00', '2026-05-01 09:00:00', N'系统管理员'),
