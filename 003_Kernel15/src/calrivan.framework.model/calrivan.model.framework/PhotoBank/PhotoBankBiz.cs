@@ -362,7 +362,7 @@ namespace calrivan.model.framework
            {
                 var strsql = "select ISNULL(sum(FileSize),0) from HgPhotoBank where PhotoSource ='本地上传'";
                 DataTable dt = context.Database.SqlQueryForDataTable(strsql, null);
-                size = (decimal)dt.Rows[0][0];
+                size = Convert.ToDecimal(dt.Rows[0][0]);
            }
            var gb = (int)(size/1024/1024);
            var mb = (int)(size / 1024 % 1024);

@@ -170,6 +170,7 @@ namespace calrivan.ui.framework.Controllers.framework
                         iCount += 1;
                     }
                 }
+                dbmodellist.RemoveAll(m => m.Url == null);//跳过的文件（非图片或空文件）不保存
 
                 result = PhotoBankBiz.OpeateMoreInsertHgPhotoBank(dbmodellist, UserState);
                 result.PutValue("Data", dbmodellist);
@@ -248,7 +249,7 @@ namespace calrivan.ui.framework.Controllers.framework
                 return Json(result);
             }
             var modellist = JsonConvert.DeserializeObject<List<HgPhotoBankUse>>(optionsStr);
-            PhotoBankBiz.EditHgPhotoUse(modellist, UserState);
+            result = PhotoBankBiz.EditHgPhotoUse(modellist, UserState);
 
             return Json(result);
         }
