@@ -39,3 +39,33 @@ GO
 INSERT INTO CmsNews (CatalogId, Title, KeyBoard, Summary, NewPath, NewImg, BrowseNumber)
 SELECT CatalogId, N'年度培训计划发布', N'培训', N'2026年度培训计划', '', '', 0 FROM HgCatalog WHERE TypeCode = 'news' AND ParentCatalogId = 0
 GO
+-- issue3-d 图片库与问答论坛: 两个图片分类各一张图片；论坛标签（EbcForum 组尚无标签时补两条）；两个帖子各一条回复
+INSERT INTO HgCatalog (CatalogName, ParentCatalogId, CatalogIdPath, TypeCode, LevelNum, OrderNo, HasChild, Remarks, CreateTime, Creator)
+SELECT N'产品图片', CatalogId, '', 'photobank', 2, 1, 0, N'', GETDATE(), N'系统管理员' FROM HgCatalog WHERE TypeCode = 'photobank' AND ParentCatalogId = 0
+GO
+INSERT INTO HgCatalog (CatalogName, ParentCatalogId, CatalogIdPath, TypeCode, LevelNum, OrderNo, HasChild, Remarks, CreateTime, Creator)
+SELECT N'活动照片', CatalogId, '', 'photobank', 2, 2, 0, N'', GETDATE(), N'系统管理员' FROM HgCatalog WHERE TypeCode = 'photobank' AND ParentCatalogId = 0
+GO
+UPDATE HgCatalog SET CatalogIdPath = CAST(ParentCatalogId AS nvarchar(20)) + '/' + CAST(CatalogId AS nvarchar(20)) + '/' WHERE TypeCode = 'photobank' AND ParentCatalogId > 0
+GO
+UPDATE HgCatalog SET HasChild = 1 WHERE TypeCode = 'photobank' AND ParentCatalogId = 0
+GO
+INSERT INTO HgPhotoBank (CatalogId, DisplayName, Url, PhotoSource, FileSize, CreateTime, Creator)
+SELECT CatalogId, N'新品主图', '/UploadFiles/demo/hgPhotoBank/product01.jpg', N'本地上传', 120, GETDATE(), N'系统管理员' FROM HgCatalog WHERE TypeCode = 'photobank' AND CatalogName = N'产品图片'
+GO
+INSERT INTO HgPhotoBank (CatalogId, DisplayName, Url, PhotoSource, FileSize, CreateTime, Creator)
+SELECT CatalogId, N'年会合影', '/UploadFiles/demo/hgPhotoBank/party01.jpg', N'本地上传', 2048, GETDATE(), N'系统管理员' FROM HgCatalog WHERE TypeCode = 'photobank' AND CatalogName = N'活动照片'
+GO
+INSERT INTO HgSysSetting (SettingGroup, SettingKey, SettingValue, SettingTitle, SettingType, SettingOption, OrderNo, AllowEdit, Remarks)
+SELECT 'EbcForum', l.k, l.k, l.k, 6, '', l.o, 0, N'' FROM (SELECT N'学习交流' AS k, 1 AS o UNION ALL SELECT N'平台使用', 2) l
+WHERE NOT EXISTS (SELECT 1 FROM HgSysSetting WHERE SettingGroup = 'EbcForum')
+GO
+INSERT INTO ResForum (ReturnID, ReturnNumber, Subject, Content, LabelCode, PostId, PostName, PostIP, PostTime, LookCount, ReplyCount)
+SELECT 0, 0, N'考试时间可以延长吗？', N'安全生产考试 60 分钟不够用，能否延长？', MIN(SettingKey), 2, N'张三', '127.0.0.1', GETDATE(), 0, 1 FROM HgSysSetting WHERE SettingGroup = 'EbcForum'
+GO
+INSERT INTO ResForum (ReturnID, ReturnNumber, Subject, Content, LabelCode, PostId, PostName, PostIP, PostTime, LookCount, ReplyCount)
+SELECT 0, 0, N'课件无法播放怎么办？', N'新员工入职培训的视频打不开。', MAX(SettingKey), 2, N'张三', '127.0.0.1', GETDATE(), 0, 1 FROM HgSysSetting WHERE SettingGroup = 'EbcForum'
+GO
+INSERT INTO ResReply (ReplyCode, ReplyCodeId, Content, ReplyUserId, ReplyUserName, ReplyIp, ReplyTime)
+SELECT 'Forum', ForumId, CASE WHEN Subject LIKE N'考试%' THEN N'考试时长由活动设置决定，请联系管理员。' ELSE N'请换用最新版浏览器后重试。' END, 1, N'系统管理员', '127.0.0.1', GETDATE() FROM ResForum
+GO

@@ -156,7 +156,7 @@ namespace calrivan.ui.framework.Controllers.framework
 
             var reply = new ResReply();
 
-            reply.ReplyCode = ResplyType.replyinsert.ToString();
+            reply.ReplyCode = ResplyType.Forum.ToString();
             reply.ReplyCodeId = Convert.ToInt32(id);
             reply.Content = content;
             reply.ReplyUserId = UserState.User.UserId;
