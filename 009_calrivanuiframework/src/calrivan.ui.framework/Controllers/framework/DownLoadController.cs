@@ -26,7 +26,6 @@ namespace calrivan.ui.framework
 
                 Response.BinaryWrite(bytes);
                 Response.Flush();
-                Response.End();
             }
             catch
             {
@@ -57,7 +56,6 @@ namespace calrivan.ui.framework
 
                 Response.BinaryWrite(bytes);
                 Response.Flush();
-                Response.End();
             }
             catch
             {

@@ -127,7 +127,7 @@ namespace calrivan.ui.framework.Controllers.shared
                  int totalLen = fileData.ContentLength;
                  #endregion
 
-                 fileData.SaveAs(Path.Combine(targetDir, Newname));
+                 fileData.SaveAs(Path.Combine(targetDir, Newname).Replace('\\', Path.DirectorySeparatorChar));//路径中的 \ 按本机的目录分隔符处理
 
                   #region 更新课件信息
                  var newName=TargetFilename+ ",";
@@ -236,7 +236,7 @@ namespace calrivan.ui.framework.Controllers.shared
 
 
              string newFileName = DateTime.Now.ToString("yyyyMMddHHmmss_ffff", DateTimeFormatInfo.InvariantInfo) + fileExt;
-             string filePath = dirPath + @"\" + newFileName;
+             string filePath = Path.Combine(dirPath, newFileName);
 
              imgFile.SaveAs(filePath);
 
