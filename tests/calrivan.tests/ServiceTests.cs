@@ -26,16 +26,6 @@ namespace calrivan.tests
     /// </summary>
     public class ServiceTests
     {
-        static ServiceTests()
-        {
-            // 测试宿主中站点的 appSettings 为空：写入任务监听服务（进程内的替代）和外汇牌价页（测试在该端口提供站点的页面）的地址
-            TestSite.NewRequest();
-            NameValueCollection settings = ConfigurationManager.AppSettings;
-            typeof(NameObjectCollectionBase).GetProperty("IsReadOnly", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(settings, false);
-            settings["WCFListener"] = "net.tcp://127.0.0.1:8733/WCFListener";
-            settings["CurrencyRateUrl"] = "http://127.0.0.1:18183/Content/boc-rates.html";
-        }
-
         public ServiceTests()
         {
             TestSite.NewRequest();

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Specialized;
+using System.Configuration;
+using System.Reflection;
 using System.IO;
 using System.Web;
 using System.Web.Mvc;
@@ -18,6 +20,7 @@ namespace calrivan.tests
 
         static TestSite()
         {
+            var settings = new NameValueCollection(ConfigurationManager.AppSettings);
             string dir = AppDomain.CurrentDomain.BaseDirectory;
             while (!Directory.Exists(Path.Combine(dir, "009_calrivanuiframework")))
                 dir = Path.GetDirectoryName(dir.TrimEnd('/'));
@@ -30,6 +33,11 @@ namespace calrivan.tests
             Directory.CreateDirectory(data);
             AppDomain.CurrentDomain.SetData("DataDirectory", data);
             AppDomain.CurrentDomain.SetData("SQLScript", Path.Combine(SitePath, "SQLScript"));
+            // 建立 HttpContext 后 Mono 改用 Web 配置系统，它在测试宿主中只读到 machine.config：把测试的 appSettings 复制过去
+            NewRequest();
+            NameValueCollection webSettings = ConfigurationManager.AppSettings;
+            typeof(NameObjectCollectionBase).GetProperty("IsReadOnly", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(webSettings, false);
+            webSettings.Add(settings);
             DatabaseConfig.RegisterDatabases(Path.Combine(SitePath, "SQLScript"));
             stubs.SmtpServer.SmtpServer.Start();
         }
