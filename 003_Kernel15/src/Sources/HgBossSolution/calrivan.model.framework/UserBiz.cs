@@ -164,7 +164,7 @@ namespace calrivan.model.framework
                         user.CreateId = userOperator.User.UserId;
                         user.CreateTime = DateTime.Now;
                         user.Creator = userOperator.User.RealName;
-                        user.UserSex = userOperator.User.UserSex;//当前登陆用户的性别赋予新建用户
+                        if (string.IsNullOrEmpty(user.UserSex)) user.UserSex = userOperator.User.UserSex;//当前登陆用户的性别赋予新建用户
 
                         fef.HgUser.Add(user);
 
@@ -213,7 +213,7 @@ namespace calrivan.model.framework
                         #endregion
 
                     }
-                    UpdateCatche(user, userOperator);
+                    if (user.UserId == userOperator.User.UserId) UpdateCatche(user, userOperator);
 
                     #region 操作日志
 
@@ -666,13 +666,13 @@ namespace calrivan.model.framework
         /// <returns></returns>
         public static string GetUserTemFolder(int userId, string targetFolder = "")
         {
-            string folder = WebSite.EnterpricePhysicalPath + "\\Tem\\" + userId;
+            string folder = WebSite.EnterpricePhysicalPath + "/Tem/" + userId;
             if (!string.IsNullOrEmpty(targetFolder))
-                folder = string.Concat(folder, "\\", targetFolder);
+                folder = string.Concat(folder, "/", targetFolder);
 
-            FileOperate.CreateDirectory(folder + "\\");
+            FileOperate.CreateDirectory(folder + "/");
 
-            return folder + "\\";
+            return folder + "/";
         }
         /// <summary>
         ///  获取用户所属的临时文件夹物理路径并清空目录
@@ -793,9 +793,9 @@ namespace calrivan.model.framework
         /// <returns></returns>
         public static string GetUserTempFolder(int userId, string targetFolder = "")
         {
-            string folder = WebSite.EnterpricePhysicalPath + "\\Tem\\" + userId;
+            string folder = WebSite.EnterpricePhysicalPath + "/Tem/" + userId;
             if (!string.IsNullOrEmpty(targetFolder))
-                folder = string.Concat(folder, "\\", targetFolder);
+                folder = string.Concat(folder, "/", targetFolder);
             if (!FileOperate.IsExistDirectory(folder))
                 FileOperate.CreateDirectory(folder);
             return folder;

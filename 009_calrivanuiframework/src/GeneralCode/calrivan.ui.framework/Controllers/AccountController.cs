@@ -75,7 +75,7 @@ namespace calrivan.ui.framework.Controllers.framework
 
             if (!objResult.HasError)
             {
-                UserState.User.RealName = user.RealName;
+                if (user.UserId == UserState.User.UserId) UserState.User.RealName = user.RealName;
                 objResult.MapData.Add("RealName", user.LoginName);
             }
 
@@ -160,7 +160,7 @@ namespace calrivan.ui.framework.Controllers.framework
                 }
             }
 
-            photoType.PhotoFolder = string.Format(photoType.PhotoFolder, "__hg_enterprise_code__", UserState.User.UserId);
+            photoType.PhotoFolder = string.Format(photoType.PhotoFolder, WebSite.CurrentEnterpriseCode, UserState.User.UserId);
             or = PhotoBiz.SaveObjectPhoto(photoType.PhotoTypeName, photoType.PhotoFolder, photoType.HidSourceImage, photoType.SourceImageUrl, photoType.PhotoRate, photoType.PointX, photoType.PointY, (int)photoType.SelectedWidth, (int)photoType.SelectedHeight);
 
             if (!or.HasError)
@@ -189,7 +189,7 @@ namespace calrivan.ui.framework.Controllers.framework
         [HttpPost]
         public ActionResult UserPhoto(Photoinfo photoType)
         {
-            photoType.PhotoFolder = string.Format(photoType.PhotoFolder, "__hg_enterprise_code__", UserState.User.UserId);
+            photoType.PhotoFolder = string.Format(photoType.PhotoFolder, WebSite.CurrentEnterpriseCode, UserState.User.UserId);
             OperateResult or = PhotoBiz.SaveObjectPhoto(photoType.PhotoTypeName, photoType.PhotoFolder, photoType.HidSourceImage, photoType.SourceImageUrl, photoType.PhotoRate, photoType.PointX, photoType.PointY, (int)photoType.SelectedWidth, (int)photoType.SelectedHeight);
             return Json(or);
         }

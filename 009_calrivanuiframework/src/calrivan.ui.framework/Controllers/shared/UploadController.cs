@@ -286,7 +286,7 @@ namespace calrivan.ui.framework.Controllers.shared
                       if (img != null)
                       {
                           var newFileName = Guid.NewGuid().GetHashCode().ToString().TrimStart('-') + extName;
-                          var saveFileName = UserBiz.GetUserTempFolder(base.UserState.User.UserId, "") +"\\"+ newFileName;
+                          var saveFileName = UserBiz.GetUserTempFolder(base.UserState.User.UserId, "") +"/"+ newFileName;
                           //保存临时文件
                           fileData.SaveAs(saveFileName);
                           //返回文件路径

@@ -50,11 +50,11 @@ namespace calrivan.model.framework
 
                 if (!String.IsNullOrEmpty(sourceImage))
                 {
-                    sourceUrl = sourceImage.Replace("/UploadFiles", "").Replace(WebSite.WebRootPath, WebSite.FilePhysicalPath).Replace("/", "\\");
+                    sourceUrl = sourceImage.Replace("/UploadFiles", "").Replace(WebSite.WebRootPath, WebSite.FilePhysicalPath).Replace('/', Path.DirectorySeparatorChar);
                 }
                 else
                 {
-                    sourceUrl = Path.Combine(WebSite.WebPhysicalPath, sourceImageUrl.Replace('/', '\\').TrimStart('\\'));
+                    sourceUrl = Path.Combine(WebSite.WebPhysicalPath, sourceImageUrl.Replace('/', Path.DirectorySeparatorChar).TrimStart(Path.DirectorySeparatorChar));
                     if (!File.Exists(sourceUrl))
                     {
                         result.HasError = true;
