@@ -198,6 +198,7 @@ namespace calrivan.model.framework
 
                     #region ----操作日志瞎处理----
 
+                    if (role.RoleId == 0) dbContext.SaveChanges();//新增角色先保存，日志记录新角色的编号
                     HgPermission permission = FrameworkCacheStrategy.PermissionCache.GetPermissionByAction(userOperator.Controller, userOperator.Action);
                     HgOperateLog operateLog = OperateLogBiz.CreateOperateLog(
                         userOperator.User.UserId,
@@ -328,7 +329,7 @@ namespace calrivan.model.framework
                         userOperator.User.RealName,
                         "删除角色:" + dbRole.RoleName,
                         permission == null ? "" : permission.PermissionCode,
-                        dbRole.RoleName.ToString(),
+                        dbRole.RoleId.ToString(),
                         "HgRole",
                         ""
                         );

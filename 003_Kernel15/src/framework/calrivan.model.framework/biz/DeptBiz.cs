@@ -185,7 +185,7 @@ namespace calrivan.model.framework
                     if (dept == null)
                     {
                         opResult.HasError = true;
-                        opResult.Message = "未发现编号为[" + deptId + "]的用户";
+                        opResult.Message = "未发现编号为[" + deptId + "]的组织";
                         return opResult;
                     }
 
