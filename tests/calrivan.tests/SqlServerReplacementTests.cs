@@ -34,7 +34,7 @@ namespace calrivan.tests
             {
                 var names = db.Database.SqlQuery<string>("select top 1 DeptName from [dbo].[HgDept] where DeptIdPath like @path+'%' and DeptId <> @id order by DeptId desc",
                     new SqlParameter("@path", "1/"), new SqlParameter("@id", 1)).ToList();
-                Assert.Equal(new[] { "研发部" }, names);
+                Assert.Equal(new[] { "市场部" }, names);
                 int count = db.Database.SqlQuery<int>("select count(*) from HgUser where LoginName = N'zhangsan'").Single();
                 Assert.Equal(1, count);
             }

@@ -7,6 +7,9 @@ using System.Web.Routing;
 using System.Web.SessionState;
 using calrivan.ui.framework;
 
+// 所有测试共用一套临时数据库（及站点的 UploadFiles），测试类依次运行
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace calrivan.tests
 {
     /// <summary>
