@@ -83,3 +83,12 @@ GO
 INSERT INTO ResReply (ReplyCode, ReplyCodeId, Content, ReplyUserId, ReplyUserName, ReplyIp, ReplyTime)
 SELECT 'Forum', ForumId, CASE WHEN Subject LIKE N'考试%' THEN N'考试时长由活动设置决定，请联系管理员。' ELSE N'请换用最新版浏览器后重试。' END, 1, N'系统管理员', '127.0.0.1', GETDATE() FROM ResForum
 GO
+-- issue3-a（J4–J9 用户、部门、角色）: 第二个部门“市场部”和第二个角色“部门经理”，使部门和角色列表各有两项
+INSERT INTO HgDept (DeptName, ParentDeptId, DeptIdPath, LevelNum, OrderNo, HasChild, Remarks, CreateTime, Creator) VALUES
+(N'市场部', 1, '1/3/', 2, 2, 0, N'', GETDATE(), N'系统')
+GO
+INSERT INTO HgRole (RoleName, CatalogId, Remarks, CreateTime, Creator) SELECT N'部门经理', CatalogId, N'查看本部门的培训成绩', GETDATE(), N'系统管理员' FROM HgCatalog WHERE TypeCode = 'role' AND ParentCatalogId = 0
+GO
+INSERT INTO HgRolePermission (RoleId, PermissionCode) VALUES
+(2, 'hg_hr'), (2, 'hr_grade'), (2, 'm_protraingrade'), (2, 'm_protraingrade_index')
+GO
