@@ -27,32 +27,20 @@ namespace calrivan.tests
             TestSite.NewRequest();
         }
 
-        internal static void Login(string loginName, string password = "123456")
-        {
-            var form = new NameValueCollection { { "txtEnterpriseCode", "demo" }, { "txtLoginName", loginName }, { "txtPassword", password } };
-            var result = (OperateResult)TestSite.Controller<LoginController>("Login", "User", form).User().Data;
-            Assert.False(result.HasError, result.Message);
-        }
-
-        internal static OperateResult Result(ActionResult result)
-        {
-            return (OperateResult)((JsonResult)result).Data;
-        }
-
         internal static void Ok(ActionResult result)
         {
-            OperateResult operateResult = Result(result);
+            OperateResult operateResult = TestSite.Result(result);
             Assert.False(operateResult.HasError, operateResult.Message);
         }
 
         [Fact]
         public void AdminAddsSearchesEditsGivesRolesToAndDeletesAUser()
         {
-            Login("admin");
+            TestSite.Login("admin");
             var account = TestSite.Controller<AccountController>("Account", "Edit");
             var user = new HgUser { LoginName = "lisi", RealName = "李四", Password = "abc123", UserCode = "E002", DeptId = 2, UserSex = "女", UserState = EnumUserState.Normal };
             Ok(account.Edit(user));
-            Assert.Equal("当前登陆名已经存在", Result(account.Edit(new HgUser { LoginName = "lisi", RealName = "李四二" })).GetValue("LoginName"));
+            Assert.Equal("当前登陆名已经存在", TestSite.Result(account.Edit(new HgUser { LoginName = "lisi", RealName = "李四二" })).GetValue("LoginName"));
 
             var found = UserBiz.GetUserViewByPaging(new List<SQLQuery> { new SQLQuery("HgDept.DeptIdPath like '{0}%'", "1/2/"), new SQLQuery("HgUser.RealName like '%{0}%'", "李") }, 1, 10);
             Assert.Equal(new[] { "lisi 研发部" }, found.Select(u => u.LoginName + " " + u.DeptName));
@@ -71,7 +59,7 @@ namespace calrivan.tests
             Assert.Equal(new[] { "部门经理", "员工" }, ((List<RoleViewEntity>)roles.Model).Select(r => r.RoleName));
 
             Ok(account.Delete(user.UserId));
-            Assert.Equal("未发现编号为[" + user.UserId + "]的用户", Result(account.Delete(user.UserId)).Message);
+            Assert.Equal("未发现编号为[" + user.UserId + "]的用户", TestSite.Result(account.Delete(user.UserId)).Message);
             using (var db = new EntityFrameworkContainer())
                 Assert.False(db.HgUserRole.Any(r => r.UserId == user.UserId));
         }
@@ -79,7 +67,7 @@ namespace calrivan.tests
         [Fact]
         public void UserPickerListsUsersAndSearchesByCodeOrNameWithinADepartment()
         {
-            Login("admin");
+            TestSite.Login("admin");
             var view = (ViewResult)TestSite.Controller<AccountController>("Account", "SelectUser").SelectUser(1, 0, "single", 10);
             Assert.Equal(new[] { "zhangsan", "admin" }, ((PagedList<UserViewEntity>)view.Model).Select(u => u.LoginName));
             Assert.Equal("single", view.ViewBag.selectType);
@@ -91,7 +79,7 @@ namespace calrivan.tests
         [Fact]
         public void UserSavesProfileWithAnUploadedAvatarCroppedIntoTheEnterpriseFolder()
         {
-            Login("zhangsan");
+            TestSite.Login("zhangsan");
             string imageFolder = Path.Combine(WebSite.FilePhysicalPath, "demo", "UserImage", "2");
             try
             {
@@ -99,7 +87,7 @@ namespace calrivan.tests
                 var photo = (PhotoTypeEntity)((ViewResult)setting.UserSetting()).ViewBag.PhotoTypeEntity;
 
                 // 400×300 的蓝底图片，(100,50) 起 200×200 为橙色：裁剪该区域，按“user”像片类型存为 200×200 的 User.jpg
-                var upload = Result(TestSite.Controller<UploadController>("Upload", "UploadImage").UploadImage(new PostedFile("face.jpg", Picture(ImageFormat.Jpeg))));
+                var upload = TestSite.Result(TestSite.Controller<UploadController>("Upload", "UploadImage").UploadImage(new PostedFile("face.jpg", Picture(ImageFormat.Jpeg))));
                 string webPath = (string)upload.GetValue("FileWebPath");
                 Assert.StartsWith("http://127.0.0.1:8080/UploadFiles/demo/Tem/2/", webPath);
                 var crop = new Photoinfo { PhotoTypeName = photo.PhotoTypeName, PhotoFolder = photo.PhotoFolder, HidSourceImage = webPath, SourceImageUrl = photo.SourceImageUrl, PhotoRate = 1, PointX = 100, PointY = 50, SelectedWidth = 200, SelectedHeight = 200 };
@@ -113,7 +101,7 @@ namespace calrivan.tests
                     Assert.Equal("200×200 橙", saved.Width + "×" + saved.Height + " " + (saved.GetPixel(100, 100).B < 60 ? "橙" : "蓝"));
 
                 // 另一种上传（UploadPic，用户临时目录）再由 UserPhoto 按缩放比 0.5 裁剪左上角
-                var pic = Result(TestSite.Controller<UploadController>("Upload", "UploadPic").UploadPic(new PostedFile("face.png", Picture(ImageFormat.Png))));
+                var pic = TestSite.Result(TestSite.Controller<UploadController>("Upload", "UploadPic").UploadPic(new PostedFile("face.png", Picture(ImageFormat.Png))));
                 Assert.Equal("400px", pic.GetValue("ImageWidth"));
                 crop.HidSourceImage = "";
                 crop.SourceImageUrl = UserBiz.GetUserWebPath(2) + pic.GetValue("FileName");
@@ -122,13 +110,13 @@ namespace calrivan.tests
                 Ok(TestSite.Controller<AccountController>("Account", "UserPhoto").UserPhoto(crop));
                 using (var saved = new Bitmap(Path.Combine(imageFolder, "User.jpg")))
                     Assert.Equal("蓝", saved.GetPixel(10, 10).B > 100 ? "蓝" : "橙");
-                Assert.Equal("上传的图片格式不正确.", Result(TestSite.Controller<UploadController>("Upload", "UploadPic").UploadPic(new PostedFile("face.gif", Picture(ImageFormat.Gif)))).Message);
+                Assert.Equal("上传的图片格式不正确.", TestSite.Result(TestSite.Controller<UploadController>("Upload", "UploadPic").UploadPic(new PostedFile("face.gif", Picture(ImageFormat.Gif)))).Message);
 
                 user.Password = "abc";
                 var mismatch = TestSite.Controller<AccountController>("Account", "UserSetting", new NameValueCollection { { "txtRepassword", "abd" } });
-                Assert.Equal("用户密码与确认密码不一致", Result(mismatch.UserSetting(user, crop)).Message);
+                Assert.Equal("用户密码与确认密码不一致", TestSite.Result(mismatch.UserSetting(user, crop)).Message);
                 user.UserId = 1;
-                Assert.Equal("错误的参数信息, 只能保存本帐号的设置信息", Result(setting.UserSetting(user, crop)).Message);
+                Assert.Equal("错误的参数信息, 只能保存本帐号的设置信息", TestSite.Result(setting.UserSetting(user, crop)).Message);
             }
             finally
             {
@@ -140,26 +128,26 @@ namespace calrivan.tests
         [Fact]
         public void PasswordChangeChecksTheOldPasswordAndTheConfirmation()
         {
-            Login("zhangsan");
+            TestSite.Login("zhangsan");
             Assert.Equal(new Dictionary<string, object> { { "txtNewpassword", "新密码和确认密码不一致" }, { "txtPassword", "原密码输入不正确" } }, ChangePassword("654321", "111111", "111112").MapData);
             Assert.False(ChangePassword("123456", "654321", "654321").HasError);
 
             var form = new NameValueCollection { { "txtEnterpriseCode", "demo" }, { "txtLoginName", "zhangsan" }, { "txtPassword", "123456" } };
             Assert.Equal("密码输入不正确", ((OperateResult)TestSite.Controller<LoginController>("Login", "User", form).User().Data).Message);
-            Login("zhangsan", "654321");
+            TestSite.Login("zhangsan", "654321");
             Assert.False(ChangePassword("654321", "123456", "123456").HasError);
         }
 
         private static OperateResult ChangePassword(string oldPassword, string newPassword, string rePassword)
         {
             var form = new NameValueCollection { { "txtPassword", oldPassword }, { "txtNewpassword", newPassword }, { "txtRepassword", rePassword } };
-            return Result(TestSite.Controller<AccountController>("Account", "SaveNewpwd", form).SaveNewpwd());
+            return TestSite.Result(TestSite.Controller<AccountController>("Account", "SaveNewpwd", form).SaveNewpwd());
         }
 
         [Fact]
         public void CustomerServicePageUsesTheViewNamedAfterTheAction()
         {
-            Login("zhangsan");
+            TestSite.Login("zhangsan");
             var view = (ViewResult)TestSite.Controller<AccountController>("Account", "CustomerServiceCenter").CustomerServiceCenter();
             Assert.Equal("", view.ViewName);
             Assert.True(File.Exists(Path.Combine(TestSite.SitePath, "Views", "Account", "CustomerServiceCenter.cshtml")));

@@ -35,8 +35,7 @@ namespace calrivan.tests
         public FileTests()
         {
             TestSite.NewRequest();
-            var login = TestSite.Controller<LoginController>("Login", "User", new NameValueCollection { { "txtEnterpriseCode", "demo" }, { "txtLoginName", "admin" }, { "txtPassword", "123456" } });
-            Assert.False(((OperateResult)login.User().Data).HasError);
+            TestSite.Login("admin");
         }
 
         [Fact]
@@ -45,17 +44,17 @@ namespace calrivan.tests
             var list = (PagedList<PhotoBankViewEntity>)((ViewResult)Photo("Index").Index()).Model;
             Assert.Contains(list, p => p.DisplayName == "年会合影" && p.CatalogName == "活动照片");
 
-            Assert.Equal("参数丢失，请重新操作", Result(Photo("UploadNetWork").UploadNetWork("")).Message);
-            var added = Result(Photo("UploadNetWork", new NameValueCollection { { "catalogid", "" } }).UploadNetWork("[{\"url\":\"http://img.example.com/logo.png\"},{\"url\":\"http://img.example.com/a.txt\"}]"));
+            Assert.Equal("参数丢失，请重新操作", TestSite.Result(Photo("UploadNetWork").UploadNetWork("")).Message);
+            var added = TestSite.Result(Photo("UploadNetWork", new NameValueCollection { { "catalogid", "" } }).UploadNetWork("[{\"url\":\"http://img.example.com/logo.png\"},{\"url\":\"http://img.example.com/a.txt\"}]"));
             Assert.Equal("共2张,上传成功1张,失败1张", added.Message);
             var photo = ((List<HgPhotoBank>)added.MapData["Data"]).Single();
             Assert.Equal(CatalogBiz.GetRootCatalog("photobank").CatalogId, photo.CatalogId);
 
-            Assert.False(Result(Photo("ReName").ReName("[{\"PhotoBankId\":" + photo.PhotoBankId + ",\"DisplayName\":\" 网络标志 \"}]")).HasError);
+            Assert.False(TestSite.Result(Photo("ReName").ReName("[{\"PhotoBankId\":" + photo.PhotoBankId + ",\"DisplayName\":\" 网络标志 \"}]")).HasError);
             Assert.Equal("网络标志", PhotoBankBiz.GetHgPhotoBank(photo.PhotoBankId).DisplayName);
 
-            Assert.False(Result(Photo("Delete").Delete(photo.PhotoBankId)).HasError);
-            Assert.Equal("未找到该条记录，或该记录已删除！", Result(Photo("Delete").Delete(photo.PhotoBankId)).Message);
+            Assert.False(TestSite.Result(Photo("Delete").Delete(photo.PhotoBankId)).HasError);
+            Assert.Equal("未找到该条记录，或该记录已删除！", TestSite.Result(Photo("Delete").Delete(photo.PhotoBankId)).Message);
         }
 
         [Fact]
@@ -83,7 +82,7 @@ namespace calrivan.tests
             var party = CatalogBiz.GetCatalogView("photobank", c => c.CatalogName == "活动照片").Single();
             var form = new NameValueCollection { { "Jpgname", "[{\"DisplayName\":\"红\"},{\"DisplayName\":\"说明\"},{\"DisplayName\":\"蓝\"}]" }, { "Jpgtype", party.CatalogId.ToString() } };
             Post("/photobank/batchupload", form, File("files", "red.png", Png), File("files", "readme.txt", Encoding.UTF8.GetBytes("text")), File("files", "blue.PNG", Png));
-            var result = Result(TestSite.Controller<PhotoBankController>("PhotoBank", "BatchUpload", HttpContext.Current.Request.Form).BatchUpload());
+            var result = TestSite.Result(TestSite.Controller<PhotoBankController>("PhotoBank", "BatchUpload", HttpContext.Current.Request.Form).BatchUpload());
             Assert.False(result.HasError, result.Message);
             Assert.Equal(2, result.MapData["Count"]);
 
@@ -99,13 +98,13 @@ namespace calrivan.tests
         [Fact]
         public void PhotoInUseCannotBeDeletedAndPhotoUseErrorsAreReported()
         {
-            var photo = ((List<HgPhotoBank>)Result(Photo("UploadNetWork").UploadNetWork("[{\"url\":\"http://img.example.com/used.jpg\"}]")).MapData["Data"]).Single();
+            var photo = ((List<HgPhotoBank>)TestSite.Result(Photo("UploadNetWork").UploadNetWork("[{\"url\":\"http://img.example.com/used.jpg\"}]")).MapData["Data"]).Single();
             string use = "[{\"UseTable\":\"ErpProduct\",\"UseId\":7,\"UseColumn\":\"ProductImage\",\"PhotoBankId\":" + photo.PhotoBankId + ",\"ListOrder\":1,\"IsMain\":true}]";
-            Assert.False(Result(Photo("EditHgPhotoBankUse").EditHgPhotoBankUse(use)).HasError);
+            Assert.False(TestSite.Result(Photo("EditHgPhotoBankUse").EditHgPhotoBankUse(use)).HasError);
             Assert.Equal(photo.PhotoBankId, PhotoBankBiz.QueryPlayHgPhotoBankUseList(7, "ErpProduct", "ProductImage").Single(p => p.IsMain).PhotoBankId);
-            Assert.Equal("您已经在其他地方使用了该图片！无法删除", Result(Photo("Delete").Delete(photo.PhotoBankId)).Message);
-            Assert.Equal("-1", Result(Photo("MoreDelete").MoreDelete(photo.PhotoBankId.ToString())).ErrorCode);
-            Assert.True(Result(Photo("EditHgPhotoBankUse").EditHgPhotoBankUse("[]")).HasError);
+            Assert.Equal("您已经在其他地方使用了该图片！无法删除", TestSite.Result(Photo("Delete").Delete(photo.PhotoBankId)).Message);
+            Assert.Equal("-1", TestSite.Result(Photo("MoreDelete").MoreDelete(photo.PhotoBankId.ToString())).ErrorCode);
+            Assert.True(TestSite.Result(Photo("EditHgPhotoBankUse").EditHgPhotoBankUse("[]")).HasError);
         }
 
         [Fact]
@@ -116,8 +115,8 @@ namespace calrivan.tests
             Assert.Equal(2, ((List<HgSysSetting>)forum.ViewBag.SysSettings).Count);
             Assert.IsType<ResForum>(((ViewResult)Forum("EditForum").EditForum()).Model);
 
-            Assert.Equal("警告：问题标签还未选择！", Result(Forum("PostForum", "Subject", "无标签的帖子", "Content", "x").PostForum()).Message);
-            Assert.False(Result(Forum("PostForum", "Subject", "怎样修改密码？", "LabelCode", "平台使用", "Content", "在哪里改").PostForum()).HasError);
+            Assert.Equal("警告：问题标签还未选择！", TestSite.Result(Forum("PostForum", "Subject", "无标签的帖子", "Content", "x").PostForum()).Message);
+            Assert.False(TestSite.Result(Forum("PostForum", "Subject", "怎样修改密码？", "LabelCode", "平台使用", "Content", "在哪里改").PostForum()).HasError);
             var found = (PagedList<ResForum>)((PartialViewResult)Forum("Forum", "X-Requested-With", "XMLHttpRequest", "LabelCode", "平台使用", "centent", "修改密码").Forum()).Model;
             Assert.Equal("系统管理员", found.Single().PostName);
         }
@@ -126,7 +125,7 @@ namespace calrivan.tests
         public void ReplyIsListedUnderItsPostAndCounted()
         {
             int id = NewForum("回复会显示吗？");
-            Assert.Equal("内容必填哦！", Result(Forum("PostForumSubject", "ID", id.ToString(), "Content", "").PostForumSubject()).Message);
+            Assert.Equal("内容必填哦！", TestSite.Result(Forum("PostForumSubject", "ID", id.ToString(), "Content", "").PostForumSubject()).Message);
             var reply = (ResReply)Forum("PostForumSubject", "ID", id.ToString(), "Content", "会显示").PostForumSubject().Data;
             Assert.Equal(id, reply.ReplyCodeId);
 
@@ -142,7 +141,7 @@ namespace calrivan.tests
             int id = NewForum("哪个回答最好？");
             var first = (ResReply)Forum("PostForumSubject", "ID", id.ToString(), "Content", "最好的回答").PostForumSubject().Data;
             Forum("PostForumSubject", "ID", id.ToString(), "Content", "后来的回答").PostForumSubject();
-            Assert.False(Result(Forum("GetGoogReply", "replyId", first.ReplyId.ToString(), "forumId", id.ToString()).GetGoogReply()).HasError);
+            Assert.False(TestSite.Result(Forum("GetGoogReply", "replyId", first.ReplyId.ToString(), "forumId", id.ToString()).GetGoogReply()).HasError);
 
             var replies = (PagedList<ResReply>)Look(id).ViewBag.ForumList;
             Assert.Equal(new[] { "最好的回答", "后来的回答" }, replies.Select(r => r.Content));
@@ -161,13 +160,13 @@ namespace calrivan.tests
             Forum("AddReport", "id", reply.ReplyId.ToString(), "typeCode", "Reply", "centent", "广告").AddReport();
             Assert.Equal(",灌水", ResForumBiz.GetForum(id).Accusation);
             Assert.Equal(",广告", ((PagedList<ResReply>)Look(id).ViewBag.ForumList).Single().Accusation);
-            Assert.Equal("数据丢失，请刷新页面重新操作！谢谢支持！", Result(Forum("AddReport", "id", "", "typeCode", "Reply").AddReport()).Message);
+            Assert.Equal("数据丢失，请刷新页面重新操作！谢谢支持！", TestSite.Result(Forum("AddReport", "id", "", "typeCode", "Reply").AddReport()).Message);
         }
 
         [Fact]
         public void UploadFileSavesUnderAGeneratedNameInUploadFiles()
         {
-            Assert.Equal("未发现上传的文件", Result(TestSite.Controller<UploadController>("Upload", "UploadFile").UploadFile(null)).Message);
+            Assert.Equal("未发现上传的文件", TestSite.Result(TestSite.Controller<UploadController>("Upload", "UploadFile").UploadFile(null)).Message);
             var result = Upload("UploadFile", new NameValueCollection(), "说明.txt");
             Assert.Matches(@"^\d+\.txt$", (string)result.MapData["FileName"]);
             Assert.Equal("说明.txt", result.MapData["oldName"]);
@@ -250,7 +249,7 @@ namespace calrivan.tests
 
         private static int NewForum(string subject)
         {
-            Assert.False(Result(Forum("PostForum", "Subject", subject, "LabelCode", "学习交流", "Content", subject).PostForum()).HasError);
+            Assert.False(TestSite.Result(Forum("PostForum", "Subject", subject, "LabelCode", "学习交流", "Content", subject).PostForum()).HasError);
             return ResForumBiz.GetForumList(null, "0", "", "", subject).Single().ForumId;
         }
 
@@ -285,7 +284,7 @@ namespace calrivan.tests
             var request = Post("/upload/" + action, form, File("fileData", fileName, Encoding.UTF8.GetBytes("文件内容")));
             var controller = TestSite.Controller<UploadController>("Upload", action, HttpContext.Current.Request.Form);
             var file = new HttpPostedFileWrapper(HttpContext.Current.Request.Files["fileData"]);
-            return Result(action == "UploadFile" ? controller.UploadFile(file) : controller.UploadMultipleFile(file));
+            return TestSite.Result(action == "UploadFile" ? controller.UploadFile(file) : controller.UploadMultipleFile(file));
         }
 
         private static PhotoBankController Photo(string action, NameValueCollection form = null)
@@ -298,11 +297,6 @@ namespace calrivan.tests
             Post("/photobank/index", form);
             var controller = TestSite.Controller<PhotoBankController>("PhotoBank", "Index", form);
             return ((PagedList<PhotoBankViewEntity>)((ViewResult)controller.Index()).Model).Select(p => p.DisplayName).ToArray();
-        }
-
-        private static OperateResult Result(ActionResult result)
-        {
-            return (OperateResult)((JsonResult)result).Data;
         }
 
         private static Tuple<string, string, byte[]> File(string name, string fileName, byte[] content)

@@ -24,14 +24,14 @@ namespace calrivan.tests
         [Fact]
         public void DepartmentPathsFollowAddMoveAndDelete()
         {
-            AccountTests.Login("admin");
+            TestSite.Login("admin");
             var dept = TestSite.Controller<DeptController>("Dept", "Edit");
             var a = new HgDept { DeptName = "测试部", ParentDeptId = 1 };
             AccountTests.Ok(dept.Edit(a));
             var b = new HgDept { DeptName = "测试一组", ParentDeptId = a.DeptId };
             AccountTests.Ok(dept.Edit(b));
             Assert.Equal(new[] { "1/" + a.DeptId + "/ 2", "1/" + a.DeptId + "/" + b.DeptId + "/ 3" }, new[] { DeptPath(a.DeptId), DeptPath(b.DeptId) });
-            Assert.Equal("组织名称不允许为空", AccountTests.Result(dept.Edit(new HgDept { DeptName = " " })).GetValue("DeptName"));
+            Assert.Equal("组织名称不允许为空", TestSite.Result(dept.Edit(new HgDept { DeptName = " " })).GetValue("DeptName"));
 
             // 移到研发部下：下级部门的路径和级别随之改变；不能移到自己的下级部门下
             HgDept moved = DeptBiz.GetDeptById(a.DeptId);
@@ -40,18 +40,18 @@ namespace calrivan.tests
             Assert.Equal(new[] { "1/2/" + a.DeptId + "/ 3", "1/2/" + a.DeptId + "/" + b.DeptId + "/ 4" }, new[] { DeptPath(a.DeptId), DeptPath(b.DeptId) });
             moved = DeptBiz.GetDeptById(a.DeptId);
             moved.ParentDeptId = b.DeptId;
-            Assert.Equal("上级组织不允许同时是当前组织的下级组织", AccountTests.Result(dept.Edit(moved)).GetValue("ParentDeptId"));
+            Assert.Equal("上级组织不允许同时是当前组织的下级组织", TestSite.Result(dept.Edit(moved)).GetValue("ParentDeptId"));
 
             var parents = (ContentResult)TestSite.Controller<DeptTreeController>("DeptTree", "LoadParentDepts").LoadParentDepts(b.DeptId);
             Assert.Equal(new[] { "总部", "研发部", "测试部", "测试一组" }, JArray.Parse(parents.Content).Select(d => (string)d["DeptName"]));
             var index = (ViewResult)TestSite.Controller<DeptController>("Dept", "Index").Index();
             Assert.Equal(new[] { "研发部", "市场部" }, ((List<HgDept>)index.Model).Select(d => d.DeptName));
 
-            Assert.Equal("当前组织中存在有用户信息,无法执行此操作", AccountTests.Result(dept.Delete(2)).Message);
+            Assert.Equal("当前组织中存在有用户信息,无法执行此操作", TestSite.Result(dept.Delete(2)).Message);
             AccountTests.Ok(dept.Delete(a.DeptId));
             Assert.Null(DeptBiz.GetDeptById(b.DeptId));
             Assert.False(DeptBiz.GetDeptById(2).HasChild);
-            Assert.Equal("未发现编号为[" + a.DeptId + "]的组织", AccountTests.Result(dept.Delete(a.DeptId)).Message);
+            Assert.Equal("未发现编号为[" + a.DeptId + "]的组织", TestSite.Result(dept.Delete(a.DeptId)).Message);
         }
 
         private static string DeptPath(int deptId)
@@ -63,13 +63,13 @@ namespace calrivan.tests
         [Fact]
         public void RolePermissionCodesAreReplacedAndTakeEffectAtTheNextLogin()
         {
-            AccountTests.Login("admin");
+            TestSite.Login("admin");
             var form = new NameValueCollection { { "hidRolePermissionCodes", "m_dept,m_dept_index" } };
             var role = new HgRole { RoleName = "测试角色" };
             AccountTests.Ok(TestSite.Controller<RoleController>("Role", "Edit", form).Edit(role));
             Assert.Equal("m_dept,m_dept_index", Codes(role.RoleId));
             Assert.Equal(role.RoleId.ToString(), LastLogKey());
-            Assert.Equal("当前角色名称已经存在", AccountTests.Result(TestSite.Controller<RoleController>("Role", "Edit", form).Edit(new HgRole { RoleName = "员工" })).GetValue("RoleName"));
+            Assert.Equal("当前角色名称已经存在", TestSite.Result(TestSite.Controller<RoleController>("Role", "Edit", form).Edit(new HgRole { RoleName = "员工" })).GetValue("RoleName"));
             form["hidRolePermissionCodes"] = "m_role_index,";
             AccountTests.Ok(TestSite.Controller<RoleController>("Role", "Edit", form).Edit(role));
             Assert.Equal("m_role_index", Codes(role.RoleId));
@@ -83,10 +83,10 @@ namespace calrivan.tests
             // 给角色“员工”部门管理的权限：张三已登录的会话不变，重新登录后可以打开部门管理
             string staffCodes = Codes(1);
             HttpContext zhangsan = TestSite.NewRequest();
-            AccountTests.Login("zhangsan");
+            TestSite.Login("zhangsan");
             Assert.False(TestSite.Controller<DeptController>("Dept", "Index").UserState.CheckUserRight("Dept", "Index"));
             TestSite.NewRequest();
-            AccountTests.Login("admin");
+            TestSite.Login("admin");
             var permissions = (ViewResult)TestSite.Controller<RoleController>("Role", "SetPermission").SetPermission(1);
             Assert.Equal(staffCodes, string.Join(",", ((List<string>)permissions.ViewBag.RolePermissionId).OrderBy(c => c, System.StringComparer.Ordinal)));
             try
@@ -94,7 +94,7 @@ namespace calrivan.tests
                 Assert.False(RoleBiz.SaveRolePermission(1, staffCodes + ",m_dept,m_dept_index", admin.UserState).HasError);
                 HttpContext.Current = zhangsan;
                 Assert.False(TestSite.Controller<DeptController>("Dept", "Index").UserState.CheckUserRight("Dept", "Index"));
-                AccountTests.Login("zhangsan");
+                TestSite.Login("zhangsan");
                 Assert.True(TestSite.Controller<DeptController>("Dept", "Index").UserState.CheckUserRight("Dept", "Index"));
             }
             finally

@@ -29,8 +29,7 @@ namespace calrivan.tests
         public ServiceTests()
         {
             TestSite.NewRequest();
-            var form = new NameValueCollection { { "txtEnterpriseCode", "demo" }, { "txtLoginName", "admin" }, { "txtPassword", "123456" } };
-            Assert.False(((OperateResult)TestSite.Controller<LoginController>("Login", "User", form).User().Data).HasError);
+            TestSite.Login("admin");
         }
 
         [Fact]

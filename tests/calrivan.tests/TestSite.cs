@@ -7,7 +7,10 @@ using System.Web;
 using System.Web.Mvc;
 using System.Web.Routing;
 using System.Web.SessionState;
+using calrivan.tools;
 using calrivan.ui.framework;
+using calrivan.ui.manage.Controllers.manage;
+using Xunit;
 
 // 所有测试共用一套临时数据库（及站点的 UploadFiles），测试类依次运行
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
@@ -55,6 +58,24 @@ namespace calrivan.tests
                 new SessionStateItemCollection(), new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false));
             HttpContext.Current = context;
             return context;
+        }
+
+        /// <summary>
+        /// 以演示企业 demo 的用户登录（当前会话）
+        /// </summary>
+        public static void Login(string loginName, string password = "123456")
+        {
+            var form = new NameValueCollection { { "txtEnterpriseCode", "demo" }, { "txtLoginName", loginName }, { "txtPassword", password } };
+            OperateResult result = Result(Controller<LoginController>("Login", "User", form).User());
+            Assert.False(result.HasError, result.Message);
+        }
+
+        /// <summary>
+        /// JSON 结果中的操作结果
+        /// </summary>
+        public static OperateResult Result(ActionResult result)
+        {
+            return (OperateResult)((JsonResult)result).Data;
         }
 
         /// <summary>
