@@ -171,6 +171,7 @@ namespace stubs.SqlServer
     public class SqlServerDataReader : DbDataReader
     {
         private readonly SQLiteDataReader inner;
+        private bool[] expressions;
 
         public SqlServerDataReader(SQLiteDataReader inner)
         {
@@ -179,7 +180,13 @@ namespace stubs.SqlServer
 
         private bool IsExpression(int ordinal)
         {
-            return string.IsNullOrEmpty(inner.GetTableName(ordinal));
+            if (expressions == null)
+            {
+                expressions = new bool[inner.FieldCount];
+                for (int i = 0; i < expressions.Length; i++)
+                    expressions[i] = string.IsNullOrEmpty(inner.GetTableName(i));
+            }
+            return expressions[ordinal];
         }
 
         private static object ToSqlServer(object value)
@@ -240,7 +247,7 @@ namespace stubs.SqlServer
         public override int GetOrdinal(string name) { return inner.GetOrdinal(name); }
         public override string GetString(int ordinal) { return inner.GetString(ordinal); }
         public override bool IsDBNull(int ordinal) { return inner.IsDBNull(ordinal); }
-        public override bool NextResult() { return inner.NextResult(); }
+        public override bool NextResult() { expressions = null; return inner.NextResult(); }
         public override bool Read() { return inner.Read(); }
         public override DataTable GetSchemaTable()
         {

@@ -10,6 +10,11 @@ namespace calrivan.model.manage
     public class SqlHelper
     {
         private string connectionString = string.Empty;
+
+        static SqlHelper()
+        {
+            System.Data.Entity.DbConfiguration.LoadConfiguration(typeof(SqlHelper).Assembly);//先载入 EF 配置（其中登记了 System.Data.SqlClient 的连接工厂）
+        }
         public SqlHelper(string databaseName)
         {
             connectionString = "data source=" + WebSite.DatabaseServer + ";initial catalog=" + databaseName + ";user id=" + WebSite.DatabaseUser + ";password=" + WebSite.DatabasePwd + ";Pooling=false;multipleactiveresultsets=False";
@@ -20,7 +25,6 @@ namespace calrivan.model.manage
         /// </summary>
         public static DbConnection CreateConnection(string connectionString)
         {
-            System.Data.Entity.DbConfiguration.LoadConfiguration(typeof(SqlHelper).Assembly);
             return System.Data.Entity.Database.DefaultConnectionFactory.CreateConnection(connectionString);
         }
 
