@@ -31,13 +31,7 @@ namespace stubs.SmtpServer
         /// </summary>
         public static string MailDirectory
         {
-            get
-            {
-                string dir = AppDomain.CurrentDomain.GetData("DataDirectory") as string;
-                if (string.IsNullOrEmpty(dir))
-                    dir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "App_Data");
-                return Path.Combine(dir, "mail");
-            }
+            get { return Path.Combine(stubs.SqlServer.SqlServerConnection.DataDirectory, "mail"); }
         }
 
         public static void Start()
