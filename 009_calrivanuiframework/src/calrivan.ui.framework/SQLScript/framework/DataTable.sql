@@ -344,3 +344,697 @@ CREATE TABLE [HgViewSource](
 )
 GO
 
+-- issue11 ERP 表（订单、退货、库存、采购、物流、销售平台）：每个企业的业务数据库及平台管理库（ErpOrderChange）
+CREATE TABLE [ErpApiUser](
+    [ApiUserId] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [UserId] nvarchar(200) NULL,
+    [UserHashCode] bigint NOT NULL DEFAULT 0,
+    [UserFrom] nvarchar(200) NULL,
+    [UserName] nvarchar(200) NULL,
+    [AuthorizeUserIds] nvarchar(max) NULL,
+    [IsActive] bit NOT NULL DEFAULT 0,
+    [CreateTime] datetime NOT NULL DEFAULT (getdate()),
+    [Creator] nvarchar(200) NULL
+)
+GO
+
+CREATE TABLE [ErpCustomer](
+    [CustomerId] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [CustomerCode] nvarchar(200) NULL,
+    [CustomerName] nvarchar(200) NULL,
+    [Email] nvarchar(200) NULL,
+    [Telephone] nvarchar(200) NULL,
+    [Remarks] nvarchar(max) NULL,
+    [CreateTime] datetime NOT NULL DEFAULT (getdate()),
+    [Creator] nvarchar(200) NULL
+)
+GO
+
+CREATE TABLE [ErpAddress](
+    [AddressId] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [RelationId] int NOT NULL DEFAULT 0,
+    [RelationType] nvarchar(200) NULL,
+    [Contact] nvarchar(200) NULL,
+    [MobilePhone] nvarchar(200) NULL,
+    [TelePhone] nvarchar(200) NULL,
+    [ZipCode] nvarchar(200) NULL,
+    [Country] nvarchar(200) NULL,
+    [Province] nvarchar(200) NULL,
+    [City] nvarchar(200) NULL,
+    [Area] nvarchar(200) NULL,
+    [Address] nvarchar(max) NULL,
+    [FullAddress] nvarchar(max) NULL,
+    [Company] nvarchar(200) NULL,
+    [Email] nvarchar(200) NULL,
+    [IsDefault] bit NOT NULL DEFAULT 0,
+    [CreateTime] datetime NOT NULL DEFAULT (getdate()),
+    [Creator] nvarchar(200) NULL,
+    [OperateTime] datetime NULL,
+    [Operator] nvarchar(200) NULL
+)
+GO
+
+CREATE TABLE [ErpInvoice](
+    [InvoiceId] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [RelationId] int NOT NULL DEFAULT 0,
+    [RelationType] nvarchar(200) NULL,
+    [InvoiceTitle] nvarchar(200) NULL,
+    [TaxNo] nvarchar(200) NULL,
+    [Address] nvarchar(max) NULL,
+    [Telephone] nvarchar(200) NULL,
+    [BankName] nvarchar(200) NULL,
+    [BankAccount] nvarchar(200) NULL,
+    [IsDefault] bit NOT NULL DEFAULT 0,
+    [CreateTime] datetime NOT NULL DEFAULT (getdate()),
+    [Creator] nvarchar(200) NULL
+)
+GO
+
+CREATE TABLE [ErpBank](
+    [BankId] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [RelationId] int NOT NULL DEFAULT 0,
+    [RelationType] nvarchar(200) NULL,
+    [BankName] nvarchar(200) NULL,
+    [AccountName] nvarchar(200) NULL,
+    [AccountNo] nvarchar(200) NULL,
+    [IsDefault] bit NOT NULL DEFAULT 0,
+    [CreateTime] datetime NOT NULL DEFAULT (getdate()),
+    [Creator] nvarchar(200) NULL
+)
+GO
+
+CREATE TABLE [ErpPaymentRecord](
+    [PaymentRecordId] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [OrderId] int NOT NULL DEFAULT 0,
+    [PaymentNo] nvarchar(200) NULL,
+    [PaymentAmount] decimal(18, 2) NOT NULL DEFAULT 0,
+    [PaymentMethod] nvarchar(200) NULL,
+    [PaymentTime] datetime NULL,
+    [BankId] int NULL,
+    [StatusCode] smallint NOT NULL DEFAULT 0,
+    [Remarks] nvarchar(max) NULL,
+    [CreateTime] datetime NOT NULL DEFAULT (getdate()),
+    [Creator] nvarchar(200) NULL
+)
+GO
+
+CREATE TABLE [ErpOrder](
+    [OrderId] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [OrderNo] nvarchar(200) NULL,
+    [UserId] nvarchar(200) NULL,
+    [UserHashCode] bigint NOT NULL DEFAULT 0,
+    [RelationType] nvarchar(200) NULL,
+    [RelationId] nvarchar(200) NULL,
+    [CustId] int NULL,
+    [AddressId] int NULL,
+    [InvoiceId] int NULL,
+    [StatusCode] smallint NULL,
+    [PaymentStatus] smallint NOT NULL DEFAULT 0,
+    [LogisticStatus] smallint NOT NULL DEFAULT 0,
+    [OutStoreStatus] smallint NOT NULL DEFAULT 0,
+    [AllocationStatus] smallint NOT NULL DEFAULT 0,
+    [OrderMark] nvarchar(200) NULL,
+    [IsAbandoned] bit NOT NULL DEFAULT 0,
+    [IsPrint] bit NOT NULL DEFAULT 0,
+    [IsPrintDeclare] bit NOT NULL DEFAULT 0,
+    [IsRemindPayment] bit NOT NULL DEFAULT 0,
+    [PrintTime] datetime NULL,
+    [OrderTime] datetime NULL,
+    [RemindPaymentTime] datetime NULL,
+    [PriceCurrency] nvarchar(200) NULL,
+    [PayableAmount] decimal(18, 2) NOT NULL DEFAULT 0,
+    [ShippingCost] decimal(18, 2) NOT NULL DEFAULT 0,
+    [CounterFee] decimal(18, 2) NOT NULL DEFAULT 0,
+    [CustServiceName] nvarchar(200) NULL,
+    [OrderColumn1] nvarchar(200) NULL,
+    [OrderColumn2] nvarchar(200) NULL,
+    [OrderColumn3] nvarchar(200) NULL,
+    [OrderColumn4] nvarchar(200) NULL,
+    [OrderColumn5] nvarchar(200) NULL,
+    [OrderColumn6] nvarchar(200) NULL,
+    [OrderColumn7] nvarchar(200) NULL,
+    [OrderColumn8] nvarchar(200) NULL,
+    [OrderColumn9] nvarchar(200) NULL,
+    [OrderColumn10] nvarchar(200) NULL,
+    [CreateTime] datetime NOT NULL DEFAULT (getdate()),
+    [Creator] nvarchar(200) NULL
+)
+GO
+
+CREATE TABLE [ErpOrderDetail](
+    [OrderDetailId] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [OrderId] int NOT NULL DEFAULT 0,
+    [ProductId] int NOT NULL DEFAULT 0,
+    [ProductSpecId] int NULL,
+    [ProductName] nvarchar(200) NULL,
+    [Sku] nvarchar(200) NULL,
+    [ProductRealSku] nvarchar(200) NULL,
+    [Price] decimal(18, 2) NOT NULL DEFAULT 0,
+    [Amount] decimal(18, 2) NOT NULL DEFAULT 0,
+    [Num] int NOT NULL DEFAULT 0,
+    [OutNum] int NOT NULL DEFAULT 0,
+    [AllocationNum] int NOT NULL DEFAULT 0,
+    [PriceCurrency] nvarchar(200) NULL,
+    [ProductPictureUrl] nvarchar(max) NULL,
+    [ProductViewUrl] nvarchar(max) NULL,
+    [DeclareCNName] nvarchar(200) NULL,
+    [DeclareENName] nvarchar(200) NULL,
+    [DeclaredPrice] decimal(18, 2) NOT NULL DEFAULT 0,
+    [DeclareWeight] decimal(18, 2) NOT NULL DEFAULT 0,
+    [Memo] nvarchar(max) NULL
+)
+GO
+
+CREATE TABLE [ErpDelivery](
+    [DeliveryId] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [OrderId] int NOT NULL DEFAULT 0,
+    [StoreId] int NULL,
+    [LogisticId] int NULL,
+    [LogisticModeId] int NULL,
+    [LogisticModeCode] nvarchar(200) NULL,
+    [LogisticColumn1] nvarchar(200) NULL,
+    [LogisticColumn2] nvarchar(200) NULL,
+    [LogisticColumn3] nvarchar(200) NULL,
+    [LogisticTransitNo] nvarchar(200) NULL,
+    [LogisticNo] nvarchar(200) NULL,
+    [DomesticTrackingNo] nvarchar(200) NULL,
+    [DomesticLogisticsCompany] nvarchar(200) NULL,
+    [DomesticLogisticsCompanyId] bigint NOT NULL DEFAULT 0,
+    [PackageHeight] decimal(18, 2) NOT NULL DEFAULT 0,
+    [PackageLength] decimal(18, 2) NOT NULL DEFAULT 0,
+    [PackageWidth] decimal(18, 2) NOT NULL DEFAULT 0,
+    [PackageWeight] decimal(18, 2) NOT NULL DEFAULT 0,
+    [PackageStatus] nvarchar(200) NULL,
+    [DeliveryDate] datetime NULL,
+    [IsCheckGoods] bit NOT NULL DEFAULT 0
+)
+GO
+
+CREATE TABLE [ErpProduct](
+    [ProductId] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [ProductCode] nvarchar(200) NULL,
+    [ProductName] nvarchar(200) NULL,
+    [ProductType] nvarchar(200) NULL,
+    [Sku] nvarchar(200) NULL,
+    [StandardSalePrice] decimal(18, 2) NOT NULL DEFAULT 0,
+    [PurchasePrice] decimal(18, 2) NOT NULL DEFAULT 0,
+    [MainPic] nvarchar(max) NULL,
+    [DeclareCNName] nvarchar(200) NULL,
+    [DeclareENName] nvarchar(200) NULL,
+    [DeclaredPrice] decimal(18, 2) NOT NULL DEFAULT 0,
+    [DeclareWeight] decimal(18, 2) NOT NULL DEFAULT 0,
+    [IsActive] bit NOT NULL DEFAULT 0,
+    [CreateTime] datetime NOT NULL DEFAULT (getdate()),
+    [Creator] nvarchar(200) NULL
+)
+GO
+
+CREATE TABLE [ErpProductSpec](
+    [ProductSpecId] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [ProductId] int NOT NULL DEFAULT 0,
+    [Sku] nvarchar(200) NULL,
+    [SpecName] nvarchar(200) NULL,
+    [SalePrice] decimal(18, 2) NOT NULL DEFAULT 0,
+    [PicUrl] nvarchar(max) NULL
+)
+GO
+
+CREATE TABLE [ErpProductGroup](
+    [GroupId] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [ProductId] int NOT NULL DEFAULT 0,
+    [SubProductId] int NOT NULL DEFAULT 0,
+    [SubProductSpecId] int NULL,
+    [ProductCount] int NOT NULL DEFAULT 0
+)
+GO
+
+CREATE TABLE [ErpProductSupplier](
+    [ProductSupplierId] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [ProductId] int NOT NULL DEFAULT 0,
+    [SupplierId] int NOT NULL DEFAULT 0,
+    [Moq] int NOT NULL DEFAULT 0,
+    [SupplierOffer] decimal(18, 2) NOT NULL DEFAULT 0,
+    [OfferTime] datetime NULL
+)
+GO
+
+CREATE TABLE [ErpSupplier](
+    [SupplierId] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [SupplierCode] nvarchar(200) NULL,
+    [SupplierName] nvarchar(200) NULL,
+    [Contact] nvarchar(200) NULL,
+    [Telephone] nvarchar(200) NULL,
+    [Address] nvarchar(max) NULL,
+    [Remarks] nvarchar(max) NULL,
+    [CreateTime] datetime NOT NULL DEFAULT (getdate()),
+    [Creator] nvarchar(200) NULL
+)
+GO
+
+CREATE TABLE [ErpStore](
+    [StoreId] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [StoreNo] nvarchar(200) NULL,
+    [StoreName] nvarchar(200) NULL,
+    [Head] nvarchar(200) NULL,
+    [Address] nvarchar(max) NULL,
+    [Telephone] nvarchar(200) NULL,
+    [StoreType] nvarchar(200) NULL,
+    [ManageState] nvarchar(200) NULL,
+    [Remarks] nvarchar(max) NULL,
+    [IsActive] bit NOT NULL DEFAULT 0,
+    [CreateTime] datetime NOT NULL DEFAULT (getdate()),
+    [Creator] nvarchar(200) NULL
+)
+GO
+
+CREATE TABLE [ErpShelfPosition](
+    [ShelfPositionId] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [StoreId] int NOT NULL DEFAULT 0,
+    [PositionCode] nvarchar(200) NULL,
+    [PositionName] nvarchar(200) NULL,
+    [IsActive] bit NOT NULL DEFAULT 0,
+    [Remarks] nvarchar(max) NULL,
+    [CreateTime] datetime NOT NULL DEFAULT (getdate()),
+    [Creator] nvarchar(200) NULL
+)
+GO
+
+CREATE TABLE [ErpStock](
+    [StockId] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [StoreId] int NOT NULL DEFAULT 0,
+    [ProductId] int NOT NULL DEFAULT 0,
+    [ProductSpecId] int NULL,
+    [Sku] nvarchar(200) NULL,
+    [PositionCode] nvarchar(200) NULL,
+    [StockNum] int NOT NULL DEFAULT 0,
+    [AllocationNum] int NOT NULL DEFAULT 0,
+    [UpdateTime] datetime NOT NULL DEFAULT (getdate())
+)
+GO
+
+CREATE TABLE [ErpInStore](
+    [InStoreId] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [InStoreNo] nvarchar(200) NULL,
+    [InStoreDate] datetime NULL,
+    [InStoreType] nvarchar(200) NULL,
+    [RelationNo] nvarchar(200) NULL,
+    [StoreId] int NOT NULL DEFAULT 0,
+    [SupplyId] int NULL,
+    [StatusCode] smallint NOT NULL DEFAULT 0,
+    [TotalNum] int NOT NULL DEFAULT 0,
+    [TotalAmount] decimal(18, 2) NOT NULL DEFAULT 0,
+    [Remarks] nvarchar(max) NULL,
+    [CreateTime] datetime NOT NULL DEFAULT (getdate()),
+    [Creator] nvarchar(200) NULL
+)
+GO
+
+CREATE TABLE [ErpInStoreDetail](
+    [InStoreDetailId] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [InStoreId] int NOT NULL DEFAULT 0,
+    [ProductId] int NOT NULL DEFAULT 0,
+    [ProductSpecId] int NULL,
+    [Sku] nvarchar(200) NULL,
+    [ProductName] nvarchar(200) NULL,
+    [Num] int NOT NULL DEFAULT 0,
+    [Price] decimal(18, 2) NOT NULL DEFAULT 0,
+    [Amount] decimal(18, 2) NOT NULL DEFAULT 0,
+    [BatchNo] nvarchar(200) NULL,
+    [PositionCode] nvarchar(200) NULL,
+    [Remarks] nvarchar(max) NULL
+)
+GO
+
+CREATE TABLE [ErpOutStore](
+    [OutStoreId] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [OutStoreNo] nvarchar(200) NULL,
+    [OutStoreDate] datetime NULL,
+    [OutStoreType] nvarchar(200) NULL,
+    [RelationNo] nvarchar(200) NULL,
+    [RelationId] int NULL,
+    [CustId] int NULL,
+    [StoreId] int NOT NULL DEFAULT 0,
+    [StatusCode] smallint NOT NULL DEFAULT 0,
+    [TotalNum] int NOT NULL DEFAULT 0,
+    [TotalAmount] decimal(18, 2) NOT NULL DEFAULT 0,
+    [Remarks] nvarchar(max) NULL,
+    [CreateTime] datetime NOT NULL DEFAULT (getdate()),
+    [Creator] nvarchar(200) NULL
+)
+GO
+
+CREATE TABLE [ErpOutStoreDetail](
+    [OutStoreDetailId] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [OutStoreId] int NOT NULL DEFAULT 0,
+    [ProductId] int NOT NULL DEFAULT 0,
+    [ProductSpecId] int NULL,
+    [Sku] nvarchar(200) NULL,
+    [ProductName] nvarchar(200) NULL,
+    [Num] int NOT NULL DEFAULT 0,
+    [Price] decimal(18, 2) NOT NULL DEFAULT 0,
+    [Amount] decimal(18, 2) NOT NULL DEFAULT 0,
+    [PositionCode] nvarchar(200) NULL,
+    [Remarks] nvarchar(max) NULL
+)
+GO
+
+CREATE TABLE [ErpReturnOrder](
+    [ReturnOrderId] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [ReturnOrderNo] nvarchar(200) NULL,
+    [ReturnOrderTime] datetime NULL,
+    [OrderId] int NULL,
+    [OrderNo] nvarchar(200) NULL,
+    [CustId] int NULL,
+    [StoreId] int NOT NULL DEFAULT 0,
+    [StatusCode] smallint NOT NULL DEFAULT 0,
+    [TotalNum] int NOT NULL DEFAULT 0,
+    [TotalAmount] decimal(18, 2) NOT NULL DEFAULT 0,
+    [Reason] nvarchar(max) NULL,
+    [Remarks] nvarchar(max) NULL,
+    [CreateTime] datetime NOT NULL DEFAULT (getdate()),
+    [Creator] nvarchar(200) NULL
+)
+GO
+
+CREATE TABLE [ErpReturnOrderDetail](
+    [ReturnOrderDetailId] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [ReturnOrderId] int NOT NULL DEFAULT 0,
+    [ProductId] int NOT NULL DEFAULT 0,
+    [ProductSpecId] int NULL,
+    [Sku] nvarchar(200) NULL,
+    [ProductName] nvarchar(200) NULL,
+    [Num] int NOT NULL DEFAULT 0,
+    [Price] decimal(18, 2) NOT NULL DEFAULT 0,
+    [Amount] decimal(18, 2) NOT NULL DEFAULT 0,
+    [Remarks] nvarchar(max) NULL
+)
+GO
+
+CREATE TABLE [ErpLogistic](
+    [LogisticId] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [LogisticCode] nvarchar(200) NULL,
+    [LogisticName] nvarchar(200) NULL,
+    [LogisticColumn1] nvarchar(200) NULL,
+    [LogisticColumn2] nvarchar(200) NULL,
+    [LogisticColumn3] nvarchar(200) NULL,
+    [LogisticColumn4] nvarchar(200) NULL,
+    [LogisticColumn5] nvarchar(200) NULL,
+    [LogisticColumn6] nvarchar(200) NULL,
+    [SortNumber] int NOT NULL DEFAULT 0,
+    [StatusCode] smallint NOT NULL DEFAULT 0,
+    [Remarks] nvarchar(max) NULL,
+    [CreateTime] datetime NOT NULL DEFAULT (getdate()),
+    [Creator] nvarchar(200) NULL
+)
+GO
+
+CREATE TABLE [ErpLogisticMode](
+    [LogisticModeId] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [LogisticId] int NOT NULL DEFAULT 0,
+    [LogisticModeCode] nvarchar(200) NULL,
+    [LogisticMode] nvarchar(200) NULL,
+    [LogisticModeEN] nvarchar(200) NULL,
+    [AddressTemCode] nvarchar(200) NULL,
+    [DeclarationTemCode] nvarchar(200) NULL,
+    [CustomerAgreement] nvarchar(200) NULL,
+    [SystemIsActive] bit NOT NULL DEFAULT 0,
+    [IsActive] bit NOT NULL DEFAULT 0,
+    [Remarks] nvarchar(max) NULL
+)
+GO
+
+CREATE TABLE [ErpLogisticPrintTem](
+    [PrintTemId] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [TemCode] nvarchar(200) NULL,
+    [TemPath] nvarchar(max) NULL,
+    [TemType] smallint NOT NULL DEFAULT 0,
+    [IsCustom] bit NOT NULL DEFAULT 0,
+    [LogisticCode] nvarchar(200) NULL,
+    [PrintInterface] nvarchar(200) NULL,
+    [Title] nvarchar(200) NULL,
+    [Remark] nvarchar(max) NULL,
+    [CreateTime] datetime NOT NULL DEFAULT (getdate()),
+    [Creator] nvarchar(200) NULL
+)
+GO
+
+CREATE TABLE [ErpLogisticPlan](
+    [LogisticPlanId] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [LogisticPlanName] nvarchar(200) NULL,
+    [StoreId] int NULL,
+    [LogisticModeId] int NULL,
+    [RuleJson] nvarchar(max) NULL,
+    [OrderNo] int NOT NULL DEFAULT 0,
+    [IsActive] bit NOT NULL DEFAULT 0,
+    [CreateTime] datetime NOT NULL DEFAULT (getdate()),
+    [Creator] nvarchar(200) NULL
+)
+GO
+
+CREATE TABLE [ErpTrackingNumPool](
+    [TrackingNumPoolId] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [TrackingNumPoolName] nvarchar(200) NULL,
+    [LogisticModeId] int NULL,
+    [Remarks] nvarchar(max) NULL,
+    [CreateTime] datetime NOT NULL DEFAULT (getdate()),
+    [Creator] nvarchar(200) NULL
+)
+GO
+
+CREATE TABLE [ErpTrackingNum](
+    [TrackingNumId] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [TrackingNumPoolId] int NOT NULL DEFAULT 0,
+    [TrackingNum] nvarchar(200) NULL,
+    [IsUsed] bit NOT NULL DEFAULT 0,
+    [OrderId] int NULL,
+    [CreateTime] datetime NOT NULL DEFAULT (getdate())
+)
+GO
+
+CREATE TABLE [ErpMessage](
+    [MessageId] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [GroupKey] nvarchar(200) NULL,
+    [GroupId] int NULL,
+    [OrderId] int NULL,
+    [UserHashCode] bigint NOT NULL DEFAULT 0,
+    [RelationType] nvarchar(200) NULL,
+    [RelationId] nvarchar(200) NULL,
+    [SenderId] nvarchar(200) NULL,
+    [SenderName] nvarchar(200) NULL,
+    [ReceiverId] nvarchar(200) NULL,
+    [Content] nvarchar(max) NULL,
+    [IsRead] bit NOT NULL DEFAULT 0,
+    [SendTime] datetime NULL
+)
+GO
+
+CREATE TABLE [ErpMessageGroup](
+    [GroupId] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [GroupKey] nvarchar(200) NULL,
+    [UserHashCode] bigint NOT NULL DEFAULT 0,
+    [RelationType] nvarchar(200) NULL,
+    [MessageType] smallint NOT NULL DEFAULT 0,
+    [OtherUserId] nvarchar(200) NULL,
+    [OtherUserName] nvarchar(200) NULL,
+    [LastMessageCoutent] nvarchar(max) NULL,
+    [LastMessageTime] datetime NULL,
+    [UnreadCount] int NOT NULL DEFAULT 0,
+    [LastMessageIsOwn] bit NOT NULL DEFAULT 0
+)
+GO
+
+CREATE TABLE [ErpMessageTemplate](
+    [TemplateId] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [Title] nvarchar(200) NULL,
+    [Content] nvarchar(max) NULL,
+    [TemplateType] nvarchar(200) NULL,
+    [IsActive] bit NOT NULL DEFAULT 0,
+    [CreateTime] datetime NOT NULL DEFAULT (getdate()),
+    [Creator] nvarchar(200) NULL
+)
+GO
+
+CREATE TABLE [ErpSaleSiteMessage](
+    [SaleSiteMessageId] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [UserHashCode] bigint NOT NULL DEFAULT 0,
+    [RelationType] nvarchar(200) NULL,
+    [MessageId] nvarchar(200) NULL,
+    [SenderName] nvarchar(200) NULL,
+    [Subject] nvarchar(200) NULL,
+    [Content] nvarchar(max) NULL,
+    [IsRead] bit NOT NULL DEFAULT 0,
+    [IsReplied] bit NOT NULL DEFAULT 0,
+    [ReceiveTime] datetime NULL
+)
+GO
+
+CREATE TABLE [ErpOnlineProduct](
+    [OnlineProductId] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [RelationId] nvarchar(200) NULL,
+    [RelationType] nvarchar(200) NULL,
+    [UserHashCode] bigint NOT NULL DEFAULT 0,
+    [ProductName] nvarchar(200) NULL,
+    [ParentSKU] nvarchar(200) NULL,
+    [Price] decimal(18, 2) NOT NULL DEFAULT 0,
+    [ProductUrl] nvarchar(max) NULL,
+    [PicUrl] nvarchar(max) NULL,
+    [CreateTime] datetime NOT NULL DEFAULT (getdate())
+)
+GO
+
+CREATE TABLE [ErpOnlineProductSpec](
+    [OnlineProductSpecId] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [OnlineProductId] int NOT NULL DEFAULT 0,
+    [SKU] nvarchar(200) NULL,
+    [ProductId] int NOT NULL DEFAULT 0,
+    [ProductSpecId] int NULL,
+    [Price] decimal(18, 2) NOT NULL DEFAULT 0
+)
+GO
+
+CREATE TABLE [ErpOrderChange](
+    [ChangeId] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [UserId] nvarchar(200) NULL,
+    [RelationId] nvarchar(200) NULL,
+    [RelationType] nvarchar(200) NULL,
+    [ChangeTime] datetime NOT NULL DEFAULT (getdate()),
+    [IsSync] bit NOT NULL DEFAULT 0,
+    [NewStatus] nvarchar(200) NULL,
+    [OldStatus] nvarchar(200) NULL
+)
+GO
+
+CREATE TABLE [ErpWaitEvaluated](
+    [WaitEvaluatedId] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [OrderId] int NOT NULL DEFAULT 0,
+    [IsEvaluation] bit NOT NULL DEFAULT 0,
+    [Score] int NOT NULL DEFAULT 0,
+    [Content] nvarchar(max) NULL,
+    [EvaluationTime] datetime NULL,
+    [CreateTime] datetime NOT NULL DEFAULT (getdate())
+)
+GO
+
+CREATE TABLE [ErpPurOrder](
+    [PurOrderId] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [PurOrderNo] nvarchar(200) NULL,
+    [PurDate] datetime NULL,
+    [SupplyId] int NOT NULL DEFAULT 0,
+    [PurUserId] int NOT NULL DEFAULT 0,
+    [StoreId] int NOT NULL DEFAULT 0,
+    [Contact] nvarchar(200) NULL,
+    [TelePhone] nvarchar(200) NULL,
+    [Discount] decimal(18, 2) NOT NULL DEFAULT 0,
+    [DiscountAmount] decimal(18, 2) NOT NULL DEFAULT 0,
+    [TotalNum] int NOT NULL DEFAULT 0,
+    [TotalAmount] decimal(18, 2) NOT NULL DEFAULT 0,
+    [PlanArrivalDate] datetime NULL,
+    [ArrivalAddress] nvarchar(max) NULL,
+    [StatusCode] smallint NOT NULL DEFAULT 0,
+    [Remarks] nvarchar(max) NULL,
+    [CreateTime] datetime NOT NULL DEFAULT (getdate()),
+    [Creator] nvarchar(200) NULL
+)
+GO
+
+CREATE TABLE [ErpPurOrderDetail](
+    [PurOrderDetailId] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [PurOrderId] int NOT NULL DEFAULT 0,
+    [ProductId] int NOT NULL DEFAULT 0,
+    [ProductSpecId] int NULL,
+    [Sku] nvarchar(200) NULL,
+    [ProductName] nvarchar(200) NULL,
+    [PurNum] int NOT NULL DEFAULT 0,
+    [ArrivalNum] int NOT NULL DEFAULT 0,
+    [Price] decimal(18, 2) NOT NULL DEFAULT 0,
+    [Amount] decimal(18, 2) NOT NULL DEFAULT 0,
+    [Remarks] nvarchar(max) NULL
+)
+GO
+
+CREATE TABLE [ErpArrivalRecordDetail](
+    [ArrivalRecordDetailId] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [PurOrderId] int NOT NULL DEFAULT 0,
+    [PurOrderDetailId] int NOT NULL DEFAULT 0,
+    [ProductId] int NOT NULL DEFAULT 0,
+    [Sku] nvarchar(200) NULL,
+    [ArrivalNum] int NOT NULL DEFAULT 0,
+    [Remarks] nvarchar(max) NULL,
+    [CreateTime] datetime NOT NULL DEFAULT (getdate()),
+    [Creator] nvarchar(200) NULL
+)
+GO
+
+CREATE TABLE [ErpPurReturnOrder](
+    [PurReturnOrderId] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [PurReturnOrderNo] nvarchar(200) NULL,
+    [ReturnDate] datetime NULL,
+    [RelationId] nvarchar(200) NULL,
+    [SupplyId] int NOT NULL DEFAULT 0,
+    [PurUserId] int NOT NULL DEFAULT 0,
+    [StoreId] int NOT NULL DEFAULT 0,
+    [Contact] nvarchar(200) NULL,
+    [TelePhone] nvarchar(200) NULL,
+    [Discount] decimal(18, 2) NOT NULL DEFAULT 0,
+    [DiscountAmount] decimal(18, 2) NOT NULL DEFAULT 0,
+    [TotalNum] int NOT NULL DEFAULT 0,
+    [TotalAmount] decimal(18, 2) NOT NULL DEFAULT 0,
+    [StatusCode] smallint NOT NULL DEFAULT 0,
+    [Remarks] nvarchar(max) NULL,
+    [CreateTime] datetime NOT NULL DEFAULT (getdate()),
+    [Creator] nvarchar(200) NULL
+)
+GO
+
+CREATE TABLE [ErpPurReturnOrderDetail](
+    [PurReturnOrderDetailId] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [PurReturnOrderId] int NOT NULL DEFAULT 0,
+    [ProductId] int NOT NULL DEFAULT 0,
+    [ProductSpecId] int NULL,
+    [Sku] nvarchar(200) NULL,
+    [ProductName] nvarchar(200) NULL,
+    [ReturnNum] int NOT NULL DEFAULT 0,
+    [Price] decimal(18, 2) NOT NULL DEFAULT 0,
+    [Amount] decimal(18, 2) NOT NULL DEFAULT 0,
+    [Remarks] nvarchar(max) NULL
+)
+GO
+
+CREATE TABLE [ErpPurPlan](
+    [PurPlanId] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [PurPlanNo] nvarchar(200) NULL,
+    [PurPlanTitle] nvarchar(200) NULL,
+    [StoreId] int NOT NULL DEFAULT 0,
+    [SubmitTime] datetime NULL,
+    [StatusCode] smallint NOT NULL DEFAULT 0,
+    [Remarks] nvarchar(max) NULL,
+    [CreateTime] datetime NOT NULL DEFAULT (getdate()),
+    [Creator] nvarchar(200) NULL
+)
+GO
+
+CREATE TABLE [ErpPurPlanDetail](
+    [PurPlanDetailId] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [PurPlanId] int NOT NULL DEFAULT 0,
+    [ProductId] int NOT NULL DEFAULT 0,
+    [ProductSpecId] int NULL,
+    [SKU] nvarchar(200) NULL,
+    [ProductName] nvarchar(200) NULL,
+    [PlanNum] int NOT NULL DEFAULT 0,
+    [SupplierId] int NULL,
+    [Price] decimal(18, 2) NOT NULL DEFAULT 0,
+    [Remarks] nvarchar(max) NULL
+)
+GO
+
+CREATE TABLE [ErpPurProposal](
+    [PurProposalId] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [StoreId] int NOT NULL DEFAULT 0,
+    [ProductId] int NOT NULL DEFAULT 0,
+    [ProductSpecId] int NULL,
+    [Sku] nvarchar(200) NULL,
+    [SupplierId] int NOT NULL DEFAULT 0,
+    [ProposalNum] int NOT NULL DEFAULT 0,
+    [CreateTime] datetime NOT NULL DEFAULT (getdate())
+)
+GO

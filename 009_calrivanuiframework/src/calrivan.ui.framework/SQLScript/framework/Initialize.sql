@@ -913,3 +913,23 @@ INSERT INTO HgCountry (DoubleCharacterCode, ThreeCharacterCode, Abbreviation, Na
 ('DE', 'DEU', 'GER', N'德国', 'Germany'),
 ('JP', 'JPN', 'JA', N'日本', 'Japan')
 GO
+-- issue11 ERP：单据编号规则、订单国家筛选用到的国家、平台物流服务名称
+INSERT INTO HgColumnCode (TableName, ColumnName, Prefixion, PrefixionConnect, DateFormat, IdentityBit) VALUES
+('ErpOrder', 'OrderNo', 'SO', '', 'yyyyMMdd', 4),
+('ErpReturnOrder', 'ReturnOrderNo', 'RO', '', 'yyyyMMdd', 4),
+('ErpInStore', 'InStoreNo', 'IN', '', 'yyyyMMdd', 4),
+('ErpOutStore', 'OutStoreNo', 'OUT', '', 'yyyyMMdd', 4),
+('ErpStore', 'StoreNo', 'S', '', 'yyyy', 3),
+('ErpPurOrder', 'PurOrderNo', 'PO', '', 'yyyyMMdd', 4),
+('ErpPurReturnOrder', 'PurReturnOrderNo', 'PR', '', 'yyyyMMdd', 4),
+('ErpPurPlan', 'PurPlanNo', 'PP', '', 'yyyyMMdd', 4)
+GO
+INSERT INTO HgCountry (DoubleCharacterCode, ThreeCharacterCode, Abbreviation, Name, EnglishName) VALUES
+('RU', 'RUS', 'RF', N'俄罗斯', 'Russia'),
+('FR', 'FRA', 'FR', N'法国', 'France'),
+('AU', 'AUS', 'AU', N'澳大利亚', 'Australia')
+GO
+INSERT INTO HgColumnOption (TableName, ColumnName, OptionValue, TableTitle, ColumnTitle, OptionTitle, ParentValue, OrderNo, AllowEdit) VALUES
+('ErpLogisticMode', 'Aliexpress', 'CPAM', N'物流方式', N'速卖通', N'中国邮政挂号小包', '', 1, 1),
+('ErpLogisticMode', 'Aliexpress', 'EMS', N'物流方式', N'速卖通', N'EMS', '', 2, 1)
+GO

@@ -92,3 +92,96 @@ GO
 INSERT INTO HgRolePermission (RoleId, PermissionCode) VALUES
 (2, 'hg_hr'), (2, 'hr_grade'), (2, 'm_protraingrade'), (2, 'm_protraingrade_index')
 GO
+-- issue11 ERP 示例数据：线下与速卖通两个账号、两个客户（地址、发票、银行账户）、三种商品（含组合商品）、两个仓库及库存、
+-- 物流商与物流方式、默认物流方案、不同状态的六个订单（待审核两个，其中俄罗斯收货人姓名不完整；已审核待配货两个，其中一个库存不足；已发货；等待买家确认）、
+-- 一条已确认的收款、一张订单出库单、一张待确认的退货单、订单标记
+INSERT INTO ErpApiUser (UserId, UserHashCode, UserFrom, UserName, AuthorizeUserIds, IsActive, CreateTime, Creator) VALUES
+('offline', 1001, 'Offline', N'线下店铺', ',1,', 1, GETDATE(), N'系统管理员'),
+('cn1001', 2002, 'Aliexpress', 'demo-aliexpress', ',1,2,', 1, GETDATE(), N'系统管理员')
+GO
+INSERT INTO ErpCustomer (CustomerCode, CustomerName, Email, Telephone, Remarks, CreateTime, Creator) VALUES
+('C001', 'Ivan Petrov', 'ivan@example.ru', '79001234567', N'', GETDATE(), N'系统管理员'),
+('C002', 'John Smith', 'john@example.com', '12025550100', N'', GETDATE(), N'系统管理员')
+GO
+INSERT INTO ErpAddress (RelationId, RelationType, Contact, MobilePhone, TelePhone, ZipCode, Country, Province, City, Area, Address, FullAddress, Company, Email, IsDefault, CreateTime, Creator) VALUES
+(1, 'customer', 'Ivan Petrov', '79001234567', '', '101000', 'RU', 'Moscow', 'Moscow', '', 'Tverskaya 1', 'Tverskaya 1, Moscow, Russia', '', 'ivan@example.ru', 1, GETDATE(), N'系统管理员'),
+(2, 'customer', 'John Smith', '12025550100', '', '10001', 'US', 'NY', 'New York', '', '5th Ave 1', '5th Ave 1, New York, NY, United States', 'Smith Trading LLC', 'john@example.com', 1, GETDATE(), N'系统管理员'),
+(2, 'customer', 'John Smith', '', '12025550101', '90001', 'US', 'CA', 'Los Angeles', '', 'Main St 2', 'Main St 2, Los Angeles, CA, United States', '', 'john@example.com', 0, GETDATE(), N'系统管理员')
+GO
+INSERT INTO ErpInvoice (RelationId, RelationType, InvoiceTitle, TaxNo, Address, Telephone, BankName, BankAccount, IsDefault, CreateTime, Creator) VALUES
+(2, 'customer', 'Smith Trading LLC', 'US-TAX-0001', '5th Ave 1, New York', '12025550100', 'Bank of America', '000123456789', 1, GETDATE(), N'系统管理员')
+GO
+INSERT INTO ErpBank (RelationId, RelationType, BankName, AccountName, AccountNo, IsDefault, CreateTime, Creator) VALUES
+(0, 'Receivable', N'中国银行深圳分行', N'演示企业', '6222000011112222', 1, GETDATE(), N'系统管理员'),
+(2, 'customer', 'Bank of America', 'John Smith', '000123456789', 1, GETDATE(), N'系统管理员')
+GO
+INSERT INTO ErpProduct (ProductCode, ProductName, ProductType, Sku, StandardSalePrice, PurchasePrice, MainPic, DeclareCNName, DeclareENName, DeclaredPrice, DeclareWeight, IsActive, CreateTime, Creator) VALUES
+('P001', N'蓝牙耳机', N'普通商品', 'BT-001', 25, 12, '', N'耳机', 'Earphone', 5, 0.2, 1, GETDATE(), N'系统管理员'),
+('P002', N'手机壳', N'普通商品', 'CASE-01', 5, 1.5, '', N'手机壳', 'Phone case', 2, 0.05, 1, GETDATE(), N'系统管理员'),
+('P003', N'耳机手机壳套装', N'组合商品', 'SET-01', 32, 15, '', N'耳机', 'Earphone', 6, 0.3, 1, GETDATE(), N'系统管理员')
+GO
+INSERT INTO ErpProductGroup (ProductId, SubProductId, SubProductSpecId, ProductCount) VALUES (3, 1, NULL, 1), (3, 2, NULL, 2)
+GO
+INSERT INTO ErpStore (StoreNo, StoreName, Head, Address, Telephone, StoreType, ManageState, Remarks, IsActive, CreateTime, Creator) VALUES
+('S2026001', N'深圳仓', N'王仓管', N'深圳市宝安区', '0755-80000000', N'自营仓', N'正常', N'', 1, GETDATE(), N'系统管理员'),
+('S2026002', N'义乌仓', N'李仓管', N'义乌市', '0579-80000000', N'自营仓', N'正常', N'', 1, GETDATE(), N'系统管理员')
+GO
+INSERT INTO ErpStock (StoreId, ProductId, ProductSpecId, Sku, PositionCode, StockNum, AllocationNum, UpdateTime) VALUES
+(1, 1, NULL, 'BT-001', 'A-01', 10, 0, GETDATE()),
+(1, 2, NULL, 'CASE-01', 'A-02', 3, 0, GETDATE()),
+(2, 2, NULL, 'CASE-01', 'B-01', 49, 0, GETDATE())
+GO
+INSERT INTO ErpLogistic (LogisticCode, LogisticName, LogisticColumn1, LogisticColumn2, LogisticColumn3, LogisticColumn4, LogisticColumn5, LogisticColumn6, SortNumber, StatusCode, Remarks, CreateTime, Creator) VALUES
+('CHINAPOST', N'中国邮政', '', '', '', '', '', '', 1, 1, N'', GETDATE(), N'系统管理员'),
+('YANWEN', N'燕文物流', '', '', '', '', '', '', 2, 1, N'', GETDATE(), N'系统管理员')
+GO
+INSERT INTO ErpLogisticMode (LogisticId, LogisticModeCode, LogisticMode, LogisticModeEN, AddressTemCode, DeclarationTemCode, CustomerAgreement, SystemIsActive, IsActive, Remarks) VALUES
+(1, 'CPAM', N'中国邮政挂号小包', 'China Post Air Mail', '', '', '', 1, 1, N''),
+(2, 'YW-ZX', N'燕文专线', 'Yanwen Special Line', '', '', '', 1, 1, N'')
+GO
+INSERT INTO ErpLogisticPlan (LogisticPlanName, StoreId, LogisticModeId, RuleJson, OrderNo, IsActive, CreateTime, Creator) VALUES
+(N'默认：深圳仓中国邮政小包', 1, 1, '{}', 1, 1, GETDATE(), N'系统管理员')
+GO
+INSERT INTO ErpOrder (OrderNo, UserId, UserHashCode, RelationType, RelationId, CustId, AddressId, InvoiceId, StatusCode, PaymentStatus, LogisticStatus, OutStoreStatus, AllocationStatus, OrderMark, IsAbandoned, IsPrint, IsPrintDeclare, IsRemindPayment, OrderTime, PriceCurrency, PayableAmount, ShippingCost, CounterFee, CustServiceName, OrderColumn1, OrderColumn8, CreateTime, Creator) VALUES
+('SO202612010001', 'cn1001', 2002, 'Aliexpress', '8001001', 2, 2, 1, 1, 1, -1, 0, 0, 'Normal', 0, 0, 0, 0, '2026-12-01 10:00:00', 'USD', 30, 0, 0, 'CPAM', 'WAIT_SELLER_SEND_GOODS', '2026-12-01 10:05:00', '2026-12-01 10:00:00', N'系统管理员'),
+('SO202612020001', 'cn1001', 2002, 'Aliexpress', '8001002', 1, 1, NULL, 1, 1, -1, 0, 0, 'Normal', 0, 0, 0, 0, '2026-12-02 11:00:00', 'USD', 10, 0, 0, 'CPAM', 'WAIT_SELLER_SEND_GOODS', '2026-12-02 11:03:00', '2026-12-02 11:00:00', N'系统管理员'),
+('SO202612030001', 'offline', 1001, 'Offline', '', 2, 2, 1, 2, 1, -1, 0, 0, 'Normal', 0, 0, 0, 0, '2026-12-03 09:30:00', 'USD', 50, 0, 0, '', '', '2026-12-03 09:30:00', '2026-12-03 09:30:00', N'系统管理员'),
+('SO202612050001', 'offline', 1001, 'Offline', '', 1, 1, NULL, 2, 0, -1, 0, 0, 'Normal', 0, 0, 0, 0, '2026-12-05 15:00:00', 'USD', 500, 0, 0, '', '', '', '2026-12-05 15:00:00', N'系统管理员'),
+('SO202612060001', 'cn1001', 2002, 'Aliexpress', '8001005', 2, 3, NULL, 4, 1, 1, 1, 1, 'Normal', 0, 1, 1, 0, '2026-12-06 08:00:00', 'USD', 5, 3.5, 0.25, 'CPAM', 'SELLER_SEND_GOODS', '2026-12-06 08:10:00', '2026-12-06 08:00:00', N'系统管理员'),
+('SO202612080001', 'cn1001', 2002, 'Aliexpress', '8001006', 2, 2, NULL, 5, 1, 1, 1, 1, 'Normal', 0, 1, 1, 0, '2026-12-08 20:00:00', 'USD', 25, 4, 0.5, 'EMS', 'WAIT_BUYER_ACCEPT_GOODS', '2026-12-08 20:02:00', '2026-12-08 20:00:00', N'系统管理员')
+GO
+INSERT INTO ErpOrderDetail (OrderId, ProductId, ProductSpecId, ProductName, Sku, ProductRealSku, Price, Amount, Num, OutNum, AllocationNum, PriceCurrency, ProductPictureUrl, ProductViewUrl, DeclareCNName, DeclareENName, DeclaredPrice, DeclareWeight, Memo) VALUES
+(1, 1, NULL, N'蓝牙耳机', 'BT-001', 'BT-001', 25, 25, 1, 1, 0, 'USD', '', '', N'耳机', 'Earphone', 5, 0.2, N'请尽快发货'),
+(1, 2, NULL, N'手机壳', 'CASE-01', 'CASE-01', 5, 5, 1, 1, 0, 'USD', '', '', N'手机壳', 'Phone case', 2, 0.05, N''),
+(2, 2, NULL, N'手机壳', 'CASE-01', 'CASE-01', 5, 10, 2, 2, 0, 'USD', '', '', N'手机壳', 'Phone case', 2, 0.05, N''),
+(3, 1, NULL, N'蓝牙耳机', 'BT-001', 'BT-001', 25, 50, 2, 2, 0, 'USD', '', '', N'耳机', 'Earphone', 5, 0.2, N''),
+(4, 1, NULL, N'蓝牙耳机', 'BT-001', 'BT-001', 25, 500, 20, 20, 0, 'USD', '', '', N'耳机', 'Earphone', 5, 0.2, N''),
+(5, 2, NULL, N'手机壳', 'CASE-01', 'CASE-01', 5, 5, 1, 1, 1, 'USD', '', '', N'手机壳', 'Phone case', 2, 0.05, N''),
+(6, 1, NULL, N'蓝牙耳机', 'BT-001', 'BT-001', 25, 25, 1, 1, 1, 'USD', '', '', N'耳机', 'Earphone', 5, 0.2, N'')
+GO
+INSERT INTO ErpDelivery (OrderId, StoreId, LogisticId, LogisticModeId, LogisticModeCode, LogisticTransitNo, LogisticNo, DomesticTrackingNo, DomesticLogisticsCompany, DomesticLogisticsCompanyId, PackageHeight, PackageLength, PackageWidth, PackageWeight, PackageStatus, DeliveryDate, IsCheckGoods) VALUES
+(1, 1, 1, 1, 'CPAM', '', '', '', '', -1, 0, 0, 0, 0, '', NULL, 0),
+(2, 1, 1, 1, 'CPAM', '', '', '', '', -1, 0, 0, 0, 0, '', NULL, 0),
+(3, 1, 2, 2, 'YW-ZX', '', '', '', '', -1, 0, 0, 0, 0, '', NULL, 0),
+(4, 1, 1, 1, 'CPAM', '', '', '', '', -1, 0, 0, 0, 0, '', NULL, 0),
+(5, 2, 1, 1, 'CPAM', 'RR123456789CN', 'L0005', '', '', -1, 5, 15, 10, 0.1, N'已发货', '2026-12-07 10:00:00', 1),
+(6, 1, 1, 1, 'CPAM', 'RR987654321CN', 'L0006', '', '', -1, 5, 15, 10, 0.25, N'已发货', '2026-12-09 10:00:00', 1)
+GO
+INSERT INTO ErpPaymentRecord (OrderId, PaymentNo, PaymentAmount, PaymentMethod, PaymentTime, BankId, StatusCode, Remarks, CreateTime, Creator) VALUES
+(3, 'PAY20261203001', 50, N'银行转账', '2026-12-03 10:00:00', 1, 1, N'', '2026-12-03 10:00:00', N'系统管理员')
+GO
+INSERT INTO ErpOutStore (OutStoreNo, OutStoreDate, OutStoreType, RelationNo, RelationId, CustId, StoreId, StatusCode, TotalNum, TotalAmount, Remarks, CreateTime, Creator) VALUES
+('OUT202612070001', '2026-12-07 09:00:00', N'订单出库', 'SO202612060001', 5, 2, 2, 1, 1, 5, N'', '2026-12-07 09:00:00', N'系统管理员')
+GO
+INSERT INTO ErpOutStoreDetail (OutStoreId, ProductId, ProductSpecId, Sku, ProductName, Num, Price, Amount, PositionCode, Remarks) VALUES
+(1, 2, NULL, 'CASE-01', N'手机壳', 1, 5, 5, 'B-01', N'')
+GO
+INSERT INTO ErpReturnOrder (ReturnOrderNo, ReturnOrderTime, OrderId, OrderNo, CustId, StoreId, StatusCode, TotalNum, TotalAmount, Reason, Remarks, CreateTime, Creator) VALUES
+('RO202612090001', '2026-12-09 14:00:00', 5, 'SO202612060001', 2, 2, 0, 1, 5, N'商品破损', N'', '2026-12-09 14:00:00', N'系统管理员')
+GO
+INSERT INTO ErpReturnOrderDetail (ReturnOrderId, ProductId, ProductSpecId, Sku, ProductName, Num, Price, Amount, Remarks) VALUES
+(1, 2, NULL, 'CASE-01', N'手机壳', 1, 5, 5, N'')
+GO
+INSERT INTO HgMark (MarkGroup, MarkKey, MarkTitle, MarkColor, OrderNo, IsSystem, CreateTime, Creator) VALUES
+('Order', N'加急', N'加急', '#cc0000', 1, 0, GETDATE(), N'系统管理员')
+GO
