@@ -207,15 +207,17 @@ namespace stubs.SqlServer
 
         // ---------------------------------- master 数据库 ----------------------------------
 
-        private static readonly Regex CreateDatabase = new Regex(@"\bcreate\s+database\s+\[?([^\]\s;]+)\]?", Options);
-        private static readonly Regex DropDatabase = new Regex(@"\bdrop\s+database\s+\[?([^\]\s;]+)\]?", Options);
+        private static readonly Regex CreateDatabase = new Regex(@"\bcreate\s+database\s*\[?([^\]\s;]+)\]?", Options);
+        private static readonly Regex DropDatabase = new Regex(@"\bdrop\s+database\s*\[?([^\]\s;]+)\]?", Options);
 
         /// <summary>
-        /// master 库的内存表 sysdatabases：App_Data 下每个数据库文件一行
+        /// master 库的内存表 sysdatabases：App_Data 下每个数据库文件一行；sysservers：本机服务器；sysprocesses：没有服务器进程（空）
         /// </summary>
         internal static void FillMaster(SQLiteConnection master)
         {
             var sql = new StringBuilder("create table sysdatabases(dbid int, name nvarchar(128), filename nvarchar(260));");
+            sql.Append("create table sysservers(srvid int, srvname nvarchar(128), srvproduct nvarchar(128)); insert into sysservers values(0, '(local)', 'SQL Server');");
+            sql.Append("create table sysprocesses(spid int, dbid int);");
             sql.Append("insert into sysdatabases values(1, 'master', '');");
             int id = 5;
             if (Directory.Exists(SqlServerConnection.DataDirectory))

@@ -1,6 +1,7 @@
 using System;
 using System.Data.SqlClient;
 using System.Data;
+using System.Data.Common;
 using System.Security;
 using System.Security.Cryptography;
 
@@ -14,6 +15,14 @@ namespace Utiliy
     {
         private string connectionString = string.Empty;
         private string connectServerString = string.Empty;
+
+        /// <summary>
+        /// 由 EF 配置（App.config）的连接工厂（提供程序 System.Data.SqlClient）创建数据库连接
+        /// </summary>
+        public static DbConnection CreateConnection(string connectionString)
+        {
+            return System.Data.Entity.Database.DefaultConnectionFactory.CreateConnection(connectionString);
+        }
 
         public  SqlHelper(string databaseServer, string databaseName, string databaseUser, string password)
         {
@@ -29,7 +38,7 @@ namespace Utiliy
             }
         }
 
-        private void PrepareCommand(SqlCommand cmd, SqlConnection conn, SqlTransaction trans, CommandType cmdType, string cmdText, SqlParameter[] cmdParms)
+        private void PrepareCommand(DbCommand cmd, DbConnection conn, DbTransaction trans, CommandType cmdType, string cmdText, SqlParameter[] cmdParms)
         {
 
             if (conn.State != ConnectionState.Open)
@@ -68,9 +77,9 @@ namespace Utiliy
 
         public int ExecteNonQuery(string connectionString, CommandType cmdType, string cmdText, params SqlParameter[] commandParameters)
         {
-            SqlCommand cmd = new SqlCommand();
-            using (SqlConnection conn = new SqlConnection(connectionString))
+            using (DbConnection conn = CreateConnection(connectionString))
             {
+                DbCommand cmd = conn.CreateCommand();
                 PrepareCommand(cmd, conn, null, cmdType, cmdText, commandParameters);
                 int val = cmd.ExecuteNonQuery();
                 cmd.Parameters.Clear();
@@ -90,9 +99,9 @@ namespace Utiliy
         /// <param name="commandText">The stored procedure name or T-SQL command</param>
         /// <param name="commandParameters">An array of SqlParamters used to execute the command</param>
         /// <returns>An int representing the number of rows affected by the command</returns>
-        public int ExecteNonQuery(SqlConnection connection, CommandType cmdType, string cmdText, params SqlParameter[] commandParameters)
+        public int ExecteNonQuery(DbConnection connection, CommandType cmdType, string cmdText, params SqlParameter[] commandParameters)
         {
-            SqlCommand cmd = new SqlCommand();
+            DbCommand cmd = connection.CreateCommand();
             PrepareCommand(cmd, connection, null, cmdType, cmdText, commandParameters);
             int val = cmd.ExecuteNonQuery();
             cmd.Parameters.Clear();
@@ -121,10 +130,9 @@ namespace Utiliy
         }
         public object ExecuteScalar(string connectionString, CommandType cmdType, string cmdText, params SqlParameter[] commandParameters)
         {
-            SqlCommand cmd = new SqlCommand();
-
-            using (SqlConnection connection = new SqlConnection(connectionString))
+            using (DbConnection connection = CreateConnection(connectionString))
             {
+                DbCommand cmd = connection.CreateCommand();
                 PrepareCommand(cmd, connection, null, cmdType, cmdText, commandParameters);
                 object val = cmd.ExecuteScalar();
                 cmd.Parameters.Clear();
@@ -144,9 +152,9 @@ namespace Utiliy
         /// <param name="commandText">The stored procedure name or T-SQL command</param>
         /// <param name="commandParameters">An array of SqlParamters used to execute the command</param>
         /// <returns>An object that should be converted to the expected type using Convert.To{Type}</returns>
-        public object ExecuteScalar(SqlConnection connection, CommandType cmdType, string cmdText, params SqlParameter[] commandParameters)
+        public object ExecuteScalar(DbConnection connection, CommandType cmdType, string cmdText, params SqlParameter[] commandParameters)
         {
-            SqlCommand cmd = new SqlCommand();
+            DbCommand cmd = connection.CreateCommand();
 
             PrepareCommand(cmd, connection, null, cmdType, cmdText, commandParameters);
             object val = cmd.ExecuteScalar();
@@ -156,15 +164,12 @@ namespace Utiliy
 
         public DataTable QueryTable(string connecttionString, CommandType cmdTye, string cmdText, SqlParameter[] commandParameters)
         {
-            SqlCommand cmd = new SqlCommand();
             DataSet data = new DataSet();
-            using (SqlConnection con = new SqlConnection(connecttionString))
+            using (DbConnection con = CreateConnection(connecttionString))
             {
-
+                DbCommand cmd = con.CreateCommand();
                 PrepareCommand(cmd, con, null, cmdTye, cmdText, commandParameters);
-                SqlDataAdapter apapter = new SqlDataAdapter();
-                apapter.SelectCommand = cmd;
-                apapter.Fill(data);
+                data.Load(cmd.ExecuteReader(), LoadOption.OverwriteChanges, "Table");
             }
             return data.Tables[0];
         }

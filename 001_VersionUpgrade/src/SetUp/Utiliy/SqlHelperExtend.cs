@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Data;
+using System.Data.Common;
 using System.Data.SqlClient;
 
 namespace Utiliy
@@ -25,7 +26,7 @@ namespace Utiliy
             {
                 sql = "SELECT spid FROM sysprocesses ,sysdatabases WHERE sysprocesses.dbid=sysdatabases.dbid AND sysdatabases.Name= @name";
                 SqlHelper helper = Upgrade.Biz.UpgradeBiz.CreateSqlHelper("master");
-                SqlConnection con = new SqlConnection(connStr);
+                DbConnection con = SqlHelper.CreateConnection(connStr);
                 DataTable dt = helper.QueryTable(connStr, CommandType.Text, sql, new SqlParameter[] { new SqlParameter("@name", databaseName ?? "") });
                 for (int i = 0; i < dt.Rows.Count; i++)
                 {
@@ -83,7 +84,7 @@ namespace Utiliy
                 sql = "select   [filename]  from   master.dbo.sysfiles1 where name='master'";
 
                 SqlHelper helper = Upgrade.Biz.UpgradeBiz.CreateSqlHelper("master");
-                SqlConnection con = new SqlConnection(connStr);
+                DbConnection con = SqlHelper.CreateConnection(connStr);
                 object obj = helper.ExecuteScalar(connStr, CommandType.Text, sql);
                 string tmpResult = "";
                 if (obj != DBNull.Value && obj != null)
@@ -138,7 +139,7 @@ namespace Utiliy
                 sql += "SIZE=3,FILEGROWTH=10%)";
 
                 SqlHelper helper = Upgrade.Biz.UpgradeBiz.CreateSqlHelper(databaseName);
-                SqlConnection con = new SqlConnection(connStr);
+                DbConnection con = SqlHelper.CreateConnection(connStr);
                 helper.ExecteNonQuery(con, CommandType.Text, sql);
                
                
@@ -157,7 +158,7 @@ namespace Utiliy
             sql = "SELECT   name   FROM   master.dbo.sysdatabases   WHERE   name   =   @name";
             connStr = "server=" + databaseServerName + "; User ID=" + databaseUserName + ";Password=" + databasePassword + ";database=master;Connection Reset=FALSE";
             SqlHelper helper = Upgrade.Biz.UpgradeBiz.CreateSqlHelper(databaseName);
-            SqlConnection con = new SqlConnection(connStr);
+            DbConnection con = SqlHelper.CreateConnection(connStr);
             object obj = helper.ExecuteScalar(connStr, CommandType.Text, sql, new SqlParameter("@name", databaseName ?? ""));  //如果不存在返回空字符串
             string returnValue = "";
             if (obj != DBNull.Value && obj != null)

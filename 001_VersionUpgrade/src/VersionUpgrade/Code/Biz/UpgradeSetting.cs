@@ -77,7 +77,7 @@ namespace Upgrade.Biz
             OperateResult returnValue = new OperateResult();
             try
             {
-                string selectWebConfigFile = Path.Combine(webFolder, "Web.Config");
+                string selectWebConfigFile = Path.Combine(webFolder, "Web.config");
                 if (!File.Exists(selectWebConfigFile))
                 {
                     returnValue.HasError = true;

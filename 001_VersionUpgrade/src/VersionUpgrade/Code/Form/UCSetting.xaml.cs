@@ -138,6 +138,11 @@ namespace Upgrade
             }
         }
 
+        private void btnSetTime_Click(object sender, RoutedEventArgs e)
+        {
+            new FormSetTime(this) { Owner = Window.GetWindow(this) }.ShowDialog();
+        }
+
         private void btnCancelTime_Click(object sender, RoutedEventArgs e)
         {
             if (mDataTimer != null)

@@ -39,7 +39,7 @@ namespace Upgrade
             try
             {
                 string tempFolder = Path.Combine(UpgradeSetting.SiteFolder, "JallaZaTemp");
-                string zipFile = Environment.CurrentDirectory + "\\Data.zip";
+                string zipFile = Path.Combine(Environment.CurrentDirectory, "Data.zip");
                 if (!File.Exists(zipFile))
                 {
                     MessageBox.Show("安装数据包文件不存在，无法执行安装操作！", "文件不存在", MessageBoxButton.OK, MessageBoxImage.Error);
@@ -78,7 +78,7 @@ namespace Upgrade
             using (ZipFile zip = ZipFile.Read(zipFile))
             {
                 unzipByte = 0;
-                totalBytes = zip.Entries.Sum(e => e.CompressedSize);
+                totalBytes = zip.Entries.Sum(e => e.UncompressedSize);
                 this.prUnzipProgress.Dispatcher.Invoke(new Action(() =>
                     {
                         this.prUnzipProgress.Minimum = 0;
