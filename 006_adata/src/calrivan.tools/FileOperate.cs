@@ -10,7 +10,7 @@ namespace calrivan.tools
     /// </summary>
     public static class FileOperate
     {
-        private static string LocalPath(string path)
+        internal static string LocalPath(string path)
         {
             return path == null || Path.DirectorySeparatorChar == '\\' ? path : path.Replace('\\', '/');
         }

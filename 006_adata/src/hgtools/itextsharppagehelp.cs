@@ -125,7 +125,7 @@ namespace calrivan.tools
             PdfPCell[] cells = new PdfPCell[title.Length];
             for (int i = 0; i < cells.Length; i++)
             {
-                PdfPCell pdfpc = new PdfPCell(new Phrase(title[i], new UnicodeFontFactory().GetFont("", "", false, 8, 0, BaseColor.BLACK, false)));
+                PdfPCell pdfpc = new PdfPCell(new Phrase(title[i], new UnicodeFontFactory().GetFont("", "", false, 8, 0, BaseColor.Black, false)));
                 pdfpc.HorizontalAlignment = Element.ALIGN_CENTER;
                 pdfpc.VerticalAlignment = Element.ALIGN_MIDDLE;
                 table.AddCell(pdfpc);
@@ -139,7 +139,7 @@ namespace calrivan.tools
             PdfPCell[] cells = new PdfPCell[title.Length];
             for (int i = 0; i < cells.Length; i++)
             {
-                PdfPCell pdfpc = new PdfPCell(new Phrase(title[i], new UnicodeFontFactory().GetFont("", "", false, 8, 0, BaseColor.BLACK, false)));
+                PdfPCell pdfpc = new PdfPCell(new Phrase(title[i], new UnicodeFontFactory().GetFont("", "", false, 8, 0, BaseColor.Black, false)));
                 pdfpc.HorizontalAlignment = Element.ALIGN_CENTER;
                 pdfpc.VerticalAlignment = Element.ALIGN_MIDDLE;
                 table.AddCell(pdfpc);
@@ -212,7 +212,7 @@ namespace calrivan.tools
                     {
 
                         tables = new PdfPTable(new float[] { 50F, 55f, 50F, 30f, 250f });//创建表格对象
-                        Paragraph pn = new Paragraph("打印时间" + DateTime.Now.ToString("yyyy-MM-dd"), new UnicodeFontFactory().GetFont("", "", false, 12, 0, iTextSharp.text.BaseColor.BLACK, false));
+                        Paragraph pn = new Paragraph("打印时间" + DateTime.Now.ToString("yyyy-MM-dd"), new UnicodeFontFactory().GetFont("", "", false, 12, 0, iTextSharp.text.BaseColor.Black, false));
                         pn.Alignment = Element.ALIGN_CENTER;
                         pn.IndentationLeft = 300;
 
@@ -250,11 +250,11 @@ namespace calrivan.tools
 
                             cell.FixedHeight = 35f;
                             tables.AddCell(img);
-                            tables.AddCell(new Phrase(dtnew.sku, new UnicodeFontFactory().GetFont("", "", false, 12, 0, iTextSharp.text.BaseColor.BLACK, false)));
+                            tables.AddCell(new Phrase(dtnew.sku, new UnicodeFontFactory().GetFont("", "", false, 12, 0, iTextSharp.text.BaseColor.Black, false)));
 
                             tables.AddCell(dtnew.num.ToString());
                             tables.AddCell("");
-                            tables.AddCell(new Phrase(dtnew.productname, new UnicodeFontFactory().GetFont("", "", false, 12, 0, iTextSharp.text.BaseColor.BLACK, false)));
+                            tables.AddCell(new Phrase(dtnew.productname, new UnicodeFontFactory().GetFont("", "", false, 12, 0, iTextSharp.text.BaseColor.Black, false)));
                         }
 
                         doc.Add(tables);
@@ -297,9 +297,9 @@ namespace calrivan.tools
                                 tables.SplitLate = false;          //防止日记帐的表头和底部被分开
                                 tables.SplitRows = false;          //禁止将单元格跨页拆分the individual cells from being split when they don't fit on the page. 
 
-                                Paragraph paragraphckph = new Paragraph("仓库：" + storename, new UnicodeFontFactory().GetFont("", "", false, 12, 0, iTextSharp.text.BaseColor.BLACK, false));
-                                Paragraph paragraphddhp = new Paragraph("订单号:" + ordercode, new UnicodeFontFactory().GetFont("", "", false, 12, 0, iTextSharp.text.BaseColor.BLACK, false));
-                                Paragraph paragraphdyp = new Paragraph("打印时间:" + DateTime.Now.ToString("yyyy-MM-dd"), new UnicodeFontFactory().GetFont("", "", false, 12, 0, iTextSharp.text.BaseColor.BLACK, false));
+                                Paragraph paragraphckph = new Paragraph("仓库：" + storename, new UnicodeFontFactory().GetFont("", "", false, 12, 0, iTextSharp.text.BaseColor.Black, false));
+                                Paragraph paragraphddhp = new Paragraph("订单号:" + ordercode, new UnicodeFontFactory().GetFont("", "", false, 12, 0, iTextSharp.text.BaseColor.Black, false));
+                                Paragraph paragraphdyp = new Paragraph("打印时间:" + DateTime.Now.ToString("yyyy-MM-dd"), new UnicodeFontFactory().GetFont("", "", false, 12, 0, iTextSharp.text.BaseColor.Black, false));
 
                                 paragraphckph.Alignment = Element.ALIGN_LEFT;
 
@@ -308,7 +308,7 @@ namespace calrivan.tools
                                 cls_cell_orderall.FixedHeight = 35f;
                                 cls_cell_orderall.VerticalAlignment = Element.ALIGN_MIDDLE;
                                 cls_cell_orderall.HorizontalAlignment = Element.ALIGN_LEFT;
-                                cls_cell_orderall.BorderColor = iTextSharp.text.BaseColor.BLACK;
+                                cls_cell_orderall.BorderColor = iTextSharp.text.BaseColor.Black;
                                 cls_cell_orderall.Colspan = 2;
                                 tables.AddCell(cls_cell_orderall);
 
@@ -332,7 +332,7 @@ namespace calrivan.tools
                                 PdfPTable tablesbl = new PdfPTable(new float[] { 10f, 30f });
                                 if (!string.IsNullOrEmpty(wlcode))
                                 {
-                                    paragraph = new Paragraph(" 跟踪号", new UnicodeFontFactory().GetFont("", "", false, 12, 0, iTextSharp.text.BaseColor.BLACK, false));
+                                    paragraph = new Paragraph(" 跟踪号", new UnicodeFontFactory().GetFont("", "", false, 12, 0, iTextSharp.text.BaseColor.Black, false));
                                     PdfPCell cls_cell_text = new PdfPCell(paragraph);
                                     cls_cell_text.Border = 0;
                                     cls_cell_text.VerticalAlignment = Element.ALIGN_MIDDLE;
@@ -341,7 +341,7 @@ namespace calrivan.tools
 
                                     tdodeimg = Image.GetInstance(CreateBarcodeByte(wlcode, Code128Helper.Encode.Code128A, 40));
                                     tdodeimg.Alignment = Element.ALIGN_MIDDLE;
-                                    tdodeimg.BorderColorTop = iTextSharp.text.BaseColor.BLACK;
+                                    tdodeimg.BorderColorTop = iTextSharp.text.BaseColor.Black;
                                     tdodeimg.ScalePercent(80f);
                                     PdfPCell cellbar = new PdfPCell(tdodeimg);
                                     cellbar.VerticalAlignment = Element.ALIGN_MIDDLE;
@@ -381,10 +381,10 @@ namespace calrivan.tools
                                     }
 
 
-                                    tables.AddCell(new Phrase(dtnew.sku, new UnicodeFontFactory().GetFont("", "", false, 12, 0, iTextSharp.text.BaseColor.BLACK, false)));
-                                    tables.AddCell(new Phrase(dtnew.num.ToString(), new UnicodeFontFactory().GetFont("", "", false, 16, Font.BOLD, iTextSharp.text.BaseColor.BLACK, false)));
+                                    tables.AddCell(new Phrase(dtnew.sku, new UnicodeFontFactory().GetFont("", "", false, 12, 0, iTextSharp.text.BaseColor.Black, false)));
+                                    tables.AddCell(new Phrase(dtnew.num.ToString(), new UnicodeFontFactory().GetFont("", "", false, 16, Font.BOLD, iTextSharp.text.BaseColor.Black, false)));
                                     tables.AddCell("");
-                                    tables.AddCell(new Phrase(dtnew.productname, new UnicodeFontFactory().GetFont("", "", false, 12, 0, iTextSharp.text.BaseColor.BLACK, false)));
+                                    tables.AddCell(new Phrase(dtnew.productname, new UnicodeFontFactory().GetFont("", "", false, 12, 0, iTextSharp.text.BaseColor.Black, false)));
                                 }
 
                                 //添加内容备注
@@ -404,13 +404,13 @@ namespace calrivan.tools
                                 }
                                 if (!string.IsNullOrEmpty(strconent))
                                 {
-                                    cell2 = new PdfPCell(new Paragraph("拣货备注：" + strconent, new UnicodeFontFactory().GetFont("", "", false, 12, 0, iTextSharp.text.BaseColor.BLACK, false)) { Alignment = Element.ALIGN_LEFT });
+                                    cell2 = new PdfPCell(new Paragraph("拣货备注：" + strconent, new UnicodeFontFactory().GetFont("", "", false, 12, 0, iTextSharp.text.BaseColor.Black, false)) { Alignment = Element.ALIGN_LEFT });
                                     tablesbz.AddCell(cell2);
                                     cell2.FixedHeight = 20f;
                                     cell2.VerticalAlignment = Element.ALIGN_MIDDLE;
                                     cell2.HorizontalAlignment = Element.ALIGN_LEFT;
                                     cell2.Border = 0;
-                                    cell2.BorderColor = iTextSharp.text.BaseColor.WHITE;
+                                    cell2.BorderColor = iTextSharp.text.BaseColor.White;
                                     doc.Add(tablesbz);
                                 }
                             }
@@ -530,16 +530,16 @@ namespace calrivan.tools
 
 
 
-        public class UnicodeFontFactory : FontFactoryImp
+        public class UnicodeFontFactory : IFontProvider
         {
             private static readonly string arialFontPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Fonts), "arialuni.ttf");
 
             ////调用本机楷体 字体文件
             private static readonly string 标楷体Path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Fonts), "KAIU.TTF");
 
-            public override Font GetFont(String fontname, String encoding, bool embedded, float size, int style, iTextSharp.text.BaseColor color, bool cached)
+            public Font GetFont(String fontname, String encoding, bool embedded, float size, int style, iTextSharp.text.BaseColor color, bool cached)
             {
-                iTextSharp.text.pdf.BaseFont bf = iTextSharp.text.pdf.BaseFont.CreateFont("C:\\Windows\\Fonts\\simhei.ttf", iTextSharp.text.pdf.BaseFont.IDENTITY_H, false);
+                iTextSharp.text.pdf.BaseFont bf = iTextSharp.text.pdf.BaseFont.CreateFont(System.Configuration.ConfigurationManager.AppSettings["ChineseFontFile"] ?? "C:\\Windows\\Fonts\\simhei.ttf", iTextSharp.text.pdf.BaseFont.IDENTITY_H, false);
                 return new iTextSharp.text.Font(bf, size, style, color);
             }
         }

@@ -173,6 +173,7 @@ namespace calrivan.tools
         /// <returns></returns>
         public static string GethttpUrlPath(string url)
         {
+            FileOperate.CreateDirectory(WebSite.EnterpricePhysicalTempPath);
             string FilePath1 = string.Format("{0}{1}.JPEG", WebSite.EnterpricePhysicalTempPath, Guid.NewGuid().ToString("N"));
             GetBitMapPath(url, FilePath1);
             return FilePath1;

@@ -195,14 +195,14 @@ namespace welsania.utility
 
             try
             {
-                string fullpath = filePath.Replace("/", "\\");
-                string path = fullpath.Substring(0, fullpath.LastIndexOf("\\")).Trim('\\');
+                string fullpath = filePath.Replace("\\", "/");
+                string path = fullpath.Substring(0, fullpath.LastIndexOf("/")).TrimEnd('/');
                 string filename = Guid.NewGuid().ToString() + ".html";
-                string fullPath = path + "\\" + filename;
+                string fullPath = path + "/" + filename;
 
 
                 #region 处理word文档段落中的非法字符
-                Aspose.Words.Document doc = new Aspose.Words.Document(filePath);
+                Aspose.Words.Document doc = new Aspose.Words.Document(fullpath);
 
                 Aspose.Words.Section section = (Aspose.Words.Section)doc.ChildNodes[0];
 
