@@ -913,3 +913,23 @@ INSERT INTO HgCountry (DoubleCharacterCode, ThreeCharacterCode, Abbreviation, Na
 ('DE', 'DEU', 'GER', N'德国', 'Germany'),
 ('JP', 'JPN', 'JA', N'日本', 'Japan')
 GO
+-- issue7 平台后台：到期企业、版本管理、试用申请的菜单与权限；企业信息（InfoSetting）作为企业可开通的应用 m_infosetting
+INSERT INTO HgMenu (MenuCode, MenuName, MenuLink, ParentMenuCode, LevelNo, OrderNo, IsActive, IsTryout) VALUES
+(N'm_enterprise_outdate', N'到期企业', N'enterprise/outdate', N'mng_enterprise', 3, 83, 1, 0),
+(N'm_edition', N'版本管理', N'edition/index', N'mng_enterprise', 3, 84, 1, 0),
+(N'm_entapply', N'试用申请', N'entapply/index', N'mng_enterprise', 3, 85, 1, 0),
+(N'm_infosetting', N'企业信息', N'enterprise/infosetting', N'fw_system', 3, 86, 1, 0)
+GO
+INSERT INTO HgPermission (PermissionCode, PermissionName, ParentPermissionCode, ControllerName, ActionName, PermissionType, IsTryout) VALUES
+(N'm_edition', N'版本管理', N'mng_enterprise', N'', N'', 0, 0),
+(N'm_edition_delete', N'版本管理-Delete', N'm_edition', N'Edition', N'Delete', 1, 0),
+(N'm_edition_edit', N'版本管理-Edit', N'm_edition', N'Edition', N'Edit', 1, 0),
+(N'm_edition_index', N'版本管理-Index', N'm_edition', N'Edition', N'Index', 1, 0),
+(N'm_entapply', N'试用申请', N'mng_enterprise', N'', N'', 0, 0),
+(N'm_entapply_delete', N'试用申请-Delete', N'm_entapply', N'EntApply', N'Delete', 1, 0),
+(N'm_entapply_examine', N'试用申请-Examine', N'm_entapply', N'EntApply', N'Examine', 1, 0),
+(N'm_entapply_index', N'试用申请-Index', N'm_entapply', N'EntApply', N'Index', 1, 0),
+(N'm_infosetting', N'企业信息', N'fw_system', N'', N'', 0, 0)
+GO
+UPDATE HgPermission SET ParentPermissionCode = N'm_infosetting' WHERE PermissionCode = N'm_enterprise_infosetting'
+GO

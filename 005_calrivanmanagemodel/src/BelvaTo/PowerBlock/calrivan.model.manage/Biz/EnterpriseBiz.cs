@@ -321,7 +321,7 @@ namespace calrivan.model.manage
                 if (count > 0)
                     return true;
                 //申请帐号存在
-                count = context.MngAccountApply.Where(a => a.VerifyOuttime < DateTime.Now && a.EnterpriseCode == enterpriseCode).Count();
+                count = context.MngAccountApply.Where(a => a.VerifyOuttime > DateTime.Now && a.EnterpriseCode == enterpriseCode).Count();
                 if (count > 0)
                     return true;
                 return false;

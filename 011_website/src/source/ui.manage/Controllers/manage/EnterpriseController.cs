@@ -332,7 +332,7 @@ namespace calrivan.ui.manage.Controllers.manage
             {
                 DateTime lastDate = DateTime.Now.AddMonths(1);
                 sqlQueryList = new List<SQLQuery>();
-                sqlQueryList.Add(new SQLQuery("MngEnterprise.RentalEndTime < '{0}'", lastDate.ToString()));
+                sqlQueryList.Add(new SQLQuery("MngEnterprise.RentalEndTime < '{0}'", lastDate.ToString("yyyy-MM-dd HH:mm:ss")));
             }
 
             PagedList<EnterpriseViewEntity> pagedList = EnterpriseBiz.GetEnterpriseViewByPaging(sqlQueryList, pageIndex, pageSize);
@@ -459,7 +459,7 @@ namespace calrivan.ui.manage.Controllers.manage
                     lastDate = DateTime.Now;
                 }
 
-                sqlQueryList.Add(new SQLQuery("MngEnterprise.RentalEndTime < '{0}'", lastDate.ToString()));
+                sqlQueryList.Add(new SQLQuery("MngEnterprise.RentalEndTime < '{0}'", lastDate.ToString("yyyy-MM-dd HH:mm:ss")));
             }
 
             return sqlQueryList;
@@ -481,7 +481,7 @@ namespace calrivan.ui.manage.Controllers.manage
                         enterpirseAppCodeList.Add(enterpirseApp.AppCode);
                     }
 
-                    var resultList = context.MngEdition.Select(edtion => new SelectListItem()
+                    var resultList = context.MngEdition.ToList().Select(edtion => new SelectListItem()
                     {
                         Text = edtion.EditionName,
                         Value = edtion.EditionId.ToString(),

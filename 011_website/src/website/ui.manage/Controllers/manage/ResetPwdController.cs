@@ -21,6 +21,16 @@ namespace calrivan.ui.manage.Controllers.manage
         }
 
         /// <summary>
+        /// 验证码图片，验证码存入 Session["ValidateCode"]
+        /// </summary>
+        public FileResult ValidateCode()
+        {
+            string code = StringHelper.CreateRandomCode(4);
+            Session["ValidateCode"] = code;
+            return File(StringHelper.CreateImage(code), "image/jpeg");
+        }
+
+        /// <summary>
         /// 申请密码重置
         /// </summary>
         [ValidateAntiForgeryToken, HttpPost]
