@@ -7,7 +7,7 @@ using calrivan.model.cms;
 using calrivan.model.framework;
 using calrivan.model.hr;
 using calrivan.model.manage;
-using hg.mode.cms;
+using calrivan.model.cms;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;

@@ -1,0 +1,82 @@
+using System;
+using System.Collections.Generic;
+using System.Data.Entity;
+using calrivan.control;
+using calrivan.entity.cms;
+using calrivan.model.framework;
+using calrivan.tools;
+
+namespace calrivan.model.cms
+{
+    /// <summary>
+    /// 期刊业务
+    /// </summary>
+    public static class NotesBiz
+    {
+        /// <summary>
+        /// 期刊分页列表（条件可用 CmsNotes、HgCatalog 的列），新的在前
+        /// </summary>
+        public static PagedList<CmsNotes> GetNotesCatalogByPaging(List<SQLQuery> filter, int pageIndex, int pageSize)
+        {
+            return CmsContentBiz.GetByPaging<CmsNotes>("select CmsNotes.* from CmsNotes left join HgCatalog on CmsNotes.CatalogId = HgCatalog.CatalogId",
+                filter, "NoteId desc", pageIndex, pageSize);
+        }
+
+        /// <summary>
+        /// 保存期刊
+        /// </summary>
+        public static OperateResult SaveNotesObject(CmsNotes notes, UserState userOperator)
+        {
+            OperateResult result = new OperateResult();
+            if (string.IsNullOrWhiteSpace(notes.Title))
+            {
+                result.HasError = true;
+                result.PutValue("Title", "标题不允许为空");
+                return result;
+            }
+            try
+            {
+                using (EntityCmsContainer context = new EntityCmsContainer())
+                {
+                    context.Entry(notes).State = notes.NoteId == 0 ? EntityState.Added : EntityState.Modified;
+                    context.SaveChanges();
+                    CmsContentBiz.Log(userOperator, "编辑期刊:" + notes.Title, notes.NoteId, "CmsNotes");
+                }
+            }
+            catch (Exception ex)
+            {
+                result = ex.ToOperateResult();
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// 删除期刊
+        /// </summary>
+        public static OperateResult DeleteNotesObject(int noteId, UserState userOperator)
+        {
+            OperateResult result = new OperateResult();
+            try
+            {
+                using (EntityCmsContainer context = new EntityCmsContainer())
+                {
+                    CmsNotes notes = context.CmsNotes.Find(noteId);
+                    if (notes == null)
+                    {
+                        result.HasError = true;
+                        result.Message = string.Format("未发现编号为[{0}]的期刊", noteId);
+                        return result;
+                    }
+                    context.CmsNotes.Remove(notes);
+                    context.SaveChanges();
+                    CmsContentBiz.Log(userOperator, "删除期刊:" + notes.Title, noteId, "CmsNotes");
+                }
+            }
+            catch (Exception ex)
+            {
+                result = ex.ToOperateResult();
+            }
+            return result;
+        }
+    }
+}
