@@ -92,6 +92,7 @@ namespace calrivan.ui.cms
 
         //培训类搜索结果页
         // GET: KJS/Search
+        [UserRight(CheckRight = false)]
         public ActionResult Search(int page = 1, int pagesite = 20)
         {
 
@@ -578,7 +579,7 @@ namespace calrivan.ui.cms
         [UserRight(CheckRight = false)]
         public ActionResult Logout()
         {
-            Response.Redirect(WebSite.ApplicationPath + "/Login/Logout");
+            EnterpriseLogin.Logout();
 
             return Redirect(WebSite.ApplicationPath + "/KJS/index");
         }
@@ -784,6 +785,7 @@ namespace calrivan.ui.cms
 
 
         // GET: KJS/Lesson/Id
+        [UserRight(CheckRight = false)]
         public ActionResult Lesson(long? id = 0, int opens = 0, int pageIndex = 1, int pageSize = 10)
         {
 
@@ -1349,6 +1351,7 @@ namespace calrivan.ui.cms
             {
                 result.HasError = true;
                 result.Message = "重要参数丢失，请重新操作";
+                return Json(result);
             }
 
             var zen = new ResLike();

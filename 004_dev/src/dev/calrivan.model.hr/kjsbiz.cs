@@ -38,7 +38,7 @@ namespace calrivan.model.hr
             sb.AppendLine("FROM ResLesson join hgcataloglink on resLesson.CatalogId=hgcataloglink.CatalogId join HgCatalog on hgcataloglink.RelateCatalogId=HgCatalog.CatalogId  ");
             sb.AppendLine("where Opens=1");
             sb.AppendLine("union all");
-            sb.AppendLine("select  ProTrain.TrainId,'' as LessonType,'' as SourceUrl, HgCatalog.CatalogId as CatalogId, HgCatalog.CatalogName, ProTrain.TrainNo,LearnCount,ProTrain.TrainName,");
+            sb.AppendLine("select  ProTrain.TrainId,'' as LessonType,'' as SourceUrl, HgCatalog.CatalogId as CatalogId, HgCatalog.CatalogName, ProTrain.TrainNo,LectuerTB.LearnCount,ProTrain.TrainName,");
             sb.AppendLine("LectuerTB.LectuerId,LectuerTB.LectuerName,cast( 0 as bit) as opens ,ProTrain.CreateTime as CreateTime,ProTrain.TrainExt01 as KeyBoard");
             sb.AppendLine("from ProTrain join HgCatalog on ProTrain.CatalogId=HgCatalog.CatalogId");
             sb.AppendLine("join ( ");

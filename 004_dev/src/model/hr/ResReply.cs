@@ -350,7 +350,7 @@ namespace calrivan.model.hr
             {
                 using (var dbContext = new EntityHrContainer())
                 {
-                    var resComment = dbContext.ResReply.Where(w => w.ReplyCodeId == forumId && w.ReplyCode == ResplyType.Reply.ToString() && w.Remaark !=null).FirstOrDefault();
+                    var resComment = dbContext.ResReply.Where(w => w.ReplyCodeId == forumId && w.ReplyCode == ResplyType.Forum.ToString() && w.Remaark !=null).FirstOrDefault();
                     if (resComment != null)
                     {
                         result.HasError = true;

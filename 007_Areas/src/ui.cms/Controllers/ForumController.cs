@@ -59,7 +59,7 @@ namespace calrivan.ui.cms
                     if (model != null)
                     {
                         en.ResForum.Remove(model);
-                        var relist = en.ResReply.Where(w => w.ReplyCode == ResplyType.论坛帖子.ToString() && w.ReplyCodeId == model.ForumId).ToList();
+                        var relist = en.ResReply.Where(w => w.ReplyCode == ResplyType.Forum.ToString() && w.ReplyCodeId == model.ForumId).ToList();
                         if (relist != null)
                         {
                             foreach (var reinfo in relist)

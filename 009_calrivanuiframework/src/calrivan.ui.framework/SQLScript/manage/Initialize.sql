@@ -172,3 +172,58 @@ SELECT 'demo', N'演示企业', CatalogId, N'张经理', '13800000000', '010-800
 GO
 INSERT INTO MngEnterpriseApp (EnterpriseId, AppCode) SELECT 1, AppCode FROM MngApp
 GO
+-- CMS portal（跨境商学院门户，访客与门户用户在平台管理库中）：首页与课程中心的活动分类（KJS 中写定的编号 199、231–234）、
+-- 新闻栏目 235/237，课程分类关联到“店铺运营”，两位讲师、两门公开课、两个线上课程（类型 train）及课程标签，新闻、软件服务、论坛帖子各两条
+INSERT INTO HgCatalog (CatalogId, CatalogName, ParentCatalogId, CatalogIdPath, TypeCode, LevelNum, OrderNo, HasChild, Remarks, CreateTime, Creator) VALUES
+(199, N'精品课程', 3, '3/199/', 'proactiviy', 2, 1, 0, N'', GETDATE(), N'系统'),
+(231, N'店铺运营', 3, '3/231/', 'proactiviy', 2, 2, 0, N'', GETDATE(), N'系统'),
+(232, N'电商运营及推广', 3, '3/232/', 'proactiviy', 2, 3, 0, N'', GETDATE(), N'系统'),
+(233, N'视觉运营', 3, '3/233/', 'proactiviy', 2, 4, 0, N'', GETDATE(), N'系统'),
+(234, N'客服服务', 3, '3/234/', 'proactiviy', 2, 5, 0, N'', GETDATE(), N'系统'),
+(235, N'行业资讯', 6, '6/235/', 'news', 2, 1, 0, N'', GETDATE(), N'系统'),
+(237, N'最佳问答', 6, '6/237/', 'news', 2, 2, 0, N'', GETDATE(), N'系统')
+GO
+UPDATE HgCatalog SET HasChild = 1 WHERE CatalogId IN (3, 6)
+GO
+INSERT INTO HgCatalogLink (CatalogId, RelateCatalogId) SELECT CatalogId, 231 FROM HgCatalog WHERE TypeCode = 'lesson' AND ParentCatalogId = 0
+GO
+INSERT INTO ResLectuer (LectuerCode, LectuerName, Intruduction, CatalogId, Creator) VALUES
+('T01', N'王老师', N'十年跨境电商运营经验', 5, 1),
+('T02', N'李老师', N'视觉设计与店铺装修讲师', 5, 1)
+GO
+INSERT INTO ResLesson (LessonCode, LessonName, LessonExt01, LessonType, LessonTypeCode, LessonInTroduction, LectuerId, LectuerName, CatalogId, LessonHour, OPens, BrowseCount, CommentCount, LearnCount, Creator, CreateTime) VALUES
+('K001', N'速卖通开店入门', N'开店', N'视频', 'normal', N'从注册到上架第一件商品', 1, N'王老师', 4, 2, 1, 0, 0, 30, 1, '2026-03-01 09:00:00'),
+('K002', N'主图拍摄与美化', N'主图', N'视频', 'normal', N'商品主图的拍摄和修图', 2, N'李老师', 4, 1, 1, 0, 0, 12, 1, '2026-04-01 09:00:00')
+GO
+INSERT INTO ProTrainType (TrainTypeNo, TrainTypeName, ProItem, IsSystem, Creator, CreateTime) VALUES ('train', N'线上课程', 'lesson', 'N', 1, GETDATE())
+GO
+INSERT INTO ProTrain (TrainNo, TrainName, TrainExt01, Introduction, TrainTypeId, CatalogId, BeginTime, EndTime, LearnCount, Creator, CreateTime, UpdateTime)
+SELECT 'C001', N'跨境店铺运营实战', N'运营', N'开店与运营的完整课程', TrainTypeId, 199, '2026-01-01 00:00:00', '2099-12-31 00:00:00', 0, 1, '2026-05-01 09:00:00', GETDATE() FROM ProTrainType WHERE TrainTypeNo = 'train'
+GO
+INSERT INTO ProTrain (TrainNo, TrainName, TrainExt01, Introduction, TrainTypeId, CatalogId, BeginTime, EndTime, LearnCount, Creator, CreateTime, UpdateTime)
+SELECT 'C002', N'店铺视觉设计', N'视觉', N'主图与详情页设计', TrainTypeId, 199, '2026-01-01 00:00:00', '2099-12-31 00:00:00', 0, 1, '2026-06-01 09:00:00', GETDATE() FROM ProTrainType WHERE TrainTypeNo = 'train'
+GO
+INSERT INTO ProTrainLesson (TrainId, LessonId, LessonName, LessonType, Integral, LessonHours, BeginTime, EndTime, ListOrder, IsFree, PlayTimeDefault, PayAmount) VALUES
+(1, 1, N'速卖通开店入门', N'视频', 2, 2, '2026-01-01 00:00:00', '2099-12-31 00:00:00', 1, 'Y', 0, 0),
+(2, 2, N'主图拍摄与美化', N'视频', 1, 1, '2026-01-01 00:00:00', '2099-12-31 00:00:00', 1, 'Y', 0, 0)
+GO
+INSERT INTO HgMark (MarkGroup, MarkKey, MarkTitle, MarkColor, OrderNo, IsSystem, CreateTime, Creator) VALUES
+('Program', N'入门', N'入门', '#009900', 1, 0, GETDATE(), N'系统'),
+('Program', N'进阶', N'进阶', '#cc0000', 2, 0, GETDATE(), N'系统')
+GO
+INSERT INTO HgMarkRelation (MarkGroup, MarkId, RelationId) VALUES ('Program', 1, 1), ('Program', 2, 2)
+GO
+INSERT INTO CmsNews (CatalogId, Title, KeyBoard, Summary, NewPath, NewImg, BrowseNumber) VALUES
+(235, N'跨境电商出口政策解读', N'政策', N'今年出口退税的新变化', '', '', 0),
+(237, N'新店铺如何获得第一笔订单', N'运营', N'讲师答疑精选', '', '', 0)
+GO
+INSERT INTO CmsSoftWareService (SoftName, ReleaseDate, NewPath, Picurl, Content) VALUES
+(N'ERP订单管理系统', '2026-05-01 00:00:00', '', '', N''),
+(N'店铺数据分析工具', '2026-06-01 00:00:00', '', '', N'')
+GO
+INSERT INTO ResForum (ReturnID, ReturnNumber, Subject, Content, LabelCode, PostId, PostName, PostIP, PostTime, LookCount, ReplyCount) VALUES
+(0, 0, N'速卖通新店没有流量怎么办？', N'上架一周了没有访客。', 'help', 1, N'平台管理员', '127.0.0.1', '2026-06-01 10:00:00', 0, 1),
+(0, 0, N'开店需要准备哪些资料？', N'个人可以开店吗？', 'tech', 1, N'平台管理员', '127.0.0.1', '2026-06-02 10:00:00', 0, 0)
+GO
+INSERT INTO ResReply (ReplyCode, ReplyCodeId, Content, ReplyUserId, ReplyUserName, ReplyIp, ReplyTime) VALUES ('Forum', 1, N'先做好标题关键词和主图。', 1, N'平台管理员', '127.0.0.1', GETDATE())
+GO

@@ -92,3 +92,20 @@ GO
 INSERT INTO HgRolePermission (RoleId, PermissionCode) VALUES
 (2, 'hg_hr'), (2, 'hr_grade'), (2, 'm_protraingrade'), (2, 'm_protraingrade_index')
 GO
+-- CMS 内容管理：文件库文章、期刊、软件服务各两条（新闻已有两条）
+INSERT INTO CmsFiles (CatalogId, Title, KeyBoard, Summary, FilePath, FileImg)
+SELECT CatalogId, N'员工手册', N'制度', N'员工手册电子版', '2026-05-01', '' FROM HgCatalog WHERE TypeCode = 'files' AND ParentCatalogId = 0
+GO
+INSERT INTO CmsFiles (CatalogId, Title, KeyBoard, Summary, FilePath, FileImg)
+SELECT CatalogId, N'报销流程', N'财务', N'费用报销的流程和单据', '2026-05-01', '' FROM HgCatalog WHERE TypeCode = 'files' AND ParentCatalogId = 0
+GO
+INSERT INTO CmsNotes (CatalogId, Title, Nick, Name, Content)
+SELECT CatalogId, N'2026年第1期', N'春季刊', N'企业内刊', N'年度培训计划' FROM HgCatalog WHERE TypeCode = 'notes' AND ParentCatalogId = 0
+GO
+INSERT INTO CmsNotes (CatalogId, Title, Nick, Name, Content)
+SELECT CatalogId, N'2026年第2期', N'夏季刊', N'企业内刊', N'安全生产专题' FROM HgCatalog WHERE TypeCode = 'notes' AND ParentCatalogId = 0
+GO
+INSERT INTO CmsSoftWareService (SoftName, ReleaseDate, NewPath, Picurl, Content) VALUES
+(N'考试客户端', '2026-05-01 00:00:00', '', '', N''),
+(N'课件播放器', '2026-06-01 00:00:00', '', '', N'')
+GO
