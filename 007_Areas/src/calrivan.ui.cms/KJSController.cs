@@ -180,7 +180,7 @@ namespace calrivan.ui.cms
 
                 sql.AppendLine("SELECT HgMarkRelation.RelationId --,HgMarkRelation.MarkId,HgMark.MarkKey,HgMark.MarkGroup ");
                 sql.AppendLine("FROM HgMarkRelation left join HgMark on HgMarkRelation.MarkId=HgMark.MarkId");
-                sql.AppendLine("where HgMark.MarkGroup in ('Program','Lesson') AND HgMark.MarkId in ('" + mark.Replace("'", "''") + "')");
+                sql.AppendLine("where HgMark.MarkGroup in ('Program','Lesson') AND HgMark.MarkId in ('" + mark.Replace("'", "''").Replace(",", "','") + "')");
 
                 where.Add(new SQLQuery("TrainId in ( " + sql.ToString() + " )")); //查询标签
             }
