@@ -7,7 +7,7 @@ using calrivan.model.cms;
 using calrivan.model.framework;
 using calrivan.model.hr;
 using calrivan.model.manage;
-using hg.mode.cms;
+using calrivan.model.cms;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
@@ -92,6 +92,7 @@ namespace calrivan.ui.cms
 
         //培训类搜索结果页
         // GET: KJS/Search
+        [UserRight(CheckRight = false)]
         public ActionResult Search(int page = 1, int pagesite = 20)
         {
 
@@ -179,7 +180,7 @@ namespace calrivan.ui.cms
 
                 sql.AppendLine("SELECT HgMarkRelation.RelationId --,HgMarkRelation.MarkId,HgMark.MarkKey,HgMark.MarkGroup ");
                 sql.AppendLine("FROM HgMarkRelation left join HgMark on HgMarkRelation.MarkId=HgMark.MarkId");
-                sql.AppendLine("where HgMark.MarkGroup in ('Program','Lesson') AND HgMark.MarkId in ('" + mark.Replace("'", "''") + "')");
+                sql.AppendLine("where HgMark.MarkGroup in ('Program','Lesson') AND HgMark.MarkId in ('" + mark.Replace("'", "''").Replace(",", "','") + "')");
 
                 where.Add(new SQLQuery("TrainId in ( " + sql.ToString() + " )")); //查询标签
             }
@@ -578,7 +579,7 @@ namespace calrivan.ui.cms
         [UserRight(CheckRight = false)]
         public ActionResult Logout()
         {
-            Response.Redirect(WebSite.ApplicationPath + "/Login/Logout");
+            EnterpriseLogin.Logout();
 
             return Redirect(WebSite.ApplicationPath + "/KJS/index");
         }
@@ -784,6 +785,7 @@ namespace calrivan.ui.cms
 
 
         // GET: KJS/Lesson/Id
+        [UserRight(CheckRight = false)]
         public ActionResult Lesson(long? id = 0, int opens = 0, int pageIndex = 1, int pageSize = 10)
         {
 
@@ -1349,6 +1351,7 @@ namespace calrivan.ui.cms
             {
                 result.HasError = true;
                 result.Message = "重要参数丢失，请重新操作";
+                return Json(result);
             }
 
             var zen = new ResLike();
