@@ -17,6 +17,7 @@ namespace stubs.SqlServer
             SQLiteFunction.RegisterFunction(typeof(GetDateFunction));
             SQLiteFunction.RegisterFunction(typeof(NewIdFunction));
             SQLiteFunction.RegisterFunction(typeof(LenFunction));
+            SQLiteFunction.RegisterFunction(typeof(ConvertFunction));
         }
 
         private static bool IsNull(object value)
@@ -78,6 +79,21 @@ namespace stubs.SqlServer
             public override object Invoke(object[] args)
             {
                 return IsNull(args[0]) ? null : (object)args[0].ToString().TrimEnd(' ').Length;
+            }
+        }
+
+        /// <summary>
+        /// CONVERT(n, 值, 样式)（由 CONVERT(char(n), 值, 样式) 改写而来）：日期为 yyyy-MM-dd HH:mm:ss 的文本（样式 23、120 的写法），截为前 n 个字符
+        /// </summary>
+        [SQLiteFunction(Name = "CONVERT", Arguments = -1, FuncType = FunctionType.Scalar)]
+        public class ConvertFunction : SQLiteFunction
+        {
+            public override object Invoke(object[] args)
+            {
+                if (args.Length < 2 || IsNull(args[1])) return null;
+                string text = args[1] is DateTime ? ((DateTime)args[1]).ToString("yyyy-MM-dd HH:mm:ss") : args[1].ToString();
+                int length = Convert.ToInt32(args[0]);
+                return text.Length > length ? text.Substring(0, length) : text;
             }
         }
     }

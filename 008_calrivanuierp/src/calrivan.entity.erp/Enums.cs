@@ -190,6 +190,7 @@ namespace calrivan.entity.erp
     public enum EnumPurPlanStatusCode : short
     {
         Rejected = -1,
+        Editing = 0,
         Submitted = 1,
         Approved = 2
     }

@@ -97,7 +97,7 @@ namespace calrivan.ui.erp
                 {
                     var _outStoreObject = Newtonsoft.Json.JsonConvert.DeserializeObject<ErpOutStore>(_outStore);
                     var _productListObject = Newtonsoft.Json.JsonConvert.DeserializeObject<List<ErpOutStoreDetail>>(_productList);
-                    var result = OutStoreBiz.SaveOutStoreObject(_outStoreObject, _productListObject, UserState, true);
+                    var result = OutStoreBiz.SaveOutStoreObject(_outStoreObject, _productListObject, UserState, _isConfirm);
                     return Json(result);
                 }
                 catch (Exception)

@@ -263,7 +263,7 @@ namespace calrivan.ui.erp.Controllers.erp
                 string fileType = fileData.ContentType;
                 int fileSize = fileData.ContentLength;
 
-                fileData.SaveAs(System.IO.Path.Combine(inStoreSavePath, fileName));
+                fileData.SaveAs(System.IO.Path.Combine(inStoreSavePath, fileName).Replace('\\', System.IO.Path.DirectorySeparatorChar));
 
                 //获取Excel格式列表
                 List<calrivan.entity.framework.HgViewSource> HgViewSourceList = calrivan.model.framework.ExcelBiz.GetHgViewSourceList("InStore/Import", "InStore");

@@ -47,7 +47,7 @@ namespace calrivan.ui.erp.Controllers.erp
             }
             else if (!string.IsNullOrEmpty(timeend) && timebegin == "")
             {
-                timeend = timeend = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+                timeend = timeend + " 23:59:59";
             }
             //发送
             if (Request.HttpMethod == "POST")
@@ -110,7 +110,7 @@ namespace calrivan.ui.erp.Controllers.erp
             }
             else if (!string.IsNullOrEmpty(timeend) && timebegin == "")
             {
-                timeend = timeend = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+                timeend = timeend + " 23:59:59";
             }
             //发送
             if (Request.HttpMethod == "POST")
@@ -281,7 +281,7 @@ namespace calrivan.ui.erp.Controllers.erp
             }
             else if (!string.IsNullOrEmpty(timeend) && timebegin == "")
             {
-                timeend = timeend = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+                timeend = timeend + " 23:59:59";
             }
             try
             {
@@ -322,7 +322,7 @@ namespace calrivan.ui.erp.Controllers.erp
                         using (MemoryStream ms = ProductBiz.ExportProductSalesExcel(dtViewHead, 3, resultData, "产品销量数据"))
                         {
                             //保存文件
-                            using (FileStream fs = new FileStream(savePath, FileMode.Create, FileAccess.Write))
+                            using (FileStream fs = new FileStream(savePath.Replace('\\', Path.DirectorySeparatorChar), FileMode.Create, FileAccess.Write))
                             {
                                 byte[] data = ms.ToArray();
                                 fs.Write(data, 0, data.Length);
@@ -424,7 +424,7 @@ namespace calrivan.ui.erp.Controllers.erp
                         using (MemoryStream ms = ProductBiz.ExportProductSalesExcel(dtViewHead, 3, resultData, "产品销量排行"))
                         {
                             //保存文件
-                            using (FileStream fs = new FileStream(savePath, FileMode.Create, FileAccess.Write))
+                            using (FileStream fs = new FileStream(savePath.Replace('\\', Path.DirectorySeparatorChar), FileMode.Create, FileAccess.Write))
                             {
                                 byte[] data = ms.ToArray();
                                 fs.Write(data, 0, data.Length);

@@ -202,3 +202,19 @@ INSERT INTO CmsSoftWareService (SoftName, ReleaseDate, NewPath, Picurl, Content)
 (N'考试客户端', '2026-05-01 00:00:00', '', '', N''),
 (N'课件播放器', '2026-06-01 00:00:00', '', '', N'')
 GO
+-- issue12 仓储与采购示例数据：两个供应商、商品的供应商报价及最小起订量、两个仓库的货位（其中一个停用）
+INSERT INTO ErpSupplier (SupplierCode, SupplierName, Contact, Telephone, Address, Remarks, CreateTime, Creator) VALUES
+('SUP001', N'深圳华强电子', N'陈经理', '0755-83000000', N'深圳市福田区华强北', N'', GETDATE(), N'系统管理员'),
+('SUP002', N'义乌小商品供应链', N'周经理', '0579-85000000', N'义乌市国际商贸城', N'', GETDATE(), N'系统管理员')
+GO
+INSERT INTO ErpProductSupplier (ProductId, SupplierId, Moq, SupplierOffer, OfferTime) VALUES
+(1, 1, 50, 12, '2026-11-01 00:00:00'),
+(1, 2, 100, 11.5, '2026-11-15 00:00:00'),
+(2, 2, 20, 1.5, '2026-11-15 00:00:00')
+GO
+INSERT INTO ErpShelfPosition (StoreId, PositionCode, PositionName, IsActive, Remarks, CreateTime, Creator) VALUES
+(1, 'A-01', N'A区1号架', 1, N'', GETDATE(), N'系统管理员'),
+(1, 'A-02', N'A区2号架', 1, N'', GETDATE(), N'系统管理员'),
+(1, 'A-03', N'A区3号架', 0, N'维修中', GETDATE(), N'系统管理员'),
+(2, 'B-01', N'B区1号架', 1, N'', GETDATE(), N'系统管理员')
+GO

@@ -206,7 +206,7 @@ namespace calrivan.ui.erp.Controllers.erp
                             queryList.Add(new SQLQuery(type + " like '%{0}%'", keyWord));
                         }
                         else if (IsSafeColumnName(type))
-                            whereStr = " and " + type + " like '%" + keyWord.Replace("'", "''") + "%'";
+                            whereStr += " and " + type + " like '%" + keyWord.Replace("'", "''") + "%'";
 
                     }
                 }
@@ -992,7 +992,7 @@ namespace calrivan.ui.erp.Controllers.erp
             string type = GetRequestFormValue("txtSearchKey");
             if (!string.IsNullOrEmpty(type))
             {
-                queryList.Add(new SQLQuery("(ErpPurReturnOrder.PurOrderNo LIKE '%{0}%' or ErpSupplier.SupplierName LIKE '%{0}%')", type)); 
+                queryList.Add(new SQLQuery("(ErpPurReturnOrder.PurReturnOrderNo LIKE '%{0}%' or ErpSupplier.SupplierName LIKE '%{0}%')", type)); 
 
             }
             string dateBegin = GetRequestFormValue("txtReturnDatefrom");
@@ -1242,7 +1242,7 @@ namespace calrivan.ui.erp.Controllers.erp
             string hidStore = GetRequestFormValue("hidStore");
             if (!string.IsNullOrEmpty(hidStore))
             {
-                queryList.Add(new SQLQuery("SotreId={0}", hidStore));
+                queryList.Add(new SQLQuery("StoreId={0}", hidStore));
             }
 
             string hidStatus = GetRequestFormValue("hidStatus");

@@ -1,0 +1,41 @@
+using System.Collections.Generic;
+using System.Linq;
+using calrivan.control;
+using calrivan.entity.erp;
+using calrivan.tools;
+
+namespace calrivan.model.erp
+{
+    /// <summary>
+    /// 订单：利润统计
+    /// </summary>
+    public partial class OrderBiz
+    {
+        /// <summary>
+        /// 销售平台名称（与订单任务的 OrderBiz 相同，合并时以其为准）
+        /// </summary>
+        public static List<string> GetAPIUserListByType()
+        {
+            using (EntityErpContainer db = new EntityErpContainer())
+            {
+                return db.ErpApiUser.Select(a => a.UserFrom).Distinct().ToList();
+            }
+        }
+
+        /// <summary>
+        /// 订单利润：应收金额减商品成本（采购价 × 数量）、运费和手续费；条件可用 ErpOrder 的列
+        /// </summary>
+        public static PagedList<OrderProfitViewEntity> GetOrderProfitTableList(List<SQLQuery> filter, int pageIndex, int pageSize)
+        {
+            using (EntityErpContainer db = new EntityErpContainer())
+            {
+                return db.Database.ProcedurePager<OrderProfitViewEntity>("SELECT ErpOrder.OrderId, ErpOrder.OrderNo, ErpOrder.RelationType, ErpOrder.OrderTime, ErpOrder.PriceCurrency,"
+                    + " ErpOrder.PayableAmount, ErpOrder.ShippingCost, ErpOrder.CounterFee, ISNULL(cost.ProductCost, 0) * 1.0 AS ProductCost,"
+                    + " ErpOrder.PayableAmount - ErpOrder.ShippingCost - ErpOrder.CounterFee - ISNULL(cost.ProductCost, 0) * 1.0 AS Profit FROM ErpOrder"
+                    + " LEFT JOIN (SELECT ErpOrderDetail.OrderId, SUM(ErpOrderDetail.Num * ErpProduct.PurchasePrice) AS ProductCost FROM ErpOrderDetail"
+                    + " INNER JOIN ErpProduct ON ErpProduct.ProductId = ErpOrderDetail.ProductId GROUP BY ErpOrderDetail.OrderId) cost ON cost.OrderId = ErpOrder.OrderId"
+                    + StockQueryBiz.Where(filter), "OrderId desc", pageIndex, pageSize);
+            }
+        }
+    }
+}
