@@ -52,7 +52,7 @@ namespace calrivan.model.erp
             using (EntityErpContainer db = new EntityErpContainer())
             {
                 return db.Database.SqlQuery<T>("SELECT " + table + ".*, ErpProduct.ProductCode FROM " + table + " LEFT JOIN ErpProduct ON ErpProduct.ProductId = " + table + ".ProductId"
-                    + " WHERE " + key + " = {0} ORDER BY " + table + "Id", id ?? 0).ToList();
+                    + " WHERE " + key + " = {0} ORDER BY " + table.Substring(3) + "Id", id ?? 0).ToList();
             }
         }
 

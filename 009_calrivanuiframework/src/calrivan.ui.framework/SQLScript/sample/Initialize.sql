@@ -202,7 +202,8 @@ INSERT INTO CmsSoftWareService (SoftName, ReleaseDate, NewPath, Picurl, Content)
 (N'考试客户端', '2026-05-01 00:00:00', '', '', N''),
 (N'课件播放器', '2026-06-01 00:00:00', '', '', N'')
 GO
--- issue12 仓储与采购示例数据：两个供应商、商品的供应商报价及最小起订量、两个仓库的货位（其中一个停用）
+-- issue12 仓储与采购示例数据：两个供应商、商品的供应商报价及最小起订量、两个仓库的货位（其中一个停用）、
+-- 一个从义乌仓发货、两种商品都缺货的已审核线下订单
 INSERT INTO ErpSupplier (SupplierCode, SupplierName, Contact, Telephone, Address, Remarks, CreateTime, Creator) VALUES
 ('SUP001', N'深圳华强电子', N'陈经理', '0755-83000000', N'深圳市福田区华强北', N'', GETDATE(), N'系统管理员'),
 ('SUP002', N'义乌小商品供应链', N'周经理', '0579-85000000', N'义乌市国际商贸城', N'', GETDATE(), N'系统管理员')
@@ -217,4 +218,14 @@ INSERT INTO ErpShelfPosition (StoreId, PositionCode, PositionName, IsActive, Rem
 (1, 'A-02', N'A区2号架', 1, N'', GETDATE(), N'系统管理员'),
 (1, 'A-03', N'A区3号架', 0, N'维修中', GETDATE(), N'系统管理员'),
 (2, 'B-01', N'B区1号架', 1, N'', GETDATE(), N'系统管理员')
+GO
+INSERT INTO ErpOrder (OrderNo, UserId, UserHashCode, RelationType, RelationId, CustId, AddressId, InvoiceId, StatusCode, PaymentStatus, LogisticStatus, OutStoreStatus, AllocationStatus, OrderMark, IsAbandoned, IsPrint, IsPrintDeclare, IsRemindPayment, OrderTime, PriceCurrency, PayableAmount, ShippingCost, CounterFee, CustServiceName, OrderColumn1, OrderColumn8, CreateTime, Creator) VALUES
+('SO202612090001', 'offline', 1001, 'Offline', '', 2, 2, NULL, 2, 1, -1, 0, 0, 'Normal', 0, 0, 0, 0, '2026-12-09 10:00:00', 'USD', 425, 20, 2, '', '', '2026-12-09 10:00:00', '2026-12-09 10:00:00', N'系统管理员')
+GO
+INSERT INTO ErpOrderDetail (OrderId, ProductId, ProductSpecId, ProductName, Sku, ProductRealSku, Price, Amount, Num, OutNum, AllocationNum, PriceCurrency, ProductPictureUrl, ProductViewUrl, DeclareCNName, DeclareENName, DeclaredPrice, DeclareWeight, Memo)
+SELECT OrderId, 2, NULL, N'手机壳', 'CASE-01', 'CASE-01', 5, 300, 60, 60, 0, 'USD', '', '', N'手机壳', 'Phone case', 2, 0.05, N'' FROM ErpOrder WHERE OrderNo = 'SO202612090001'
+UNION ALL SELECT OrderId, 1, NULL, N'蓝牙耳机', 'BT-001', 'BT-001', 25, 125, 5, 5, 0, 'USD', '', '', N'耳机', 'Earphone', 5, 0.2, N'' FROM ErpOrder WHERE OrderNo = 'SO202612090001'
+GO
+INSERT INTO ErpDelivery (OrderId, StoreId, LogisticId, LogisticModeId, LogisticModeCode, LogisticTransitNo, LogisticNo, DomesticTrackingNo, DomesticLogisticsCompany, DomesticLogisticsCompanyId, PackageHeight, PackageLength, PackageWidth, PackageWeight, PackageStatus, DeliveryDate, IsCheckGoods)
+SELECT OrderId, 2, 2, 2, 'YW-ZX', '', '', '', '', -1, 0, 0, 0, 0, '', NULL, 0 FROM ErpOrder WHERE OrderNo = 'SO202612090001'
 GO
