@@ -179,7 +179,7 @@ namespace calrivan.model.erp
         }
 
         /// <summary>
-        /// 检查导入的 Excel（第 3 行为列名）：列名为导入定义（HgViewSource）的中文名，转为字段名；必填的列不能为空；
+        /// 检查导入的 Excel（第 3 行为列名）：列名为导入定义（HgViewSource）的中文名，转为字段名；必填的列必须有且不能为空；
         /// checkData 时检查仓库编号和 SKU 存在、数量为正整数。返回错误信息（无错为空）
         /// </summary>
         public static StringBuilder CheckExcelError(List<HgViewSource> columns, ref DataTable dt, string path, bool checkData)
@@ -194,10 +194,10 @@ namespace calrivan.model.erp
             }
             foreach (HgViewSource column in columns)
             {
-                if (!dt.Columns.Contains(column.ChinaName))
-                    errors.Append("缺少列[" + column.ChinaName + "]<br/>");
-                else
+                if (dt.Columns.Contains(column.ChinaName))
                     dt.Columns[column.ChinaName].ColumnName = column.FieldName;
+                else if (column.IsMust)
+                    errors.Append("缺少列[" + column.ChinaName + "]<br/>");
             }
             if (errors.Length > 0)
                 return errors;
