@@ -244,7 +244,15 @@ namespace stubs.SqlServer
         public override int GetInt32(int ordinal) { return Convert.ToInt32(GetValue(ordinal)); }
         public override long GetInt64(int ordinal) { return Convert.ToInt64(GetValue(ordinal)); }
         public override string GetName(int ordinal) { return inner.GetName(ordinal); }
-        public override int GetOrdinal(string name) { return inner.GetOrdinal(name); }
+        /// <summary>
+        /// 列序号；没有该列时与 SqlDataReader 一样抛出 IndexOutOfRangeException（SQLite 返回 -1，EF 按列名取值时据此跳过缺少的列）
+        /// </summary>
+        public override int GetOrdinal(string name)
+        {
+            int ordinal = inner.GetOrdinal(name);
+            if (ordinal < 0) throw new IndexOutOfRangeException(name);
+            return ordinal;
+        }
         public override string GetString(int ordinal) { return inner.GetString(ordinal); }
         public override bool IsDBNull(int ordinal) { return inner.IsDBNull(ordinal); }
         public override bool NextResult() { expressions = null; return inner.NextResult(); }

@@ -57,12 +57,12 @@ namespace calrivan.tools
         }
 
         /// <summary>
-        /// 获取整数附加数据，不存在或不是数字返回0
+        /// 获取整数附加数据，不存在或不是数字返回 defaultValue
         /// </summary>
-        public int GetIntValue(string key)
+        public int GetIntValue(string key, int defaultValue = 0)
         {
             int value;
-            return int.TryParse(Convert.ToString(GetValue(key)), out value) ? value : 0;
+            return int.TryParse(Convert.ToString(GetValue(key)), out value) ? value : defaultValue;
         }
     }
 

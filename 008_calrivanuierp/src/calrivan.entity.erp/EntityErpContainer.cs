@@ -52,6 +52,7 @@ namespace calrivan.entity.erp
             modelBuilder.Ignore<ErpTrackingNumPoolViewEntity>();
             modelBuilder.Ignore<OnlineProductViewEntity>();
             modelBuilder.Ignore<AliexpressMessageEntity>();
+            modelBuilder.Ignore<StockViewEntity>();
         }
 
         public virtual DbSet<ErpApiUser> ErpApiUser { get; set; }

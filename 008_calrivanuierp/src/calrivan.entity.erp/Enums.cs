@@ -1,12 +1,12 @@
 namespace calrivan.entity.erp
 {
     /// <summary>
-    /// 订单状态（新订单待审核，审核后待处理，配货、发货，等待买家确认收货，完成）
+    /// 订单状态：新订单（线下新建，付款后待审核）、待审核、审核后待处理、配货、发货、等待买家确认收货、完成
     /// </summary>
     public enum EnumOrderStatus : short
     {
-        New = 0,
-        新订单 = 1,
+        新订单 = 0,
+        New = 1,
         Treat = 2,
         Picking = 3,
         Delivery = 4,

@@ -1,7 +1,7 @@
 namespace calrivan.entity.erp
 {
     /// <summary>
-    /// 订单的默认收货地址与发票
+    /// 客户的默认（或指定的）收货地址、发票与银行账户
     /// </summary>
     public class OrderDefaultInfo
     {
@@ -17,5 +17,8 @@ namespace calrivan.entity.erp
         public int AddressId { get; set; }
         public int InvoiceId { get; set; }
         public string InvoiceTitle { get; set; }
+        public int BankId { get; set; }
+        public string BankName { get; set; }
+        public string AccountNo { get; set; }
     }
 }

@@ -195,7 +195,7 @@ namespace calrivan.ui.erp
 
                     #endregion
 
-                    UpdateOrderByOrderDetail(erporder.OrderId);
+                    OrderBiz.UpdateOrderByOrderDetail(erporder.OrderId);
 
                     if (ConvertUtil.ToInt(delivery.StoreId) == 0 || ConvertUtil.ToInt(delivery.LogisticModeId) == 0)
                     {

@@ -101,7 +101,7 @@ namespace calrivan.ui.erp
             ViewBag.MarkRelationList = RelationMarkList;
             ViewBag.OrderDetailList = spk_List;
 
-            base.GetSaleType();
+            GetSaleType();
             Dictionary<string, string> states = new Dictionary<string, string>();
             foreach (var s in System.Enum.GetValues(typeof(EnumOrderStatus)))
             {

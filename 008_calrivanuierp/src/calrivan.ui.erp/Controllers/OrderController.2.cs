@@ -17,7 +17,6 @@ using System.Web.Mvc;
 
 using calrivan.model.framework;
 using calrivan.model;
-using calrivan.control.erp;
 using calrivan.entity;
 using calrivan.model.erp;
 

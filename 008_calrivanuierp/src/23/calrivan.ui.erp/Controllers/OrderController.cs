@@ -8,7 +8,6 @@ using System.IO.Compression;
 using System.Data.OleDb;
 using System.Data.Entity;
 using calrivan.tools;
-using calrivan.tools.ORM;
 using calrivan.entity.framework;
 using calrivan.entity.erp;
 using calrivan.model.framework;
@@ -270,7 +269,7 @@ namespace calrivan.ui.erp
                 ViewBag.OrderId = id;
 
                 var model = OrderBiz.GetPaymentRecord(id);
-                paylog = model.Where(p => p.StatusCode == EnumPaymentRecordStatus.Success).Sum(p => p.PaymentAmount);
+                paylog = model.Where(p => p.StatusCode == EnumPaymentRecordStatus.Confirmed).Sum(p => p.PaymentAmount);
                 var order = entity.ErpOrder.Find(id);
                 ViewBag.status = order.PaymentStatus;
 

@@ -7,7 +7,6 @@ using calrivan.entity.erp;
 using calrivan.entity.framework;
 using calrivan.model.erp;
 using calrivan.model.framework;
-using calrivan.tools.hgconvert;
 
 #endregion
 
@@ -16,7 +15,7 @@ namespace calrivan.ui.erp
     /// <summary>
     ///     订单
     /// </summary>
-    public class OrderController : BaseController
+    public partial class OrderController : BaseController
     {
         [UserRight(CheckRight = true, ReplaceAction = "OrderDetails")]
         public ActionResult ViewOnlineOrder(int id)
@@ -62,14 +61,14 @@ namespace calrivan.ui.erp
                     }
                 }
             }
-            OrderStatus(order, delivery);
+            SetCurrentOrderStatus(order, delivery);
             ViewBag.SiteMessageList = comandmemolist;
             ViewBag.OrderObject = order;
             ViewBag.MessageList = commentlist;
             return View(messagelist);
         }
 
-        public void OrderStatus(ErpOrder order, ErpDelivery delivery)
+        private void SetCurrentOrderStatus(ErpOrder order, ErpDelivery delivery)
         {
             var statusMessage = "已下单";
 

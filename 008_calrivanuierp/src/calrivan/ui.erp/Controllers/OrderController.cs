@@ -13,7 +13,7 @@ namespace calrivan.ui.erp
     using System.Text.RegularExpressions;
     using System.Web.Mvc;
 
-    public class OrderController : BaseController
+    public partial class OrderController : BaseController
     {
         //
         // GET: /Order/
@@ -34,7 +34,7 @@ namespace calrivan.ui.erp
                 {
                     if (source.Count > 0)
                     {
-                        string[] strArray = source.Select<ErpApiUser, string>(a => a.UserHashCode.ToString()).ToArray<string>();
+                        string[] strArray = source.Select<ErpApiUser, string>(u => u.UserHashCode.ToString()).ToArray<string>();
                         string[] vals = strArray.Select((s, i) => "{" + i + "}").ToArray();
                         list.Add(new SQLQuery("ErpOrder.UserHashCode in (" + string.Join(",", vals) + ")", strArray));
                     }

@@ -933,3 +933,8 @@ INSERT INTO HgColumnOption (TableName, ColumnName, OptionValue, TableTitle, Colu
 ('ErpLogisticMode', 'Aliexpress', 'CPAM', N'物流方式', N'速卖通', N'中国邮政挂号小包', '', 1, 1),
 ('ErpLogisticMode', 'Aliexpress', 'EMS', N'物流方式', N'速卖通', N'EMS', '', 2, 1)
 GO
+-- issue11 订单审核页及审核操作的权限（订单控制器的其余动作已在上面的权限中）
+INSERT INTO HgPermission (PermissionCode, PermissionName, ParentPermissionCode, ControllerName, ActionName, PermissionType, IsTryout) VALUES
+(N'm_order_orderapprove', N'订单管理-OrderApprove', N'm_order', N'Order', N'OrderApprove', 1, 0),
+(N'm_order_approveorder', N'订单管理-ApproveOrder', N'm_order', N'Order', N'ApproveOrder', 1, 0)
+GO

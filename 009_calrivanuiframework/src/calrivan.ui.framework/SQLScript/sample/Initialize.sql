@@ -140,7 +140,7 @@ INSERT INTO ErpLogisticMode (LogisticId, LogisticModeCode, LogisticMode, Logisti
 (2, 'YW-ZX', N'燕文专线', 'Yanwen Special Line', '', '', '', 1, 1, N'')
 GO
 INSERT INTO ErpLogisticPlan (LogisticPlanName, StoreId, LogisticModeId, RuleJson, OrderNo, IsActive, CreateTime, Creator) VALUES
-(N'默认：深圳仓中国邮政小包', 1, 1, '{}', 1, 1, GETDATE(), N'系统管理员')
+(N'默认：深圳仓中国邮政小包', 1, 1, '[]', 1, 1, GETDATE(), N'系统管理员')
 GO
 INSERT INTO ErpOrder (OrderNo, UserId, UserHashCode, RelationType, RelationId, CustId, AddressId, InvoiceId, StatusCode, PaymentStatus, LogisticStatus, OutStoreStatus, AllocationStatus, OrderMark, IsAbandoned, IsPrint, IsPrintDeclare, IsRemindPayment, OrderTime, PriceCurrency, PayableAmount, ShippingCost, CounterFee, CustServiceName, OrderColumn1, OrderColumn8, CreateTime, Creator) VALUES
 ('SO202612010001', 'cn1001', 2002, 'Aliexpress', '8001001', 2, 2, 1, 1, 1, -1, 0, 0, 'Normal', 0, 0, 0, 0, '2026-12-01 10:00:00', 'USD', 30, 0, 0, 'CPAM', 'WAIT_SELLER_SEND_GOODS', '2026-12-01 10:05:00', '2026-12-01 10:00:00', N'系统管理员'),

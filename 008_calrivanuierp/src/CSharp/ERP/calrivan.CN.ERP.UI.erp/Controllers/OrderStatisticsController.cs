@@ -112,7 +112,7 @@ namespace calrivan.ui.erp
             {
                 jsonData = GetRequestFormValue("jsonOrderList");
                 data = JsonConvert.DeserializeObject<List<OrderStatistics>>(jsonData);
-                if (RelationType != "")
+                if (!string.IsNullOrEmpty(RelationType))
                 {
                     data = data.Where(groupData => groupData.RelationType == RelationType).ToList();
                 }
