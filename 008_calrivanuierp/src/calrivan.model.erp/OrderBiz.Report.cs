@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 using calrivan.control;
 using calrivan.entity.erp;
 using calrivan.tools;
@@ -11,17 +10,6 @@ namespace calrivan.model.erp
     /// </summary>
     public partial class OrderBiz
     {
-        /// <summary>
-        /// 销售平台名称（与订单任务的 OrderBiz 相同，合并时以其为准）
-        /// </summary>
-        public static List<string> GetAPIUserListByType()
-        {
-            using (EntityErpContainer db = new EntityErpContainer())
-            {
-                return db.ErpApiUser.Select(a => a.UserFrom).Distinct().ToList();
-            }
-        }
-
         /// <summary>
         /// 订单利润：应收金额减商品成本（采购价 × 数量）、运费和手续费；条件可用 ErpOrder 的列
         /// </summary>

@@ -6,9 +6,9 @@ using calrivan.model.framework;
 namespace calrivan.model.erp
 {
     /// <summary>
-    /// 销售平台账号（与订单任务的 ApiUserBiz 相同，合并时以其为准）
+    /// 销售平台账号
     /// </summary>
-    public partial class ApiUserBiz
+    public class ApiUserBiz
     {
         /// <summary>
         /// 当前用户可查看的启用账号：管理员为全部账号，其他用户为授权给他的账号（AuthorizeUserIds 含其用户编号）
@@ -24,6 +24,22 @@ namespace calrivan.model.erp
                     list = list.Where(a => a.AuthorizeUserIds.Contains(userId));
                 }
                 return list.OrderBy(a => a.ApiUserId).ToList();
+            }
+        }
+
+        public static ErpApiUser GetApiUserByUserHashCode(long userHashCode)
+        {
+            using (EntityErpContainer db = new EntityErpContainer())
+            {
+                return db.ErpApiUser.FirstOrDefault(a => a.UserHashCode == userHashCode);
+            }
+        }
+
+        public static ErpApiUser GetApiUserById(int apiUserId)
+        {
+            using (EntityErpContainer db = new EntityErpContainer())
+            {
+                return db.ErpApiUser.Find(apiUserId);
             }
         }
     }
