@@ -443,14 +443,13 @@ namespace calrivan.tests
         }
 
         /// <summary>
-        /// 从仓库发货、审核后待配货的线下订单（商品编号、SKU、数量）
+        /// 从仓库发货、审核后待配货的订单（商品编号、SKU、数量；没有销售平台）
         /// </summary>
         private static int NewOrder(int storeId, DateTime orderTime, params Tuple<int, string, int>[] lines)
         {
             using (var db = new EntityErpContainer())
             {
-                ErpOrder order = db.ErpOrder.Add(new ErpOrder { OrderNo = "T" + Guid.NewGuid().ToString("N").Substring(0, 12), UserId = "offline", UserHashCode = 1001, RelationType = "Offline",
-                    StatusCode = EnumOrderStatus.Treat, OrderTime = orderTime, CreateTime = DateTime.Now, OrderMark = "Normal" });
+                ErpOrder order = db.ErpOrder.Add(new ErpOrder { OrderNo = "T" + Guid.NewGuid().ToString("N").Substring(0, 12), StatusCode = EnumOrderStatus.Treat, OrderTime = orderTime, CreateTime = DateTime.Now, OrderMark = "Normal" });
                 db.SaveChanges();
                 foreach (var line in lines)
                     db.ErpOrderDetail.Add(new ErpOrderDetail { OrderId = order.OrderId, ProductId = line.Item1, Sku = line.Item2, ProductRealSku = line.Item2, Num = line.Item3 });

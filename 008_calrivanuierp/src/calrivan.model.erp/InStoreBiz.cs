@@ -25,7 +25,7 @@ namespace calrivan.model.erp
         {
             using (EntityErpContainer db = new EntityErpContainer())
             {
-                return db.Database.ProcedurePager<InStoreViewEntity>(ViewSql + StockQueryBiz.Where(filter), string.IsNullOrEmpty(orderBy) ? "InStoreId desc" : orderBy, pageIndex, pageSize);
+                return db.Database.ProcedurePager<InStoreViewEntity>(ViewSql + OrderBiz.Where(filter), string.IsNullOrEmpty(orderBy) ? "InStoreId desc" : orderBy, pageIndex, pageSize);
             }
         }
 

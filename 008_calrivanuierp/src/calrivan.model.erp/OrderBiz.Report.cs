@@ -22,7 +22,7 @@ namespace calrivan.model.erp
                     + " ErpOrder.PayableAmount - ErpOrder.ShippingCost - ErpOrder.CounterFee - ISNULL(cost.ProductCost, 0) * 1.0 AS Profit FROM ErpOrder"
                     + " LEFT JOIN (SELECT ErpOrderDetail.OrderId, SUM(ErpOrderDetail.Num * ErpProduct.PurchasePrice) AS ProductCost FROM ErpOrderDetail"
                     + " INNER JOIN ErpProduct ON ErpProduct.ProductId = ErpOrderDetail.ProductId GROUP BY ErpOrderDetail.OrderId) cost ON cost.OrderId = ErpOrder.OrderId"
-                    + StockQueryBiz.Where(filter), "OrderId desc", pageIndex, pageSize);
+                    + OrderBiz.Where(filter), "OrderId desc", pageIndex, pageSize);
             }
         }
     }

@@ -33,15 +33,15 @@ namespace calrivan.model.erp
         private const string PaymentViewSql = "SELECT ErpPaymentRecord.*, ErpBank.BankName, ErpBank.AccountNo FROM ErpPaymentRecord LEFT JOIN ErpBank ON ErpBank.BankId = ErpPaymentRecord.BankId";
 
         /// <summary>
-        /// 条件片段连成 WHERE 子句
+        /// 条件片段连成 WHERE 子句（where 为已有的 WHERE 子句时接在其后）
         /// </summary>
-        internal static string Where(IEnumerable<SQLQuery> filter)
+        internal static string Where(IEnumerable<SQLQuery> filter, string where = "")
         {
-            StringBuilder where = new StringBuilder();
+            StringBuilder sb = new StringBuilder(where);
             if (filter != null)
                 foreach (SQLQuery item in filter)
-                    where.Append(where.Length == 0 ? " WHERE " : " AND ").Append(item);
-            return where.ToString();
+                    sb.Append(sb.ToString().Trim().Length == 0 ? " WHERE " : " AND ").Append(item);
+            return sb.ToString();
         }
 
         /// <summary>

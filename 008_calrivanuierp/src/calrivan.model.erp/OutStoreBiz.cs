@@ -20,7 +20,7 @@ namespace calrivan.model.erp
         {
             using (EntityErpContainer db = new EntityErpContainer())
             {
-                return db.Database.ProcedurePager<OutStoreViewEntity>(ViewSql + StockQueryBiz.Where(filter), string.IsNullOrEmpty(orderBy) ? "OutStoreId desc" : orderBy, pageIndex, pageSize);
+                return db.Database.ProcedurePager<OutStoreViewEntity>(ViewSql + OrderBiz.Where(filter), string.IsNullOrEmpty(orderBy) ? "OutStoreId desc" : orderBy, pageIndex, pageSize);
             }
         }
 

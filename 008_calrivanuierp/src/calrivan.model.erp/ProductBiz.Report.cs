@@ -66,7 +66,7 @@ namespace calrivan.model.erp
             return "SELECT ErpOrderDetail.ProductId, MAX(ErpProduct.ProductName) AS ProductName, ErpOrderDetail.Sku, MAX(ErpProduct.MainPic) AS MainPic, SUM(ErpOrderDetail.Num) AS SaleNum,"
                 + " SUM(ErpOrderDetail.Amount * 1.0) AS SaleAmount, COUNT(DISTINCT ErpOrderDetail.OrderId) AS OrderCount FROM ErpOrderDetail INNER JOIN ErpOrder ON ErpOrder.OrderId = ErpOrderDetail.OrderId"
                 + " LEFT JOIN (SELECT ProductId, ProductCode, ProductName, MainPic FROM ErpProduct) ErpProduct ON ErpProduct.ProductId = ErpOrderDetail.ProductId"
-                + StockQueryBiz.Where(where) + " GROUP BY ErpOrderDetail.ProductId, ErpOrderDetail.Sku";
+                + OrderBiz.Where(where) + " GROUP BY ErpOrderDetail.ProductId, ErpOrderDetail.Sku";
         }
     }
 }

@@ -19,7 +19,7 @@ namespace calrivan.model.erp
             {
                 return db.Database.ProcedurePager<ErpPurProposalViewEntity>("SELECT ErpPurProposal.*, ErpProduct.ProductName, ErpStore.StoreName, ErpSupplier.SupplierName FROM ErpPurProposal"
                     + " LEFT JOIN ErpProduct ON ErpProduct.ProductId = ErpPurProposal.ProductId LEFT JOIN ErpStore ON ErpStore.StoreId = ErpPurProposal.StoreId"
-                    + " LEFT JOIN ErpSupplier ON ErpSupplier.SupplierId = ErpPurProposal.SupplierId" + StockQueryBiz.Where(filter),
+                    + " LEFT JOIN ErpSupplier ON ErpSupplier.SupplierId = ErpPurProposal.SupplierId" + OrderBiz.Where(filter),
                     string.IsNullOrEmpty(orderBy) ? "StoreId, Sku" : orderBy, pageIndex, pageSize);
             }
         }

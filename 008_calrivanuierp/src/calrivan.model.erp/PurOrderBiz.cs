@@ -30,7 +30,7 @@ namespace calrivan.model.erp
         {
             using (EntityErpContainer db = new EntityErpContainer())
             {
-                return db.Database.ProcedurePager<ErpPurOrderViewEntity>(ViewSql + StockQueryBiz.Where(filter, whereStr), string.IsNullOrEmpty(orderBy) ? "PurOrderId desc" : orderBy, pageIndex, pageSize);
+                return db.Database.ProcedurePager<ErpPurOrderViewEntity>(ViewSql + OrderBiz.Where(filter, whereStr), string.IsNullOrEmpty(orderBy) ? "PurOrderId desc" : orderBy, pageIndex, pageSize);
             }
         }
 
@@ -165,7 +165,7 @@ namespace calrivan.model.erp
                     + " ErpPurOrder.ArrivalAddress, ErpPurOrder.Contact, ErpPurOrder.TelePhone, CASE ErpPurOrder.StatusCode" + status + " END AS StatusName, ErpPurOrderDetail.Sku,"
                     + " ErpPurOrderDetail.ProductName, ErpPurOrderDetail.PurNum, ErpPurOrderDetail.ArrivalNum, ErpPurOrderDetail.Price"
                     + ViewSql.Substring(ViewSql.IndexOf(" FROM ")) + " INNER JOIN ErpPurOrderDetail ON ErpPurOrderDetail.PurOrderId = ErpPurOrder.PurOrderId"
-                    + StockQueryBiz.Where(filter, whereStr) + " ORDER BY ErpPurOrder.PurOrderId, ErpPurOrderDetail.PurOrderDetailId");
+                    + OrderBiz.Where(filter, whereStr) + " ORDER BY ErpPurOrder.PurOrderId, ErpPurOrderDetail.PurOrderDetailId");
             }
         }
 
@@ -295,7 +295,7 @@ namespace calrivan.model.erp
                 return db.Database.ProcedurePager<ErpPurReturnOrderViewEntity>("SELECT DISTINCT ErpPurReturnOrder.*, ErpStore.StoreName, ErpSupplier.SupplierName FROM ErpPurReturnOrder"
                     + " LEFT JOIN ErpStore ON ErpStore.StoreId = ErpPurReturnOrder.StoreId LEFT JOIN ErpSupplier ON ErpSupplier.SupplierId = ErpPurReturnOrder.SupplyId"
                     + " LEFT JOIN HgUser ON HgUser.UserId = ErpPurReturnOrder.PurUserId LEFT JOIN ErpPurReturnOrderDetail ON ErpPurReturnOrderDetail.PurReturnOrderId = ErpPurReturnOrder.PurReturnOrderId"
-                    + " LEFT JOIN ErpProduct ON ErpProduct.ProductId = ErpPurReturnOrderDetail.ProductId" + StockQueryBiz.Where(filter, whereStr),
+                    + " LEFT JOIN ErpProduct ON ErpProduct.ProductId = ErpPurReturnOrderDetail.ProductId" + OrderBiz.Where(filter, whereStr),
                     string.IsNullOrEmpty(orderBy) ? "PurReturnOrderId desc" : orderBy, pageIndex, pageSize);
             }
         }
@@ -435,10 +435,8 @@ namespace calrivan.model.erp
         {
             using (EntityErpContainer db = new EntityErpContainer())
             {
-                return db.Database.ProcedurePager<PurOrderViewEntity>("SELECT ErpOrder.*, ErpAddress.Contact, ErpAddress.Country, HgCountry.Name AS CountryName, ErpDelivery.StoreId, ErpStore.StoreName,"
-                    + " ErpApiUser.UserName AS ApiUserName FROM ErpOrder LEFT JOIN ErpAddress ON ErpAddress.AddressId = ErpOrder.AddressId LEFT JOIN HgCountry ON HgCountry.DoubleCharacterCode = ErpAddress.Country"
-                    + " LEFT JOIN ErpDelivery ON ErpDelivery.OrderId = ErpOrder.OrderId LEFT JOIN ErpStore ON ErpStore.StoreId = ErpDelivery.StoreId LEFT JOIN ErpApiUser ON ErpApiUser.UserHashCode = ErpOrder.UserHashCode"
-                    + StockQueryBiz.Where(filter, " WHERE ErpOrder.OrderId IN (SELECT OrderId FROM (" + LackSql + ") t)"), string.IsNullOrEmpty(orderBy) ? "OrderId desc" : orderBy, pageIndex, pageSize);
+                return db.Database.ProcedurePager<PurOrderViewEntity>(OrderBiz.OrderViewSql
+                    + OrderBiz.Where(filter, " WHERE ErpOrder.OrderId IN (SELECT OrderId FROM (" + LackSql + ") t)"), string.IsNullOrEmpty(orderBy) ? "OrderId desc" : orderBy, pageIndex, pageSize);
             }
         }
 
@@ -463,7 +461,7 @@ namespace calrivan.model.erp
                 return db.Database.ProcedurePager<PurOrderViewEntity>("SELECT * FROM (SELECT ErpDelivery.StoreId, MAX(ErpStore.StoreName) AS StoreName, ErpOrderDetail.ProductId, MAX(ErpOrderDetail.Sku) AS Sku,"
                     + " MAX(ErpOrderDetail.ProductRealSku) AS ProductRealSku, MAX(ErpProduct.ProductCode) AS ProductCode, MAX(ErpProduct.ProductName) AS ProductName,"
                     + " SUM(ErpOrderDetail.Num - ErpOrderDetail.AllocationNum) - " + AvailableSql + " AS LackNum" + WaitingSql
-                    + " GROUP BY ErpDelivery.StoreId, ErpOrderDetail.ProductId) lack" + StockQueryBiz.Where(filter, " WHERE LackNum > 0"), string.IsNullOrEmpty(orderBy) ? "StoreId, Sku" : orderBy, pageIndex, pageSize);
+                    + " GROUP BY ErpDelivery.StoreId, ErpOrderDetail.ProductId) lack" + OrderBiz.Where(filter, " WHERE LackNum > 0"), string.IsNullOrEmpty(orderBy) ? "StoreId, Sku" : orderBy, pageIndex, pageSize);
             }
         }
 
@@ -475,7 +473,7 @@ namespace calrivan.model.erp
         {
             using (EntityErpContainer db = new EntityErpContainer())
             {
-                return db.Database.ProcedurePager<ErpPurPlan>("SELECT * FROM ErpPurPlan" + StockQueryBiz.Where(filter), string.IsNullOrEmpty(orderBy) ? "PurPlanId desc" : orderBy, pageIndex, pageSize);
+                return db.Database.ProcedurePager<ErpPurPlan>("SELECT * FROM ErpPurPlan" + OrderBiz.Where(filter), string.IsNullOrEmpty(orderBy) ? "PurPlanId desc" : orderBy, pageIndex, pageSize);
             }
         }
 

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using calrivan.entity.erp;
@@ -8,7 +7,7 @@ using calrivan.tools;
 namespace calrivan.model.erp
 {
     /// <summary>
-    /// 库存查询：商品货位检查；仓储、采购单据共用的条件子句与按 SKU 取商品
+    /// 库存查询：商品货位检查；仓储、采购单据按 SKU 取商品
     /// </summary>
     public class StockQueryBiz
     {
@@ -41,18 +40,6 @@ namespace calrivan.model.erp
             result.HasError = errors.Length > 0;
             result.Message = errors.ToString();
             return result;
-        }
-
-        /// <summary>
-        /// 条件片段接在 where（已有的 WHERE 子句，可为空）之后
-        /// </summary>
-        internal static string Where(IEnumerable<SQLQuery> filter, string where = "")
-        {
-            StringBuilder sb = new StringBuilder(where);
-            if (filter != null)
-                foreach (SQLQuery item in filter)
-                    sb.Append(sb.ToString().Trim().Length == 0 ? " WHERE " : " AND ").Append(item);
-            return sb.ToString();
         }
 
         /// <summary>

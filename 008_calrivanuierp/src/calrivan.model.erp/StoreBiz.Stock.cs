@@ -34,7 +34,7 @@ namespace calrivan.model.erp
         {
             using (EntityErpContainer db = new EntityErpContainer())
             {
-                return db.Database.ProcedurePager<ErpShelfPosition>("SELECT * FROM ErpShelfPosition" + StockQueryBiz.Where(filter), "PositionCode", pageIndex, pageSize);
+                return db.Database.ProcedurePager<ErpShelfPosition>("SELECT * FROM ErpShelfPosition" + OrderBiz.Where(filter), "PositionCode", pageIndex, pageSize);
             }
         }
 
