@@ -958,17 +958,7 @@ INSERT INTO HgPermission (PermissionCode, PermissionName, ParentPermissionCode, 
 (N'm_order_orderapprove', N'订单管理-OrderApprove', N'm_order', N'Order', N'OrderApprove', 1, 0),
 (N'm_order_approveorder', N'订单管理-ApproveOrder', N'm_order', N'Order', N'ApproveOrder', 1, 0)
 GO
--- issue12 仓储、采购与报表：采购建议、采购退货、采购计划、缺货订单与商品、产品销售报表与排行的菜单（菜单编码即其页面的权限编码）；
--- 采购建议（ErpPurModule）与批次号（ErpStockModule）的设置；收货单导入、产品销售导出的列定义
-INSERT INTO HgMenu (MenuCode, MenuName, MenuLink, ParentMenuCode, LevelNo, OrderNo, IsActive, IsTryout) VALUES
-(N'm_purorder_puradviceindex', N'采购建议', N'purorder/puradviceindex', N'erp_store', 3, 87, 1, 0),
-(N'm_purorder_purreturn', N'采购退货', N'purorder/purreturn', N'erp_store', 3, 88, 1, 0),
-(N'm_purorder_purplan', N'采购计划', N'purorder/purplan', N'erp_store', 3, 89, 1, 0),
-(N'm_purorder_outofstockorder', N'缺货订单', N'purorder/outofstockorder', N'erp_store', 3, 90, 1, 0),
-(N'm_purorder_outofstockproduct', N'缺货商品', N'purorder/outofstockproduct', N'erp_store', 3, 91, 1, 0),
-(N'm_report_erpproductsalesreport', N'产品销售报表', N'report/erpproductsalesreport', N'erp_product', 3, 92, 1, 0),
-(N'm_report_erpproductsalesreportrank', N'销量排行', N'report/erpproductsalesreportrank', N'erp_product', 3, 93, 1, 0)
-GO
+-- issue12 仓储、采购与报表：采购建议（ErpPurModule）与批次号（ErpStockModule）的设置；收货单导入、产品销售导出的列定义
 INSERT INTO HgSysSetting (SettingGroup, SettingKey, SettingValue, SettingTitle, SettingType, SettingOption, OrderNo, AllowEdit, Remarks) VALUES
 ('ErpPurModule', 'SaleDays', '30', N'统计销量的天数', 2, '', 1, 1, N'按最近这些天的日均销量备货'),
 ('ErpPurModule', 'StockDays', '15', N'备货天数', 2, '', 2, 1, N'建议数量 = 这些天的销量 + 待配货订单的数量 - 可用库存 - 在途采购'),
