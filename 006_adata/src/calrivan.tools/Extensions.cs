@@ -21,6 +21,14 @@ namespace calrivan.tools
         }
 
         /// <summary>
+        /// 是否为整数（可带负号）
+        /// </summary>
+        public static bool IsNumber(this string value)
+        {
+            return ValidateHelper.IsNumber(value);
+        }
+
+        /// <summary>
         /// 转为整数，不能转换时为0
         /// </summary>
         public static int ToInt(this string value)

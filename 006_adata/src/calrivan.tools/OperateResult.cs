@@ -40,6 +40,15 @@ namespace calrivan.tools
         }
 
         /// <summary>
+        /// 获取文本附加数据，不存在返回null
+        /// </summary>
+        public string GetStringValue(string key)
+        {
+            object value = GetValue(key);
+            return value == null ? null : value.ToString();
+        }
+
+        /// <summary>
         /// 设置附加数据，已存在则替换
         /// </summary>
         public void PutValue(string key, object value)

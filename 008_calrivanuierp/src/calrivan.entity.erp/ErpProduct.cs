@@ -14,6 +14,7 @@ namespace calrivan.entity.erp
         public string ProductName { get; set; }
         public string ProductType { get; set; }
         public string Sku { get; set; }
+        public int CatalogId { get; set; }
         public decimal StandardSalePrice { get; set; }
         public decimal PurchasePrice { get; set; }
         public string MainPic { get; set; }

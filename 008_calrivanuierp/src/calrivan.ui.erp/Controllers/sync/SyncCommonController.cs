@@ -29,6 +29,7 @@ namespace calrivan.ui.erp.Controllers.sync
         [HttpGet]
         public ActionResult EditTemplate(int? id)
         {
+            ViewBag.TemplatePara = ErpMessageTemplateType.GetMessageTemplatePara("EnterpriseReplyMessage");
             if (!id.HasValue || id < 1) return View(new ErpMessageTemplate());
 
             using (EntityErpContainer db = new EntityErpContainer())
@@ -36,7 +37,6 @@ namespace calrivan.ui.erp.Controllers.sync
                 ErpMessageTemplate model = db.ErpMessageTemplate.Where(t => t.TemplateId == id).SingleOrDefault();
                 if (model == null) return HttpNotFound();
 
-                ViewBag.TemplatePara = ErpMessageTemplateType.GetMessageTemplatePara("EnterpriseReplyMessage");
                 return View(model);
             }
         }

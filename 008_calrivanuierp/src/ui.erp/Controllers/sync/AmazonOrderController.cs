@@ -42,7 +42,7 @@ namespace calrivan.ui.erp.Controllers.sync
                     {
                         string[] userIds = currentApiUserList.Select(a => a.UserId).ToArray();
 
-                        string[] tmp = userIds.Select((s, i) => "'{" + i + "}'").ToArray();
+                        string[] tmp = userIds.Select((s, n) => "'{" + n + "}'").ToArray();
 
                         //用户范围
                         sql.Add(new SQLQuery("ErpOrder.UserId in (" + String.Join(",", tmp) + ")", userIds));
@@ -210,7 +210,7 @@ namespace calrivan.ui.erp.Controllers.sync
                 sql = GetMessageSQLQueryList();
             }
 
-            PagedList<AliexpressMessageEntity> list = SyncMessageBiz.GetAliexpressMessageList(sql, pageIndex, 10);
+            PagedList<AliexpressMessageEntity> list = SyncMessageBiz.GetMessageGroupViewByPage(new List<SQLQuery>(sql ?? new List<SQLQuery>()) { new SQLQuery("ErpMessageGroup.RelationType='{0}'", syncSource) }, EnumMessageGroupType.BuyerMessage, null, pageIndex, 10);
 
             if (Request.IsAjaxRequest())
             {
@@ -358,7 +358,7 @@ namespace calrivan.ui.erp.Controllers.sync
                     return Json(result);
                 }
 
-                SyncMessageBiz.SyncOrderMessages(user, syncSource);
+                SyncMessageBiz.SyncMessages(user, syncSource);
 
                 
                 var messages=SyncMessageBiz.GetMessageByGroup(id);
@@ -423,6 +423,7 @@ namespace calrivan.ui.erp.Controllers.sync
         public ActionResult EditDelivery(int orderId)
         {
             OrderDeliveryViewEntity delivery = OrderBiz.GetDeliveryByOrder(orderId);
+            ViewBag.OrderObject = OrderBiz.GetOrderById(orderId);
 
             return PartialView("_orderDeliveryEditPart", delivery ?? new OrderDeliveryViewEntity());
         }

@@ -536,6 +536,7 @@ CREATE TABLE [ErpProduct](
     [ProductName] nvarchar(200) NULL,
     [ProductType] nvarchar(200) NULL,
     [Sku] nvarchar(200) NULL,
+    [CatalogId] int NOT NULL DEFAULT 0,
     [StandardSalePrice] decimal(18, 2) NOT NULL DEFAULT 0,
     [PurchasePrice] decimal(18, 2) NOT NULL DEFAULT 0,
     [MainPic] nvarchar(max) NULL,

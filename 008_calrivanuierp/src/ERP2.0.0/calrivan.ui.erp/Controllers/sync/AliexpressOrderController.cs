@@ -75,7 +75,7 @@ namespace calrivan.ui.erp.Controllers.sync
                 string status = GetRequestFormValue("txtSyncOrderStatus");
                 string[] _actIds = GetRequestFormValue("syncAccountIds").Split(',');
                 DateTime _beginTime = DateTime.Now;
-                DateTime _endTime = _beginTime.AddDays(-90);
+                DateTime _endTime = _beginTime.AddDays(-ConvertUtil.ToInt(selectDate, 90));
                 Dictionary<string, string> _args = new Dictionary<string, string>();
                 if (!string.IsNullOrEmpty(status))
                     _args.Add("OrderStatus", status);
@@ -86,7 +86,10 @@ namespace calrivan.ui.erp.Controllers.sync
                     ErpApiUser _erpApiUser = ApiUserBiz.GetApiUserById(int.Parse(_actIds[m].Trim()));
                     if (_erpApiUser != null)
                     {
-                        _result = SyncOrderBiz.SyncOrderList(_erpApiUser, syncSource, _endTime, _beginTime, _args);
+                        OperateResult _one = SyncOrderBiz.SyncOrderList(_erpApiUser, syncSource, _endTime, _beginTime, _args);
+                        _result.HasError |= _one.HasError;
+                        _result.PutValue("SyncOrderCount", _result.GetIntValue("SyncOrderCount") + _one.GetIntValue("SyncOrderCount"));
+                        _result.Message += _erpApiUser.UserName + "：" + (_one.HasError ? _one.Message : "同步" + _one.GetIntValue("SyncOrderCount") + "个订单，" + _one.Message) + "<br/>";
                     }
                 }
             }
@@ -318,7 +321,7 @@ namespace calrivan.ui.erp.Controllers.sync
                 {
                     return Json(_result);
                 }
-                SyncMessageBiz.SyncOrderMessages(_user, syncSource);
+                SyncMessageBiz.SyncMessages(_user, syncSource);
                 List<ErpMessage> _messages = SyncMessageBiz.GetMessageByGroup(id);
                 _result.ResultObject = RenderPartialViewToString("_messageViewPart", _messages);
                 return Json(_result);
@@ -554,7 +557,7 @@ namespace calrivan.ui.erp.Controllers.sync
                 for (int i = 0; i < orderidArr.Length; i++)
                 {
                     //以sku为条件分组
-                    var shuju = from u in dt.AsEnumerable().Where(groupInfo => groupInfo.Field<string>("OrderId") == orderidArr[i])
+                    var shuju = from u in dt.AsEnumerable().Where(groupInfo => groupInfo.Field<int>("OrderId").ToString() == orderidArr[i])
                                 group u by u.Field<string>("Sku") into newinfo
                                 select new
                                 {
@@ -565,19 +568,18 @@ namespace calrivan.ui.erp.Controllers.sync
                     //无数据跳过
                     if (shuju.Count() < 1) continue;
                     string tempStr = strTableTemplate;
-                    string rowStr = "<tr>";
+                    string rowStr = "";
                     foreach (var item in shuju)
                     {
-                        rowStr += string.Format("<td width='200px'>{0}</td><td width='80px'>{1}</td><td  width='320px'>{2}</td>", item.Sku, item.numSum, item.NameStr);
+                        rowStr += string.Format("<tr><td width='200px'>{0}</td><td width='80px'>{1}</td><td  width='320px'>{2}</td></tr>", item.Sku, item.numSum, item.NameStr);
                     }
-                    rowStr += "</tr>";
                     tempStr = tempStr.Replace("Data", rowStr);
                     FullStr.Append(tempStr);
                 }
                 strHtml = strHtml.Replace("Data", FullStr.ToString());
                 //拼接结果集结束
                 string _filename = "打印拣货单.pdf";
-                string downloadpath = WebSite.EnterpricePhysicalPath + "\\TempPdf\\" + UserState.User.UserId + "\\";
+                string downloadpath = WebSite.EnterpricePhysicalPath + "/TempPdf/" + UserState.User.UserId + "/";
                 if (!FileOperate.IsExistDirectory(downloadpath))
                 {
                     FileOperate.CreateDirectory(downloadpath);
