@@ -953,3 +953,14 @@ INSERT INTO HgPermission (PermissionCode, PermissionName, ParentPermissionCode, 
 GO
 UPDATE HgPermission SET ParentPermissionCode = N'm_infosetting' WHERE PermissionCode = N'm_enterprise_infosetting'
 GO
+-- issue14 ERP 销售平台：商品分类（在线商品转为本地商品时选择）；延长收货时间借用的“收货管理”权限（OrderReceipt）
+INSERT INTO HgCatalogType (TypeCode, ContentTable) VALUES ('product', 'ErpProduct')
+GO
+INSERT INTO HgCatalog (CatalogName, ParentCatalogId, CatalogIdPath, TypeCode, LevelNum, OrderNo, HasChild, Remarks, CreateTime, Creator) VALUES
+(N'商品分类', 0, '', 'product', 1, 11, 0, N'', GETDATE(), N'系统')
+GO
+UPDATE HgCatalog SET CatalogIdPath = CAST(CatalogId AS nvarchar(20)) + '/' WHERE TypeCode = 'product' AND ParentCatalogId = 0
+GO
+INSERT INTO HgPermission (PermissionCode, PermissionName, ParentPermissionCode, ControllerName, ActionName, PermissionType, IsTryout) VALUES
+(N'm_order_orderreceipt', N'订单管理-OrderReceipt', N'm_order', N'Order', N'OrderReceipt', 1, 0)
+GO

@@ -202,3 +202,21 @@ INSERT INTO CmsSoftWareService (SoftName, ReleaseDate, NewPath, Picurl, Content)
 (N'考试客户端', '2026-05-01 00:00:00', '', '', N''),
 (N'课件播放器', '2026-06-01 00:00:00', '', '', N'')
 GO
+-- issue14 ERP 销售平台：第二个速卖通账号、亚马逊与 eBay 账号（订单、留言、在线商品在销售平台的替代 stubs/Marketplace 中），
+-- 两个回复模板，一个商品子分类
+INSERT INTO ErpApiUser (UserId, UserHashCode, UserFrom, UserName, AuthorizeUserIds, IsActive, CreateTime, Creator) VALUES
+('cn1002', 2003, 'Aliexpress', 'demo-aliexpress-2', ',1,', 1, GETDATE(), N'系统管理员'),
+('A1AMZSELLER', 3003, 'Amazon', 'demo-amazon', ',1,', 1, GETDATE(), N'系统管理员'),
+('ebayseller1', 4004, 'Ebay', 'demo-ebay', ',1,', 1, GETDATE(), N'系统管理员')
+GO
+INSERT INTO ErpMessageTemplate (Title, Content, TemplateType, IsActive, CreateTime, Creator) VALUES
+(N'发货通知', N'Dear [客户名称], your order [订单号] ([订单产品名称]) has been shipped by [承运商], tracking number [追踪号]. [卖家店铺名称]', 'EnterpriseReplyMessage', 1, GETDATE(), N'系统管理员'),
+(N'地址确认', N'Dear [客户名称], please confirm your address: [收件人地址], [邮编], [国家].', 'EnterpriseReplyMessage', 1, GETDATE(), N'系统管理员')
+GO
+INSERT INTO HgCatalog (CatalogName, ParentCatalogId, CatalogIdPath, TypeCode, LevelNum, OrderNo, HasChild, Remarks, CreateTime, Creator)
+SELECT N'手机配件', CatalogId, CatalogIdPath, 'product', 2, 1, 0, N'', GETDATE(), N'系统管理员' FROM HgCatalog WHERE TypeCode = 'product' AND ParentCatalogId = 0
+GO
+UPDATE HgCatalog SET CatalogIdPath = CatalogIdPath + CAST(CatalogId AS nvarchar(20)) + '/' WHERE TypeCode = 'product' AND ParentCatalogId > 0
+GO
+UPDATE HgCatalog SET HasChild = 1 WHERE TypeCode = 'product' AND ParentCatalogId = 0
+GO
