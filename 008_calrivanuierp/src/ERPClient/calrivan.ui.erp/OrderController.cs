@@ -258,6 +258,7 @@ namespace calrivan.ui.erp
                             task.IsActive = false;
                         }
                         framewrokContext.SaveChanges();
+                        TaskBiz.TriggerEditTaskEvent(task);
                     }
                 }
                 catch (Exception ex)

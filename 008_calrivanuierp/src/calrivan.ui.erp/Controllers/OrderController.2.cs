@@ -114,6 +114,7 @@ namespace calrivan.ui.erp
                             taskObj.IsActive = false;
                         }
                         hgDb.SaveChanges();
+                        TaskBiz.TriggerEditTaskEvent(taskObj);
                     }
                 }
                 catch (Exception ex)
@@ -337,7 +338,7 @@ namespace calrivan.ui.erp
         {
 
 
-            String url = "http://openapi.baidu.com/public/2.0/bmt/translate";
+            String url = System.Configuration.ConfigurationManager.AppSettings["BaiduTranslateUrl"];
 
             string queryStr = "q=" + query + "&client_id=YOUR_CLIENT_ID&from=" + from + "&to=" + to;
 

@@ -488,7 +488,7 @@ namespace calrivan.ui.erp.Controllers.sync
             {
                 if (txtQuerySearch == "WAIT_APPROVE")
                 {
-                    sql.Add(new SQLQuery("ErpOrder.StatusCode = {0}", ((short)OrderStatus.Approved).ToString()));
+                    sql.Add(new SQLQuery("ErpOrder.StatusCode = {0}", ((short)OrderStatus.WAIT_APPROVE).ToString()));
                 }
                 else if (txtQuerySearch == "WAIT_PAY")
                 {

@@ -107,7 +107,7 @@ namespace calrivan.ui.erp
             List<OrderViewDetailEntity> lstOrderDetailIds = SyncOrderBiz.GetOrderDetailViewByOrderId(OrderIdArr);
             for (int i = 0; i < OrderIdArr.Length; i++)
             {
-                listDetailCache[OrderIdArr[i]] = (from m in lstOrderDetailIds where OrderIdArr[i] == m.OrderDetailId select m).ToList();
+                listDetailCache[OrderIdArr[i]] = (from m in lstOrderDetailIds where OrderIdArr[i] == m.OrderId select m).ToList();
             }
 
             List<MarkRelationViewEntity> relationList = new List<MarkRelationViewEntity>();
@@ -209,7 +209,7 @@ namespace calrivan.ui.erp
             List<OrderViewDetailEntity> lstOrderDetailIds = SyncOrderBiz.GetOrderDetailViewByOrderId(OrderIdArr);
             for (int i = 0; i < OrderIdArr.Length; i++)
             {
-                listDetailCache[OrderIdArr[i]] = (from m in lstOrderDetailIds where OrderIdArr[i] == m.OrderDetailId select m).ToList();
+                listDetailCache[OrderIdArr[i]] = (from m in lstOrderDetailIds where OrderIdArr[i] == m.OrderId select m).ToList();
             }
 
 

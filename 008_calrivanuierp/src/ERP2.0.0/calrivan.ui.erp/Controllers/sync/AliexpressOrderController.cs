@@ -535,7 +535,7 @@ namespace calrivan.ui.erp.Controllers.sync
                     if (int.TryParse(part.Trim(), out _orderId))
                         _safeIds.Add(_orderId.ToString());
                 }
-                string strsql = string.Format("select Sku,Num,ErpProduct.ProductName,OrderId from ErpOrderDetail join ErpProduct on ErpOrderDetail.ProductId=ErpProduct.ProductId where OrderId in({0})", string.Join(",", _safeIds));
+                string strsql = string.Format("select ErpOrderDetail.Sku,Num,ErpProduct.ProductName,OrderId from ErpOrderDetail join ErpProduct on ErpOrderDetail.ProductId=ErpProduct.ProductId where OrderId in({0})", string.Join(",", _safeIds));
                 DataTable dt = new DataTable();
                 using (EntityErpContainer entity = new EntityErpContainer())
                 {
