@@ -462,7 +462,7 @@ namespace calrivan.ui.hr.QuestionManage
                         break;
                     case ".xls":
                     case ".xlsx":
-                        StrMessage = ResQuestionBiz.CheckResQuestionEntityError(ref dt, ref errorlist, System.IO.Path.Combine(strUploadPath, fileExtension));
+                        StrMessage = ResQuestionBiz.CheckResQuestionEntityError(out dt, out errorlist, System.IO.Path.Combine(strUploadPath, fileExtension));
                         if (dt != null)
                         {
                             OR.PutValue("dtlist", ExcelBiz.ReturnListData(dt));
@@ -514,7 +514,7 @@ namespace calrivan.ui.hr.QuestionManage
                     bool ispass = false;
                     List<ResQuestionEntity> errorlist = null;
                     //格式验证
-                    strErrMessage = ResQuestionBiz.CheckResQuestionEntityError(ref dt, ref errorlist, filepath);
+                    strErrMessage = ResQuestionBiz.CheckResQuestionEntityError(out dt, out errorlist, filepath);
                     //格式验证不通过
                     if (strErrMessage.Length > 0)
                     {

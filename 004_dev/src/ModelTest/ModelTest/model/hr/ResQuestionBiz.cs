@@ -18,6 +18,7 @@ using calrivan.entity.hr;
 using calrivan.entity.hr.ViewEntity;
 using System.Web.Mvc;
 using System.Text.RegularExpressions;
+using StringUtil = calrivan.tools.ValidateHelper;
 namespace calrivan.model.hr
 {
     /// <summary> 考试题库
