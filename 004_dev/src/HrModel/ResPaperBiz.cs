@@ -171,7 +171,7 @@ namespace calrivan.model.hr
             {
                 using (var context = new EntityHrContainer())
                 {
-                    ResPaper model = context.ResPaper.Find(id);
+                    ResPaper model = context.ResPaper.Find((long)id);
                     if (model == null)
                     {
                         or.HasError = true;

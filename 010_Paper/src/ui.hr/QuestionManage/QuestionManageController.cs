@@ -249,6 +249,7 @@ namespace calrivan.ui.hr.QuestionManage
         [HttpPost]
         public ActionResult Edit(ResQuestion resQuestion)
         {
+            OperateResult OR = ResQuestionBiz.OpeateResQuestion(resQuestion, UserState); //先保存，新试题才有Id用于标记
             string MarkId = this.GetRequestFormValue("hidMark");
             if (!string.IsNullOrWhiteSpace(MarkId.Trim()))
             {
@@ -257,7 +258,7 @@ namespace calrivan.ui.hr.QuestionManage
             }
             MarkRelationBiz.DeleteMarkRelation(resQuestion.QuestionId.ToString(), MarkId);
 
-            return Json(ResQuestionBiz.OpeateResQuestion(resQuestion, UserState));
+            return Json(OR);
         }
 
         /// <summary>
@@ -420,7 +421,7 @@ namespace calrivan.ui.hr.QuestionManage
         public ActionResult UploasQuestion(HttpPostedFileBase fileData)
         {
             StringBuilder StrMessage = new StringBuilder();
-            string strUploadPath = WebSite.EnterpricePhysicalPath + "\\" + this.UserState.User.UserId + "\\question\\";//获取服务器存放上传文档的本地物理路径
+            string strUploadPath = WebSite.EnterpricePhysicalPath + "/" + this.UserState.User.UserId + "/question/";//获取服务器存放上传文档的本地物理路径
             OperateResult OR = new OperateResult();
             try
             {
@@ -502,7 +503,7 @@ namespace calrivan.ui.hr.QuestionManage
             OperateResult OR = new OperateResult();
             if (fileName != null)
             {
-                string strUploadPath = WebSite.EnterpricePhysicalPath + "\\" + this.UserState.User.UserId + "\\question\\"; //文档上传的物理路径
+                string strUploadPath = WebSite.EnterpricePhysicalPath + "/" + this.UserState.User.UserId + "/question/"; //文档上传的物理路径
                 string filepath = System.IO.Path.Combine(strUploadPath, fileName); //获取文档上传名称
                 bool flag = FileOperate.IsExistFile(filepath);
                 //拼接完整路径,判断文件是否存在
@@ -616,7 +617,7 @@ namespace calrivan.ui.hr.QuestionManage
                 string tempFilePath = UserBiz.GetUserTemFolderClearAndCreate(UserState.User.UserId, "");
                 string fileName = "ExportOrderInfo" + Guid.NewGuid().ToString();
                 string excelname = fileName + ".xls";
-                string newFile = tempFilePath + "\\" + excelname;
+                string newFile = (tempFilePath + excelname).Replace('\\', '/');
 
                 using (DataTable headdt = QuestionExportBiz.GetHeadViewExcel(pagekey, viewname, FieldStr.TrimEnd(',')))   //获取表头
                 {

@@ -15,3 +15,30 @@ GO
 INSERT INTO HgSysSetting (SettingGroup, SettingKey, SettingValue, SettingTitle, SettingType, SettingOption, OrderNo, AllowEdit, Remarks) VALUES
 ('SetQuestionPassword', 'QuestionPassword', '', N'试题密码', 0, '', 1, 1, N'')
 GO
+-- HR question bank and papers: 试题编号规则；试题导入（ResQuestion/Import）与导出（ResQuestion/Export）的列
+INSERT INTO HgColumnCode (TableName, ColumnName, Prefixion, PrefixionConnect, DateFormat, IdentityBit) VALUES ('ResQuestion', 'QuestionCode', 'Q', '-', 'yyyyMMdd', 3)
+GO
+INSERT INTO HgViewSource (PageKey, ViewName, FieldName, ChinaName, OrderNo, IsMust, IsEmpty) VALUES
+('ResQuestion/Import', 'ResQuestion', 'QuestionCode', N'试题编号', 1, 0, 1),
+('ResQuestion/Import', 'ResQuestion', 'QuestionTypeId', N'题型', 2, 1, 0),
+('ResQuestion/Import', 'ResQuestion', 'QuestionText', N'试题内容', 3, 1, 0),
+('ResQuestion/Import', 'ResQuestion', 'A', N'A', 4, 0, 1),
+('ResQuestion/Import', 'ResQuestion', 'B', N'B', 5, 0, 1),
+('ResQuestion/Import', 'ResQuestion', 'C', N'C', 6, 0, 1),
+('ResQuestion/Import', 'ResQuestion', 'D', N'D', 7, 0, 1),
+('ResQuestion/Import', 'ResQuestion', 'StandardAnswer', N'答案', 8, 1, 1),
+('ResQuestion/Import', 'ResQuestion', 'HardGrade', N'难度', 9, 0, 1),
+('ResQuestion/Import', 'ResQuestion', 'QuestionAnalysis', N'试题解析', 10, 0, 1),
+('ResQuestion/Import', 'ResQuestion', 'CatalogId', N'试题目录', 11, 0, 0),
+('ResQuestion/Import', 'ResQuestion', 'QuestionStatusCode', N'试题状态', 12, 0, 0),
+('ResQuestion/Export', 'ResQuestion', 'QuestionCode', N'试题编号', 1, 1, 0),
+('ResQuestion/Export', 'ResQuestion', 'QuestionTypeId', N'题型', 2, 1, 0),
+('ResQuestion/Export', 'ResQuestion', 'QuestionText', N'试题内容', 3, 1, 0),
+('ResQuestion/Export', 'ResQuestion', 'SelectAnswer', N'选项', 4, 0, 0),
+('ResQuestion/Export', 'ResQuestion', 'StandardAnswer', N'答案', 5, 0, 0),
+('ResQuestion/Export', 'ResQuestion', 'HardGrade', N'难度', 6, 0, 0),
+('ResQuestion/Export', 'ResQuestion', 'QuestionAnalysis', N'试题解析', 7, 0, 0),
+('ResQuestion/Export', 'ResQuestion', 'CatalogId', N'试题目录', 8, 0, 0),
+('ResQuestion/Export', 'ResQuestion', 'QuestionStatusCode', N'试题状态', 9, 0, 0),
+('ResQuestion/Export', 'ResQuestion', 'CreateTime', N'创建时间', 10, 0, 0)
+GO

@@ -92,3 +92,52 @@ GO
 INSERT INTO HgRolePermission (RoleId, PermissionCode) VALUES
 (2, 'hg_hr'), (2, 'hr_grade'), (2, 'm_protraingrade'), (2, 'm_protraingrade_index')
 GO
+-- HR question bank and papers: 试题目录“安全生产”“消防知识”，各题型试题（含组合题及两道子题），试题与试卷标签；
+-- 固定试卷 P001（三个大题六道题，共100分，已审核）与随机试卷 P002（按策略从两个目录抽难度1、2的单选题各一道和难度1的判断题一道，已审核）
+INSERT INTO HgCatalog (CatalogName, ParentCatalogId, CatalogIdPath, TypeCode, LevelNum, OrderNo, HasChild, Remarks, CreateTime, Creator)
+SELECT l.n, CatalogId, '', 'examquestion', 2, l.o, 0, N'', GETDATE(), N'系统管理员' FROM HgCatalog, (SELECT N'安全生产' AS n, 1 AS o UNION ALL SELECT N'消防知识', 2) l WHERE TypeCode = 'examquestion' AND ParentCatalogId = 0
+GO
+UPDATE HgCatalog SET CatalogIdPath = CAST(ParentCatalogId AS nvarchar(20)) + '/' + CAST(CatalogId AS nvarchar(20)) + '/' WHERE TypeCode = 'examquestion' AND ParentCatalogId > 0
+GO
+UPDATE HgCatalog SET HasChild = 1 WHERE TypeCode = 'examquestion' AND ParentCatalogId = 0
+GO
+INSERT INTO ResQuestion (QuestionCode, CatalogId, QuestionTypeId, QuestionBaseTypeCode, ParentQuestionId, QuestionText, SelectAnswer, StandardAnswer, QuestionAnalysis, Score, HardGrade, QuestionStatusCode, Creator)
+SELECT q.c, g.CatalogId, t.QuestionTypeId, q.t, q.p, q.x, q.s, q.a, N'', q.sc, q.h, '1', 1 FROM (
+SELECT 'Q0001' AS c, N'安全生产' AS g, 'Single' AS t, 0 AS p, N'发生火灾时，首先应该做什么？' AS x, N'拨打119报警▎收拾贵重物品▎乘电梯逃生▎躲进衣柜' AS s, 'A' AS a, 0 AS sc, '1' AS h
+UNION ALL SELECT 'Q0002', N'安全生产', 'Single', 0, N'安全帽的主要作用是？', N'防止头部受伤▎保暖▎美观▎防晒', 'A', 0, '1'
+UNION ALL SELECT 'Q0003', N'消防知识', 'Single', 0, N'干粉灭火器适用于扑救哪类火灾？', N'电器火灾▎金属火灾▎任何火灾都不能▎只能扑救木材火灾', 'A', 0, '2'
+UNION ALL SELECT 'Q0004', N'安全生产', 'MoreChoose', 0, N'以下哪些属于个人防护用品？', N'安全帽▎防护手套▎护目镜▎打火机', 'A,B,C', 0, '2'
+UNION ALL SELECT 'Q0005', N'消防知识', 'Judge', 0, N'电器着火时可以直接用水扑救。', N'正确▎错误', 'B', 0, '1'
+UNION ALL SELECT 'Q0006', N'安全生产', 'Judge', 0, N'进入施工现场必须佩戴安全帽。', N'正确▎错误', 'A', 0, '1'
+UNION ALL SELECT 'Q0007', N'消防知识', 'BoxType', 0, N'火警电话是____。', N'', '119', 0, '1'
+UNION ALL SELECT 'Q0008', N'安全生产', 'Interlocution', 0, N'简述发生火灾时的逃生要点。', N'', N'保持冷静，用湿毛巾捂住口鼻，沿安全通道撤离', 0, '3'
+UNION ALL SELECT 'Q0009', N'安全生产', 'Compose', 0, N'阅读材料：某车间电线短路起火，请回答下列问题。', N'', N'', 0, '2'
+UNION ALL SELECT 'Q0010', N'安全生产', 'Single', 9, N'应首先采取的措施是？', N'切断电源▎用水灭火▎开窗通风▎继续工作', 'A', 10, '3'
+UNION ALL SELECT 'Q0011', N'安全生产', 'Judge', 9, N'可以使用干粉灭火器扑救。', N'正确▎错误', 'A', 10, '3'
+) q JOIN HgCatalog g ON g.CatalogName = q.g AND g.TypeCode = 'examquestion' JOIN ResQuestionType t ON t.TypeCode = q.t ORDER BY q.c
+GO
+INSERT INTO HgMark (MarkGroup, MarkKey, MarkTitle, MarkColor, OrderNo, IsSystem, CreateTime, Creator) VALUES
+('Question', N'必考', N'必考', '#cc0000', 1, 0, GETDATE(), N'系统管理员'),
+('Question', N'易错', N'易错', '#ff9900', 2, 0, GETDATE(), N'系统管理员'),
+('ExaminationPaper', N'期末', N'期末', '#0000cc', 1, 0, GETDATE(), N'系统管理员'),
+('ExaminationPaper', N'模拟', N'模拟', '#009900', 2, 0, GETDATE(), N'系统管理员')
+GO
+INSERT INTO ResPaperNode (PaperId, PaperNodeName, PaperNodeDesc, ListOrder, QuestionTypeId, QuestionNum, QuestionScore, TotalScore, CreateTime)
+SELECT 1, n.n, N'', n.o, QuestionTypeId, n.c, n.s, n.c * n.s, GETDATE() FROM ResQuestionType, (SELECT N'一、单选题' AS n, 1 AS o, 'Single' AS t, 3 AS c, 20 AS s UNION ALL SELECT N'二、判断题', 2, 'Judge', 2, 10 UNION ALL SELECT N'三、组合题', 3, 'Compose', 1, 20) n WHERE TypeCode = n.t ORDER BY n.o
+GO
+INSERT INTO ResPaperNodeQuestion (PaperId, PaperNodeId, QuestionId, ListOrder, PaperQuestionScore, ExtendInfo, CreateTime) VALUES
+(1, 1, 1, 1, 20, NULL, GETDATE()), (1, 1, 2, 2, 20, NULL, GETDATE()), (1, 1, 3, 3, 20, NULL, GETDATE()),
+(1, 2, 5, 1, 10, NULL, GETDATE()), (1, 2, 6, 2, 10, NULL, GETDATE()),
+(1, 3, 9, 1, 20, '[{"Questionid":10,"Score":10},{"Questionid":11,"Score":10}]', GETDATE())
+GO
+UPDATE ResPaper SET QuestionNum = 6, TotalScore = 100 WHERE PaperId = 1
+GO
+INSERT INTO ResPaper (PaperNo, PaperName, PaperClassCode, CatalogId, SelectQuestionModeCode, StatusCode, TestTime, QuestionNum, TotalScore, PaperNote, Remarks, Creator, CreateTime)
+SELECT 'P002', N'消防安全随机测试卷', '', CatalogId, 2, 4, 30, 3, 100, N'', N'', 1, GETDATE() FROM HgCatalog WHERE TypeCode = 'exampaper' AND ParentCatalogId = 0
+GO
+INSERT INTO ResPaperNode (PaperId, PaperNodeName, PaperNodeDesc, ListOrder, QuestionTypeId, QuestionNum, QuestionScore, TotalScore, CreateTime)
+SELECT 2, n.n, N'', n.o, QuestionTypeId, n.c, n.s, n.c * n.s, GETDATE() FROM ResQuestionType, (SELECT N'一、单选题' AS n, 1 AS o, 'Single' AS t, 2 AS c, 30 AS s UNION ALL SELECT N'二、判断题', 2, 'Judge', 1, 40) n WHERE TypeCode = n.t ORDER BY n.o
+GO
+INSERT INTO ResPaperItem (PaperId, PaperNodeId, QuestionTypeId, CatalogIds, CatalogId, CatalogName, QuestionNum, QuestionScore, RubOne, RubTwo, RubThree, RubFour, RubFive, NotLimit, CreateTime)
+SELECT 2, PaperNodeId, QuestionTypeId, (SELECT CAST(MIN(CatalogId) AS nvarchar(20)) + ',' + CAST(MAX(CatalogId) AS nvarchar(20)) FROM HgCatalog WHERE TypeCode = 'examquestion' AND ParentCatalogId > 0), '', N'安全生产,消防知识', QuestionNum, QuestionScore, 1, QuestionNum - 1, 0, 0, 0, 0, GETDATE() FROM ResPaperNode WHERE PaperId = 2
+GO

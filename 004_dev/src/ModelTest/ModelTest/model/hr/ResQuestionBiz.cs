@@ -194,7 +194,7 @@ namespace calrivan.model.hr
                 using (var dbEntry = new EntityHrContainer())
                 {
 
-                    var selectedEntity = dbEntry.ResQuestion.Find(id);
+                    var selectedEntity = dbEntry.ResQuestion.Find((long)id);
                     if (selectedEntity == null)
                     {
                         result.HasError = true;
