@@ -111,7 +111,13 @@ namespace stubs.SqlServer
                 inner.CommandText = TSql.Rewrite(CommandText, connection.IsMaster);
             inner.Parameters.Clear();
             foreach (DbParameter p in parameters)
-                inner.Parameters.Add(ToSQLite(p));
+            {
+                SQLiteParameter sqlite = ToSQLite(p);
+                // 参数名同 SQL Server 不区分大小写：语句中各种大小写的写法都改为参数的写法
+                if (!generated)
+                    inner.CommandText = System.Text.RegularExpressions.Regex.Replace(inner.CommandText, System.Text.RegularExpressions.Regex.Escape(sqlite.ParameterName) + @"\b", sqlite.ParameterName, System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                inner.Parameters.Add(sqlite);
+            }
             return inner;
         }
 
@@ -244,7 +250,12 @@ namespace stubs.SqlServer
         public override int GetInt32(int ordinal) { return Convert.ToInt32(GetValue(ordinal)); }
         public override long GetInt64(int ordinal) { return Convert.ToInt64(GetValue(ordinal)); }
         public override string GetName(int ordinal) { return inner.GetName(ordinal); }
-        public override int GetOrdinal(string name) { return inner.GetOrdinal(name); }
+        public override int GetOrdinal(string name)
+        {
+            int ordinal = inner.GetOrdinal(name);
+            if (ordinal < 0) throw new IndexOutOfRangeException(name);   // 同 SqlDataReader：没有该列（EF 据此略过查询结果中没有的属性）
+            return ordinal;
+        }
         public override string GetString(int ordinal) { return inner.GetString(ordinal); }
         public override bool IsDBNull(int ordinal) { return inner.IsDBNull(ordinal); }
         public override bool NextResult() { expressions = null; return inner.NextResult(); }

@@ -1,6 +1,6 @@
 // SQL Server 替代（stubs/SqlServer）：把项目自己的 T-SQL 改写为 SQLite 语法，执行 master 库的建库/删库语句，按名称运行存储过程文件。
 // 只收录项目 SQL 用到的规则：N'..'、'..'+ 字符串连接、TOP n、ISNULL、[dbo].、WITH(NOLOCK)、IDENTITY(1,1)、(max)、@@IDENTITY、过程调用、
-// 换行分隔的多条 UPDATE/INSERT/DELETE（补 ;）、DELETE 表 WHERE（补 FROM）。
+// 换行分隔的多条 UPDATE/INSERT/DELETE（补 ;）、空格分隔的多条 DELETE、DELETE 表 WHERE（补 FROM）、UPDATE 表 .. FROM 表, ..（去掉 FROM 中的目标表）。
 using System;
 using System.Collections.Generic;
 using System.Data.Common;
@@ -97,8 +97,10 @@ namespace stubs.SqlServer
             code = Regex.Replace(code, @"@@IDENTITY|\bSCOPE_IDENTITY\s*\(\s*\)", "last_insert_rowid()", Options);
             code = Regex.Replace(code, @"\bdbo\.", "", Options);
             code = Regex.Replace(code, @"\bdelete\s+(?!from\b)(?=\w+\s+where\b)", "delete from ", Options);    // DELETE 表 WHERE
+            code = Regex.Replace(code, @"\b(update\s+(\w+)\s+set\b[\s\S]*?\bfrom\s+)\2\s*,\s*", "$1", Options);   // UPDATE 表 SET .. FROM 表, (..) 别名
             code = Regex.Replace(code, @"\bISNULL\s*\(", "IFNULL(", Options);
             code = Regex.Replace(code, @"(?<=[^;\s])([ \t]*\r?\n\s*)(?=(?:update|insert|delete)\s)", ";$1", Options);   // 换行分隔、无 ; 的一批语句
+            code = Regex.Replace(code, @"(?<=[^;\s])(\s+)(?=delete\s+from\s+\w+\s+where\b)", ";$1", Options);   // 空格分隔、无 ; 的 DELETE
             if (master)
                 code = Regex.Replace(code, @"\bmaster\s*\.\s*\.?", "", Options);
             return code;

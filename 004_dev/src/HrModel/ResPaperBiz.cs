@@ -149,7 +149,7 @@ namespace calrivan.model.hr
                 #region 写图片到对应目录
                 if (!string.IsNullOrEmpty(photoType.SourceImageUrl) && !photoType.SourceImageUrl.Contains("DefaultImg"))
                 {
-                    photoType.PhotoFolder = string.Format(photoType.PhotoFolder, "__hg_enterprise_code__", resPaper.PaperId);
+                    photoType.PhotoFolder = string.Format(photoType.PhotoFolder, WebSite.CurrentEnterpriseCode, resPaper.PaperId);
                     PhotoBiz.SaveObjectPhoto(photoType.PhotoTypeName, photoType.PhotoFolder, photoType.HidSourceImage, photoType.SourceImageUrl,
                         photoType.PhotoRate, photoType.PointX, photoType.PointY, (int)photoType.SelectedWidth, (int)photoType.SelectedHeight);
                 }
@@ -237,7 +237,7 @@ namespace calrivan.model.hr
                     List<SQLQuery> sql = new List<SQLQuery>();
                     foreach (ResPaper item in paperList)
                     {
-                        sql.Add(new SQLQuery("ProTrainTest.PaperId={0}", new string[] { item.PaperId.ToString() }));
+                        sql = new List<SQLQuery> { new SQLQuery("ProTrainTest.PaperId={0}", new string[] { item.PaperId.ToString() }) };
                         var trainView = ProTrainBiz.GetConnectionTrainViewByPaging(sql, 1, 10);
                         if (trainView.Count > 0)
                         {
@@ -449,13 +449,15 @@ namespace calrivan.model.hr
                               strSql.AppendFormat(" DELETE dbo.ProHistoryRecord where RecordType='活动考试' and TypeCodeId=@trainId;");
                               strSql.AppendFormat(" delete dbo.ProHistoryRecord where RecordType='活动课程' and TypeCodeId=@trainId;");
                               strSql.AppendFormat("delete dbo.ResComment where TrainId=@trainId;");
-                              strSql.AppendLine(@"delete from dbo.ResReply where ReplyCodeId in(select commentid from ResComment where TrainId=@trainId) and ReplyCode='Course' or ReplyCode='Question'");
+                              strSql.AppendLine(@"delete from dbo.ResReply where ReplyCodeId in(select commentid from ResComment where TrainId=@trainId) and (ReplyCode='Course' or ReplyCode='Question')");
                               strSql.AppendFormat("DELETE dbo.ProTrainAccount where TrainId=@trainId;");
                               strSql.AppendFormat("DELETE dbo.ProTrain where TrainId=@trainId;");
                           }
                             SqlParameter[] sqlParas = new SqlParameter[] { new SqlParameter("@PaperId", item.PaperId), new SqlParameter("@trainId", test.TrainId) };
                             number = context.Database.ExecuteSqlCommand(strSql.ToString(),sqlParas);
                         }
+                        if (list.Count == 0) //未关联活动的试卷
+                            number = context.Database.ExecuteSqlCommand(strSql.ToString(), new SqlParameter("@PaperId", item.PaperId), new SqlParameter("@trainId", 0));
                         successNum++;
                     }
                     if (successNum > 0) or.Message = string.Format("{0}份试卷已删除。", successNum);

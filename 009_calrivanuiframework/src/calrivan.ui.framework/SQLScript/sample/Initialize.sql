@@ -138,6 +138,6 @@ GO
 INSERT INTO ResPaperNode (PaperId, PaperNodeName, PaperNodeDesc, ListOrder, QuestionTypeId, QuestionNum, QuestionScore, TotalScore, CreateTime)
 SELECT 2, n.n, N'', n.o, QuestionTypeId, n.c, n.s, n.c * n.s, GETDATE() FROM ResQuestionType, (SELECT N'一、单选题' AS n, 1 AS o, 'Single' AS t, 2 AS c, 30 AS s UNION ALL SELECT N'二、判断题', 2, 'Judge', 1, 40) n WHERE TypeCode = n.t ORDER BY n.o
 GO
-INSERT INTO ResPaperItem (PaperId, PaperNodeId, QuestionTypeId, CatalogIds, CatalogId, CatalogName, QuestionNum, QuestionScore, RubOne, RubTwo, RubThree, RubFour, RubFive, NotLimit, CreateTime)
-SELECT 2, PaperNodeId, QuestionTypeId, (SELECT CAST(MIN(CatalogId) AS nvarchar(20)) + ',' + CAST(MAX(CatalogId) AS nvarchar(20)) FROM HgCatalog WHERE TypeCode = 'examquestion' AND ParentCatalogId > 0), '', N'安全生产,消防知识', QuestionNum, QuestionScore, 1, QuestionNum - 1, 0, 0, 0, 0, GETDATE() FROM ResPaperNode WHERE PaperId = 2
+INSERT INTO ResPaperItem (PaperId, PaperNodeId, QuestionTypeId, CatalogIds, CatalogId, CatalogName, QuestionNum, QuestionScore, ExamTime, RubOne, RubTwo, RubThree, RubFour, RubFive, NotLimit, CreateTime)
+SELECT 2, PaperNodeId, QuestionTypeId, (SELECT CAST(MIN(CatalogId) AS nvarchar(20)) + ',' + CAST(MAX(CatalogId) AS nvarchar(20)) FROM HgCatalog WHERE TypeCode = 'examquestion' AND ParentCatalogId > 0), '', N'安全生产,消防知识', QuestionNum, QuestionScore, 0, 1, QuestionNum - 1, 0, 0, 0, 0, GETDATE() FROM ResPaperNode WHERE PaperId = 2
 GO

@@ -375,7 +375,7 @@ namespace calrivan.model.hr
             using (EntityHrContainer db = new EntityHrContainer())
             {
                 StringBuilder strSQL = new StringBuilder();
-                strSQL.AppendLine(@"select CatalogId as id, CatalogName as name, ParentCatalogId as pid from HgCatalog where TypeCode='ExamQuestion' ");
+                strSQL.AppendLine(@"select CatalogId as id, CatalogName as name, ParentCatalogId as pid from HgCatalog where TypeCode='examquestion' ");
                 return db.Database.SqlQuery<ProTrainOrginEntity>(strSQL.ToString()).ToList<ProTrainOrginEntity>();
             }
         }

@@ -796,13 +796,13 @@ namespace calrivan.ui.hr.PaperManage
         {
             //先获取选中的试卷进行试卷转换word
             DocxPaperInfo docxQuenstion = ResPaperBiz.OutGDWordInfo(id.Value, UserState);
-            if (docxQuenstion != null)
+            if (docxQuenstion.DocxDepInfoList != null && !docxQuenstion.HasError)
             {
                 //word导出
                 return File(QuestionOperate.CreateQuestion(docxQuenstion, false), "application/msword", docxQuenstion.PaperName + ".docx");
             }
 
-            return View();
+            return View(docxQuenstion);
         }
 
 
