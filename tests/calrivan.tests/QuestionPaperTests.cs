@@ -209,7 +209,9 @@ namespace calrivan.tests
         {
             var template = (FilePathResult)Q("ImportWordModule").ImportWordModule();
             Assert.EndsWith("/Model/ImportQuestionWord.docx", template.FileName);
-            string text = ResQuestionBiz.CheckWordQuestion(Path.Combine(TestSite.SitePath, "FileData/Model/ImportQuestionWord.docx"), 1);
+            string copy = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".docx");
+            File.Copy(Path.Combine(TestSite.SitePath, "FileData/Model/ImportQuestionWord.docx"), copy);
+            string text = ResQuestionBiz.CheckWordQuestion(copy, 1);
             Assert.Contains("[题型]:单选题\r\n\r\n1.发生触电事故时，首先应该？\r\nA.切断电源", text);
             Assert.Equal("成功录入3条", R(Q("ImportProductWordData").ImportProductWordData(text, 0)).Message);
             ResQuestion judge;
