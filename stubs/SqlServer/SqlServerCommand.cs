@@ -111,7 +111,13 @@ namespace stubs.SqlServer
                 inner.CommandText = TSql.Rewrite(CommandText, connection.IsMaster);
             inner.Parameters.Clear();
             foreach (DbParameter p in parameters)
-                inner.Parameters.Add(ToSQLite(p));
+            {
+                SQLiteParameter sqlite = ToSQLite(p);
+                // 参数名同 SQL Server 不区分大小写：语句中各种大小写的写法都改为参数的写法
+                if (!generated)
+                    inner.CommandText = System.Text.RegularExpressions.Regex.Replace(inner.CommandText, System.Text.RegularExpressions.Regex.Escape(sqlite.ParameterName) + @"\b", sqlite.ParameterName, System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                inner.Parameters.Add(sqlite);
+            }
             return inner;
         }
 

@@ -18,6 +18,7 @@ using calrivan.entity.hr;
 using calrivan.entity.hr.ViewEntity;
 using System.Web.Mvc;
 using System.Text.RegularExpressions;
+using StringUtil = calrivan.tools.ValidateHelper;
 namespace calrivan.model.hr
 {
     /// <summary> 考试题库
@@ -193,7 +194,7 @@ namespace calrivan.model.hr
                 using (var dbEntry = new EntityHrContainer())
                 {
 
-                    var selectedEntity = dbEntry.ResQuestion.Find(id);
+                    var selectedEntity = dbEntry.ResQuestion.Find((long)id);
                     if (selectedEntity == null)
                     {
                         result.HasError = true;
