@@ -5,7 +5,7 @@ namespace calrivan.tools
     /// <summary>
     /// JSON 对象的取值扩展方法
     /// </summary>
-    public static class JsonExtensions
+    public static partial class JsonExtensions
     {
         /// <summary>
         /// 取字符串值，不存在或为 null 时返回 defaultValue

@@ -10,7 +10,7 @@ namespace calrivan.model.erp
     /// <summary>
     /// 订单的自动操作：自动催付、自动评价
     /// </summary>
-    public class AutoOperationOrder
+    public partial class AutoOperationOrder
     {
         /// <summary>
         /// 等待评价的订单列表（条件可用 ErpWaitEvaluated.IsEvaluation）
@@ -22,22 +22,6 @@ namespace calrivan.model.erp
                 string sql = OrderBiz.OrderViewSql + " INNER JOIN ErpWaitEvaluated ON ErpWaitEvaluated.OrderId = ErpOrder.OrderId" + OrderBiz.Where(filter);
                 return db.Database.ProcedurePager<OrderViewEntity>(sql, string.IsNullOrWhiteSpace(orderBy) ? "OrderId desc" : orderBy, pageIndex, pageSize);
             }
-        }
-
-        /// <summary>
-        /// 从销售平台同步账号等待评价的订单
-        /// </summary>
-        public static OperateResult SyncWaitEvaluatedOrder(ErpApiUser apiUser)
-        {
-            return SyncOrderBiz.NotJoined(apiUser.UserFrom);
-        }
-
-        /// <summary>
-        /// 在销售平台评价订单
-        /// </summary>
-        public static OperateResult SendEvaluation(string orderId, string score, string content)
-        {
-            return SyncOrderBiz.NotJoined(EnumErpApi.Aliexpress.ToString());
         }
 
         /// <summary>

@@ -15,7 +15,7 @@ namespace calrivan.model.erp
     /// <summary>
     /// 订单：列表、审核、配货、配送与报关、发票、收款、出库查看、客户退货单、订单统计
     /// </summary>
-    public class OrderBiz
+    public partial class OrderBiz
     {
         /// <summary>
         /// 订单列表的查询（订单、收货地址及国家、配送的仓库与物流方式、销售账号），条件可用这些表名及无前缀的 OrderNo、Contact、OrderTime、LogisticTransitNo
@@ -751,28 +751,6 @@ namespace calrivan.model.erp
         #endregion
 
         #region 销售平台操作
-
-        /// <summary>
-        /// 等待买家确认收货的订单在销售平台重新发货
-        /// </summary>
-        public static OperateResult ReVirtualDeliver(int orderId, UserState user)
-        {
-            ErpOrder order = GetOrderById(orderId);
-            if (order == null || order.StatusCode != EnumOrderStatus.WaitConfirm)
-                return new OperateResult { HasError = true, Message = "订单[" + orderId + "]不是等待买家确认收货的订单<br/>" };
-            return SyncOrderBiz.NotJoined(order.RelationType);
-        }
-
-        /// <summary>
-        /// 在销售平台延长买家收货时间
-        /// </summary>
-        public static OperateResult ExtendsBuyerAcceptGoodsTime(string orderId, string days)
-        {
-            ErpOrder order = GetOrderById(ConvertUtil.ToInt(orderId));
-            if (order == null)
-                return new OperateResult { HasError = true, Message = "订单[" + orderId + "]不存在" };
-            return SyncOrderBiz.NotJoined(order.RelationType);
-        }
 
         #endregion
 

@@ -9,16 +9,8 @@ namespace calrivan.model.erp
     /// <summary>
     /// 销售平台订单：订单明细视图、订单的物流方案匹配；与销售平台的同步
     /// </summary>
-    public class SyncOrderBiz
+    public partial class SyncOrderBiz
     {
-        /// <summary>
-        /// 销售平台接口尚未接入时的结果（平台接口由销售平台的任务接入）
-        /// </summary>
-        internal static OperateResult NotJoined(string platform)
-        {
-            return new OperateResult { HasError = true, Message = "销售平台（" + platform + "）的接口尚未接入" };
-        }
-
         /// <summary>
         /// 订单明细视图（明细、订单号、商品编码）
         /// </summary>
@@ -61,22 +53,6 @@ namespace calrivan.model.erp
             {
                 return db.ErpOrder.Include("ErpOrderDetail").FirstOrDefault(o => o.OrderId == orderId);
             }
-        }
-
-        /// <summary>
-        /// 按平台、账号、状态和时间段从销售平台同步订单（MapData 的 SyncOrderCount 为同步的订单数）
-        /// </summary>
-        public static OperateResult SyncOrderList(string platform, int apiUserId, string status, DateTime beginTime, DateTime endTime)
-        {
-            return NotJoined(platform);
-        }
-
-        /// <summary>
-        /// 同步账号在销售平台的最新订单
-        /// </summary>
-        public static OperateResult GetLatestOrderList(ErpApiUser apiUser, string platform)
-        {
-            return NotJoined(platform);
         }
 
         /// <summary>
