@@ -913,7 +913,6 @@ INSERT INTO HgCountry (DoubleCharacterCode, ThreeCharacterCode, Abbreviation, Na
 ('DE', 'DEU', 'GER', N'德国', 'Germany'),
 ('JP', 'JPN', 'JA', N'日本', 'Japan')
 GO
-<<<<<<< HEAD
 -- issue11 ERP：单据编号规则、订单国家筛选用到的国家、平台物流服务名称
 INSERT INTO HgColumnCode (TableName, ColumnName, Prefixion, PrefixionConnect, DateFormat, IdentityBit) VALUES
 ('ErpOrder', 'OrderNo', 'SO', '', 'yyyyMMdd', 4),
@@ -933,7 +932,7 @@ GO
 INSERT INTO HgColumnOption (TableName, ColumnName, OptionValue, TableTitle, ColumnTitle, OptionTitle, ParentValue, OrderNo, AllowEdit) VALUES
 ('ErpLogisticMode', 'Aliexpress', 'CPAM', N'物流方式', N'速卖通', N'中国邮政挂号小包', '', 1, 1),
 ('ErpLogisticMode', 'Aliexpress', 'EMS', N'物流方式', N'速卖通', N'EMS', '', 2, 1)
-=======
+GO
 -- issue7 平台后台：到期企业、版本管理、试用申请的菜单与权限；企业信息（InfoSetting）作为企业可开通的应用 m_infosetting
 INSERT INTO HgMenu (MenuCode, MenuName, MenuLink, ParentMenuCode, LevelNo, OrderNo, IsActive, IsTryout) VALUES
 (N'm_enterprise_outdate', N'到期企业', N'enterprise/outdate', N'mng_enterprise', 3, 83, 1, 0),
@@ -953,5 +952,4 @@ INSERT INTO HgPermission (PermissionCode, PermissionName, ParentPermissionCode, 
 (N'm_infosetting', N'企业信息', N'fw_system', N'', N'', 0, 0)
 GO
 UPDATE HgPermission SET ParentPermissionCode = N'm_infosetting' WHERE PermissionCode = N'm_enterprise_infosetting'
->>>>>>> main
 GO

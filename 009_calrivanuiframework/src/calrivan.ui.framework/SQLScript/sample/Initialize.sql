@@ -92,7 +92,6 @@ GO
 INSERT INTO HgRolePermission (RoleId, PermissionCode) VALUES
 (2, 'hg_hr'), (2, 'hr_grade'), (2, 'm_protraingrade'), (2, 'm_protraingrade_index')
 GO
-<<<<<<< HEAD
 -- issue11 ERP 示例数据：线下与速卖通两个账号、两个客户（地址、发票、银行账户）、三种商品（含组合商品）、两个仓库及库存、
 -- 物流商与物流方式、默认物流方案、不同状态的六个订单（待审核两个，其中俄罗斯收货人姓名不完整；已审核待配货两个，其中一个库存不足；已发货；等待买家确认）、
 -- 一条已确认的收款、一张订单出库单、一张待确认的退货单、订单标记
@@ -185,7 +184,7 @@ INSERT INTO ErpReturnOrderDetail (ReturnOrderId, ProductId, ProductSpecId, Sku, 
 GO
 INSERT INTO HgMark (MarkGroup, MarkKey, MarkTitle, MarkColor, OrderNo, IsSystem, CreateTime, Creator) VALUES
 ('Order', N'加急', N'加急', '#cc0000', 1, 0, GETDATE(), N'系统管理员')
-=======
+GO
 -- CMS 内容管理：文件库文章、期刊、软件服务各两条（新闻已有两条）
 INSERT INTO CmsFiles (CatalogId, Title, KeyBoard, Summary, FilePath, FileImg)
 SELECT CatalogId, N'员工手册', N'制度', N'员工手册电子版', '2026-05-01', '' FROM HgCatalog WHERE TypeCode = 'files' AND ParentCatalogId = 0
@@ -202,5 +201,4 @@ GO
 INSERT INTO CmsSoftWareService (SoftName, ReleaseDate, NewPath, Picurl, Content) VALUES
 (N'考试客户端', '2026-05-01 00:00:00', '', '', N''),
 (N'课件播放器', '2026-06-01 00:00:00', '', '', N'')
->>>>>>> main
 GO
