@@ -21,12 +21,12 @@ namespace calrivan.tools
         }
 
         /// <summary>
-        /// 转为整数，不能转换时为0
+        /// 转为整数，不能转换时为 defaultValue
         /// </summary>
-        public static int ToInt(this string value)
+        public static int ToInt(this string value, int defaultValue = 0)
         {
             int result;
-            return int.TryParse(value, out result) ? result : 0;
+            return int.TryParse(value, out result) ? result : defaultValue;
         }
 
         /// <summary>

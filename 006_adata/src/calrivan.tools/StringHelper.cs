@@ -50,5 +50,13 @@ namespace calrivan.tools
                 return stream.ToArray();
             }
         }
+
+        /// <summary>
+        /// 路径中的 / 与 \ 统一为本机的目录分隔符（Windows 上即把 / 换为 \）
+        /// </summary>
+        public static string FormatSlashToBackslash(string path)
+        {
+            return path == null ? null : path.Replace('/', Path.DirectorySeparatorChar).Replace('\\', Path.DirectorySeparatorChar);
+        }
     }
 }

@@ -99,5 +99,7 @@ namespace calrivan.entity.erp
         public virtual DbSet<ErpPurPlan> ErpPurPlan { get; set; }
         public virtual DbSet<ErpPurPlanDetail> ErpPurPlanDetail { get; set; }
         public virtual DbSet<ErpPurProposal> ErpPurProposal { get; set; }
+        public virtual DbSet<ErpLogisticParam> ErpLogisticParam { get; set; }
+        public virtual DbSet<ErpPackageTrack> ErpPackageTrack { get; set; }
     }
 }

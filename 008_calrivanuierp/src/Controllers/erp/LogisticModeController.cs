@@ -74,7 +74,7 @@ namespace calrivan.ui.erp.Controllers.erp
         {
             var result = new OperateResult();
             var temp = JsonConvert.DeserializeObject<ErpLogisticMode>(JsonConvert.SerializeObject(logisticModeViewEntity));
-            LogisticModeBiz.SaveLogisticMode(temp, UserState);
+            result = LogisticModeBiz.SaveLogisticMode(temp, UserState);
             return Json(result);
         }
 
@@ -303,7 +303,7 @@ namespace calrivan.ui.erp.Controllers.erp
                             ms.Read(bt, 0, (int)ms.Length);
                             ms.Close();
                             string convertString = Convert.ToBase64String(bt);
-                            data.Rows[i]["ParamName"] = "<img src='data:image/gif;base64," + convertString + "'>";
+                            data.Rows[i]["ParamName"] = "<img src='data:image/jpeg;base64," + convertString + "'>";
                         }
                         else
                             data.Rows[i]["ParamName"] = "物流跟踪号未存在";
@@ -336,7 +336,7 @@ namespace calrivan.ui.erp.Controllers.erp
                 {
                     string imgAddr = WebSite.WebPhysicalPath + logisticTem.TemPath;
                     string xmlAddr = WebSite.WebPhysicalPath + logisticTem.TemPath.Substring(0, logisticTem.TemPath.LastIndexOf('.')) + ".xml";
-                    if (File.Exists(imgAddr))
+                    if (System.IO.File.Exists(imgAddr))
                     {
                         ViewBag.PicAddr = WebSite.WebRootPath + logisticTem.TemPath;
                         //得到背景图实际宽高
@@ -351,7 +351,7 @@ namespace calrivan.ui.erp.Controllers.erp
                     }
                     string xmlStr = string.Empty;
                     string coord = "";
-                    if (File.Exists(xmlAddr))
+                    if (System.IO.File.Exists(xmlAddr))
                         coord = XmlHelper.ReadXml(xmlAddr);
                     if (!string.IsNullOrEmpty(coord))
                     {
@@ -537,7 +537,7 @@ namespace calrivan.ui.erp.Controllers.erp
                             ms.Read(bt, 0, (int)ms.Length);
                             ms.Close();
                             string convertString = Convert.ToBase64String(bt);
-                            data.Rows[i]["ParamName"] = "<img src='data:image/gif;base64," + convertString + "'>";
+                            data.Rows[i]["ParamName"] = "<img src='data:image/jpeg;base64," + convertString + "'>";
                         }
                         else
                             data.Rows[i]["ParamName"] = "物流跟踪号未存在";
@@ -583,7 +583,7 @@ namespace calrivan.ui.erp.Controllers.erp
                 {
                     string imgAddr = WebSite.WebPhysicalPath + logisticTem.TemPath;
                     string xmlAddr = WebSite.WebPhysicalPath + logisticTem.TemPath.Substring(0, logisticTem.TemPath.LastIndexOf('.')) + ".xml";
-                    if (File.Exists(imgAddr))
+                    if (System.IO.File.Exists(imgAddr))
                     {
                         ViewBag.PicAddr = WebSite.WebRootPath + logisticTem.TemPath;
                         //得到背景图实际宽高
@@ -598,7 +598,7 @@ namespace calrivan.ui.erp.Controllers.erp
                     }
                     string xmlStr = string.Empty;
                     string coord = "";
-                    if (File.Exists(xmlAddr))
+                    if (System.IO.File.Exists(xmlAddr))
                         coord = XmlHelper.ReadXml(xmlAddr);
 
                     if (string.IsNullOrEmpty(coord))
@@ -691,7 +691,7 @@ namespace calrivan.ui.erp.Controllers.erp
             var xmlAddr = imgAddr.Replace(".jpg", ".xml");
             if (System.IO.File.Exists(imgAddr))
             {
-                ViewBag.PicAddr = imgAddr + "?id=" + Guid.NewGuid().ToString("N");
+                ViewBag.PicAddr = WebSite.WebRootPath + modle.TemPath + "?id=" + Guid.NewGuid().ToString("N");
                 //得到背景图真实的宽高
                 var img = Image.FromFile(imgAddr);
                 ViewBag.intWidth = img.Width;
@@ -712,7 +712,7 @@ namespace calrivan.ui.erp.Controllers.erp
             }
             var xmlStr = string.Empty;
             var coord = "";
-            if (!string.IsNullOrEmpty(xmlAddr) && File.Exists(xmlAddr))
+            if (!string.IsNullOrEmpty(xmlAddr) && System.IO.File.Exists(xmlAddr))
             {
                 coord = XmlHelper.ReadXml(xmlAddr);
             }
@@ -783,15 +783,14 @@ namespace calrivan.ui.erp.Controllers.erp
                     {
                         if (FileOperate.IsExistFile(destAddr) && destAddr != sourceAddr)
                         {
-                            if (File.GetAttributes(destAddr).ToString().IndexOf("ReadOnly") != -1)
+                            if (System.IO.File.GetAttributes(destAddr).ToString().IndexOf("ReadOnly") != -1)
                             {
-                                File.SetAttributes(destAddr, FileAttributes.Normal);
+                                System.IO.File.SetAttributes(destAddr, FileAttributes.Normal);
                             }
                             GC.Collect();
                             FileOperate.DeleteFile(destAddr);
                         }
                         GC.Collect();
-                        GC.WaitForFullGCComplete();
                         LogisticModeBiz.GetPicThumbnail(sourceAddr, destAddr, Convert.ToInt32(Convert.ToDouble(imgHeight)), Convert.ToInt32(Convert.ToDouble(imgWidth)), 100);
                     }
                     catch (Exception e)
@@ -810,9 +809,9 @@ namespace calrivan.ui.erp.Controllers.erp
                 }
                 else//修改
                 {
-                    if (File.GetAttributes(xmlAddr).ToString().IndexOf("ReadOnly") != -1)
+                    if (System.IO.File.GetAttributes(xmlAddr).ToString().IndexOf("ReadOnly") != -1)
                     {
-                        File.SetAttributes(xmlAddr, FileAttributes.Normal);
+                        System.IO.File.SetAttributes(xmlAddr, FileAttributes.Normal);
                     }
                     if (XmlHelper.DelteChildNode(xmlAddr))
                     {

@@ -429,7 +429,7 @@ namespace calrivan.ui.erp.Controllers.erp
             }
             else if (state == "-1")
             {
-                innerList.Add(new SQLQuery("ErpLogisticPlan.IsActive = {0}", (-1).ToString()));
+                innerList.Add(new SQLQuery("ErpLogisticPlan.IsActive = {0}", 0.ToString()));
             }
 
             return innerList;

@@ -1038,3 +1038,24 @@ CREATE TABLE [ErpPurProposal](
     [CreateTime] datetime NOT NULL DEFAULT (getdate())
 )
 GO
+
+-- issue13 ERP 物流：面单参数、包裹跟踪记录
+CREATE TABLE [ErpLogisticParam](
+    [ParamId] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [ParamCode] nvarchar(100) NULL,
+    [ParamName] nvarchar(200) NULL,
+    [ParamType] nvarchar(100) NULL,
+    [OrderNo] int NOT NULL DEFAULT 0
+)
+GO
+
+CREATE TABLE [ErpPackageTrack](
+    [PackageTrackId] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [OrderId] int NOT NULL DEFAULT 0,
+    [DeliveryId] int NOT NULL DEFAULT 0,
+    [TrackingNo] nvarchar(200) NULL,
+    [TrackTime] datetime NULL,
+    [Location] nvarchar(200) NULL,
+    [Content] nvarchar(max) NULL
+)
+GO

@@ -953,3 +953,25 @@ INSERT INTO HgPermission (PermissionCode, PermissionName, ParentPermissionCode, 
 GO
 UPDATE HgPermission SET ParentPermissionCode = N'm_infosetting' WHERE PermissionCode = N'm_enterprise_infosetting'
 GO
+-- issue13 ERP 物流：面单参数（ParamCode 为订单面单数据的列名）、运单号导入的列定义
+INSERT INTO ErpLogisticParam (ParamCode, ParamName, ParamType, OrderNo) VALUES
+('RecipientName', N'收件人', 'Recipient', 1), ('RecipientCompany', N'收件公司', 'Recipient', 2), ('RecipientAddress', N'收件地址', 'Recipient', 3),
+('RecipientCity', N'收件城市', 'Recipient', 4), ('RecipientProvince', N'收件省州', 'Recipient', 5), ('RecipientZipCode', N'收件邮编', 'Recipient', 6),
+('RecipientCountry', N'收件国家代码', 'Recipient', 7), ('RecipientCountryName', N'收件国家', 'Recipient', 8), ('RecipientMobilePhone', N'收件人手机', 'Recipient', 9),
+('RecipientPhone', N'收件人电话', 'Recipient', 10),
+('SendName', N'发件人', 'Send', 11), ('SendCompany', N'发件公司', 'Send', 12), ('SendAddress', N'发件地址', 'Send', 13), ('SendCity', N'发件城市', 'Send', 14),
+('SendZipCode', N'发件邮编', 'Send', 15), ('SendPhone', N'发件电话', 'Send', 16),
+('OrderNo', N'订单号', 'Package', 17), ('LogisticModeName', N'物流方式', 'Package', 18), ('LogisticTransitNo', N'跟踪号', 'Package', 19),
+('LogisticTransitNoPic', N'跟踪号条码', 'Package', 20), ('LogisticOrderNo', N'物流单号', 'Package', 21), ('LogisticNoPic', N'物流单号条码', 'Package', 22),
+('CustomerAgreement', N'客户协议号', 'Package', 23), ('DeliveryDeclareENName', N'报关英文品名', 'Package', 24), ('DeliveryDeclareCNName', N'报关中文品名', 'Package', 25),
+('DeliveryNum', N'件数', 'Package', 26), ('DeliveryDeclaredPrice', N'申报价值', 'Package', 27), ('DeliveryDeclareWeight', N'申报重量', 'Package', 28),
+('DeliveryDeclaredTotalPrice', N'申报总价值', 'Package', 29), ('DeliveryDeclareTotalWeight', N'申报总重量', 'Package', 30), ('DeliveryDeclareParcelType', N'商品货样', 'Package', 31),
+('DeliveryDeclareENNameAndNumber', N'英文品名*件数', 'Package', 32), ('DeliveryDeclareCNNameAndNumber', N'中文品名*件数', 'Package', 33),
+('ProductSku', N'商品SKU', 'Product', 34), ('ProductDeclareENName', N'商品英文品名', 'Product', 35), ('ProductDeclareCNName', N'商品中文品名', 'Product', 36),
+('ProductNum', N'商品数量', 'Product', 37), ('ProductDeclaredPrice', N'商品申报价值', 'Product', 38), ('ProductDeclareWeight', N'商品申报重量', 'Product', 39),
+('ProductDeclareENNameAndNumber', N'商品英文品名*数量', 'Product', 40), ('ProductDeclareCNNameAndNumber', N'商品中文品名*数量', 'Product', 41),
+('YANWENChannelName', N'燕文渠道', 'YANWENPackage', 42), ('YANWENPartitionCode', N'燕文分区', 'YANWENPackage', 43), ('OrderNoPic', N'订单号条码', 'SunYou56Package', 44)
+GO
+INSERT INTO HgViewSource (PageKey, ViewName, FieldName, ChinaName, OrderNo, IsMust, IsEmpty) VALUES
+('TrackingNumPool/Import', 'TrackingNumPool', 'TrackingNum', N'运单号', 1, 1, 0)
+GO

@@ -202,3 +202,28 @@ INSERT INTO CmsSoftWareService (SoftName, ReleaseDate, NewPath, Picurl, Content)
 (N'考试客户端', '2026-05-01 00:00:00', '', '', N''),
 (N'课件播放器', '2026-06-01 00:00:00', '', '', N'')
 GO
+-- issue13 ERP 物流示例数据：燕文的接口凭据；未启用的 4PX、顺丰国际、微递物流（凭据在物流商页面设置）；中国邮政小包的地址面单模板；
+-- 速卖通俄罗斯订单的物流方案（没有规则的方案 RuleJson 为 []，物流方案编辑页按此判断）；中国邮政小包的运单号池（三个号码）
+UPDATE ErpLogistic SET LogisticColumn4 = '1001', LogisticColumn6 = 'yw-token-1001' WHERE LogisticCode = 'YANWEN'
+GO
+INSERT INTO ErpLogistic (LogisticCode, LogisticName, LogisticColumn1, LogisticColumn2, LogisticColumn3, LogisticColumn4, LogisticColumn5, LogisticColumn6, SortNumber, StatusCode, Remarks, CreateTime, Creator) VALUES
+('4PX', N'递四方', '', '', '', '', '', '', 3, 0, N'', GETDATE(), N'系统管理员'),
+('SFC', N'顺丰国际', '', '', '', '', '', '', 4, 0, N'', GETDATE(), N'系统管理员'),
+('WedoExpress', N'微递物流', '', '', '', '', '', '', 5, 0, N'', GETDATE(), N'系统管理员')
+GO
+INSERT INTO ErpLogisticPrintTem (TemCode, TemPath, TemType, IsCustom, LogisticCode, PrintInterface, Title, Remark, CreateTime, Creator) VALUES
+('CPAM-A', '/Content/logistic/CPAM-A.jpg', 1, 0, 'CHINAPOST', 'SuMool', N'中国邮政挂号小包地址面单', N'', GETDATE(), N'系统管理员')
+GO
+UPDATE ErpLogisticMode SET AddressTemCode = 'CPAM-A' WHERE LogisticModeCode = 'CPAM'
+GO
+UPDATE ErpLogisticPlan SET RuleJson = '[]' WHERE RuleJson = '{}'
+GO
+INSERT INTO ErpLogisticPlan (LogisticPlanName, StoreId, LogisticModeId, RuleJson, OrderNo, IsActive, CreateTime, Creator) VALUES
+(N'速卖通俄罗斯订单：义乌仓燕文专线', 2, 2, '[{"RuleType":"Account","RuleValue":"2002"},{"RuleType":"Country","RuleValue":"RU"}]', 0, 1, GETDATE(), N'系统管理员')
+GO
+INSERT INTO ErpTrackingNumPool (TrackingNumPoolName, LogisticModeId, Remarks, CreateTime, Creator) VALUES
+(N'中国邮政小包 2026-12', 1, N'', GETDATE(), N'系统管理员')
+GO
+INSERT INTO ErpTrackingNum (TrackingNumPoolId, TrackingNum, IsUsed, OrderId, CreateTime) VALUES
+(1, 'RR100000001CN', 0, NULL, GETDATE()), (1, 'RR100000002CN', 0, NULL, GETDATE()), (1, 'RR100000003CN', 0, NULL, GETDATE())
+GO

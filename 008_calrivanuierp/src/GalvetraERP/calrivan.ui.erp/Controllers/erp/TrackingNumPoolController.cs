@@ -88,6 +88,7 @@ namespace calrivan.ui.erp.Controllers.erp
                 {
                     TrackingNumPoolId = trackingNumPool.TrackingNumPoolId,
                     TrackingNumPoolName = trackingNumPool.TrackingNumPoolName,
+                    LogisticModeId = trackingNumPool.LogisticModeId,
                     Remarks = trackingNumPool.Remarks
                 };
 
@@ -253,7 +254,7 @@ namespace calrivan.ui.erp.Controllers.erp
         public ActionResult Import(HttpPostedFileBase fileData)
         {
             StringBuilder sbError = new StringBuilder();
-            string serverPath = WebSite.EnterpricePhysicalPath + "\\" + UserState.User.UserId + "\\trackingNumPool\\";
+            string serverPath = WebSite.EnterpricePhysicalPath + "/" + UserState.User.UserId + "/trackingNumPool/";
             OperateResult result = new OperateResult();
             try
             {
@@ -319,7 +320,7 @@ namespace calrivan.ui.erp.Controllers.erp
             OperateResult result = new OperateResult();
             if (fileName != null)
             {
-                string serverPath = WebSite.EnterpricePhysicalPath + "\\" + UserState.User.UserId + "\\trackingNumPool\\";
+                string serverPath = WebSite.EnterpricePhysicalPath + "/" + UserState.User.UserId + "/trackingNumPool/";
                 string localServerPath = Path.Combine(serverPath, fileName);
                 if (FileOperate.IsExistFile(localServerPath))
                 {

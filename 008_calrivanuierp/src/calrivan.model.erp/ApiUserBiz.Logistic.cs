@@ -1,0 +1,30 @@
+using System.Collections.Generic;
+using System.Linq;
+using calrivan.entity.erp;
+using calrivan.model.framework;
+
+namespace calrivan.model.erp
+{
+    /// <summary>
+    /// 销售平台账号（物流方案的账号规则用到的部分；订单的任务有同一成员，合并后只留一处）
+    /// </summary>
+    public partial class ApiUserBiz
+    {
+        /// <summary>
+        /// 当前用户可查看的启用账号：管理员为全部账号，其他用户为授权给他的账号（AuthorizeUserIds 含其用户编号）
+        /// </summary>
+        public static List<ErpApiUser> GetCurrentApiUserList(UserState user)
+        {
+            using (EntityErpContainer db = new EntityErpContainer())
+            {
+                var list = db.ErpApiUser.Where(a => a.IsActive);
+                if (!user.User.IsAdmin)
+                {
+                    string userId = "," + user.User.UserId + ",";
+                    list = list.Where(a => a.AuthorizeUserIds.Contains(userId));
+                }
+                return list.OrderBy(a => a.ApiUserId).ToList();
+            }
+        }
+    }
+}
