@@ -301,7 +301,7 @@ namespace calrivan.tests
         /// <summary>
         /// 以 POST 的 ajax 请求构造控制器（TestSite 的请求为 GET）
         /// </summary>
-        private static T Post<T>(string controllerName, string actionName, NameValueCollection form) where T : Controller, new()
+        internal static T Post<T>(string controllerName, string actionName, NameValueCollection form) where T : Controller, new()
         {
             form.Add("X-Requested-With", "XMLHttpRequest");
             var controller = TestSite.Controller<T>(controllerName, actionName, form);
