@@ -23,18 +23,6 @@ namespace calrivan.model.erp
  LEFT JOIN ErpStore ON ErpStore.StoreId = ErpLogisticPlan.StoreId LEFT JOIN ErpLogisticMode ON ErpLogisticMode.LogisticModeId = ErpLogisticPlan.LogisticModeId";
 
         /// <summary>
-        /// 条件片段连成 WHERE 子句
-        /// </summary>
-        internal static string Where(IEnumerable<SQLQuery> filter)
-        {
-            StringBuilder where = new StringBuilder();
-            if (filter != null)
-                foreach (SQLQuery item in filter)
-                    where.Append(where.Length == 0 ? " WHERE " : " AND ").Append(item);
-            return where.ToString();
-        }
-
-        /// <summary>
         /// 调用物流商接口：以表单提交到 {LogisticServiceUrl}{path}，返回 JSON 对象（出错时含 Error）
         /// </summary>
         internal static JObject CallLogisticService(string path, NameValueCollection values)
@@ -90,7 +78,7 @@ namespace calrivan.model.erp
         {
             using (EntityErpContainer db = new EntityErpContainer())
             {
-                return db.Database.ProcedurePager<LogisticPlanViewEntity>(PlanViewSql + Where(filter), "OrderNo, LogisticPlanId", pageIndex, pageSize);
+                return db.Database.ProcedurePager<LogisticPlanViewEntity>(PlanViewSql + OrderBiz.Where(filter), "OrderNo, LogisticPlanId", pageIndex, pageSize);
             }
         }
 

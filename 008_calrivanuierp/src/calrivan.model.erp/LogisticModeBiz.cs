@@ -37,7 +37,7 @@ namespace calrivan.model.erp
         {
             using (EntityErpContainer db = new EntityErpContainer())
             {
-                return db.Database.ProcedurePager<LogisticModeViewEntity>(ModeViewSql + LogisticBiz.Where(filter),
+                return db.Database.ProcedurePager<LogisticModeViewEntity>(ModeViewSql + OrderBiz.Where(filter),
                     string.IsNullOrEmpty(orderBy) ? "LogisticId, LogisticModeId" : orderBy, pageIndex, pageSize);
             }
         }

@@ -30,7 +30,7 @@ namespace calrivan.model.erp
         /// </summary>
         public static DataTable GetOrderLogisticByOrderIds(string orderIds, bool isPreview)
         {
-            var ids = (orderIds ?? "").Split(new[] { ',', '|' }, StringSplitOptions.RemoveEmptyEntries).Select(s => s.Trim().ToInt()).Where(i => i > 0).DefaultIfEmpty(0).ToList();
+            var ids = ParseIds(orderIds).DefaultIfEmpty(0).ToList();
             using (EntityErpContainer db = new EntityErpContainer())
             {
                 if (!isPreview)

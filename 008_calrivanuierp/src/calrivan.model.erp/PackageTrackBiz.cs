@@ -29,7 +29,7 @@ namespace calrivan.model.erp
             using (EntityErpContainer db = new EntityErpContainer())
             {
                 return db.Database.ProcedurePager<OrderLogisticEntity>("SELECT ErpOrder.OrderId, ErpDelivery.DeliveryId, ErpOrder.OrderNo, ErpDelivery.LogisticTransitNo, ErpDelivery.PackageStatus"
-                    + " FROM ErpOrder JOIN ErpDelivery ON ErpDelivery.OrderId = ErpOrder.OrderId" + LogisticBiz.Where(query), "OrderId", pageIndex, pageSize);
+                    + " FROM ErpOrder JOIN ErpDelivery ON ErpDelivery.OrderId = ErpOrder.OrderId" + OrderBiz.Where(query), "OrderId", pageIndex, pageSize);
             }
         }
 

@@ -26,7 +26,7 @@ namespace calrivan.model.erp
                 return db.Database.SqlQuery<ErpTrackingNumPoolViewEntity>(@"SELECT ErpTrackingNumPool.*,
  (SELECT COUNT(*) FROM ErpTrackingNum WHERE ErpTrackingNum.TrackingNumPoolId = ErpTrackingNumPool.TrackingNumPoolId) AS TotalNum,
  (SELECT COUNT(*) FROM ErpTrackingNum WHERE ErpTrackingNum.TrackingNumPoolId = ErpTrackingNumPool.TrackingNumPoolId AND ErpTrackingNum.IsUsed = 1) AS UsedNum
- FROM ErpTrackingNumPool" + LogisticBiz.Where(filter) + " ORDER BY ErpTrackingNumPool.TrackingNumPoolId").ToList();
+ FROM ErpTrackingNumPool" + OrderBiz.Where(filter) + " ORDER BY ErpTrackingNumPool.TrackingNumPoolId").ToList();
             }
         }
 
@@ -46,7 +46,7 @@ namespace calrivan.model.erp
             var query = new List<SQLQuery>(filter ?? new List<SQLQuery>()) { new SQLQuery("ErpTrackingNum.TrackingNumPoolId = {0}", trackingNumPoolId) };
             using (EntityErpContainer db = new EntityErpContainer())
             {
-                return db.Database.ProcedurePager<ErpTrackingNum>("SELECT * FROM ErpTrackingNum" + LogisticBiz.Where(query), "TrackingNumId", pageIndex, pageSize);
+                return db.Database.ProcedurePager<ErpTrackingNum>("SELECT * FROM ErpTrackingNum" + OrderBiz.Where(query), "TrackingNumId", pageIndex, pageSize);
             }
         }
 

@@ -92,6 +92,23 @@ GO
 INSERT INTO HgRolePermission (RoleId, PermissionCode) VALUES
 (2, 'hg_hr'), (2, 'hr_grade'), (2, 'm_protraingrade'), (2, 'm_protraingrade_index')
 GO
+-- CMS 内容管理：文件库文章、期刊、软件服务各两条（新闻已有两条）
+INSERT INTO CmsFiles (CatalogId, Title, KeyBoard, Summary, FilePath, FileImg)
+SELECT CatalogId, N'员工手册', N'制度', N'员工手册电子版', '2026-05-01', '' FROM HgCatalog WHERE TypeCode = 'files' AND ParentCatalogId = 0
+GO
+INSERT INTO CmsFiles (CatalogId, Title, KeyBoard, Summary, FilePath, FileImg)
+SELECT CatalogId, N'报销流程', N'财务', N'费用报销的流程和单据', '2026-05-01', '' FROM HgCatalog WHERE TypeCode = 'files' AND ParentCatalogId = 0
+GO
+INSERT INTO CmsNotes (CatalogId, Title, Nick, Name, Content)
+SELECT CatalogId, N'2026年第1期', N'春季刊', N'企业内刊', N'年度培训计划' FROM HgCatalog WHERE TypeCode = 'notes' AND ParentCatalogId = 0
+GO
+INSERT INTO CmsNotes (CatalogId, Title, Nick, Name, Content)
+SELECT CatalogId, N'2026年第2期', N'夏季刊', N'企业内刊', N'安全生产专题' FROM HgCatalog WHERE TypeCode = 'notes' AND ParentCatalogId = 0
+GO
+INSERT INTO CmsSoftWareService (SoftName, ReleaseDate, NewPath, Picurl, Content) VALUES
+(N'考试客户端', '2026-05-01 00:00:00', '', '', N''),
+(N'课件播放器', '2026-06-01 00:00:00', '', '', N'')
+GO
 -- issue11 ERP 示例数据：线下与速卖通两个账号、两个客户（地址、发票、银行账户）、三种商品（含组合商品）、两个仓库及库存、
 -- 物流商与物流方式、默认物流方案、不同状态的六个订单（待审核两个，其中俄罗斯收货人姓名不完整；已审核待配货两个，其中一个库存不足；已发货；等待买家确认）、
 -- 一条已确认的收款、一张订单出库单、一张待确认的退货单、订单标记
@@ -140,7 +157,7 @@ INSERT INTO ErpLogisticMode (LogisticId, LogisticModeCode, LogisticMode, Logisti
 (2, 'YW-ZX', N'燕文专线', 'Yanwen Special Line', '', '', '', 1, 1, N'')
 GO
 INSERT INTO ErpLogisticPlan (LogisticPlanName, StoreId, LogisticModeId, RuleJson, OrderNo, IsActive, CreateTime, Creator) VALUES
-(N'默认：深圳仓中国邮政小包', 1, 1, '{}', 1, 1, GETDATE(), N'系统管理员')
+(N'默认：深圳仓中国邮政小包', 1, 1, '[]', 1, 1, GETDATE(), N'系统管理员')
 GO
 INSERT INTO ErpOrder (OrderNo, UserId, UserHashCode, RelationType, RelationId, CustId, AddressId, InvoiceId, StatusCode, PaymentStatus, LogisticStatus, OutStoreStatus, AllocationStatus, OrderMark, IsAbandoned, IsPrint, IsPrintDeclare, IsRemindPayment, OrderTime, PriceCurrency, PayableAmount, ShippingCost, CounterFee, CustServiceName, OrderColumn1, OrderColumn8, CreateTime, Creator) VALUES
 ('SO202612010001', 'cn1001', 2002, 'Aliexpress', '8001001', 2, 2, 1, 1, 1, -1, 0, 0, 'Normal', 0, 0, 0, 0, '2026-12-01 10:00:00', 'USD', 30, 0, 0, 'CPAM', 'WAIT_SELLER_SEND_GOODS', '2026-12-01 10:05:00', '2026-12-01 10:00:00', N'系统管理员'),
@@ -184,23 +201,6 @@ INSERT INTO ErpReturnOrderDetail (ReturnOrderId, ProductId, ProductSpecId, Sku, 
 GO
 INSERT INTO HgMark (MarkGroup, MarkKey, MarkTitle, MarkColor, OrderNo, IsSystem, CreateTime, Creator) VALUES
 ('Order', N'加急', N'加急', '#cc0000', 1, 0, GETDATE(), N'系统管理员')
-GO
--- CMS 内容管理：文件库文章、期刊、软件服务各两条（新闻已有两条）
-INSERT INTO CmsFiles (CatalogId, Title, KeyBoard, Summary, FilePath, FileImg)
-SELECT CatalogId, N'员工手册', N'制度', N'员工手册电子版', '2026-05-01', '' FROM HgCatalog WHERE TypeCode = 'files' AND ParentCatalogId = 0
-GO
-INSERT INTO CmsFiles (CatalogId, Title, KeyBoard, Summary, FilePath, FileImg)
-SELECT CatalogId, N'报销流程', N'财务', N'费用报销的流程和单据', '2026-05-01', '' FROM HgCatalog WHERE TypeCode = 'files' AND ParentCatalogId = 0
-GO
-INSERT INTO CmsNotes (CatalogId, Title, Nick, Name, Content)
-SELECT CatalogId, N'2026年第1期', N'春季刊', N'企业内刊', N'年度培训计划' FROM HgCatalog WHERE TypeCode = 'notes' AND ParentCatalogId = 0
-GO
-INSERT INTO CmsNotes (CatalogId, Title, Nick, Name, Content)
-SELECT CatalogId, N'2026年第2期', N'夏季刊', N'企业内刊', N'安全生产专题' FROM HgCatalog WHERE TypeCode = 'notes' AND ParentCatalogId = 0
-GO
-INSERT INTO CmsSoftWareService (SoftName, ReleaseDate, NewPath, Picurl, Content) VALUES
-(N'考试客户端', '2026-05-01 00:00:00', '', '', N''),
-(N'课件播放器', '2026-06-01 00:00:00', '', '', N'')
 GO
 -- issue13 ERP 物流示例数据：燕文的接口凭据；未启用的 4PX、顺丰国际、微递物流（凭据在物流商页面设置）；中国邮政小包的地址面单模板；
 -- 速卖通俄罗斯订单的物流方案（没有规则的方案 RuleJson 为 []，物流方案编辑页按此判断）；中国邮政小包的运单号池（三个号码）

@@ -6,9 +6,9 @@ using calrivan.model.framework;
 namespace calrivan.model.erp
 {
     /// <summary>
-    /// 销售平台账号（物流方案的账号规则用到的部分；订单的任务有同一成员，合并后只留一处）
+    /// 销售平台账号
     /// </summary>
-    public partial class ApiUserBiz
+    public class ApiUserBiz
     {
         /// <summary>
         /// 当前用户可查看的启用账号：管理员为全部账号，其他用户为授权给他的账号（AuthorizeUserIds 含其用户编号）
@@ -24,6 +24,22 @@ namespace calrivan.model.erp
                     list = list.Where(a => a.AuthorizeUserIds.Contains(userId));
                 }
                 return list.OrderBy(a => a.ApiUserId).ToList();
+            }
+        }
+
+        public static ErpApiUser GetApiUserByUserHashCode(long userHashCode)
+        {
+            using (EntityErpContainer db = new EntityErpContainer())
+            {
+                return db.ErpApiUser.FirstOrDefault(a => a.UserHashCode == userHashCode);
+            }
+        }
+
+        public static ErpApiUser GetApiUserById(int apiUserId)
+        {
+            using (EntityErpContainer db = new EntityErpContainer())
+            {
+                return db.ErpApiUser.Find(apiUserId);
             }
         }
     }
