@@ -24,7 +24,7 @@ namespace stubs._17Track
             var accepted = numbers.Where(n => tracks[n] != null).Select(n => new JObject(new JProperty("number", n), new JProperty("track", tracks[n])));
             var rejected = numbers.Where(n => tracks[n] == null).Select(n => new JObject(new JProperty("number", n),
                 new JProperty("error", new JObject(new JProperty("code", -18019909), new JProperty("message", "No tracking information at this time.")))));
-            return new JObject(new JProperty("code", 0), new JProperty("data", new JObject(new JProperty("accepted", new JArray(accepted)), new JProperty("rejected", new JArray(rejected))))).ToString();
+            return new JObject(new JProperty("code", 0), new JProperty("data", new JObject(new JProperty("accepted", new JArray(accepted)), new JProperty("rejected", new JArray(rejected))))).ToString(Newtonsoft.Json.Formatting.None);
         }
     }
 }

@@ -79,6 +79,8 @@ namespace calrivan.model.erp
                 using (EntityErpContainer db = new EntityErpContainer())
                 {
                     ErpLogisticMode saved = db.ErpLogisticMode.Find(mode.LogisticModeId);
+                    if (saved == null && mode.LogisticModeId > 0)
+                        return new OperateResult { HasError = true, Message = "物流方式不存在" };
                     if (saved == null)
                     {
                         saved = new ErpLogisticMode { LogisticId = mode.LogisticId, SystemIsActive = true };

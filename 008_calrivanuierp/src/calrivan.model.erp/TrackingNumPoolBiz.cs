@@ -68,6 +68,8 @@ namespace calrivan.model.erp
             using (EntityErpContainer db = new EntityErpContainer())
             {
                 ErpTrackingNumPool saved = db.ErpTrackingNumPool.Find(pool.TrackingNumPoolId);
+                if (saved == null && pool.TrackingNumPoolId > 0)
+                    return new OperateResult { HasError = true, Message = "运单号池不存在" };
                 if (saved == null)
                 {
                     saved = new ErpTrackingNumPool { CreateTime = DateTime.Now, Creator = user.User.RealName };
