@@ -56,13 +56,13 @@ namespace calrivan.model.erp
         }
 
         /// <summary>
-        /// 按物流方案补上订单配送缺少的发货仓库、物流方式：取第一个（按 OrderNo 排序）启用的方案
+        /// 按物流方案补上订单配送缺少的发货仓库、物流方式：取第一个（按 OrderNo 排序）规则全部满足的启用方案
         /// </summary>
         public static OperateResult MatchLogistichMode(int orderId, List<ErpOrderDetail> details, ErpDelivery delivery, EntityErpContainer db)
         {
-            ErpLogisticPlan plan = db.ErpLogisticPlan.Where(p => p.IsActive).OrderBy(p => p.OrderNo).FirstOrDefault();
+            ErpLogisticPlan plan = LogisticBiz.MatchLogisticPlan(orderId, db);
             if (plan == null)
-                return new OperateResult { HasError = true, Message = "没有启用的物流方案" };
+                return new OperateResult { HasError = true, Message = "没有适用于该订单的物流方案" };
             if (!(delivery.StoreId > 0)) delivery.StoreId = plan.StoreId;
             if (!(delivery.LogisticModeId > 0))
             {
