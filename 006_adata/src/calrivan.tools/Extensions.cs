@@ -21,12 +21,20 @@ namespace calrivan.tools
         }
 
         /// <summary>
-        /// 转为整数，不能转换时为0
+        /// 是否为整数（可带负号）
         /// </summary>
-        public static int ToInt(this string value)
+        public static bool IsNumber(this string value)
+        {
+            return ValidateHelper.IsNumber(value);
+        }
+
+        /// <summary>
+        /// 转为整数，不能转换时为 defaultValue
+        /// </summary>
+        public static int ToInt(this string value, int defaultValue = 0)
         {
             int result;
-            return int.TryParse(value, out result) ? result : 0;
+            return int.TryParse(value, out result) ? result : defaultValue;
         }
 
         /// <summary>

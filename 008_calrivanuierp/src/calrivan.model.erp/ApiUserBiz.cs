@@ -8,7 +8,7 @@ namespace calrivan.model.erp
     /// <summary>
     /// 销售平台账号
     /// </summary>
-    public class ApiUserBiz
+    public partial class ApiUserBiz
     {
         /// <summary>
         /// 当前用户可查看的启用账号：管理员为全部账号，其他用户为授权给他的账号（AuthorizeUserIds 含其用户编号）

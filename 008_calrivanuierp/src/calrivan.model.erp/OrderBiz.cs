@@ -752,28 +752,6 @@ namespace calrivan.model.erp
 
         #region 销售平台操作
 
-        /// <summary>
-        /// 等待买家确认收货的订单在销售平台重新发货
-        /// </summary>
-        public static OperateResult ReVirtualDeliver(int orderId, UserState user)
-        {
-            ErpOrder order = GetOrderById(orderId);
-            if (order == null || order.StatusCode != EnumOrderStatus.WaitConfirm)
-                return new OperateResult { HasError = true, Message = "订单[" + orderId + "]不是等待买家确认收货的订单<br/>" };
-            return SyncOrderBiz.NotJoined(order.RelationType);
-        }
-
-        /// <summary>
-        /// 在销售平台延长买家收货时间
-        /// </summary>
-        public static OperateResult ExtendsBuyerAcceptGoodsTime(string orderId, string days)
-        {
-            ErpOrder order = GetOrderById(ConvertUtil.ToInt(orderId));
-            if (order == null)
-                return new OperateResult { HasError = true, Message = "订单[" + orderId + "]不存在" };
-            return SyncOrderBiz.NotJoined(order.RelationType);
-        }
-
         #endregion
 
         #region 客户退货单

@@ -10,43 +10,8 @@ namespace calrivan.model.erp
     /// <summary>
     /// 销售平台的站内信与订单留言：本地保存的留言查询；发送、同步、标记已读经销售平台接口
     /// </summary>
-    public class SyncMessageBiz
+    public partial class SyncMessageBiz
     {
-        /// <summary>
-        /// 向买家发送站内信
-        /// </summary>
-        public static OperateResult AddMessage(ErpApiUser apiUser, string relationType, string relationId, string message, string groupKey = null, bool emailCopyToSender = false)
-        {
-            return SyncOrderBiz.NotJoined(relationType);
-        }
-
-        /// <summary>
-        /// 发送订单留言
-        /// </summary>
-        public static OperateResult AddOrderMessage(ErpApiUser apiUser, string relationType, string orderRelationId, string content)
-        {
-            return SyncOrderBiz.NotJoined(relationType);
-        }
-
-        public static OperateResult SyncMessages(ErpApiUser apiUser, string platform)
-        {
-            return SyncOrderBiz.NotJoined(platform);
-        }
-
-        public static OperateResult SyncOrderMessages(ErpApiUser apiUser, string platform)
-        {
-            return SyncOrderBiz.NotJoined(platform);
-        }
-
-        public static OperateResult UpdateReadMessage(ErpApiUser apiUser, string platform, ErpMessage message)
-        {
-            return SyncOrderBiz.NotJoined(platform);
-        }
-
-        public static OperateResult UpdateReadOrderMessage(ErpApiUser apiUser, string platform, ErpMessage message)
-        {
-            return SyncOrderBiz.NotJoined(platform);
-        }
 
         /// <summary>
         /// 会话中的留言（按时间）

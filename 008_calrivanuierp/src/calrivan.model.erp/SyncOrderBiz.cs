@@ -9,16 +9,8 @@ namespace calrivan.model.erp
     /// <summary>
     /// 销售平台订单：订单明细视图、订单的物流方案匹配；与销售平台的同步
     /// </summary>
-    public class SyncOrderBiz
+    public partial class SyncOrderBiz
     {
-        /// <summary>
-        /// 销售平台接口尚未接入时的结果（平台接口由销售平台的任务接入）
-        /// </summary>
-        internal static OperateResult NotJoined(string platform)
-        {
-            return new OperateResult { HasError = true, Message = "销售平台（" + platform + "）的接口尚未接入" };
-        }
-
         /// <summary>
         /// 订单明细视图（明细、订单号、商品编码）
         /// </summary>
@@ -64,29 +56,13 @@ namespace calrivan.model.erp
         }
 
         /// <summary>
-        /// 按平台、账号、状态和时间段从销售平台同步订单（MapData 的 SyncOrderCount 为同步的订单数）
-        /// </summary>
-        public static OperateResult SyncOrderList(string platform, int apiUserId, string status, DateTime beginTime, DateTime endTime)
-        {
-            return NotJoined(platform);
-        }
-
-        /// <summary>
-        /// 同步账号在销售平台的最新订单
-        /// </summary>
-        public static OperateResult GetLatestOrderList(ErpApiUser apiUser, string platform)
-        {
-            return NotJoined(platform);
-        }
-
-        /// <summary>
-        /// 按物流方案补上订单配送缺少的发货仓库、物流方式：取第一个（按 OrderNo 排序）启用的方案
+        /// 按物流方案补上订单配送缺少的发货仓库、物流方式：取第一个（按 OrderNo 排序）规则全部满足的启用方案
         /// </summary>
         public static OperateResult MatchLogistichMode(int orderId, List<ErpOrderDetail> details, ErpDelivery delivery, EntityErpContainer db)
         {
-            ErpLogisticPlan plan = db.ErpLogisticPlan.Where(p => p.IsActive).OrderBy(p => p.OrderNo).FirstOrDefault();
+            ErpLogisticPlan plan = LogisticBiz.MatchLogisticPlan(orderId, db);
             if (plan == null)
-                return new OperateResult { HasError = true, Message = "没有启用的物流方案" };
+                return new OperateResult { HasError = true, Message = "没有适用于该订单的物流方案" };
             if (!(delivery.StoreId > 0)) delivery.StoreId = plan.StoreId;
             if (!(delivery.LogisticModeId > 0))
             {

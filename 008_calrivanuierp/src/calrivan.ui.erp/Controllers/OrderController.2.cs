@@ -113,6 +113,7 @@ namespace calrivan.ui.erp
                             taskObj.IsActive = false;
                         }
                         hgDb.SaveChanges();
+                        TaskBiz.TriggerEditTaskEvent(taskObj);
                     }
                 }
                 catch (Exception ex)
@@ -336,7 +337,7 @@ namespace calrivan.ui.erp
         {
 
 
-            String url = "http://openapi.baidu.com/public/2.0/bmt/translate";
+            String url = System.Configuration.ConfigurationManager.AppSettings["BaiduTranslateUrl"];
 
             string queryStr = "q=" + query + "&client_id=YOUR_CLIENT_ID&from=" + from + "&to=" + to;
 

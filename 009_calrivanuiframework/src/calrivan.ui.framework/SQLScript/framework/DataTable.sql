@@ -536,6 +536,7 @@ CREATE TABLE [ErpProduct](
     [ProductName] nvarchar(200) NULL,
     [ProductType] nvarchar(200) NULL,
     [Sku] nvarchar(200) NULL,
+    [CatalogId] int NOT NULL DEFAULT 0,
     [StandardSalePrice] decimal(18, 2) NOT NULL DEFAULT 0,
     [PurchasePrice] decimal(18, 2) NOT NULL DEFAULT 0,
     [MainPic] nvarchar(max) NULL,
@@ -1036,5 +1037,26 @@ CREATE TABLE [ErpPurProposal](
     [SupplierId] int NOT NULL DEFAULT 0,
     [ProposalNum] int NOT NULL DEFAULT 0,
     [CreateTime] datetime NOT NULL DEFAULT (getdate())
+)
+GO
+
+-- issue13 ERP 物流：面单参数、包裹跟踪记录
+CREATE TABLE [ErpLogisticParam](
+    [ParamId] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [ParamCode] nvarchar(100) NULL,
+    [ParamName] nvarchar(200) NULL,
+    [ParamType] nvarchar(100) NULL,
+    [OrderNo] int NOT NULL DEFAULT 0
+)
+GO
+
+CREATE TABLE [ErpPackageTrack](
+    [PackageTrackId] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [OrderId] int NOT NULL DEFAULT 0,
+    [DeliveryId] int NOT NULL DEFAULT 0,
+    [TrackingNo] nvarchar(200) NULL,
+    [TrackTime] datetime NULL,
+    [Location] nvarchar(200) NULL,
+    [Content] nvarchar(max) NULL
 )
 GO
