@@ -3,7 +3,7 @@ namespace calrivan.model.erp
     /// <summary>
     /// ERP 的常量与设置
     /// </summary>
-    public class ErpSetting
+    public partial class ErpSetting
     {
         /// <summary>
         /// 银行账户的关联类型

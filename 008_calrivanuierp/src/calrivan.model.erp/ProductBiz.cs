@@ -7,7 +7,7 @@ namespace calrivan.model.erp
     /// <summary>
     /// 商品
     /// </summary>
-    public class ProductBiz
+    public partial class ProductBiz
     {
         /// <summary>
         /// 组合商品的子商品（含售价与报关信息），SKU 为子商品规格的 SKU（无规格时为商品的 SKU）

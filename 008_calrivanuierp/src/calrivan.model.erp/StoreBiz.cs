@@ -5,7 +5,7 @@ namespace calrivan.model.erp
     /// <summary>
     /// 仓库
     /// </summary>
-    public class StoreBiz
+    public partial class StoreBiz
     {
         public static ErpStore GetStoreById(int storeId)
         {

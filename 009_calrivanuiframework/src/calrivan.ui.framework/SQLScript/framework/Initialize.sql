@@ -991,3 +991,22 @@ GO
 INSERT INTO HgViewSource (PageKey, ViewName, FieldName, ChinaName, OrderNo, IsMust, IsEmpty) VALUES
 ('TrackingNumPool/Import', 'TrackingNumPool', 'TrackingNum', N'运单号', 1, 1, 0)
 GO
+-- issue12 仓储、采购与报表：采购建议（ErpPurModule）与批次号（ErpStockModule）的设置；收货单导入、产品销售导出的列定义
+INSERT INTO HgSysSetting (SettingGroup, SettingKey, SettingValue, SettingTitle, SettingType, SettingOption, OrderNo, AllowEdit, Remarks) VALUES
+('ErpPurModule', 'SaleDays', '30', N'统计销量的天数', 2, '', 1, 1, N'按最近这些天的日均销量备货'),
+('ErpPurModule', 'StockDays', '15', N'备货天数', 2, '', 2, 1, N'建议数量 = 这些天的销量 + 待配货订单的数量 - 可用库存 - 在途采购'),
+('ErpStockModule', 'BatchNoAllowRepeat', 'false', N'批次号允许重复', 3, '', 1, 1, N'')
+GO
+INSERT INTO HgViewSource (PageKey, ViewName, FieldName, ChinaName, OrderNo, IsMust, IsEmpty) VALUES
+('InStore/Import', 'InStore', 'StoreNo', N'仓库编号', 1, 1, 0),
+('InStore/Import', 'InStore', 'Sku', N'SKU', 2, 1, 0),
+('InStore/Import', 'InStore', 'Num', N'数量', 3, 1, 0),
+('InStore/Import', 'InStore', 'Price', N'单价', 4, 0, 1),
+('InStore/Import', 'InStore', 'PositionCode', N'货位', 5, 0, 1),
+('InStore/Import', 'InStore', 'BatchNo', N'批次号', 6, 0, 1),
+('Report/ErpProductSalesReport', 'ProductSales', 'ProductName', N'商品名称', 1, 0, 0),
+('Report/ErpProductSalesReport', 'ProductSales', 'Sku', N'SKU', 2, 0, 0),
+('Report/ErpProductSalesReport', 'ProductSales', 'SaleNum', N'销量', 3, 0, 0),
+('Report/ErpProductSalesReport', 'ProductSales', 'SaleAmount', N'销售额', 4, 0, 0),
+('Report/ErpProductSalesReport', 'ProductSales', 'OrderCount', N'订单数', 5, 0, 0)
+GO
