@@ -114,7 +114,7 @@ namespace stubs.SqlServer
                 string file = DatabaseFile(database);
                 if (string.IsNullOrEmpty(database) || !File.Exists(file))
                     throw new SqlServerException("无法打开登录所请求的数据库 \"" + database + "\"。");
-                Inner = new SQLiteConnection("Data Source=" + file + ";Default Timeout=30;BusyTimeout=30000");
+                Inner = new SQLiteConnection("Data Source=" + file + ";Default Timeout=30;BusyTimeout=30000;Journal Mode=Wal");
                 Inner.Open();
             }
             OnStateChange(new StateChangeEventArgs(ConnectionState.Closed, ConnectionState.Open));

@@ -1455,7 +1455,7 @@ namespace calrivan.ui.erp.Controllers.erp
                 else if (type == "true")
                 {
                     bool isSuccess = true;
-                    foreach (var item in db.ErpPurPlan.Where(t => t.PurPlanId == purPlanId).ToList())
+                    foreach (var item in db.ErpPurPlan.Where(t => t.PurPlanId == purPlanId))
                     {
                         var m = item;
                         //判断是否已提交的
@@ -1524,7 +1524,7 @@ namespace calrivan.ui.erp.Controllers.erp
                     bool isSuccess = true;
                     foreach (var id in purPlanIdList)
                     {
-                        var query = db.ErpPurPlan.Where(w => w.PurPlanId == id).ToList();
+                        var query = db.ErpPurPlan.Where(w => w.PurPlanId == id);
                         if (query != null)
                         {
                             foreach (ErpPurPlan m in query)
