@@ -219,7 +219,7 @@ namespace calrivan.ui.hr.PaperManage
 
             string pathFile = string.Format("{0}/UserExam/{1}/{2}/{3}/{4}.xml", WebSite.EnterpricePhysicalPath, trainid, pid, userid, gradeid);
 
-            if (File.Exists(pathFile))
+            if (System.IO.File.Exists(pathFile))
             {
                 result = ResExamBiz.ReadUserPaperXml(pathFile);
             }
