@@ -1,5 +1,6 @@
 // SQL Server 替代（stubs/SqlServer）：命令、参数集合与数据读取器。
-// 命令接受项目的 System.Data.SqlClient.SqlParameter（执行时复制为 SQLite 参数），并把项目自己的 T-SQL 改写为 SQLite 语法；
+// 命令接受项目的 System.Data.SqlClient.SqlParameter（执行时复制为 SQLite 参数；表值参数建为同名临时表，输出参数取过程最后一条 SELECT 的同名列），
+// 并把项目自己的 T-SQL 改写为 SQLite 语法；
 // 读取器按 SQL Server 的习惯返回值类型（表达式列的 count(*) 为 int，sum 等小数为 decimal）。
 using System;
 using System.Collections;
@@ -76,7 +77,20 @@ namespace stubs.SqlServer
             int affected = 0;
             if (TSql.ExecuteMaster(connection, CommandText, parameters, ref affected))
                 return affected;
-            return Prepared().ExecuteNonQuery();
+            var outputs = parameters.Cast<DbParameter>().Where(p => p.Direction == ParameterDirection.Output || p.Direction == ParameterDirection.InputOutput).ToList();
+            if (outputs.Count == 0)
+                return Prepared().ExecuteNonQuery();
+            // 存储过程的输出参数：取过程最后一条 SELECT 的同名列
+            using (SQLiteDataReader reader = Prepared().ExecuteReader())
+            {
+                do
+                {
+                    if (reader.FieldCount > 0 && reader.Read())
+                        foreach (DbParameter p in outputs)
+                            p.Value = reader[p.ParameterName.TrimStart('@')];
+                } while (reader.NextResult());
+                return reader.RecordsAffected;
+            }
         }
 
         public override object ExecuteScalar()
@@ -111,8 +125,31 @@ namespace stubs.SqlServer
                 inner.CommandText = TSql.Rewrite(CommandText, connection.IsMaster);
             inner.Parameters.Clear();
             foreach (DbParameter p in parameters)
-                inner.Parameters.Add(ToSQLite(p));
+            {
+                if (p.Value is DataTable)
+                    FillTable(p.ParameterName.TrimStart('@'), (DataTable)p.Value);
+                else
+                    inner.Parameters.Add(ToSQLite(p));
+            }
             return inner;
+        }
+
+        /// <summary>
+        /// 表值参数：建为与参数同名（去掉 @）的临时表并填入各行，供存储过程文件引用
+        /// </summary>
+        private void FillTable(string name, DataTable table)
+        {
+            var columns = table.Columns.Cast<DataColumn>().Select(c => "[" + c.ColumnName + "]").ToList();
+            using (var cmd = new SQLiteCommand("DROP TABLE IF EXISTS temp.[" + name + "]; CREATE TEMP TABLE [" + name + "] (" + string.Join(", ", columns) + ")", connection.Inner))
+                cmd.ExecuteNonQuery();
+            string insert = "INSERT INTO temp.[" + name + "] VALUES (" + string.Join(", ", columns.Select((c, i) => "@p" + i)) + ")";
+            foreach (DataRow row in table.Rows)
+                using (var cmd = new SQLiteCommand(insert, connection.Inner))
+                {
+                    for (int i = 0; i < columns.Count; i++)
+                        cmd.Parameters.AddWithValue("@p" + i, row[i]);
+                    cmd.ExecuteNonQuery();
+                }
         }
 
         private static SQLiteParameter ToSQLite(DbParameter p)

@@ -1,5 +1,5 @@
 // SQL Server 替代（stubs/SqlServer）：把项目自己的 T-SQL 改写为 SQLite 语法，执行 master 库的建库/删库语句，按名称运行存储过程文件。
-// 只收录项目 SQL 用到的规则：N'..'、'..'+ 字符串连接、TOP n、ISNULL、[dbo].、WITH(NOLOCK)、IDENTITY(1,1)、(max)、@@IDENTITY、过程调用、
+// 只收录项目 SQL 用到的规则：N'..'、'..'+ 字符串连接、TOP n、ISNULL、[dbo].、WITH(NOLOCK)、IDENTITY(1,1)、(max)、@@IDENTITY、@@ROWCOUNT、过程调用（含 OUTPUT 参数）、
 // 换行分隔的多条 UPDATE/INSERT/DELETE（补 ;）。
 using System;
 using System.Collections.Generic;
@@ -45,7 +45,7 @@ namespace stubs.SqlServer
             return Path.Combine(ScriptDirectory, "procedure", name.Trim().Trim('[', ']') + ".sql");
         }
 
-        private static readonly Regex ProcedureCall = new Regex(@"^\s*(?:exec(?:ute)?\s+)?(?:\[?dbo\]?\.)?\[?(\w+)\]?(?:\s+@\w+(?:\s*,\s*@\w+)*)?\s*;?\s*$", Options);
+        private static readonly Regex ProcedureCall = new Regex(@"^\s*(?:exec(?:ute)?\s+)?(?:\[?dbo\]?\.)?\[?(\w+)\]?(?:\s+@\w+(?:\s+output)?(?:\s*,\s*@\w+(?:\s+output)?)*)?\s*;?\s*$", Options);
 
         /// <summary>
         /// 改写一条（或一批）T-SQL 语句
@@ -95,6 +95,7 @@ namespace stubs.SqlServer
             code = Regex.Replace(code, @"\(\s*max\s*\)", "", Options);
             code = Regex.Replace(code, @"\bDEFAULT\s*\(\s*getdate\s*\(\s*\)\s*\)", "DEFAULT (datetime('now','localtime'))", Options);
             code = Regex.Replace(code, @"@@IDENTITY|\bSCOPE_IDENTITY\s*\(\s*\)", "last_insert_rowid()", Options);
+            code = Regex.Replace(code, @"@@ROWCOUNT", "changes()", Options);
             code = Regex.Replace(code, @"\bdbo\.", "", Options);
             code = Regex.Replace(code, @"\bISNULL\s*\(", "IFNULL(", Options);
             code = Regex.Replace(code, @"(?<=[^;\s])([ \t]*\r?\n\s*)(?=(?:update|insert|delete)\s)", ";$1", Options);   // 换行分隔、无 ; 的一批语句

@@ -399,7 +399,7 @@ namespace calrivan.ui.hr
                         }
                     }
                 }
-                SqlHelper helper = new SqlHelper(WebSite.ManageDatabaseName);
+                SqlHelper helper = new SqlHelper(WebSite.CurrentDatabaseName);
                 SqlParameter parm = new SqlParameter("@c", SqlDbType.Structured);
                 parm.Value = dt;
                 int count = helper.ExecteNonQuery(CommandType.StoredProcedure, "procTrainAccount", parm);
@@ -451,7 +451,7 @@ namespace calrivan.ui.hr
                         else
                         {
                             DataTable userListdt = ProTrainAccountBiz.ExcelImport(fileName, TrainId, result, UserState);
-                            SqlHelper helper = new SqlHelper(WebSite.ManageDatabaseName);
+                            SqlHelper helper = new SqlHelper(WebSite.CurrentDatabaseName);
                             SqlParameter parm = new SqlParameter("@c", SqlDbType.Structured);
                             parm.Value = userListdt;
                             int count = helper.ExecteNonQuery(CommandType.StoredProcedure, "procTrainAccount", parm);

@@ -15,3 +15,9 @@ GO
 INSERT INTO HgSysSetting (SettingGroup, SettingKey, SettingValue, SettingTitle, SettingType, SettingOption, OrderNo, AllowEdit, Remarks) VALUES
 ('SetQuestionPassword', 'QuestionPassword', '', N'试题密码', 0, '', 1, 1, N'')
 GO
+-- HR trainings and exams: 活动、讲师、课程编号的编码规则（ColumnBiz.GetNextColumnCodeValue）
+INSERT INTO HgColumnCode (TableName, ColumnName, Prefixion, PrefixionConnect, DateFormat, IdentityBit) VALUES
+('ProTrain', 'TrainNo', 'A', '-', 'yyyyMMdd', 3),
+('ResLectuer', 'LectuerCode', 'T', '-', 'yyyyMMdd', 3),
+('ResLesson', 'LessonCode', 'L', '-', 'yyyyMMdd', 3)
+GO

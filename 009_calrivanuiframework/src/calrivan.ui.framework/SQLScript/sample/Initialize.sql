@@ -92,3 +92,79 @@ GO
 INSERT INTO HgRolePermission (RoleId, PermissionCode) VALUES
 (2, 'hg_hr'), (2, 'hr_grade'), (2, 'm_protraingrade'), (2, 'm_protraingrade_index')
 GO
+-- HR trainings and exams: 学员李四（市场部）；活动标签、讲师、课程；试题与一份固定卷（P101）、一份随机卷（P102，抽题策略）；
+-- 考试活动 A003（两份试卷，研发部与李四参加）；课程评论、回复与学习笔记。试卷缓存、答题卡与学习记录由运行时生成
+INSERT INTO HgUser (LoginName, Password, RealName, UserCode, UserSex, Email, Mobile, DeptId, IsAdmin, UserState, CreateId, CreateTime, Creator)
+SELECT 'lisi', '8785Ox975b8=', N'李四', 'E002', N'女', 'lisi@calrivan.local', '13900000002', DeptId, 0, 1, 1, GETDATE(), N'系统管理员' FROM HgDept WHERE DeptName = N'市场部'
+GO
+INSERT INTO HgUserRole (UserId, RoleId) SELECT UserId, 1 FROM HgUser WHERE LoginName = 'lisi'
+GO
+INSERT INTO HgMark (MarkGroup, MarkKey, MarkTitle, MarkColor, OrderNo, IsSystem, CreateTime, Creator) VALUES
+('Program', N'年度重点', N'年度重点', '#cc0000', 1, 0, GETDATE(), N'系统管理员'),
+('Program', N'全员参加', N'全员参加', '#009900', 2, 0, GETDATE(), N'系统管理员')
+GO
+INSERT INTO ResLectuer (LectuerCode, LectuerName, Intruduction, CatalogId, Creator, CreateTime)
+SELECT l.c, l.n, l.i, CatalogId, 1, GETDATE() FROM HgCatalog, (SELECT 'T001' AS c, N'王安全' AS n, N'注册安全工程师' AS i UNION ALL SELECT 'T002', N'赵人事', N'人力资源经理') l
+WHERE TypeCode = 'lectuer' AND ParentCatalogId = 0
+GO
+INSERT INTO ResLesson (LessonCode, LessonName, LessonType, LessonTypeCode, LessonInTroduction, LectuerId, CatalogId, LessonHour, OPens, BrowseCount, CommentCount, Creator, CreateTime)
+SELECT 'L002', N'安全生产规范', N'课件', 'normal', N'劳动防护与消防常识', LectuerId, HgCatalog.CatalogId, 1, 1, 0, 0, 1, GETDATE() FROM HgCatalog, ResLectuer WHERE TypeCode = 'lesson' AND ParentCatalogId = 0 AND LectuerCode = 'T001'
+GO
+INSERT INTO ProTrainLesson (TrainId, LessonId, LessonName, LessonType, Integral, LessonHours, BeginTime, EndTime, ListOrder, IsFree)
+SELECT TrainId, LessonId, LessonName, LessonType, 1, 1, '2026-01-01 00:00:00', '2099-12-31 00:00:00', 2, 'Y' FROM ProTrain, ResLesson WHERE TrainNo = 'A002' AND LessonCode = 'L002'
+GO
+INSERT INTO ResQuestion (QuestionCode, QuestionBaseTypeCode, QuestionText, SelectAnswer, StandardAnswer, HardGrade, Score, QuestionStatusCode, Creator, CreateTime, ModifyTime) VALUES
+('Q101', 'Single', N'安全帽的主要作用是？', N'保护头部▎装饰▎防晒▎防雨', 'A', '1', 10, '1', 1, GETDATE(), GETDATE()),
+('Q102', 'Single', N'发现火情应首先？', N'拨打119报警▎继续工作▎拍照▎离开不报告', 'A', '1', 10, '1', 1, GETDATE(), GETDATE()),
+('Q103', 'MoreChoose', N'以下属于个人防护用品的有？', N'安全帽▎防护眼镜▎手机▎绝缘手套', 'A,B,D', '2', 20, '1', 1, GETDATE(), GETDATE()),
+('Q104', 'Judge', N'电气设备着火可以直接用水扑灭。', N'正确▎错误', 'B', '1', 10, '1', 1, GETDATE(), GETDATE()),
+('Q105', 'BoxType', N'常用灭火器有____、____两种。', N'', N'干粉;泡沫', '2', 20, '1', 1, GETDATE(), GETDATE()),
+('Q106', 'Interlocution', N'简述发生触电事故时的处置步骤。', N'', N'先切断电源，再施救并报告', '3', 30, '1', 1, GETDATE(), GETDATE()),
+('Q107', 'Single', N'进入施工现场必须佩戴？', N'安全帽▎耳机▎手表▎墨镜', 'A', '1', 10, '1', 1, GETDATE(), GETDATE()),
+('Q108', 'Judge', N'消防通道可以临时堆放杂物。', N'正确▎错误', 'B', '1', 10, '1', 1, GETDATE(), GETDATE())
+GO
+UPDATE ResQuestion SET CatalogId = (SELECT CatalogId FROM HgCatalog WHERE TypeCode = 'examquestion' AND ParentCatalogId = 0),
+QuestionTypeId = (SELECT QuestionTypeId FROM ResQuestionType WHERE TypeCode = ResQuestion.QuestionBaseTypeCode) WHERE QuestionCode LIKE 'Q1%'
+GO
+INSERT INTO ResPaper (PaperNo, PaperName, PaperClassCode, CatalogId, SelectQuestionModeCode, StatusCode, TestTime, QuestionNum, TotalScore, PaperNote, Remarks, Creator, CreateTime)
+SELECT p.n, p.t, '', CatalogId, p.m, 4, 30, p.q, 100, N'', N'', 1, GETDATE() FROM HgCatalog,
+(SELECT 'P101' AS n, N'安全知识考试（固定卷）' AS t, 1 AS m, 6 AS q UNION ALL SELECT 'P102', N'安全知识考试（随机卷）', 2, 3) p WHERE TypeCode = 'exampaper' AND ParentCatalogId = 0
+GO
+INSERT INTO ResPaperNode (PaperId, PaperNodeName, PaperNodeDesc, ListOrder, QuestionTypeId, QuestionNum, QuestionScore, TotalScore)
+SELECT PaperId, n.t, N'', n.o, QuestionTypeId, n.q, n.s, n.q * n.s FROM ResPaper, ResQuestionType,
+(SELECT 'P101' AS p, N'一、单选题' AS t, 1 AS o, 'Single' AS c, 2 AS q, 10 AS s UNION ALL SELECT 'P101', N'二、多选题', 2, 'MoreChoose', 1, 20
+UNION ALL SELECT 'P101', N'三、判断题', 3, 'Judge', 1, 10 UNION ALL SELECT 'P101', N'四、填空题', 4, 'BoxType', 1, 20 UNION ALL SELECT 'P101', N'五、问答题', 5, 'Interlocution', 1, 30
+UNION ALL SELECT 'P102', N'一、单选题', 1, 'Single', 2, 30 UNION ALL SELECT 'P102', N'二、判断题', 2, 'Judge', 1, 40) n
+WHERE PaperNo = n.p AND TypeCode = n.c
+GO
+INSERT INTO ResPaperNodeQuestion (PaperId, PaperNodeId, QuestionId, ListOrder, PaperQuestionScore)
+SELECT n.PaperId, n.PaperNodeId, q.QuestionId, q.QuestionId, n.QuestionScore FROM ResPaperNode n JOIN ResPaper p ON p.PaperId = n.PaperId
+JOIN ResQuestion q ON q.QuestionTypeId = n.QuestionTypeId WHERE p.PaperNo = 'P101' AND q.QuestionCode IN ('Q101', 'Q102', 'Q103', 'Q104', 'Q105', 'Q106')
+GO
+INSERT INTO ResPaperItem (PaperId, PaperNodeId, QuestionTypeId, CatalogIds, CatalogId, CatalogName, QuestionNum, QuestionScore, NotLimit)
+SELECT n.PaperId, n.PaperNodeId, n.QuestionTypeId, CAST(c.CatalogId AS nvarchar(20)), 'info', c.CatalogName, n.QuestionNum, n.QuestionScore, n.QuestionNum
+FROM ResPaperNode n JOIN ResPaper p ON p.PaperId = n.PaperId, HgCatalog c WHERE p.PaperNo = 'P102' AND c.TypeCode = 'examquestion' AND c.ParentCatalogId = 0
+GO
+INSERT INTO ProTrain (TrainNo, TrainName, Introduction, TrainTypeId, CatalogId, BeginTime, EndTime, LearnCount, Creator, CreateTime, UpdateTime)
+SELECT 'A003', N'安全知识考试', N'固定卷与随机卷各一份', TrainTypeId, CatalogId, '2026-01-01 00:00:00', '2099-12-31 00:00:00', 0, 1, GETDATE(), GETDATE()
+FROM HgCatalog, ProTrainType WHERE TypeCode = 'proactiviy' AND ParentCatalogId = 0 AND TrainTypeNo = 'T001'
+GO
+INSERT INTO ProTrainTest (TrainId, PaperId, PaperName, BeginTime, EndTime, TestTime, AllowTimes, PassGradeScore, IsOrderQuestion, GetScoreRule, CreateTime)
+SELECT TrainId, PaperId, PaperName, '2026-01-01 00:00:00', '2099-12-31 00:00:00', 30, CASE PaperNo WHEN 'P101' THEN 2 ELSE 1 END, 60, 'N', '{"MoreChooseRule":"1","BoxRule":"1"}', GETDATE()
+FROM ProTrain, ResPaper WHERE TrainNo = 'A003' AND PaperNo IN ('P101', 'P102')
+GO
+INSERT INTO ProTrainAccount (TrainId, OwnerId, OwnerTypeCode, IsFromBatch, IsReexam)
+SELECT TrainId, DeptId, 2, 'N', 'N' FROM ProTrain, HgDept WHERE TrainNo = 'A003' AND DeptName = N'研发部'
+UNION ALL SELECT TrainId, UserId, 1, 'N', 'N' FROM ProTrain, HgUser WHERE TrainNo IN ('A002', 'A003') AND LoginName = 'lisi'
+GO
+INSERT INTO ResComment (CommentType, TrainId, Content, CommentUserId, CommentName, CommentIp, CommentTime, Custom1)
+SELECT c.t, TrainId, c.c, UserId, RealName, '127.0.0.1', GETDATE(), TrainName FROM ProTrain, HgUser,
+(SELECT 'Comment' AS t, N'课程内容很实用。' AS c, 'zhangsan' AS u UNION ALL SELECT 'Question', N'课件可以下载吗？', 'lisi') c WHERE TrainNo = 'A002' AND LoginName = c.u
+GO
+INSERT INTO ResReply (ReplyCode, ReplyCodeId, Content, ReplyUserId, ReplyUserName, ReplyIp, ReplyTime)
+SELECT 'Comment', CommentId, N'课件请在学习页面查看。', 1, N'系统管理员', '127.0.0.1', GETDATE() FROM ResComment WHERE CommentType = 'Question'
+GO
+INSERT INTO HgNote (LessionId, MemberId, NoteContent, PlayTime)
+SELECT LessonId, UserId, n.c, n.p FROM ResLesson, HgUser, (SELECT 'zhangsan' AS u, N'入职第一周完成账号开通。' AS c, '65' AS p UNION ALL SELECT 'lisi', N'注意考勤制度。', '3725') n
+WHERE LessonCode = 'L001' AND LoginName = n.u
+GO
