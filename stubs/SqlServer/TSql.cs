@@ -1,6 +1,6 @@
 // SQL Server 替代（stubs/SqlServer）：把项目自己的 T-SQL 改写为 SQLite 语法，执行 master 库的建库/删库语句，按名称运行存储过程文件。
 // 只收录项目 SQL 用到的规则：N'..'、'..'+ 字符串连接、TOP n、ISNULL、[dbo].、WITH(NOLOCK)、IDENTITY(1,1)、(max)、@@IDENTITY、@@ROWCOUNT、过程调用（含 OUTPUT 参数）、
-// 换行分隔的多条 UPDATE/INSERT/DELETE（补 ;）。
+// 空白分隔的多条 UPDATE/INSERT/DELETE（补 ;）。
 using System;
 using System.Collections.Generic;
 using System.Data.Common;
@@ -98,7 +98,7 @@ namespace stubs.SqlServer
             code = Regex.Replace(code, @"@@ROWCOUNT", "changes()", Options);
             code = Regex.Replace(code, @"\bdbo\.", "", Options);
             code = Regex.Replace(code, @"\bISNULL\s*\(", "IFNULL(", Options);
-            code = Regex.Replace(code, @"(?<=[^;\s])([ \t]*\r?\n\s*)(?=(?:update|insert|delete)\s)", ";$1", Options);   // 换行分隔、无 ; 的一批语句
+            code = Regex.Replace(code, @"(?<=[^;\s])(?<!\b(?:on|of|for|begin|then|else))(\s+)(?=(?:update|insert|delete)\s)", ";$1", Options);   // 空白分隔、无 ; 的一批语句
             if (master)
                 code = Regex.Replace(code, @"\bmaster\s*\.\s*\.?", "", Options);
             return code;

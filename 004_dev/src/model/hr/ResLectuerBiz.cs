@@ -131,7 +131,7 @@ namespace calrivan.model.hr
 				}
 				if (!string.IsNullOrEmpty(photoType.SourceImageUrl) && !photoType.SourceImageUrl.Contains("DefaultImg"))
 				{
-					photoType.PhotoFolder = string.Format(photoType.PhotoFolder, "__hg_enterprise_code__", resLectuer.LectuerId);
+					photoType.PhotoFolder = string.Format(photoType.PhotoFolder, WebSite.CurrentEnterpriseCode, resLectuer.LectuerId);
 					PhotoBiz.SaveObjectPhoto(photoType.PhotoTypeName, photoType.PhotoFolder, photoType.HidSourceImage, photoType.SourceImageUrl, photoType.PhotoRate, photoType.PointX, photoType.PointY, (int)photoType.SelectedWidth, (int)photoType.SelectedHeight);
 				}
 				opResult.MapData.Add("id", resLectuer.LectuerId);

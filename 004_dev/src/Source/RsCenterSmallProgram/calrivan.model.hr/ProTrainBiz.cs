@@ -301,7 +301,7 @@ namespace calrivan.model.hr
 
                 if (!string.IsNullOrEmpty(photoType.SourceImageUrl) && !photoType.SourceImageUrl.Contains("DefaultImg"))
                 {
-                    photoType.PhotoFolder = string.Format(photoType.PhotoFolder, "__hg_enterprise_code__", proTrain.TrainId);
+                    photoType.PhotoFolder = string.Format(photoType.PhotoFolder, WebSite.CurrentEnterpriseCode, proTrain.TrainId);
                     PhotoBiz.SaveObjectPhoto(photoType.PhotoTypeName, photoType.PhotoFolder, photoType.HidSourceImage, photoType.SourceImageUrl, photoType.PhotoRate, photoType.PointX, photoType.PointY, (int)photoType.SelectedWidth, (int)photoType.SelectedHeight);
                 }
 
