@@ -281,7 +281,13 @@ namespace stubs.SqlServer
         public override int GetInt32(int ordinal) { return Convert.ToInt32(GetValue(ordinal)); }
         public override long GetInt64(int ordinal) { return Convert.ToInt64(GetValue(ordinal)); }
         public override string GetName(int ordinal) { return inner.GetName(ordinal); }
-        public override int GetOrdinal(string name) { return inner.GetOrdinal(name); }
+        public override int GetOrdinal(string name)
+        {
+            // 与 SqlClient 相同：没有该列时抛出 IndexOutOfRangeException（EF 的 SqlQuery<T> 据此跳过结果中没有的属性）
+            int ordinal = inner.GetOrdinal(name);
+            if (ordinal < 0) throw new IndexOutOfRangeException(name);
+            return ordinal;
+        }
         public override string GetString(int ordinal) { return inner.GetString(ordinal); }
         public override bool IsDBNull(int ordinal) { return inner.IsDBNull(ordinal); }
         public override bool NextResult() { expressions = null; return inner.NextResult(); }

@@ -293,7 +293,7 @@ namespace calrivan.model.hr
             {
                 using (EntityHrContainer db = new EntityHrContainer())
                 {
-                    ResLesson model = db.ResLesson.Find(id);
+                    ResLesson model = db.ResLesson.Find((long)id);
                     if (model == null)
                     {
                         operateResult.HasError = true;
@@ -446,9 +446,9 @@ namespace calrivan.model.hr
             OperateResult operateResult = new OperateResult();
             try
             {
-                String basePath = System.Web.HttpRuntime.AppDomainAppPath + "UploadFiles\\" + WebSite.CurrentEnterpriseCode + "\\RsLesson";
+                String basePath = System.Web.HttpRuntime.AppDomainAppPath + "UploadFiles/" + WebSite.CurrentEnterpriseCode + "/RsLesson";
                 String path = basePath;
-                if (!string.IsNullOrEmpty(targetFolder)) path = path + "\\" + targetFolder;
+                if (!string.IsNullOrEmpty(targetFolder)) path = path + "/" + targetFolder;
                 string fullBase = Path.GetFullPath(basePath).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
                 string fullPath = Path.GetFullPath(path);
                 if (!fullPath.Equals(fullBase, StringComparison.OrdinalIgnoreCase)

@@ -908,7 +908,7 @@ namespace calrivan.model.hr
                         entry.State = EntityState.Modified;
                     }
 
-                    if (proTrainLesson.LessonHours == null || proTrainLesson.LessonHours != 0)
+                    if (proTrainLesson.LessonHours != null && proTrainLesson.LessonHours != 0)
                     {
                         //课时统计
                         var proLesson = conn.ResLesson.Where(w => w.LessonId == proTrainLesson.LessonId).FirstOrDefault();

@@ -913,3 +913,13 @@ INSERT INTO HgCountry (DoubleCharacterCode, ThreeCharacterCode, Abbreviation, Na
 ('DE', 'DEU', 'GER', N'德国', 'Germany'),
 ('JP', 'JPN', 'JA', N'日本', 'Japan')
 GO
+-- HR trainings and exams: 课程管理（LessonManage）的菜单与权限
+INSERT INTO HgMenu (MenuCode, MenuName, MenuLink, ParentMenuCode, LevelNo, OrderNo, IsActive, IsTryout) VALUES
+(N'm_lessonmanage', N'课程管理', N'lessonmanage/index', N'hr_train', 3, 7, 1, 0)
+GO
+INSERT INTO HgPermission (PermissionCode, PermissionName, ParentPermissionCode, ControllerName, ActionName, PermissionType, IsTryout) VALUES
+(N'm_lessonmanage', N'课程管理', N'hr_train', N'', N'', 0, 0),
+(N'm_lessonmanage_del', N'课程管理-Del', N'm_lessonmanage', N'LessonManage', N'Del', 1, 0),
+(N'm_lessonmanage_edit', N'课程管理-Edit', N'm_lessonmanage', N'LessonManage', N'Edit', 1, 0),
+(N'm_lessonmanage_index', N'课程管理-Index', N'm_lessonmanage', N'LessonManage', N'Index', 1, 0)
+GO

@@ -172,3 +172,10 @@ SELECT 'demo', N'演示企业', CatalogId, N'张经理', '13800000000', '010-800
 GO
 INSERT INTO MngEnterpriseApp (EnterpriseId, AppCode) SELECT 1, AppCode FROM MngApp
 GO
+-- HR trainings and exams: 应用“课程管理”（LessonManage），两个版本都含，演示企业开通
+INSERT INTO MngApp (AppCode, OrderNo) VALUES ('m_lessonmanage', 99)
+GO
+INSERT INTO MngEditionApp (EditionId, AppCode) VALUES (1, 'm_lessonmanage'), (2, 'm_lessonmanage')
+GO
+INSERT INTO MngEnterpriseApp (EnterpriseId, AppCode) VALUES (1, 'm_lessonmanage')
+GO

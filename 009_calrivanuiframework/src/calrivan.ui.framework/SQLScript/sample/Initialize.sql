@@ -107,8 +107,10 @@ INSERT INTO ResLectuer (LectuerCode, LectuerName, Intruduction, CatalogId, Creat
 SELECT l.c, l.n, l.i, CatalogId, 1, GETDATE() FROM HgCatalog, (SELECT 'T001' AS c, N'王安全' AS n, N'注册安全工程师' AS i UNION ALL SELECT 'T002', N'赵人事', N'人力资源经理') l
 WHERE TypeCode = 'lectuer' AND ParentCatalogId = 0
 GO
-INSERT INTO ResLesson (LessonCode, LessonName, LessonType, LessonTypeCode, LessonInTroduction, LectuerId, CatalogId, LessonHour, OPens, BrowseCount, CommentCount, Creator, CreateTime)
-SELECT 'L002', N'安全生产规范', N'课件', 'normal', N'劳动防护与消防常识', LectuerId, HgCatalog.CatalogId, 1, 1, 0, 0, 1, GETDATE() FROM HgCatalog, ResLectuer WHERE TypeCode = 'lesson' AND ParentCatalogId = 0 AND LectuerCode = 'T001'
+INSERT INTO ResLesson (LessonCode, LessonName, LessonType, LessonTypeCode, LessonInTroduction, LectuerId, LectuerName, CatalogId, LessonHour, OPens, BrowseCount, CommentCount, Creator, CreateTime)
+SELECT 'L002', N'安全生产规范', N'课件', 'normal', N'劳动防护与消防常识', LectuerId, LectuerName, HgCatalog.CatalogId, 1, 1, 0, 0, 1, GETDATE() FROM HgCatalog, ResLectuer WHERE TypeCode = 'lesson' AND ParentCatalogId = 0 AND LectuerCode = 'T001'
+GO
+UPDATE ResLesson SET LectuerId = (SELECT LectuerId FROM ResLectuer WHERE LectuerCode = 'T002'), LectuerName = N'赵人事' WHERE LessonCode = 'L001'
 GO
 INSERT INTO ProTrainLesson (TrainId, LessonId, LessonName, LessonType, Integral, LessonHours, BeginTime, EndTime, ListOrder, IsFree)
 SELECT TrainId, LessonId, LessonName, LessonType, 1, 1, '2026-01-01 00:00:00', '2099-12-31 00:00:00', 2, 'Y' FROM ProTrain, ResLesson WHERE TrainNo = 'A002' AND LessonCode = 'L002'
