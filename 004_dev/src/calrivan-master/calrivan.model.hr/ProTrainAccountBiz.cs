@@ -196,7 +196,7 @@ namespace calrivan.model.hr
             {
                 using (var entity = new EntityHrContainer())
                 {
-                    var model = entity.ProTrainAccount.Where(p => p.OwnerId == owerid&&p.TrainId==trainId).FirstOrDefault();
+                    var model = entity.ProTrainAccount.Where(p => p.OwnerId == owerid && p.TrainId == trainId && p.OwnerTypeCode == 2).FirstOrDefault();
                     if (model == null)
                     {
                         result.HasError = true;
@@ -227,7 +227,7 @@ namespace calrivan.model.hr
         {
             using (var entity = new EntityHrContainer())
             {
-                var account = entity.ProTrainAccount.Where(p => p.OwnerId == owerid && p.TrainId == trainId).Count();
+                var account = entity.ProTrainAccount.Where(p => p.OwnerId == owerid && p.TrainId == trainId && p.OwnerTypeCode == 1).Count();
                 return account;
             }
         }
@@ -290,7 +290,7 @@ namespace calrivan.model.hr
             dtable.Columns.Add("IsReexam", typeof(string));
             dtable.Columns.Add("OwnerTypeCode", typeof(int));
             //获取excel文件路径
-            var userFile = WebSite.EnterpricePhysicalPath + "\\" + useroperator.User.UserId + "\\userImportData\\";
+            var userFile = WebSite.EnterpricePhysicalPath + "/" + useroperator.User.UserId + "/userImportData/";
             var baseFullPath = Path.GetFullPath(userFile);
             var filePath = Path.GetFullPath(Path.Combine(userFile, fileName));
             if (!filePath.StartsWith(baseFullPath, StringComparison.OrdinalIgnoreCase))

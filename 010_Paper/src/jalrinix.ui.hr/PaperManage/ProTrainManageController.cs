@@ -342,7 +342,7 @@ namespace calrivan.ui.hr
             {
                 OperateResult result = new OperateResult();
                 //将UserData解析后逐行读取
-                string[] userDataRow = UserData.Split('\n');
+                string[] userDataRow = UserData.Split('\r', '\n');
                 //得到当前的用户列表
                 List<HgUser> userList = UserBiz.GetUserList(true);
                 DataTable dt = new DataTable();
@@ -437,7 +437,7 @@ namespace calrivan.ui.hr
 
                 if (fileName != null)
                 {
-                    string path = WebSite.EnterpricePhysicalPath + "\\" + UserState.User.UserId + "\\userImportData\\";
+                    string path = WebSite.EnterpricePhysicalPath + "/" + UserState.User.UserId + "/userImportData/";
                     string filePath = System.IO.Path.Combine(path, fileName);
                     if (FileOperate.IsExistFile(filePath))
                     {
@@ -474,7 +474,7 @@ namespace calrivan.ui.hr
             public ActionResult UploadExcel(HttpPostedFileBase fileData)
             {
                 StringBuilder strError = new StringBuilder();
-                string path = WebSite.EnterpricePhysicalPath + "\\" + UserState.User.UserId + "\\userImportData\\";
+                string path = WebSite.EnterpricePhysicalPath + "/" + UserState.User.UserId + "/userImportData/";
                 OperateResult result = new OperateResult();
                 try
                 {
