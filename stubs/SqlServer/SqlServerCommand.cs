@@ -77,11 +77,15 @@ namespace stubs.SqlServer
             int affected = 0;
             if (TSql.ExecuteMaster(connection, CommandText, parameters, ref affected))
                 return affected;
+            SQLiteCommand command = Prepared();
+            foreach (DbParameter p in parameters)
+                if (p.Value is DataTable)
+                    FillTable(p.ParameterName.TrimStart('@'), (DataTable)p.Value);
             var outputs = parameters.Cast<DbParameter>().Where(p => p.Direction == ParameterDirection.Output || p.Direction == ParameterDirection.InputOutput).ToList();
             if (outputs.Count == 0)
-                return Prepared().ExecuteNonQuery();
+                return command.ExecuteNonQuery();
             // 存储过程的输出参数：取过程最后一条 SELECT 的同名列
-            using (SQLiteDataReader reader = Prepared().ExecuteReader())
+            using (SQLiteDataReader reader = command.ExecuteReader())
             {
                 do
                 {
@@ -91,6 +95,24 @@ namespace stubs.SqlServer
                 } while (reader.NextResult());
                 return reader.RecordsAffected;
             }
+        }
+
+        /// <summary>
+        /// 表值参数：建为与参数同名（去掉 @）的临时表并填入各行，供存储过程文件引用
+        /// </summary>
+        private void FillTable(string name, DataTable table)
+        {
+            var columns = table.Columns.Cast<DataColumn>().Select(c => "[" + c.ColumnName + "]").ToList();
+            using (var cmd = new SQLiteCommand("DROP TABLE IF EXISTS temp.[" + name + "]; CREATE TEMP TABLE [" + name + "] (" + string.Join(", ", columns) + ")", connection.Inner))
+                cmd.ExecuteNonQuery();
+            string insert = "INSERT INTO temp.[" + name + "] VALUES (" + string.Join(", ", columns.Select((c, i) => "@p" + i)) + ")";
+            foreach (DataRow row in table.Rows)
+                using (var cmd = new SQLiteCommand(insert, connection.Inner))
+                {
+                    for (int i = 0; i < columns.Count; i++)
+                        cmd.Parameters.AddWithValue("@p" + i, row[i]);
+                    cmd.ExecuteNonQuery();
+                }
         }
 
         public override object ExecuteScalar()
@@ -126,30 +148,13 @@ namespace stubs.SqlServer
             inner.Parameters.Clear();
             foreach (DbParameter p in parameters)
             {
-                if (p.Value is DataTable)
-                    FillTable(p.ParameterName.TrimStart('@'), (DataTable)p.Value);
-                else
-                    inner.Parameters.Add(ToSQLite(p));
+                SQLiteParameter sqlite = ToSQLite(p);
+                // 参数名同 SQL Server 不区分大小写：语句中各种大小写的写法都改为参数的写法
+                if (!generated)
+                    inner.CommandText = System.Text.RegularExpressions.Regex.Replace(inner.CommandText, System.Text.RegularExpressions.Regex.Escape(sqlite.ParameterName) + @"\b", sqlite.ParameterName, System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                inner.Parameters.Add(sqlite);
             }
             return inner;
-        }
-
-        /// <summary>
-        /// 表值参数：建为与参数同名（去掉 @）的临时表并填入各行，供存储过程文件引用
-        /// </summary>
-        private void FillTable(string name, DataTable table)
-        {
-            var columns = table.Columns.Cast<DataColumn>().Select(c => "[" + c.ColumnName + "]").ToList();
-            using (var cmd = new SQLiteCommand("DROP TABLE IF EXISTS temp.[" + name + "]; CREATE TEMP TABLE [" + name + "] (" + string.Join(", ", columns) + ")", connection.Inner))
-                cmd.ExecuteNonQuery();
-            string insert = "INSERT INTO temp.[" + name + "] VALUES (" + string.Join(", ", columns.Select((c, i) => "@p" + i)) + ")";
-            foreach (DataRow row in table.Rows)
-                using (var cmd = new SQLiteCommand(insert, connection.Inner))
-                {
-                    for (int i = 0; i < columns.Count; i++)
-                        cmd.Parameters.AddWithValue("@p" + i, row[i]);
-                    cmd.ExecuteNonQuery();
-                }
         }
 
         private static SQLiteParameter ToSQLite(DbParameter p)
@@ -283,9 +288,8 @@ namespace stubs.SqlServer
         public override string GetName(int ordinal) { return inner.GetName(ordinal); }
         public override int GetOrdinal(string name)
         {
-            // 与 SqlClient 相同：没有该列时抛出 IndexOutOfRangeException（EF 的 SqlQuery<T> 据此跳过结果中没有的属性）
             int ordinal = inner.GetOrdinal(name);
-            if (ordinal < 0) throw new IndexOutOfRangeException(name);
+            if (ordinal < 0) throw new IndexOutOfRangeException(name);   // 同 SqlDataReader：没有该列（EF 据此略过查询结果中没有的属性）
             return ordinal;
         }
         public override string GetString(int ordinal) { return inner.GetString(ordinal); }

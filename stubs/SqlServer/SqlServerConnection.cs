@@ -169,7 +169,8 @@ namespace stubs.SqlServer
 
         protected override void Dispose(bool disposing)
         {
-            if (disposing) Inner.Dispose();
+            // 出错时 EF 先关闭了连接：事务已随连接结束，不再让释放掩盖原来的错误
+            if (disposing && connection.Inner != null) Inner.Dispose();
             base.Dispose(disposing);
         }
     }

@@ -1,6 +1,6 @@
 // SQL Server 替代（stubs/SqlServer）：把项目自己的 T-SQL 改写为 SQLite 语法，执行 master 库的建库/删库语句，按名称运行存储过程文件。
-// 只收录项目 SQL 用到的规则：N'..'、'..'+ 字符串连接、TOP n、ISNULL、[dbo].、WITH(NOLOCK)、IDENTITY(1,1)、(max)、@@IDENTITY、@@ROWCOUNT、过程调用（含 OUTPUT 参数）、
-// 空白分隔的多条 UPDATE/INSERT/DELETE（补 ;）。
+// 只收录项目 SQL 用到的规则：N'..'、'..'+ 字符串连接、TOP n、ISNULL、[dbo].、WITH(NOLOCK)、IDENTITY(1,1)、(max)、@@IDENTITY、过程调用、
+// 换行分隔的多条 UPDATE/INSERT/DELETE（补 ;）、空格分隔的多条 DELETE、DELETE 表 WHERE（补 FROM）、UPDATE 表 .. FROM 表, ..（去掉 FROM 中的目标表）。
 using System;
 using System.Collections.Generic;
 using System.Data.Common;
@@ -45,7 +45,7 @@ namespace stubs.SqlServer
             return Path.Combine(ScriptDirectory, "procedure", name.Trim().Trim('[', ']') + ".sql");
         }
 
-        private static readonly Regex ProcedureCall = new Regex(@"^\s*(?:exec(?:ute)?\s+)?(?:\[?dbo\]?\.)?\[?(\w+)\]?(?:\s+@\w+(?:\s+output)?(?:\s*,\s*@\w+(?:\s+output)?)*)?\s*;?\s*$", Options);
+        private static readonly Regex ProcedureCall = new Regex(@"^\s*(?:exec(?:ute)?\s+)?(?:\[?dbo\]?\.)?\[?(\w+)\]?(?:\s+@\w+(?:\s+output)?(?:\s*,\s*@\w+(?:\s+output)?)*)?\s*;?\s*$", Options);   // 可带 OUTPUT 参数
 
         /// <summary>
         /// 改写一条（或一批）T-SQL 语句
@@ -90,15 +90,18 @@ namespace stubs.SqlServer
 
         private static string RewriteCode(string code, bool master)
         {
+            code = Regex.Replace(code, @"@@ROWCOUNT", "changes()", Options);   // 存储过程文件中上一条语句影响的行数
             code = Regex.Replace(code, @"\bwith\s*\(\s*nolock\s*\)", "", Options);
             code = Regex.Replace(code, @"\b(?:big)?int\s+IDENTITY\s*\(\s*\d+\s*,\s*\d+\s*\)(?:\s+NOT\s+NULL)?\s+PRIMARY\s+KEY", "INTEGER PRIMARY KEY AUTOINCREMENT", Options);
             code = Regex.Replace(code, @"\(\s*max\s*\)", "", Options);
             code = Regex.Replace(code, @"\bDEFAULT\s*\(\s*getdate\s*\(\s*\)\s*\)", "DEFAULT (datetime('now','localtime'))", Options);
             code = Regex.Replace(code, @"@@IDENTITY|\bSCOPE_IDENTITY\s*\(\s*\)", "last_insert_rowid()", Options);
-            code = Regex.Replace(code, @"@@ROWCOUNT", "changes()", Options);
             code = Regex.Replace(code, @"\bdbo\.", "", Options);
+            code = Regex.Replace(code, @"\bdelete\s+(?!from\b)(?=\w+\s+where\b)", "delete from ", Options);    // DELETE 表 WHERE
+            code = Regex.Replace(code, @"\b(update\s+(\w+)\s+set\b[\s\S]*?\bfrom\s+)\2\s*,\s*", "$1", Options);   // UPDATE 表 SET .. FROM 表, (..) 别名
             code = Regex.Replace(code, @"\bISNULL\s*\(", "IFNULL(", Options);
-            code = Regex.Replace(code, @"(?<=[^;\s])(?<!\b(?:on|of|for|begin|then|else))(\s+)(?=(?:update|insert|delete)\s)", ";$1", Options);   // 空白分隔、无 ; 的一批语句
+            code = Regex.Replace(code, @"(?<=[^;\s])([ \t]*\r?\n\s*)(?=(?:update|insert|delete)\s)", ";$1", Options);   // 换行分隔、无 ; 的一批语句
+            code = Regex.Replace(code, @"(?<=[^;\s])(\s+)(?=delete\s+from\s+\w+\s+where\b)", ";$1", Options);   // 空格分隔、无 ; 的 DELETE
             if (master)
                 code = Regex.Replace(code, @"\bmaster\s*\.\s*\.?", "", Options);
             return code;
