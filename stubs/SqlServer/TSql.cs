@@ -85,7 +85,7 @@ namespace stubs.SqlServer
                 }
                 output.Append(text);
             }
-            return RewriteTop(output.ToString());
+            return RewriteConvertAndAlias(RewriteTop(output.ToString()));
         }
 
         private static string RewriteCode(string code, bool master)
@@ -140,6 +140,57 @@ namespace stubs.SqlServer
         }
 
         private static readonly Regex SetOperator = new Regex(@"^(union|except|intersect)\b", Options);
+
+        private static readonly Regex ConvertCall = new Regex(@"\bconvert\s*\(\s*(\w+)\s*(?:\(\s*\d+(?:\s*,\s*\d+)?\s*\))?\s*,", Options);
+        private static readonly Regex AliasAssign = new Regex(@"(?<=(?:,|\bselect)\s*)'(\w+)'\s*=(?!=)", Options);
+
+        /// <summary>
+        /// CONVERT(类型, 表达式) -> CAST(表达式 AS 类型)（decimal 等数值类型为 REAL，除法不取整）；select 列表中的 '别名'=表达式 -> 表达式 AS 别名
+        /// </summary>
+        private static string RewriteConvertAndAlias(string sql)
+        {
+            for (Match m = Next(ConvertCall, sql, 0); m.Success; m = Next(ConvertCall, sql, 0))
+            {
+                int end = ExpressionEnd(sql, m.Index + m.Length, false);
+                string type = Regex.IsMatch(m.Groups[1].Value, "^(decimal|numeric|float|real|money)$", Options) ? "REAL" : m.Groups[1].Value;
+                sql = sql.Substring(0, m.Index) + "CAST(" + sql.Substring(m.Index + m.Length, end - m.Index - m.Length) + " AS " + type + sql.Substring(end);
+            }
+            for (Match m = Next(AliasAssign, sql, -1); m.Success; m = Next(AliasAssign, sql, -1))
+            {
+                int end = ExpressionEnd(sql, m.Index + m.Length, true);
+                sql = sql.Substring(0, m.Index) + sql.Substring(m.Index + m.Length, end - m.Index - m.Length) + " AS " + m.Groups[1].Value + " " + sql.Substring(end);
+            }
+            return sql;
+        }
+
+        /// <summary>
+        /// 第一个位于代码中的匹配（offset 为 -1 时匹配从字符串常量的引号开始，查看其前一个字符）
+        /// </summary>
+        private static Match Next(Regex regex, string sql, int offset)
+        {
+            bool[] code = CodeMask(sql);
+            Match m = regex.Match(sql);
+            while (m.Success && !code[m.Index + offset])
+                m = m.NextMatch();
+            return m;
+        }
+
+        /// <summary>
+        /// 表达式的结束位置：同层的 )，或（list 为真时）同层的逗号、from
+        /// </summary>
+        private static int ExpressionEnd(string sql, int start, bool list)
+        {
+            bool[] code = CodeMask(sql);
+            int depth = 0, i = start;
+            for (; i < sql.Length; i++)
+            {
+                if (!code[i]) continue;
+                if (sql[i] == '(') depth++;
+                else if (sql[i] == ')' && --depth < 0) break;
+                else if (list && depth == 0 && (sql[i] == ',' || Regex.IsMatch(sql.Substring(i, Math.Min(5, sql.Length - i)), @"^from\b", Options) && !char.IsLetterOrDigit(sql[i - 1]))) break;
+            }
+            return i;
+        }
 
         private enum Kind { Code, Literal, Identifier, Comment }
 

@@ -31,11 +31,14 @@ namespace calrivan.entity.hr
     }
 
     /// <summary>
-    /// 试卷状态（库中另有 2=已生成、3=生成出错、4=已审核）
+    /// 试卷状态（答题卡 XML 按名称保存，所以库中的每个值都要有名称）
     /// </summary>
     public enum EnumPaperStatus
     {
-        Draft
+        Draft,
+        已生成 = 2,
+        生成出错 = 3,
+        已审核 = 4
     }
 
     /// <summary>

@@ -53,9 +53,9 @@ namespace calrivan.model.hr
  case b.IsPass when 'Y' then b.GradeScore else a.GradeScore end GradeScore ,
  case b.IsPass when 'Y' then b.GradeRate else a.GradeRate  end  GradeRate
  from 
-  (select * from ProTestGrade a where not exists(select 1 from ProTestGrade where AccountId = a.AccountId and GradeScore > a.GradeScore)) as a 
+  (select * from ProTestGrade a where not exists(select 1 from ProTestGrade where AccountId = a.AccountId and PaperId = a.PaperId and TrainId = a.TrainId and GradeScore > a.GradeScore)) as a 
   left join 
-  (select * from ProTestGrade a where a.GradeId in(select top 1 GradeId from ProTestGrade where IsPass='Y' order by GradeScore desc) )b on a.AccountId=b.AccountId)Chart 
+  (select * from ProTestGrade a where a.IsPass='Y' and not exists(select 1 from ProTestGrade where IsPass='Y' and AccountId = a.AccountId and PaperId = a.PaperId and TrainId = a.TrainId and GradeScore > a.GradeScore) )b on a.AccountId=b.AccountId and a.PaperId=b.PaperId and a.TrainId=b.TrainId)Chart 
 
  join HgUser on HgUser.UserId=Chart.AccountId
  join HgDept on HgUser.DeptId=HgDept.DeptId

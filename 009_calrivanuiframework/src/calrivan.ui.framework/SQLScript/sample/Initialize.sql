@@ -143,8 +143,8 @@ INSERT INTO ResPaperNodeQuestion (PaperId, PaperNodeId, QuestionId, ListOrder, P
 SELECT n.PaperId, n.PaperNodeId, q.QuestionId, q.QuestionId, n.QuestionScore FROM ResPaperNode n JOIN ResPaper p ON p.PaperId = n.PaperId
 JOIN ResQuestion q ON q.QuestionTypeId = n.QuestionTypeId WHERE p.PaperNo = 'P101' AND q.QuestionCode IN ('Q101', 'Q102', 'Q103', 'Q104', 'Q105', 'Q106')
 GO
-INSERT INTO ResPaperItem (PaperId, PaperNodeId, QuestionTypeId, CatalogIds, CatalogId, CatalogName, QuestionNum, QuestionScore, NotLimit)
-SELECT n.PaperId, n.PaperNodeId, n.QuestionTypeId, CAST(c.CatalogId AS nvarchar(20)), 'info', c.CatalogName, n.QuestionNum, n.QuestionScore, n.QuestionNum
+INSERT INTO ResPaperItem (PaperId, PaperNodeId, QuestionTypeId, CatalogIds, CatalogId, CatalogName, QuestionNum, QuestionScore, ExamTime, NotLimit)
+SELECT n.PaperId, n.PaperNodeId, n.QuestionTypeId, CAST(c.CatalogId AS nvarchar(20)), 'info', c.CatalogName, n.QuestionNum, n.QuestionScore, 0, n.QuestionNum
 FROM ResPaperNode n JOIN ResPaper p ON p.PaperId = n.PaperId, HgCatalog c WHERE p.PaperNo = 'P102' AND c.TypeCode = 'examquestion' AND c.ParentCatalogId = 0
 GO
 INSERT INTO ProTrain (TrainNo, TrainName, Introduction, TrainTypeId, CatalogId, BeginTime, EndTime, LearnCount, Creator, CreateTime, UpdateTime)

@@ -57,8 +57,8 @@ namespace calrivan.ui.hr.PaperManage
                     this.ViewBag.listnote = NoteList;
                     string path = System.Web.HttpRuntime.AppDomainAppPath + "UploadFiles\\" + WebSite.CurrentEnterpriseCode + "\\RsLesson\\" + plv.LessonId + ".shtml";
                     this.ViewBag.Content = FileOperate.ReadFile(path);
-                    this.ViewBag.CourseList = ResReplyBiz.GetCourseList(ResplyType.CourseRemark.ToString(),plv.TrainId,pageIndex,pageSize);
-                    this.ViewBag.QuestionList = ResReplyBiz.GetCourseList(ResplyType.CourseQuestion.ToString(),plv.TrainId,pageIndex,pageSize);
+                    this.ViewBag.CourseList = ResReplyBiz.GetCourseList(ResplyType.Comment.ToString(),plv.TrainId,pageIndex,pageSize);
+                    this.ViewBag.QuestionList = ResReplyBiz.GetCourseList("Question",plv.TrainId,pageIndex,pageSize);
 
                     if (TypeCode == ResplyType.CourseRemark.ToString() || TypeCode == null)
                     {
@@ -76,7 +76,7 @@ namespace calrivan.ui.hr.PaperManage
                             return PartialView("_CourseCommentPost", ViewBag.QuestionList);
                         }
                     }
-                  init= ProHistoryRecordBiz.AddHistoryRecord(plv.LessonName, EnumResType.TrainCourse.ToString(), (int)plv.LessonId, UserState);
+                  init= ProHistoryRecordBiz.AddHistoryRecord(plv.LessonName, "Train", (int)plv.LessonId, UserState);
                 }
                 return View(plv);
             }

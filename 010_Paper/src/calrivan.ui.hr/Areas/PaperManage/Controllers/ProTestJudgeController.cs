@@ -60,7 +60,7 @@ namespace calrivan.ui.hr.PaperManage
 
             }
             //添加当前登录用户ID为查询条件
-            sqlQueryList.Add(new SQLQuery(" AccountId={0}", UserState.User.UserId.ToString()));
+            sqlQueryList.Add(new SQLQuery(" ProTrain.Creator={0}", UserState.User.UserId.ToString()));
             return sqlQueryList;
 
         }

@@ -48,6 +48,7 @@ namespace calrivan.ui.hr.PaperManage
             TestTime = testInfo.TestTime;
             AllowTimes = testInfo.AllowTimes;
             IsOrderQuestion = testInfo.IsOrderQuestion;
+            System.Web.HttpContext.Current.Session["userExam"] = new UserExamStateInfo { TestTime = TestTime, AllowTimes = AllowTimes, IsOrderQuestion = IsOrderQuestion };
 
             OperateResult tempPlateResult = new OperateResult();
 
@@ -423,6 +424,7 @@ namespace calrivan.ui.hr.PaperManage
                     }
                     else
                     {
+                        grade.IsPass = "N";
                         tempPlateResult.MapData.Add("IsPass", "未通过");
                     }
                     plateResult = ProTestGradeBiz.OpeateProTestGrade(grade, UserState);
