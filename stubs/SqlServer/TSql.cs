@@ -58,6 +58,7 @@ namespace stubs.SqlServer
             if (call.Success && File.Exists(ProcedureFile(call.Groups[1].Value)))
                 return Rewrite(Procedure(call.Groups[1].Value), master);
 
+            sql = IfNotExists.Replace(sql, Upsert);
             var tokens = Split(sql);
             var output = new StringBuilder();
             for (int i = 0; i < tokens.Count; i++)
@@ -140,6 +141,20 @@ namespace stubs.SqlServer
         }
 
         private static readonly Regex SetOperator = new Regex(@"^(union|except|intersect)\b", Options);
+
+        private const string Literal = @"'(?:[^']|'')*'", Inner = @"(?:'(?:[^']|'')*'|[^'()])*";
+        private static readonly Regex IfNotExists = new Regex(@"\bIF\s+NOT\s+EXISTS\s*\((?<s>" + Inner + @")\)\s*BEGIN\s+(?<ins>INSERT\s+INTO\s+[\w\[\].]+\s*\(" + Inner + @"\))\s*VALUES\s*\((?<v>" + Inner
+            + @")\)\s*END\s+ELSE\s+BEGIN\s+(?<upd>UPDATE\s(?:" + Literal + @"|[^'])*?)\s*\bEND\b", Options);
+
+        /// <summary>
+        /// IF NOT EXISTS (查询) BEGIN INSERT .. VALUES (..) END ELSE BEGIN UPDATE .. END -> UPDATE .. AND EXISTS (查询); INSERT .. SELECT .. WHERE NOT EXISTS (查询)
+        /// </summary>
+        private static string Upsert(Match m)
+        {
+            string update = m.Groups["upd"].Value, exists = "EXISTS (" + m.Groups["s"].Value + ")";
+            update += Regex.IsMatch(update, @"\bwhere\b", Options) ? " AND " + exists : " WHERE " + exists;
+            return update + "; " + m.Groups["ins"].Value + " SELECT " + m.Groups["v"].Value + " WHERE NOT " + exists + ";";
+        }
 
         private static readonly Regex ConvertCall = new Regex(@"\bconvert\s*\(\s*(\w+)\s*(?:\(\s*\d+(?:\s*,\s*\d+)?\s*\))?\s*,", Options);
         private static readonly Regex AliasAssign = new Regex(@"(?<=(?:,|\bselect)\s*)'(\w+)'\s*=(?!=)", Options);

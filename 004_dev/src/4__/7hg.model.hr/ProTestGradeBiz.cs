@@ -510,7 +510,7 @@ namespace calrivan.model.hr
                             new SqlParameter("@LastUpdateTime", (object)proTestGrade.LastUpdateTime ?? DBNull.Value),
                             new SqlParameter("@GradeScore", (object)proTestGrade.GradeScore ?? DBNull.Value),
                             new SqlParameter("@IsPass", (object)proTestGrade.IsPass ?? DBNull.Value),
-                            new SqlParameter("@GradeRate", (object)model.GradeRate ?? DBNull.Value),
+                            new SqlParameter("@GradeRate", (object)proTestGrade.GradeRate ?? DBNull.Value),
                             new SqlParameter("@GradeId", (object)model.GradeId ?? DBNull.Value),
                             new SqlParameter("@HasSaveAnswerToDb", (object)model.HasSaveAnswerToDb ?? DBNull.Value)
                         };
@@ -621,7 +621,7 @@ namespace calrivan.model.hr
 
                 // 构建分页查询
                 StringBuilder strSql = new StringBuilder();
-                strSql.AppendFormat("select UserInfo.*,HgDept.DeptName,HgDept.DeptIdPath from ( select *from HgUser where  exists( select DeptIdPath from   ProTrainAccount join HgDept on HgDept.DeptId=ProTrainAccount.OwnerId where ProTrainAccount.TrainId={1} and OwnerTypeCode=2 and DeptIdPath like '%/'+CONVERT(varchar,DeptId)+'/%'   )  union all select * from HgUser where UserId in(select OwnerId from ProTrainAccount where OwnerTypeCode=1 and TrainId={1})) UserInfo join HgDept on UserInfo.DeptId=HgDept.DeptId where UserInfo.UserId not in(select distinct AccountId from ProTestGrade where TrainId={1} and PaperId={0}) ", paperid, trainid);
+                strSql.AppendFormat("select UserInfo.*,HgDept.DeptName,HgDept.DeptIdPath from ( select *from HgUser where  exists( select DeptIdPath from   ProTrainAccount join HgDept on HgDept.DeptId=ProTrainAccount.OwnerId where ProTrainAccount.TrainId={1} and OwnerTypeCode=2 and '/'+(select UserDept.DeptIdPath from HgDept UserDept where UserDept.DeptId=HgUser.DeptId) like '%/'+CONVERT(varchar,HgDept.DeptId)+'/%'   )  union select * from HgUser where UserId in(select OwnerId from ProTrainAccount where OwnerTypeCode=1 and TrainId={1})) UserInfo join HgDept on UserInfo.DeptId=HgDept.DeptId where UserInfo.UserId not in(select distinct AccountId from ProTestGrade where TrainId={1} and PaperId={0}) ", paperid, trainid);
                 if (filter != null)
                 {
                     foreach (SQLQuery item in filter)

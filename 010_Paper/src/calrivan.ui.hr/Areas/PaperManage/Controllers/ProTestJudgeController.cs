@@ -231,7 +231,7 @@ namespace calrivan.ui.hr.PaperManage
             gmodel.HasSaveAnswerToDb = "Y";
             gmodel.PaperId = pid.Value;
             
-            gmodel.IsPass = "N";
+            gmodel.IsPass = gradescore >= ProTrainBiz.GetProTrainTestByPid(trainid.Value, pid.Value).PassGradeScore ? "Y" : "N";
             gmodel.TrainId = trainid.Value;
             gmodel.AccountId = userid.Value;
             gmodel.LastUpdateTime = DateTime.Now;

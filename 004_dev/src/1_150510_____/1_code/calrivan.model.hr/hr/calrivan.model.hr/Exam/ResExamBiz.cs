@@ -344,7 +344,7 @@ namespace calrivan.model.hr
                         break;
 
                     case "Interlocution":
-                        break;
+                        continue;
                     default:
                         GetSingleOrJudgeAnswer(item.Attributes["StandardAnswer"].Value, item.Attributes["UserAnswer"].Value, Convert.ToDecimal(item.Attributes["PaperQuestionScore"].Value), ref isRight, ref UserGetScore);
                         break;
