@@ -193,7 +193,7 @@ namespace calrivan.model.hr
             using (EntityHrContainer db = new EntityHrContainer())
             {
                 StringBuilder ssql = new StringBuilder();
-                ssql.AppendLine("SELECT PROTRAIN.TRAINNAME,PROTRAIN.TRAINID,RESLESSON.* FROM  PROTRAIN JOIN RESLESSON ON  RESLESSON.LESSONID=RESLESSON.LESSONID ");
+                ssql.AppendLine("SELECT PROTRAIN.TRAINNAME,PROTRAIN.TRAINID,RESLESSON.* FROM  PROTRAIN JOIN PROTRAINLESSON ON PROTRAINLESSON.TRAINID=PROTRAIN.TRAINID JOIN RESLESSON ON  RESLESSON.LESSONID=PROTRAINLESSON.LESSONID ");
                 ssql.AppendLine(" JOIN Hgcatalog ON  Hgcatalog.Catalogid=PROTRAIN.Catalogid");
                 ssql.AppendLine(" JOIN ProTrainType ON  ProTrainType.TrainTypeId=ProTrain.TrainTypeId");
                 if (filter != null)
@@ -224,8 +224,7 @@ namespace calrivan.model.hr
             using (EntityHrContainer db = new EntityHrContainer())
             {
                 StringBuilder ssql = new StringBuilder();
-                ssql.AppendLine("SELECT PROTRAIN.TRAINNAME,PROTRAIN.TRAINID,PROTRAINLESSON.INTEGRAL,RESLESSON.LESSONNAME,RESLESSON.LESSONHOUR,ISNULL(ProTrainLesson.LessonId,0)as LessonId,ISNULL(ResLectuer.LectuerName,'暂无讲师') as LectuerName,RESLESSON.CREATETIME,CatalogIdPath FROM  PROTRAIN JOIN RESLESSON ON  RESLESSON.LESSONID=RESLESSON.LESSONID ");
-                ssql.AppendLine(" JOIN ProTrainLesson ON  ProTrainLesson.TrainId=protrain.TrainId");
+                ssql.AppendLine("SELECT PROTRAIN.TRAINNAME,PROTRAIN.TRAINID,PROTRAINLESSON.INTEGRAL,RESLESSON.LESSONNAME,RESLESSON.LESSONHOUR,ISNULL(ProTrainLesson.LessonId,0)as LessonId,ISNULL(ResLectuer.LectuerName,'暂无讲师') as LectuerName,RESLESSON.CREATETIME,CatalogIdPath FROM  PROTRAIN JOIN ProTrainLesson ON  ProTrainLesson.TrainId=protrain.TrainId JOIN RESLESSON ON  RESLESSON.LESSONID=ProTrainLesson.LESSONID ");
                 ssql.AppendLine(" Left JOIN RESLECTUER ON  RESLESSON.LECTUERID=RESLECTUER.LectuerId");
                 ssql.AppendLine(" JOIN HgCatalog ON HgCatalog.CatalogId=PROTRAIN.CatalogId");
                 ssql.AppendLine(" JOIN ProTrainType ON  ProTrainType.TrainTypeId=ProTrain.TrainTypeId");

@@ -71,8 +71,8 @@ namespace calrivan.ui.hr.PaperManage
                 int all=0;
                 if (!listAllCount.ContainsKey(listInfo[i].trainid))
                 {
-                    listAllCount.Add(listInfo[i].trainid, listInfo[i].AllCount);
                     all = ProTrainGradeBiz.NumsCount(listInfo[i].trainid,listInfo[i].lessionid).Count;
+                    listAllCount.Add(listInfo[i].trainid, all);
                 }
                 else
                 {
