@@ -50,7 +50,7 @@ namespace calrivan.tests
             var home = TestSite.Controller<HomeController>("Home", "Index");
             home.Index();
             Assert.Equal("张三", home.UserState.User.RealName);
-            Assert.Equal(new[] { "2026年度安全生产考试" }, ((List<ProTrainManageTestEntity>)home.ViewBag.Testdata).ConvertAll(t => t.TrainName));
+            Assert.Equal(new[] { "2026年度安全生产考试", "安全知识考试", "安全知识考试" }, ((List<ProTrainManageTestEntity>)home.ViewBag.Testdata).ConvertAll(t => t.TrainName));
             Assert.Equal(new[] { "新员工入职学习" }, ((List<ProTrainManageTrainEntity>)home.ViewBag.LessonData).ConvertAll(t => t.TrainName));
             Assert.Contains(home.UserState.UserMenuList, m => m.Content.MenuCode == "hg_hr");
 

@@ -222,6 +222,29 @@ namespace calrivan.model.hr
                 return list.Count;
             }
         }
+        /// <summary>
+        /// 删除评论的回复
+        /// </summary>
+        public static OperateResult DeleteReplyById(int id, UserState userOperator)
+        {
+            var result = new OperateResult();
+            using (var db = new EntityHrContainer())
+            {
+                var model = db.ResReply.Find(id);
+                if (model == null)
+                {
+                    result.HasError = true;
+                    result.Message = "未找到记录，或该记录已删除！";
+                    return result;
+                }
+                db.ResReply.Remove(model);
+                var permission = FrameworkCacheStrategy.PermissionCache.GetPermissionByAction(userOperator.Controller, userOperator.Action);
+                OperateLogBiz.SubmitCreateOperateLog(userOperator.User.UserId, userOperator.User.RealName, "删除信息：" + model.ReplyId, permission == null ? "" : permission.PermissionCode, model.ReplyId.ToString(), "ResReply", "");
+                db.SaveChanges();
+            }
+            return result;
+        }
+
         #region 课程交流区，评论对话
 
         /// <summary>
@@ -311,7 +334,7 @@ namespace calrivan.model.hr
                  sb.AppendLine("SELECT ResReply.ReplyId as CommentId, ResReply.Content ,ResReply.ReplyUserName as CommentName, ResReply.ReplyUserId as CommentUserId,");
                  sb.AppendLine("ResReply.ReplyIp as CommentIp,ResReply.ReplyTime as CommentTime,CmsNews.NewId as TrainId ,'新闻评论' as CommentType,");
                  sb.AppendLine("null as Custom1 , CmsNews.NewPath as Custom2, CmsNews.Title as Custom3 FROM  ResReply ");
-                 sb.AppendLine("JOIN CmsNews ON ResReply.ReplyCodeId=CmsNews.NewId");
+                 sb.AppendLine("JOIN CmsNews ON ResReply.ReplyCodeId=CmsNews.NewId AND ResReply.ReplyCode='" + default(ResplyType) + "'");
                  sb.AppendLine("UNION ALL");
                  sb.AppendLine("SELECT CommentId, Content, CommentName, CommentUserId, CommentIp, CommentTime, ResComment.TrainId, ");
                  sb.AppendLine("Case CommentType when  'Comment' then '评论' when 'Question' then '提问' when 'LessonComment' then '公开课件评论' when 'LessonQuiz' then '公开课件提问' end as CommentType,");

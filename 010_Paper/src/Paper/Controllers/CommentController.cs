@@ -97,7 +97,7 @@ namespace calrivan.ui.hr.PaperManage
         [HttpPost]
         public ActionResult DeleteReply(int id)
         {
-            return Json(ResReplyBiz.DeleteCommentById(id, this.UserState));
+            return Json(ResReplyBiz.DeleteReplyById(id, this.UserState));
         }
         /// <summary>
         /// 管理员回复
@@ -145,7 +145,7 @@ namespace calrivan.ui.hr.PaperManage
                     }
                 }
             }
-            ViewBag.Reply = ResReplyBiz.GetResReplyPageList(id, ResplyType.ResComment.ToString(), pageIndex, 10);//某评论下的回复
+            ViewBag.Reply = ResReplyBiz.GetResReplyPageList(id, ResplyType.Comment.ToString(), pageIndex, 10);//某评论下的回复
             if (Request.HttpMethod == "POST")
                 return PartialView("_ReplySearchPost", ViewBag.Reply);
             else

@@ -923,3 +923,6 @@ INSERT INTO HgPermission (PermissionCode, PermissionName, ParentPermissionCode, 
 (N'm_lessonmanage_edit', N'课程管理-Edit', N'm_lessonmanage', N'LessonManage', N'Edit', 1, 0),
 (N'm_lessonmanage_index', N'课程管理-Index', N'm_lessonmanage', N'LessonManage', N'Index', 1, 0)
 GO
+-- HR trainings and exams: “在线考试”进入首页的“我的考试”（考试页需要活动考试的编号）
+UPDATE HgMenu SET MenuLink = N'home/index' WHERE MenuCode = N'm_onlineexam'
+GO

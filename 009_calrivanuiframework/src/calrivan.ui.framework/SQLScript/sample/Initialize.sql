@@ -92,12 +92,10 @@ GO
 INSERT INTO HgRolePermission (RoleId, PermissionCode) VALUES
 (2, 'hg_hr'), (2, 'hr_grade'), (2, 'm_protraingrade'), (2, 'm_protraingrade_index')
 GO
--- HR trainings and exams: 学员李四（市场部）；活动标签、讲师、课程；试题与一份固定卷（P101）、一份随机卷（P102，抽题策略）；
--- 考试活动 A003（两份试卷，研发部与李四参加）；课程评论、回复与学习笔记。试卷缓存、答题卡与学习记录由运行时生成
-INSERT INTO HgUser (LoginName, Password, RealName, UserCode, UserSex, Email, Mobile, DeptId, IsAdmin, UserState, CreateId, CreateTime, Creator)
-SELECT 'lisi', '8785Ox975b8=', N'李四', 'E002', N'女', 'lisi@calrivan.local', '13900000002', DeptId, 0, 1, 1, GETDATE(), N'系统管理员' FROM HgDept WHERE DeptName = N'市场部'
-GO
-INSERT INTO HgUserRole (UserId, RoleId) SELECT UserId, 1 FROM HgUser WHERE LoginName = 'lisi'
+-- HR trainings and exams: 员工角色的学习记录菜单；活动标签、讲师、课程；试题与一份固定卷（P101）、一份随机卷（P102，抽题策略）；
+-- 考试活动 A003（两份试卷，研发部与 admin 参加）；课程评论、回复与学习笔记。试卷缓存、答题卡与学习记录由运行时生成
+INSERT INTO HgRolePermission (RoleId, PermissionCode) VALUES
+(1, 'm_historyexam'), (1, 'm_historyexam_index'), (1, 'm_historprain'), (1, 'm_historprain_index'), (1, 'm_historyrecord'), (1, 'm_historyrecord_index')
 GO
 INSERT INTO HgMark (MarkGroup, MarkKey, MarkTitle, MarkColor, OrderNo, IsSystem, CreateTime, Creator) VALUES
 ('Program', N'年度重点', N'年度重点', '#cc0000', 1, 0, GETDATE(), N'系统管理员'),
@@ -157,16 +155,16 @@ FROM ProTrain, ResPaper WHERE TrainNo = 'A003' AND PaperNo IN ('P101', 'P102')
 GO
 INSERT INTO ProTrainAccount (TrainId, OwnerId, OwnerTypeCode, IsFromBatch, IsReexam)
 SELECT TrainId, DeptId, 2, 'N', 'N' FROM ProTrain, HgDept WHERE TrainNo = 'A003' AND DeptName = N'研发部'
-UNION ALL SELECT TrainId, UserId, 1, 'N', 'N' FROM ProTrain, HgUser WHERE TrainNo IN ('A002', 'A003') AND LoginName = 'lisi'
+UNION ALL SELECT TrainId, UserId, 1, 'N', 'N' FROM ProTrain, HgUser WHERE TrainNo IN ('A002', 'A003') AND LoginName = 'admin'
 GO
 INSERT INTO ResComment (CommentType, TrainId, Content, CommentUserId, CommentName, CommentIp, CommentTime, Custom1)
 SELECT c.t, TrainId, c.c, UserId, RealName, '127.0.0.1', GETDATE(), TrainName FROM ProTrain, HgUser,
-(SELECT 'Comment' AS t, N'课程内容很实用。' AS c, 'zhangsan' AS u UNION ALL SELECT 'Question', N'课件可以下载吗？', 'lisi') c WHERE TrainNo = 'A002' AND LoginName = c.u
+(SELECT 'Comment' AS t, N'课程内容很实用。' AS c, 'zhangsan' AS u UNION ALL SELECT 'Question', N'课件可以下载吗？', 'admin') c WHERE TrainNo = 'A002' AND LoginName = c.u
 GO
 INSERT INTO ResReply (ReplyCode, ReplyCodeId, Content, ReplyUserId, ReplyUserName, ReplyIp, ReplyTime)
 SELECT 'Comment', CommentId, N'课件请在学习页面查看。', 1, N'系统管理员', '127.0.0.1', GETDATE() FROM ResComment WHERE CommentType = 'Question'
 GO
 INSERT INTO HgNote (LessionId, MemberId, NoteContent, PlayTime)
-SELECT LessonId, UserId, n.c, n.p FROM ResLesson, HgUser, (SELECT 'zhangsan' AS u, N'入职第一周完成账号开通。' AS c, '65' AS p UNION ALL SELECT 'lisi', N'注意考勤制度。', '3725') n
+SELECT LessonId, UserId, n.c, n.p FROM ResLesson, HgUser, (SELECT 'zhangsan' AS u, N'入职第一周完成账号开通。' AS c, '65' AS p UNION ALL SELECT 'admin', N'注意考勤制度。', '3725') n
 WHERE LessonCode = 'L001' AND LoginName = n.u
 GO
