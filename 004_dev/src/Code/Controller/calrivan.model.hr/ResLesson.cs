@@ -293,14 +293,14 @@ namespace calrivan.model.hr
             {
                 using (EntityHrContainer db = new EntityHrContainer())
                 {
-                    ResLesson model = db.ResLesson.Find((long)id);
+                    ResLesson model = db.ResLesson.Find(id);
                     if (model == null)
                     {
                         operateResult.HasError = true;
                         operateResult.Message = string.Format("未找到记录，或该记录已删除！");
                         return operateResult;
                     }
-                    ProHistoryRecord Prohistory = db.ProHistoryRecord.Find(id);
+                    ProHistoryRecord Prohistory = db.ProHistoryRecord.FirstOrDefault(h => h.TypeCodeId == id && (h.RecordType == "活动课程" || h.RecordType == "公开课"));
                     if (Prohistory != null)
                     {
                         db.ProHistoryRecord.Remove(Prohistory);

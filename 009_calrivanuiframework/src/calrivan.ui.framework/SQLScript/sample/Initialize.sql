@@ -92,7 +92,7 @@ GO
 INSERT INTO HgRolePermission (RoleId, PermissionCode) VALUES
 (2, 'hg_hr'), (2, 'hr_grade'), (2, 'm_protraingrade'), (2, 'm_protraingrade_index')
 GO
--- HR trainings and exams: 员工角色的学习记录菜单；活动标签、讲师、课程；试题与一份固定卷（P101）、一份随机卷（P102，抽题策略）；
+-- HR trainings and exams: 员工角色的学习记录菜单；活动标签、讲师、课程；试题分类“安全知识”的试题与一份固定卷（P101）、一份随机卷（P102，从该分类抽题）；
 -- 考试活动 A003（两份试卷，研发部与 admin 参加）；课程评论、回复与学习笔记。试卷缓存、答题卡与学习记录由运行时生成
 INSERT INTO HgRolePermission (RoleId, PermissionCode) VALUES
 (1, 'm_historyexam'), (1, 'm_historyexam_index'), (1, 'm_historprain'), (1, 'm_historprain_index'), (1, 'm_historyrecord'), (1, 'm_historyrecord_index')
@@ -123,7 +123,14 @@ INSERT INTO ResQuestion (QuestionCode, QuestionBaseTypeCode, QuestionText, Selec
 ('Q107', 'Single', N'进入施工现场必须佩戴？', N'安全帽▎耳机▎手表▎墨镜', 'A', '1', 10, '1', 1, GETDATE(), GETDATE()),
 ('Q108', 'Judge', N'消防通道可以临时堆放杂物。', N'正确▎错误', 'B', '1', 10, '1', 1, GETDATE(), GETDATE())
 GO
-UPDATE ResQuestion SET CatalogId = (SELECT CatalogId FROM HgCatalog WHERE TypeCode = 'examquestion' AND ParentCatalogId = 0),
+INSERT INTO HgCatalog (CatalogName, ParentCatalogId, CatalogIdPath, TypeCode, LevelNum, OrderNo, HasChild, Remarks, CreateTime, Creator)
+SELECT N'安全知识', CatalogId, CatalogIdPath, 'examquestion', 2, 1, 0, N'', GETDATE(), N'系统管理员' FROM HgCatalog WHERE TypeCode = 'examquestion' AND ParentCatalogId = 0
+GO
+UPDATE HgCatalog SET CatalogIdPath = CatalogIdPath + CAST(CatalogId AS nvarchar(20)) + '/' WHERE CatalogName = N'安全知识'
+GO
+UPDATE HgCatalog SET HasChild = 1 WHERE TypeCode = 'examquestion' AND ParentCatalogId = 0
+GO
+UPDATE ResQuestion SET CatalogId = (SELECT CatalogId FROM HgCatalog WHERE CatalogName = N'安全知识'),
 QuestionTypeId = (SELECT QuestionTypeId FROM ResQuestionType WHERE TypeCode = ResQuestion.QuestionBaseTypeCode) WHERE QuestionCode LIKE 'Q1%'
 GO
 INSERT INTO ResPaper (PaperNo, PaperName, PaperClassCode, CatalogId, SelectQuestionModeCode, StatusCode, TestTime, QuestionNum, TotalScore, PaperNote, Remarks, Creator, CreateTime)
@@ -143,7 +150,7 @@ JOIN ResQuestion q ON q.QuestionTypeId = n.QuestionTypeId WHERE p.PaperNo = 'P10
 GO
 INSERT INTO ResPaperItem (PaperId, PaperNodeId, QuestionTypeId, CatalogIds, CatalogId, CatalogName, QuestionNum, QuestionScore, ExamTime, NotLimit)
 SELECT n.PaperId, n.PaperNodeId, n.QuestionTypeId, CAST(c.CatalogId AS nvarchar(20)), 'info', c.CatalogName, n.QuestionNum, n.QuestionScore, 0, n.QuestionNum
-FROM ResPaperNode n JOIN ResPaper p ON p.PaperId = n.PaperId, HgCatalog c WHERE p.PaperNo = 'P102' AND c.TypeCode = 'examquestion' AND c.ParentCatalogId = 0
+FROM ResPaperNode n JOIN ResPaper p ON p.PaperId = n.PaperId, HgCatalog c WHERE p.PaperNo = 'P102' AND c.CatalogName = N'安全知识'
 GO
 INSERT INTO ProTrain (TrainNo, TrainName, Introduction, TrainTypeId, CatalogId, BeginTime, EndTime, LearnCount, Creator, CreateTime, UpdateTime)
 SELECT 'A003', N'安全知识考试', N'固定卷与随机卷各一份', TrainTypeId, CatalogId, '2026-01-01 00:00:00', '2099-12-31 00:00:00', 0, 1, GETDATE(), GETDATE()
