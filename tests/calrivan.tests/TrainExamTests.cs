@@ -152,9 +152,9 @@ namespace calrivan.tests
         {
             string path = WebSite.EnterpricePhysicalPath + "/RsExam/";
             if (!File.Exists(path + "PaperJson/" + P101 + "/paperJson.json"))
-                Assert.False(ResExamBiz.CreateExamPaperJson(path + "PaperJson/" + P101, P101).HasError);
+                Assert.Equal(null, ResExamBiz.CreateExamPaperJson(path + "PaperJson/" + P101, P101).Message);
             if (ResRandPaperBiz.GetRandExamPaper(P102) == null)
-                Assert.False(ResExamBiz.CreateExamRandPaperJson(path + "PaperRandJson/" + P102 + "/", P102, new calrivan.model.framework.UserState(1)).HasError);
+                Assert.Equal(null, ResExamBiz.CreateExamRandPaperJson(path + "PaperRandJson/" + P102 + "/", P102, new calrivan.model.framework.UserState(1)).Message);
         }
 
         /// <summary>
@@ -335,8 +335,8 @@ namespace calrivan.tests
         public void ChartsCountPassesPerDepartmentAndQuestionAnswersAndHeadCounts()
         {
             TestSite.Login("admin");
-            ProTestGrade grade = TakeExam(P102, Answers);
-            Assert.Equal("Y", grade.IsPass);
+            ProTestGrade grade = TakeExam(P102, new Dictionary<string, string> { { "Q101", "A" }, { "Q102", "A" }, { "Q107", "A" }, { "Q104", "B" }, { "Q108", "B" } });
+            Assert.Equal("100 Y", grade.GradeScore + " " + grade.IsPass);
             AccountTests.Ok(Ctrl<ProTestGradeController>("CreateGrade").CreateGrade(A003, P102));
             var pass = (PagedList<ReportOrginPass>)((ViewResult)Ctrl<OrginChartInfoController>("Index").Index()).Model;
             Assert.Contains(pass, p => p.DeptName == "总部" && p.PaperName == "安全知识考试（随机卷）" && p.PassNums == 1 && p.NoPassNums == 0);
