@@ -253,11 +253,12 @@ namespace calrivan.tests
         public void HistoryListsTheLearnersCoursesExamsAndPagesByType()
         {
             TestSite.Login("zhangsan");
+            // 课程 L002 与活动 A002 的编号相同（2），各记一条浏览记录
             Ctrl<OnLineTrainController>("Index").Index(null, Lesson("L002"));
-            Ctrl<OnLineExamController>("ExamProList").ExamProList(A003);
+            Ctrl<OnLineExamController>("ExamProList").ExamProList(A002);
             var records = (PagedList<ProHistoryRecord>)((ViewResult)Ctrl<HistoryRecordController>("Index").Index()).Model;
             Assert.Contains(records, r => r.RecordName == "安全生产规范" && r.RecordType == "活动课程");
-            Assert.Contains(records, r => r.RecordName == "安全知识考试" && r.RecordType == "活动考试");
+            Assert.Contains(records, r => r.RecordName == "新员工入职学习" && r.RecordType == "活动考试");
             var courses = (PagedList<ProTrainGradeEntity>)((ViewResult)Ctrl<HistorPrainController>("Index").Index()).Model;
             Assert.Contains(courses, c => c.LessonName == "安全生产规范");
             var exams = (PagedList<ProUserTestGradeEntity>)((ViewResult)Ctrl<HistoryExamController>("Index").Index()).Model;

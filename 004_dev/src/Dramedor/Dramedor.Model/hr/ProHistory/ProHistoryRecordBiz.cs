@@ -62,7 +62,7 @@ namespace calrivan.model.hr
                             Type = "公开课";
                         else
                             Type = "活动考试";
-                        var proHistoryRecord = context.ProHistoryRecord.Where(p => p.TypeCodeId == TypeCodeId && p.UserId == userOperator.User.UserId).FirstOrDefault();//查询有没有浏览记录 有则修改 
+                        var proHistoryRecord = context.ProHistoryRecord.Where(p => p.TypeCodeId == TypeCodeId && p.UserId == userOperator.User.UserId && p.RecordType == Type).FirstOrDefault();//查询有没有浏览记录 有则修改 
                         if (proHistoryRecord != null)
                         {
                             var entry = context.Entry(proHistoryRecord);
