@@ -1,5 +1,5 @@
 // SQL Server 替代（stubs/SqlServer）：把项目自己的 T-SQL 改写为 SQLite 语法，执行 master 库的建库/删库语句，按名称运行存储过程文件。
-// 只收录项目 SQL 用到的规则：N'..'、'..'+ 字符串连接、TOP n、ISNULL、CONVERT(char(n), ..)、[dbo].、WITH(NOLOCK)、IDENTITY(1,1)、(max)、@@IDENTITY、过程调用、
+// 只收录项目 SQL 用到的规则：N'..'、'..'+ 字符串连接、TOP n、ISNULL、CONVERT(char(n), .., 样式)、CONVERT(类型, ..)、'别名'=表达式、@@ROWCOUNT、IF NOT EXISTS .. ELSE、[dbo].、WITH(NOLOCK)、IDENTITY(1,1)、(max)、@@IDENTITY、过程调用、
 // 换行分隔的多条 UPDATE/INSERT/DELETE（补 ;）、空格分隔的多条 DELETE、DELETE 表 WHERE（补 FROM）、UPDATE 表 .. FROM 表, ..（去掉 FROM 中的目标表）。
 using System;
 using System.Collections.Generic;
@@ -45,7 +45,7 @@ namespace stubs.SqlServer
             return Path.Combine(ScriptDirectory, "procedure", name.Trim().Trim('[', ']') + ".sql");
         }
 
-        private static readonly Regex ProcedureCall = new Regex(@"^\s*(?:exec(?:ute)?\s+)?(?:\[?dbo\]?\.)?\[?(\w+)\]?(?:\s+@\w+(?:\s*,\s*@\w+)*)?\s*;?\s*$", Options);
+        private static readonly Regex ProcedureCall = new Regex(@"^\s*(?:exec(?:ute)?\s+)?(?:\[?dbo\]?\.)?\[?(\w+)\]?(?:\s+@\w+(?:\s+output)?(?:\s*,\s*@\w+(?:\s+output)?)*)?\s*;?\s*$", Options);   // 可带 OUTPUT 参数
 
         /// <summary>
         /// 改写一条（或一批）T-SQL 语句
@@ -58,6 +58,7 @@ namespace stubs.SqlServer
             if (call.Success && File.Exists(ProcedureFile(call.Groups[1].Value)))
                 return Rewrite(Procedure(call.Groups[1].Value), master);
 
+            sql = IfNotExists.Replace(sql, Upsert);
             var tokens = Split(sql);
             var output = new StringBuilder();
             for (int i = 0; i < tokens.Count; i++)
@@ -85,11 +86,12 @@ namespace stubs.SqlServer
                 }
                 output.Append(text);
             }
-            return RewriteTop(output.ToString());
+            return RewriteConvertAndAlias(RewriteTop(output.ToString()));
         }
 
         private static string RewriteCode(string code, bool master)
         {
+            code = Regex.Replace(code, @"@@ROWCOUNT", "changes()", Options);   // 存储过程文件中上一条语句影响的行数
             code = Regex.Replace(code, @"\bwith\s*\(\s*nolock\s*\)", "", Options);
             code = Regex.Replace(code, @"\b(?:big)?int\s+IDENTITY\s*\(\s*\d+\s*,\s*\d+\s*\)(?:\s+NOT\s+NULL)?\s+PRIMARY\s+KEY", "INTEGER PRIMARY KEY AUTOINCREMENT", Options);
             code = Regex.Replace(code, @"\(\s*max\s*\)", "", Options);
@@ -140,6 +142,71 @@ namespace stubs.SqlServer
         }
 
         private static readonly Regex SetOperator = new Regex(@"^(union|except|intersect)\b", Options);
+
+        private const string Literal = @"'(?:[^']|'')*'", Inner = @"(?:'(?:[^']|'')*'|[^'()])*";
+        private static readonly Regex IfNotExists = new Regex(@"\bIF\s+NOT\s+EXISTS\s*\((?<s>" + Inner + @")\)\s*BEGIN\s+(?<ins>INSERT\s+INTO\s+[\w\[\].]+\s*\(" + Inner + @"\))\s*VALUES\s*\((?<v>" + Inner
+            + @")\)\s*END\s+ELSE\s+BEGIN\s+(?<upd>UPDATE\s(?:" + Literal + @"|[^'])*?)\s*\bEND\b", Options);
+
+        /// <summary>
+        /// IF NOT EXISTS (查询) BEGIN INSERT .. VALUES (..) END ELSE BEGIN UPDATE .. END -> UPDATE .. AND EXISTS (查询); INSERT .. SELECT .. WHERE NOT EXISTS (查询)
+        /// </summary>
+        private static string Upsert(Match m)
+        {
+            string update = m.Groups["upd"].Value, exists = "EXISTS (" + m.Groups["s"].Value + ")";
+            update += Regex.IsMatch(update, @"\bwhere\b", Options) ? " AND " + exists : " WHERE " + exists;
+            return update + "; " + m.Groups["ins"].Value + " SELECT " + m.Groups["v"].Value + " WHERE NOT " + exists + ";";
+        }
+
+        private static readonly Regex ConvertCall = new Regex(@"\bconvert\s*\(\s*([a-z]\w*)\s*(?:\(\s*\d+(?:\s*,\s*\d+)?\s*\))?\s*,", Options);
+        private static readonly Regex AliasAssign = new Regex(@"(?<=(?:,|\bselect)\s*)'(\w+)'\s*=(?!=)", Options);
+
+        /// <summary>
+        /// CONVERT(类型, 表达式) -> CAST(表达式 AS 类型)（decimal 等数值类型为 REAL，除法不取整）；select 列表中的 '别名'=表达式 -> 表达式 AS 别名
+        /// </summary>
+        private static string RewriteConvertAndAlias(string sql)
+        {
+            for (Match m = Next(ConvertCall, sql, 0); m.Success; m = Next(ConvertCall, sql, 0))
+            {
+                int end = ExpressionEnd(sql, m.Index + m.Length, false);
+                string type = Regex.IsMatch(m.Groups[1].Value, "^(decimal|numeric|float|real|money)$", Options) ? "REAL" : m.Groups[1].Value;
+                sql = sql.Substring(0, m.Index) + "CAST(" + sql.Substring(m.Index + m.Length, end - m.Index - m.Length) + " AS " + type + sql.Substring(end);
+            }
+            for (Match m = Next(AliasAssign, sql, -1); m.Success; m = Next(AliasAssign, sql, -1))
+            {
+                int end = ExpressionEnd(sql, m.Index + m.Length, true);
+                sql = sql.Substring(0, m.Index) + sql.Substring(m.Index + m.Length, end - m.Index - m.Length) + " AS " + m.Groups[1].Value + " " + sql.Substring(end);
+            }
+            return sql;
+        }
+
+        /// <summary>
+        /// 第一个位于代码中的匹配（offset 为 -1 时匹配从字符串常量的引号开始，查看其前一个字符）
+        /// </summary>
+        private static Match Next(Regex regex, string sql, int offset)
+        {
+            bool[] code = CodeMask(sql);
+            Match m = regex.Match(sql);
+            while (m.Success && !code[m.Index + offset])
+                m = m.NextMatch();
+            return m;
+        }
+
+        /// <summary>
+        /// 表达式的结束位置：同层的 )，或（list 为真时）同层的逗号、from
+        /// </summary>
+        private static int ExpressionEnd(string sql, int start, bool list)
+        {
+            bool[] code = CodeMask(sql);
+            int depth = 0, i = start;
+            for (; i < sql.Length; i++)
+            {
+                if (!code[i]) continue;
+                if (sql[i] == '(') depth++;
+                else if (sql[i] == ')' && --depth < 0) break;
+                else if (list && depth == 0 && (sql[i] == ',' || Regex.IsMatch(sql.Substring(i, Math.Min(5, sql.Length - i)), @"^from\b", Options) && !char.IsLetterOrDigit(sql[i - 1]))) break;
+            }
+            return i;
+        }
 
         private enum Kind { Code, Literal, Identifier, Comment }
 

@@ -342,7 +342,7 @@ namespace calrivan.ui.hr
             {
                 OperateResult result = new OperateResult();
                 //将UserData解析后逐行读取
-                string[] userDataRow = UserData.Split('\n');
+                string[] userDataRow = UserData.Split('\r', '\n');
                 //得到当前的用户列表
                 List<HgUser> userList = UserBiz.GetUserList(true);
                 DataTable dt = new DataTable();
@@ -399,7 +399,7 @@ namespace calrivan.ui.hr
                         }
                     }
                 }
-                SqlHelper helper = new SqlHelper(WebSite.ManageDatabaseName);
+                SqlHelper helper = new SqlHelper(WebSite.CurrentDatabaseName);
                 SqlParameter parm = new SqlParameter("@c", SqlDbType.Structured);
                 parm.Value = dt;
                 int count = helper.ExecteNonQuery(CommandType.StoredProcedure, "procTrainAccount", parm);
@@ -437,7 +437,7 @@ namespace calrivan.ui.hr
 
                 if (fileName != null)
                 {
-                    string path = WebSite.EnterpricePhysicalPath + "\\" + UserState.User.UserId + "\\userImportData\\";
+                    string path = WebSite.EnterpricePhysicalPath + "/" + UserState.User.UserId + "/userImportData/";
                     string filePath = System.IO.Path.Combine(path, fileName);
                     if (FileOperate.IsExistFile(filePath))
                     {
@@ -451,7 +451,7 @@ namespace calrivan.ui.hr
                         else
                         {
                             DataTable userListdt = ProTrainAccountBiz.ExcelImport(fileName, TrainId, result, UserState);
-                            SqlHelper helper = new SqlHelper(WebSite.ManageDatabaseName);
+                            SqlHelper helper = new SqlHelper(WebSite.CurrentDatabaseName);
                             SqlParameter parm = new SqlParameter("@c", SqlDbType.Structured);
                             parm.Value = userListdt;
                             int count = helper.ExecteNonQuery(CommandType.StoredProcedure, "procTrainAccount", parm);
@@ -474,7 +474,7 @@ namespace calrivan.ui.hr
             public ActionResult UploadExcel(HttpPostedFileBase fileData)
             {
                 StringBuilder strError = new StringBuilder();
-                string path = WebSite.EnterpricePhysicalPath + "\\" + UserState.User.UserId + "\\userImportData\\";
+                string path = WebSite.EnterpricePhysicalPath + "/" + UserState.User.UserId + "/userImportData/";
                 OperateResult result = new OperateResult();
                 try
                 {

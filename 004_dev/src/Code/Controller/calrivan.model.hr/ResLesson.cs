@@ -300,7 +300,7 @@ namespace calrivan.model.hr
                         operateResult.Message = string.Format("未找到记录，或该记录已删除！");
                         return operateResult;
                     }
-                    ProHistoryRecord Prohistory = db.ProHistoryRecord.Find(id);
+                    ProHistoryRecord Prohistory = db.ProHistoryRecord.FirstOrDefault(h => h.TypeCodeId == id && (h.RecordType == "活动课程" || h.RecordType == "公开课"));
                     if (Prohistory != null)
                     {
                         db.ProHistoryRecord.Remove(Prohistory);
@@ -446,9 +446,9 @@ namespace calrivan.model.hr
             OperateResult operateResult = new OperateResult();
             try
             {
-                String basePath = System.Web.HttpRuntime.AppDomainAppPath + "UploadFiles\\" + WebSite.CurrentEnterpriseCode + "\\RsLesson";
+                String basePath = System.Web.HttpRuntime.AppDomainAppPath + "UploadFiles/" + WebSite.CurrentEnterpriseCode + "/RsLesson";
                 String path = basePath;
-                if (!string.IsNullOrEmpty(targetFolder)) path = path + "\\" + targetFolder;
+                if (!string.IsNullOrEmpty(targetFolder)) path = path + "/" + targetFolder;
                 string fullBase = Path.GetFullPath(basePath).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
                 string fullPath = Path.GetFullPath(path);
                 if (!fullPath.Equals(fullBase, StringComparison.OrdinalIgnoreCase)

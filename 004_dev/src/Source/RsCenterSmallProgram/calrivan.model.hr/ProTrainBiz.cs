@@ -301,7 +301,7 @@ namespace calrivan.model.hr
 
                 if (!string.IsNullOrEmpty(photoType.SourceImageUrl) && !photoType.SourceImageUrl.Contains("DefaultImg"))
                 {
-                    photoType.PhotoFolder = string.Format(photoType.PhotoFolder, "__hg_enterprise_code__", proTrain.TrainId);
+                    photoType.PhotoFolder = string.Format(photoType.PhotoFolder, WebSite.CurrentEnterpriseCode, proTrain.TrainId);
                     PhotoBiz.SaveObjectPhoto(photoType.PhotoTypeName, photoType.PhotoFolder, photoType.HidSourceImage, photoType.SourceImageUrl, photoType.PhotoRate, photoType.PointX, photoType.PointY, (int)photoType.SelectedWidth, (int)photoType.SelectedHeight);
                 }
 
@@ -908,7 +908,7 @@ namespace calrivan.model.hr
                         entry.State = EntityState.Modified;
                     }
 
-                    if (proTrainLesson.LessonHours == null || proTrainLesson.LessonHours != 0)
+                    if (proTrainLesson.LessonHours != null && proTrainLesson.LessonHours != 0)
                     {
                         //课时统计
                         var proLesson = conn.ResLesson.Where(w => w.LessonId == proTrainLesson.LessonId).FirstOrDefault();

@@ -42,3 +42,9 @@ INSERT INTO HgViewSource (PageKey, ViewName, FieldName, ChinaName, OrderNo, IsMu
 ('ResQuestion/Export', 'ResQuestion', 'QuestionStatusCode', N'试题状态', 9, 0, 0),
 ('ResQuestion/Export', 'ResQuestion', 'CreateTime', N'创建时间', 10, 0, 0)
 GO
+-- HR trainings and exams: 活动、讲师、课程编号的编码规则（ColumnBiz.GetNextColumnCodeValue）
+INSERT INTO HgColumnCode (TableName, ColumnName, Prefixion, PrefixionConnect, DateFormat, IdentityBit) VALUES
+('ProTrain', 'TrainNo', 'A', '-', 'yyyyMMdd', 3),
+('ResLectuer', 'LectuerCode', 'T', '-', 'yyyyMMdd', 3),
+('ResLesson', 'LessonCode', 'L', '-', 'yyyyMMdd', 3)
+GO

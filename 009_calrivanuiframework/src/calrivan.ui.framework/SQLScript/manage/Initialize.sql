@@ -234,3 +234,10 @@ INSERT INTO ResForum (ReturnID, ReturnNumber, Subject, Content, LabelCode, PostI
 GO
 INSERT INTO ResReply (ReplyCode, ReplyCodeId, Content, ReplyUserId, ReplyUserName, ReplyIp, ReplyTime) VALUES ('Forum', 1, N'先做好标题关键词和主图。', 1, N'平台管理员', '127.0.0.1', GETDATE())
 GO
+-- HR trainings and exams: 应用“课程管理”（LessonManage），两个版本都含，演示企业开通
+INSERT INTO MngApp (AppCode, OrderNo) VALUES ('m_lessonmanage', 99)
+GO
+INSERT INTO MngEditionApp (EditionId, AppCode) VALUES (1, 'm_lessonmanage'), (2, 'm_lessonmanage')
+GO
+INSERT INTO MngEnterpriseApp (EnterpriseId, AppCode) VALUES (1, 'm_lessonmanage')
+GO

@@ -60,7 +60,7 @@ namespace calrivan.ui.hr.PaperManage
 
             }
             //添加当前登录用户ID为查询条件
-            sqlQueryList.Add(new SQLQuery(" AccountId={0}", UserState.User.UserId.ToString()));
+            sqlQueryList.Add(new SQLQuery(" ProTrain.Creator={0}", UserState.User.UserId.ToString()));
             return sqlQueryList;
 
         }
@@ -231,7 +231,7 @@ namespace calrivan.ui.hr.PaperManage
             gmodel.HasSaveAnswerToDb = "Y";
             gmodel.PaperId = pid.Value;
             
-            gmodel.IsPass = "N";
+            gmodel.IsPass = gradescore >= ProTrainBiz.GetProTrainTestByPid(trainid.Value, pid.Value).PassGradeScore ? "Y" : "N";
             gmodel.TrainId = trainid.Value;
             gmodel.AccountId = userid.Value;
             gmodel.LastUpdateTime = DateTime.Now;
