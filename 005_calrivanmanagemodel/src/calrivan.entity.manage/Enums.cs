@@ -12,11 +12,11 @@ namespace calrivan.entity.manage
     }
 
     /// <summary>
-    /// 企业帐户类型
+    /// 企业帐户类型（0 为平台管理员建立的正式帐户，试用申请验证后为免费试用用户）
     /// </summary>
     public enum EnumEnterpriseAccountType
     {
-        免费试用用户
+        免费试用用户 = 1
     }
 
     /// <summary>
