@@ -17,6 +17,7 @@ using calrivan.ui.cms;
 using calrivan.ui.framework.Controllers.framework;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static calrivan.tests.TestSite;
 
 namespace calrivan.tests
 {
@@ -325,14 +326,6 @@ namespace calrivan.tests
             Assert.IsType<ViewResult>(TestSite.Controller<SelfCenterController>("SelfCenter", "SelfSysError").SelfSysError());
         }
 
-        private static NameValueCollection Form(params string[] values)
-        {
-            var form = new NameValueCollection();
-            for (int i = 0; i < values.Length; i += 2)
-                form[values[i]] = values[i + 1];
-            return form;
-        }
-
         private static KJSController Kjs(string action, params string[] form)
         {
             return Post<KJSController>("KJS", action, form);
@@ -341,16 +334,6 @@ namespace calrivan.tests
         private static ForumController Forum(string action)
         {
             return TestSite.Controller<ForumController>("Forum", action);
-        }
-
-        /// <summary>
-        /// 以 POST 请求构造控制器，表单同时作为查询串
-        /// </summary>
-        private static T Post<T>(string controllerName, string actionName, params string[] form) where T : Controller, new()
-        {
-            var controller = TestSite.Controller<T>(controllerName, actionName);
-            controller.ControllerContext = new ControllerContext(new PostContext(HttpContext.Current, Form(form)), controller.RouteData, controller);
-            return controller;
         }
 
         private static string[] Names(object list)
@@ -415,23 +398,6 @@ namespace calrivan.tests
             Directory.CreateDirectory(Path.Combine(TestSite.SitePath, "UploadFiles"));
             File.WriteAllBytes(Path.Combine(TestSite.SitePath, "UploadFiles/cms-test.png"), Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAIAAACQd1PeAAAADElEQVR4nGP4z8AAAAMBAQDJ/pLvAAAAAElFTkSuQmCC"));
             return "/UploadFiles/cms-test.png";
-        }
-
-        private class PostContext : HttpContextWrapper
-        {
-            private readonly HttpRequestBase request;
-            public PostContext(HttpContext context, NameValueCollection form) : base(context) { request = new PostRequest(context.Request, form); }
-            public override HttpRequestBase Request { get { return request; } }
-        }
-
-        private class PostRequest : HttpRequestWrapper
-        {
-            private readonly NameValueCollection form;
-            public PostRequest(HttpRequest request, NameValueCollection form) : base(request) { this.form = form; }
-            public override string HttpMethod { get { return "POST"; } }
-            public override NameValueCollection Form { get { return form; } }
-            public override NameValueCollection QueryString { get { return form; } }
-            public override string this[string key] { get { return form[key]; } }
         }
     }
 }

@@ -66,8 +66,8 @@ namespace calrivan.tests
 
             var all = (PagedList<LogisticPlanViewEntity>)((ViewResult)Controller<LogisticsController>("LogisticPlan").LogisticPlan()).Model;
             Assert.Contains(all, p => p.LogisticPlanName == "默认：深圳仓中国邮政小包" && p.StoreName == "深圳仓" && p.LogisticMode == "中国邮政挂号小包");
-            var disabled = (PagedList<LogisticPlanViewEntity>)((PartialViewResult)SettingTests.Post<LogisticsController>("Logistics", "LogisticPlan",
-                new NameValueCollection { { "txtIsActive", "-1" } }).LogisticPlan()).Model;
+            var disabled = (PagedList<LogisticPlanViewEntity>)((PartialViewResult)TestSite.Post<LogisticsController>("Logistics", "LogisticPlan",
+                new NameValueCollection { { "txtIsActive", "-1" } }, true).LogisticPlan()).Model;
             Assert.Equal(new[] { planId }, disabled.Select(p => p.LogisticPlanId));
 
             var edit = (ViewResult)Controller<LogisticsController>("LogisticPlanEdit").LogisticPlanEdit(planId);
@@ -134,7 +134,7 @@ namespace calrivan.tests
 
             var controller = Controller<LogisticModeController>("CustomTemplate");
             Assert.Equal("Customize", ((ErpLogisticPrintTem)((ViewResult)controller.CustomTemplate(null, 2)).Model).LogisticCode);
-            var upload = TestSite.Result(Controller<LogisticModeController>("UploadTemplatePic").UploadTemplatePic(new PostedFile(Path.Combine(TestSite.SitePath, "Content/logistic/CPAM-A.jpg"))));
+            var upload = TestSite.Result(Controller<LogisticModeController>("UploadTemplatePic").UploadTemplatePic(new TestSite.PostedFile(Path.Combine(TestSite.SitePath, "Content/logistic/CPAM-A.jpg"))));
             Assert.Equal("400px", upload.MapData["ImageWidth"]);
             var form = new NameValueCollection
             {
@@ -200,16 +200,16 @@ namespace calrivan.tests
             Assert.Equal("运单号重复或已存在：RR100000001CN", TestSite.Result(Controller<TrackingNumPoolController>("SaveImportTrackNum", typed).SaveImportTrackNum()).Message);
 
             string bad = Excel("TP0004", "TP0001", "TP0004"), good = Excel("TP0005", "TP0006");
-            var check = TestSite.Result(Controller<TrackingNumPoolController>("Import").Import(new PostedFile(bad)));
+            var check = TestSite.Result(Controller<TrackingNumPoolController>("Import").Import(new TestSite.PostedFile(bad)));
             Assert.Equal("第5行：运单号 TP0001 重复或已存在<br/>第6行：运单号 TP0004 重复或已存在<br/>", check.Message);
             Assert.True(TestSite.Result(Controller<TrackingNumPoolController>("ImportTrackNumData").ImportTrackNumData((string)check.ResultObject, poolId)).HasError);
-            var ok = TestSite.Result(Controller<TrackingNumPoolController>("Import").Import(new PostedFile(good)));
+            var ok = TestSite.Result(Controller<TrackingNumPoolController>("Import").Import(new TestSite.PostedFile(good)));
             Assert.Equal(2, ((List<Dictionary<string, string>>)ok.MapData["dtlist"]).Count);
             Assert.Equal("导入2个运单号", TestSite.Result(Controller<TrackingNumPoolController>("ImportTrackNumData").ImportTrackNumData((string)ok.ResultObject, poolId)).Message);
 
             var pool = TrackingNumPoolBiz.GetTeackNumPoolByPaging(new List<SQLQuery> { new SQLQuery("ErpTrackingNumPool.TrackingNumPoolId = {0}", poolId) }).Single();
             Assert.Equal(4, pool.TotalNum);
-            var search = SettingTests.Post<TrackingNumPoolController>("TrackingNumPool", "TrackingNumIndex", new NameValueCollection { { "TrackingPoolId", poolId.ToString() }, { "txtSearchKey", "TP000" } });
+            var search = TestSite.Post<TrackingNumPoolController>("TrackingNumPool", "TrackingNumIndex", new NameValueCollection { { "TrackingPoolId", poolId.ToString() }, { "txtSearchKey", "TP000" } }, true);
             var numbers = (PagedList<ErpTrackingNum>)((PartialViewResult)search.TrackingNumIndex()).Model;
             Assert.Equal(new[] { "TP0001", "TP0002", "TP0005", "TP0006" }, numbers.Select(n => n.TrackingNum));
             Assert.False(TestSite.Result(Controller<TrackingNumPoolController>("DeleteNum").DeleteNum(numbers[0].TrackingNumId)).HasError);
@@ -346,16 +346,6 @@ namespace calrivan.tests
             string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".xls");
             File.WriteAllBytes(file, ExcelOperate.TextAndImageExportInfoExcel(head, data, 3, "运单号", false).ToArray());
             return file;
-        }
-
-        private class PostedFile : HttpPostedFileBase
-        {
-            private readonly string path;
-            public PostedFile(string path) { this.path = path; }
-            public override string FileName { get { return Path.GetFileName(path); } }
-            public override int ContentLength { get { return (int)new FileInfo(path).Length; } }
-            public override string ContentType { get { return "application/octet-stream"; } }
-            public override void SaveAs(string filename) { File.Copy(path, filename, true); }
         }
 
         #endregion

@@ -359,9 +359,7 @@ namespace calrivan.tests
         /// </summary>
         private static JObject Platform(string platform, string account, string api, params string[] pairs)
         {
-            var form = new NameValueCollection { { "account", account } };
-            for (int i = 0; i < pairs.Length; i += 2) form.Add(pairs[i], pairs[i + 1]);
-            return stubs.Marketplace.MarketplaceServer.Call(platform, api, form);
+            return stubs.Marketplace.MarketplaceServer.Call(platform, api, TestSite.Form(new[] { "account", account }.Concat(pairs).ToArray()));
         }
 
         private static OperateResult Result<T>(string name, string action, Func<T, JsonResult> call, params string[] pairs) where T : Controller, new()
@@ -374,12 +372,7 @@ namespace calrivan.tests
         /// </summary>
         private static T Controller<T>(string name, string action, params string[] pairs) where T : Controller, new()
         {
-            var form = new NameValueCollection();
-            for (int i = 0; i < pairs.Length; i += 2) form.Add(pairs[i], pairs[i + 1]);
-            T controller = TestSite.Controller<T>(name, action, form);
-            if (pairs.Length > 0)
-                controller.ControllerContext = new ControllerContext(new PostContext(HttpContext.Current, form), controller.RouteData, controller);
-            return controller;
+            return pairs.Length > 0 ? TestSite.Post<T>(name, action, TestSite.Form(pairs), true) : TestSite.Controller<T>(name, action);
         }
 
         /// <summary>
@@ -395,22 +388,6 @@ namespace calrivan.tests
                 foreach (ErpMessage m in context.ViewData.Model as IEnumerable<ErpMessage> ?? new ErpMessage[0])
                     writer.WriteLine(m.Content + (m.IsRead ? " 已读" : " 未读"));
             }
-        }
-
-        private class PostContext : HttpContextWrapper
-        {
-            private readonly HttpRequestBase request;
-            public PostContext(HttpContext context, NameValueCollection form) : base(context) { request = new PostRequest(context.Request, form); }
-            public override HttpRequestBase Request { get { return request; } }
-        }
-
-        private class PostRequest : HttpRequestWrapper
-        {
-            private readonly NameValueCollection form;
-            public PostRequest(HttpRequest request, NameValueCollection form) : base(request) { this.form = form; }
-            public override NameValueCollection Form { get { return form; } }
-            public override string this[string key] { get { return key == "X-Requested-With" ? "XMLHttpRequest" : form[key]; } }
-            public override string HttpMethod { get { return "POST"; } }
         }
 
         #endregion

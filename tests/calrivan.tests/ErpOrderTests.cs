@@ -373,43 +373,17 @@ namespace calrivan.tests
 
         private static OrderController Post(string action, params string[] pairs)
         {
-            var form = new NameValueCollection { { "X-Requested-With", "XMLHttpRequest" } };
-            for (int i = 0; i < pairs.Length; i += 2) form.Add(pairs[i], pairs[i + 1]);
-            return WithPost(TestSite.Controller<OrderController>("Order", action, form), form);
+            return TestSite.Post<OrderController>("Order", action, TestSite.Form(pairs), true);
         }
 
         private static ReturnOrderController ReturnPost(string action, params string[] pairs)
         {
-            var form = new NameValueCollection();
-            for (int i = 0; i < pairs.Length; i += 2) form.Add(pairs[i], pairs[i + 1]);
-            return WithPost(TestSite.Controller<ReturnOrderController>("ReturnOrder", action, form), form);
+            return TestSite.Post<ReturnOrderController>("ReturnOrder", action, pairs);
         }
 
         private static OrderStatisticsController ChartPost(NameValueCollection form)
         {
-            return WithPost(TestSite.Controller<OrderStatisticsController>("OrderStatistics", "JsonChart", form), form);
-        }
-
-        private static T WithPost<T>(T controller, NameValueCollection form) where T : Controller
-        {
-            controller.ControllerContext = new ControllerContext(new PostContext(HttpContext.Current, form), controller.RouteData, controller);
-            return controller;
-        }
-
-        private class PostContext : HttpContextWrapper
-        {
-            private readonly HttpRequestBase request;
-            public PostContext(HttpContext context, NameValueCollection form) : base(context) { request = new PostRequest(context.Request, form); }
-            public override HttpRequestBase Request { get { return request; } }
-        }
-
-        private class PostRequest : HttpRequestWrapper
-        {
-            private readonly NameValueCollection form;
-            public PostRequest(HttpRequest request, NameValueCollection form) : base(request) { this.form = form; }
-            public override NameValueCollection Form { get { return form; } }
-            public override string this[string key] { get { return form[key]; } }
-            public override string HttpMethod { get { return "POST"; } }
+            return TestSite.Post<OrderStatisticsController>("OrderStatistics", "JsonChart", form);
         }
 
         #endregion

@@ -20,6 +20,7 @@ using NPOI.SS.UserModel;
 using NPOI.XSSF.UserModel;
 using UglyToad.PdfPig;
 using Xunit;
+using static calrivan.tests.TestSite;
 
 namespace calrivan.tests
 {
@@ -537,35 +538,6 @@ namespace calrivan.tests
                 dataRow.CreateCell(i).SetCellValue(row[i]);
             using (FileStream stream = File.Create(path))
                 book.Write(stream);
-        }
-
-        /// <summary>
-        /// 以 POST 请求（表单为成对的名称和值）构造控制器
-        /// </summary>
-        private static T Post<T>(string controllerName, string actionName, params string[] pairs) where T : Controller, new()
-        {
-            var form = new NameValueCollection();
-            for (int i = 0; i < pairs.Length; i += 2)
-                form.Add(pairs[i], pairs[i + 1]);
-            var controller = TestSite.Controller<T>(controllerName, actionName, form);
-            controller.ControllerContext = new ControllerContext(new PostContext(HttpContext.Current, form), controller.RouteData, controller);
-            return controller;
-        }
-
-        private class PostContext : HttpContextWrapper
-        {
-            private readonly HttpRequestBase request;
-            public PostContext(HttpContext context, NameValueCollection form) : base(context) { request = new PostRequest(context.Request, form); }
-            public override HttpRequestBase Request { get { return request; } }
-        }
-
-        private class PostRequest : HttpRequestWrapper
-        {
-            private readonly NameValueCollection form;
-            public PostRequest(HttpRequest request, NameValueCollection form) : base(request) { this.form = form; }
-            public override NameValueCollection Form { get { return form; } }
-            public override string this[string key] { get { return form[key]; } }
-            public override string HttpMethod { get { return "POST"; } }
         }
 
         #endregion

@@ -241,10 +241,7 @@ namespace calrivan.tests
 
         private static QAController Forum(string action, params string[] form)
         {
-            var values = new NameValueCollection();
-            for (int i = 0; i < form.Length; i += 2)
-                values[form[i]] = form[i + 1];
-            return TestSite.Controller<QAController>("QA", action, values);
+            return TestSite.Controller<QAController>("QA", action, TestSite.Form(form));
         }
 
         private static int NewForum(string subject)
@@ -264,9 +261,9 @@ namespace calrivan.tests
         /// <summary>
         /// 如站点的请求管道中一样执行下载（Response.End 中止线程）
         /// </summary>
-        private static Worker Download(Action<DownLoadController> action)
+        private static TestSite.Worker Download(Action<DownLoadController> action)
         {
-            var worker = Send(new Worker("/download", "GET"));
+            var worker = TestSite.Send(new TestSite.Worker("/download", "GET"));
             typeof(HttpContext).GetMethod("BeginTimeoutPossible", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(HttpContext.Current, null);
             try
             {
@@ -307,7 +304,7 @@ namespace calrivan.tests
         /// <summary>
         /// 以同一会话发出一个请求（POST 为 multipart/form-data，表单与文件由 Mono 自己解析），作为当前请求上下文
         /// </summary>
-        private static Worker Post(string path, NameValueCollection form, params Tuple<string, string, byte[]>[] files)
+        private static TestSite.Worker Post(string path, NameValueCollection form, params Tuple<string, string, byte[]>[] files)
         {
             string boundary = "----calrivan" + Guid.NewGuid().ToString("N");
             var body = new MemoryStream();
@@ -321,51 +318,7 @@ namespace calrivan.tests
                 write("\r\n");
             }
             write("--" + boundary + "--\r\n");
-            return Send(new Worker(path, "POST", body.ToArray(), "multipart/form-data; boundary=" + boundary));
-        }
-
-        private static Worker Send(Worker worker)
-        {
-            var session = SessionStateUtility.GetHttpSessionStateFromContext(HttpContext.Current);
-            HttpContext.Current = new HttpContext(worker);
-            SessionStateUtility.AddHttpSessionStateToContext(HttpContext.Current, session);
-            return worker;
-        }
-
-        /// <summary>
-        /// 请求：给出请求体，记下响应的头和内容
-        /// </summary>
-        private class Worker : SimpleWorkerRequest
-        {
-            private readonly string verb;
-            private readonly byte[] body;
-            private readonly string contentType;
-            public readonly MemoryStream Output = new MemoryStream();
-            public readonly NameValueCollection Headers = new NameValueCollection();
-
-            public Worker(string path, string verb, byte[] body = null, string contentType = null) : base("/", TestSite.SitePath + "/", path.TrimStart('/'), "", new StringWriter())
-            {
-                this.verb = verb;
-                this.body = body ?? new byte[0];
-                this.contentType = contentType;
-            }
-
-            public override string GetHttpVerbName() { return verb; }
-            public override byte[] GetPreloadedEntityBody() { return body; }
-            public override int GetPreloadedEntityBodyLength() { return body.Length; }
-            public override bool IsEntireEntityBodyIsPreloaded() { return true; }
-            public override int ReadEntityBody(byte[] buffer, int size) { return 0; }
-            public override string MapPath(string path) { return Path.Combine(TestSite.SitePath, path.TrimStart('/')); }
-            public override void SendUnknownResponseHeader(string name, string value) { Headers[name] = value; }
-            public override void SendKnownResponseHeader(int index, string value) { Headers[GetKnownResponseHeaderName(index)] = value; }
-            public override void SendResponseFromMemory(byte[] data, int length) { Output.Write(data, 0, length); }
-
-            public override string GetKnownRequestHeader(int index)
-            {
-                if (index == HeaderContentType) return contentType;
-                if (index == HeaderContentLength) return body.Length.ToString();
-                return base.GetKnownRequestHeader(index);
-            }
+            return TestSite.Send(new TestSite.Worker(path, "POST", body.ToArray(), "multipart/form-data; boundary=" + boundary));
         }
     }
 }

@@ -343,21 +343,12 @@ namespace calrivan.tests
         }
 
         /// <summary>
-        /// 新的请求（GET 或 POST），沿用给出的会话（没有时为新会话）；Server.MapPath 映射到站点目录（建库脚本、插件所在的 bin）
+        /// 新会话中的新请求；Server.MapPath 映射到站点目录（建库脚本、插件所在的 bin）
         /// </summary>
-        private static void NewRequest(string verb = "GET", IHttpSessionState session = null)
+        private static void NewRequest()
         {
-            session = session ?? SessionStateUtility.GetHttpSessionStateFromContext(TestSite.NewRequest());
-            HttpContext.Current = new HttpContext(new SiteRequest(verb));
-            SessionStateUtility.AddHttpSessionStateToContext(HttpContext.Current, session);
-        }
-
-        private class SiteRequest : SimpleWorkerRequest
-        {
-            private readonly string verb;
-            public SiteRequest(string verb) : base("/", TestSite.SitePath + "/", "", "", new StringWriter()) { this.verb = verb; }
-            public override string GetHttpVerbName() { return verb; }
-            public override string MapPath(string path) { return Path.Combine(TestSite.SitePath, path.TrimStart('/')); }
+            TestSite.NewRequest();
+            TestSite.Send(new TestSite.Worker("/", "GET"));
         }
 
         /// <summary>
@@ -365,11 +356,8 @@ namespace calrivan.tests
         /// </summary>
         private static T Request<T>(string verb, string action, string[] form) where T : Controller, new()
         {
-            NewRequest(verb, SessionStateUtility.GetHttpSessionStateFromContext(HttpContext.Current));
-            var values = new NameValueCollection();
-            for (int i = 0; i < form.Length; i += 2)
-                values.Add(form[i], form[i + 1]);
-            return TestSite.Controller<T>(typeof(T).Name.Replace("Controller", ""), action, values);
+            TestSite.Send(new TestSite.Worker("/", verb));
+            return TestSite.Controller<T>(typeof(T).Name.Replace("Controller", ""), action, TestSite.Form(form));
         }
 
         private static T Get<T>(string action, params string[] form) where T : Controller, new()

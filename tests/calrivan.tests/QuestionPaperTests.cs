@@ -33,21 +33,14 @@ namespace calrivan.tests
             TestSite.Login("admin");
         }
 
-        private static NameValueCollection Form(string[] kv)
-        {
-            var form = new NameValueCollection();
-            for (int i = 0; i + 1 < kv.Length; i += 2) form.Add(kv[i], kv[i + 1]);
-            return form;
-        }
-
         private static QuestionManageController Q(string action, params string[] form)
         {
-            return TestSite.Controller<QuestionManageController>("QuestionManage", action, Form(form));
+            return TestSite.Controller<QuestionManageController>("QuestionManage", action, TestSite.Form(form));
         }
 
         private static PaperManageController P(string action, params string[] form)
         {
-            return TestSite.Controller<PaperManageController>("PaperManage", action, Form(form));
+            return TestSite.Controller<PaperManageController>("PaperManage", action, TestSite.Form(form));
         }
 
         private static OperateResult R(ActionResult result)
@@ -79,19 +72,6 @@ namespace calrivan.tests
         private static void SetQuestionPassword(string value)
         {
             SysSettingBiz.SaveSysSetting(new List<HgSysSetting> { new HgSysSetting { SettingGroup = "SetQuestionPassword", SettingKey = "QuestionPassword", SettingValue = value } });
-        }
-
-        /// <summary>
-        /// 上传的文件
-        /// </summary>
-        private class Upload : HttpPostedFileBase
-        {
-            private readonly string path;
-            public Upload(string path) { this.path = path; }
-            public override string FileName { get { return Path.GetFileName(path); } }
-            public override string ContentType { get { return "application/octet-stream"; } }
-            public override int ContentLength { get { return (int)new FileInfo(path).Length; } }
-            public override void SaveAs(string filename) { File.Copy(path, filename, true); }
         }
 
         [Fact]
@@ -184,14 +164,14 @@ namespace calrivan.tests
                 return file;
             };
             string bad = excel(new[] { new[] { "", "单选题", "", "甲", "乙", "", "", "A", "1", "", "消防知识", "1" } });
-            var preview = R(Q("UploasQuestion").UploasQuestion(new Upload(bad)));
+            var preview = R(Q("UploasQuestion").UploasQuestion(new TestSite.PostedFile(bad)));
             Assert.Equal("文档中第[4]行数据,[试题内容]列数据不能为空,请填写.\n", preview.Message);
             Assert.True(R(Q("ImportProductData").ImportProductData(Path.GetFileName(bad), 0)).HasError);
 
             string good = excel(new[] {
                 new[] { "", "单选题", "使用灭火器时应站在？", "上风处", "下风处", "", "", "A", "2", "", "试题分类/消防知识", "1" },
                 new[] { "Q0007", "填空题", "火警电话是____。", "", "", "", "", "119", "1", "", "消防知识", "1" } });
-            Assert.Equal("xls", R(Q("UploasQuestion").UploasQuestion(new Upload(good))).MapData["ImportDataType"]);
+            Assert.Equal("xls", R(Q("UploasQuestion").UploasQuestion(new TestSite.PostedFile(good))).MapData["ImportDataType"]);
             Assert.Equal("成功录入1条，更新1条", R(Q("ImportProductData").ImportProductData(Path.GetFileName(good), 0)).Message);
             ResQuestion added;
             using (var db = new EntityHrContainer()) added = db.ResQuestion.Single(q => q.QuestionText == "使用灭火器时应站在？");
@@ -201,7 +181,7 @@ namespace calrivan.tests
 
             string text = Path.Combine(Path.GetTempPath(), "questions.txt");
             File.WriteAllText(text, "1.题目");
-            Assert.Equal("导入文件类型不对，只能导入xls和xlsx格式的文件", R(Q("UploasQuestion").UploasQuestion(new Upload(text))).Message);
+            Assert.Equal("导入文件类型不对，只能导入xls和xlsx格式的文件", R(Q("UploasQuestion").UploasQuestion(new TestSite.PostedFile(text))).Message);
         }
 
         [Fact]

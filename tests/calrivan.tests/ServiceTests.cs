@@ -47,7 +47,7 @@ namespace calrivan.tests
             using (var db = new EntityFrameworkContainer())
                 Assert.Equal("<p>验证码：[验证码]</p>", db.HgNotifyType.Find("ResetPasswordVerify").MailContentTemplate);
 
-            var failed = (PagedList<HgNotifyMail>)((ViewResult)Post<NotifyController>("Notify", "MailManage", new NameValueCollection { { "txtSearchKey", "false" } }).MailManage()).Model;
+            var failed = (PagedList<HgNotifyMail>)((ViewResult)TestSite.Post<NotifyController>("Notify", "MailManage", new NameValueCollection { { "txtSearchKey", "false" } }).MailManage()).Model;
             Assert.Contains(failed, m => m.MallAddress == "lisi#calrivan.local");
             Assert.DoesNotContain(failed, m => m.IsSuccess);
 
@@ -138,7 +138,7 @@ namespace calrivan.tests
             }) { IsBackground = true }.Start();
             try
             {
-                var index = Post<CurrencyController>("Currency", "Index", new NameValueCollection { { "chapterID", "upload" } });
+                var index = TestSite.Post<CurrencyController>("Currency", "Index", new NameValueCollection { { "chapterID", "upload" } });
                 var page = (PagedList<HgCurrency>)((ViewResult)index.Index()).Model;
                 Assert.Equal(915.60m, page.Single(c => c.CurrencyName == "GBP").MiddleRate);
                 Assert.Equal(711.25m, page.Single(c => c.CurrencyName == "USD").MiddleRate);
@@ -178,15 +178,15 @@ namespace calrivan.tests
         public void ClientWrittenOperationLogIsListedWithItsPermissionCode()
         {
             var form = new NameValueCollection { { "permissionCode", "m_currency_index" }, { "contentTable", "HgCurrency" }, { "primaryKeyValue", "USD" }, { "title", "查看汇率" }, { "content", "打开了美元汇率" } };
-            OperateResult result = (OperateResult)Post<CommonController>("Common", "InsertOperateLog", form).InsertOperateLog().Data;
+            OperateResult result = (OperateResult)TestSite.Post<CommonController>("Common", "InsertOperateLog", form).InsertOperateLog().Data;
             Assert.False(result.HasError, result.Message);
-            var logs = (PagedList<HgOperateLog>)((ViewResult)Post<SysLogController>("SysLog", "Index", new NameValueCollection { { "txtContent", "美元汇率" }, { "txtCreator", "系统管理员" } }).Index()).Model;
+            var logs = (PagedList<HgOperateLog>)((ViewResult)TestSite.Post<SysLogController>("SysLog", "Index", new NameValueCollection { { "txtContent", "美元汇率" }, { "txtCreator", "系统管理员" } }).Index()).Model;
             HgOperateLog log = Assert.Single(logs);
             Assert.Equal("m_currency_index", log.PermissionCode);
             Assert.Equal("USD", log.PrimaryKeyValue);
 
             form.Remove("content");
-            Assert.Equal("[content]参数不允许为空", ((OperateResult)Post<CommonController>("Common", "InsertOperateLog", form).InsertOperateLog().Data).Message);
+            Assert.Equal("[content]参数不允许为空", ((OperateResult)TestSite.Post<CommonController>("Common", "InsertOperateLog", form).InsertOperateLog().Data).Message);
         }
 
         [Fact]
@@ -226,32 +226,6 @@ namespace calrivan.tests
         private static calrivan.model.framework.WCFListener.HgTask[] ListenerTasks()
         {
             return TaskBiz.GetAllEnterpriseTask().Single(e => e.EnterpriseCode == WebSite.CurrentEnterpriseCode).Task;
-        }
-
-        /// <summary>
-        /// 以 POST 请求（及给定的表单）构造控制器
-        /// </summary>
-        private static T Post<T>(string controllerName, string actionName, NameValueCollection form) where T : Controller, new()
-        {
-            var controller = TestSite.Controller<T>(controllerName, actionName, form);
-            controller.ControllerContext = new ControllerContext(new PostContext(HttpContext.Current, form), controller.RouteData, controller);
-            return controller;
-        }
-
-        private class PostContext : HttpContextWrapper
-        {
-            private readonly HttpRequestBase request;
-            public PostContext(HttpContext context, NameValueCollection form) : base(context) { request = new PostRequest(context.Request, form); }
-            public override HttpRequestBase Request { get { return request; } }
-        }
-
-        private class PostRequest : HttpRequestWrapper
-        {
-            private readonly NameValueCollection form;
-            public PostRequest(HttpRequest request, NameValueCollection form) : base(request) { this.form = form; }
-            public override string HttpMethod { get { return "POST"; } }
-            public override NameValueCollection Form { get { return form; } }
-            public override string this[string key] { get { return form[key] ?? base.QueryString[key]; } }
         }
     }
 }

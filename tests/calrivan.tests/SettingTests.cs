@@ -38,8 +38,8 @@ namespace calrivan.tests
             var index = (ViewResult)TestSite.Controller<CatalogController>("Catalog", "Index").Index("notes");
             Assert.Equal(root.CatalogId, ((HgCatalog)index.ViewBag.CurrentCatalog).CatalogId);
             Assert.Contains((List<HgCatalog>)index.Model, c => c.CatalogName == "期刊-页面");
-            var search = (PartialViewResult)Post<CatalogController>("Catalog", "Index", new NameValueCollection
-                { { "txtContainsChild", "1" }, { "txtCatalogIdPath", parent.CatalogIdPath }, { "txtCatalogName", "下级" } }).Index("notes");
+            var search = (PartialViewResult)TestSite.Post<CatalogController>("Catalog", "Index", new NameValueCollection
+                { { "txtContainsChild", "1" }, { "txtCatalogIdPath", parent.CatalogIdPath }, { "txtCatalogName", "下级" } }, true).Index("notes");
             Assert.Equal(new[] { child.CatalogId }, ((List<HgCatalog>)search.Model).Select(c => c.CatalogId));
             Assert.Equal(parent.CatalogId, ((HgCatalog)((ViewResult)TestSite.Controller<CatalogController>("Catalog", "Edit").Edit("notes", child.CatalogId)).Model).ParentCatalogId);
 
@@ -80,12 +80,12 @@ namespace calrivan.tests
             Assert.Contains("value='0' checked", list.Last().HtmlInput(null));
 
             var price = new[] { new HgSysSetting { SettingGroup = "ErpCustomInfo", SettingKey = "DeclaredPrice", SettingValue = "15" } };
-            var post = Post<CommonController>("Common", "SysSetting", new NameValueCollection { { "settingList", JsonConvert.SerializeObject(price) }, { "radioValue", "1" } });
+            var post = TestSite.Post<CommonController>("Common", "SysSetting", new NameValueCollection { { "settingList", JsonConvert.SerializeObject(price) }, { "radioValue", "1" } }, true);
             Assert.False(((OperateResult)((JsonResult)post.SysSetting("ErpCustomInfo")).Data).HasError);
             HgSysSetting saved = SysSettingBiz.GetSysSettingByGroup("ErpCustomInfo").Single(s => s.SettingKey == "DeclaredPrice");
             Assert.Equal("15|1", saved.SettingValue);
             Assert.Contains("value='1' checked", saved.HtmlInput(null));
-            Assert.Equal("参数丢失,请重新执行此操作", ((OperateResult)((JsonResult)Post<CommonController>("Common", "SysSetting", new NameValueCollection()).SysSetting("ErpCustomInfo")).Data).Message);
+            Assert.Equal("参数丢失,请重新执行此操作", ((OperateResult)((JsonResult)TestSite.Post<CommonController>("Common", "SysSetting", new NameValueCollection(), true).SysSetting("ErpCustomInfo")).Data).Message);
 
             var baseSet = TestSite.Controller<ColumnController>("Column", "BaseSet");
             baseSet.BaseSet();
@@ -236,7 +236,7 @@ namespace calrivan.tests
         {
             Assert.Equal("Gift", FrameworkCacheStrategy.SysSettingCache.GetSettingValueByKey("ErpCustomInfo", "DeclareENName"));
             var names = new[] { new HgSysSetting { SettingGroup = "ErpCustomInfo", SettingKey = "DeclareENName", SettingValue = "Toy" } };
-            var post = Post<CommonController>("Common", "SysSetting", new NameValueCollection { { "settingList", JsonConvert.SerializeObject(names) } });
+            var post = TestSite.Post<CommonController>("Common", "SysSetting", new NameValueCollection { { "settingList", JsonConvert.SerializeObject(names) } }, true);
             Assert.False(((OperateResult)((JsonResult)post.SysSetting("ErpCustomInfo")).Data).HasError);
             Assert.Equal("Toy", FrameworkCacheStrategy.SysSettingCache.GetSettingValueByKey("ErpCustomInfo", "DeclareENName"));
 
@@ -296,33 +296,6 @@ namespace calrivan.tests
         {
             var form = new NameValueCollection { { "Label", JsonConvert.SerializeObject(labels) } };
             return (List<HgSysSetting>)((PartialViewResult)TestSite.Controller<LabelController>("Label", "Edit", form).Edit()).Model;
-        }
-
-        /// <summary>
-        /// 以 POST 的 ajax 请求构造控制器（TestSite 的请求为 GET）
-        /// </summary>
-        internal static T Post<T>(string controllerName, string actionName, NameValueCollection form) where T : Controller, new()
-        {
-            form.Add("X-Requested-With", "XMLHttpRequest");
-            var controller = TestSite.Controller<T>(controllerName, actionName, form);
-            controller.ControllerContext = new ControllerContext(new PostContext(HttpContext.Current, form), controller.RouteData, controller);
-            return controller;
-        }
-
-        private class PostContext : HttpContextWrapper
-        {
-            private readonly HttpRequestBase request;
-            public PostContext(HttpContext context, NameValueCollection form) : base(context) { request = new PostRequest(context.Request, form); }
-            public override HttpRequestBase Request { get { return request; } }
-        }
-
-        private class PostRequest : HttpRequestWrapper
-        {
-            private readonly NameValueCollection form;
-            public PostRequest(HttpRequest request, NameValueCollection form) : base(request) { this.form = form; }
-            public override NameValueCollection Form { get { return form; } }
-            public override string this[string key] { get { return form[key]; } }
-            public override string HttpMethod { get { return "POST"; } }
         }
     }
 }
