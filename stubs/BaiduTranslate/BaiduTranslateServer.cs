@@ -4,63 +4,33 @@
 // 不是真的翻译：按本目录的词表 glossary.txt（中文、英文以 Tab 分隔，编译为程序集资源）替换整句或其中的词组，其余原样返回。
 using System;
 using System.Collections.Generic;
-using System.Configuration;
+using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
-using System.Threading;
-using System.Web;
 using Newtonsoft.Json.Linq;
 
 namespace stubs.BaiduTranslate
 {
-    public class BaiduTranslateServer : IHttpModule
+    public class BaiduTranslateServer : stubs.Hosting.HttpStandIn
     {
-        private static HttpListener listener;
-        private static List<string[]> glossary;
+        private static readonly List<string[]> glossary = Glossary();
 
-        public void Init(HttpApplication context)
+        private static List<string[]> Glossary()
         {
-            Start();
+            using (var reader = new StreamReader(typeof(BaiduTranslateServer).Assembly.GetManifestResourceStream("BaiduTranslate.glossary.txt"), Encoding.UTF8))
+                return reader.ReadToEnd().Split('\n').Where(l => l.Contains("\t")).Select(l => l.TrimEnd('\r').Split('\t')).ToList();
         }
 
-        public void Dispose()
+        protected override string UrlSetting
         {
+            get { return "BaiduTranslateUrl"; }
         }
 
-        public static void Start()
+        protected override string Answer(string path, NameValueCollection form, string body)
         {
-            lock (typeof(BaiduTranslateServer))
-            {
-                string url = ConfigurationManager.AppSettings["BaiduTranslateUrl"];
-                if (listener != null || string.IsNullOrEmpty(url))
-                    return;
-                using (var reader = new StreamReader(typeof(BaiduTranslateServer).Assembly.GetManifestResourceStream("BaiduTranslate.glossary.txt"), Encoding.UTF8))
-                    glossary = reader.ReadToEnd().Split('\n').Where(l => l.Contains("\t")).Select(l => l.TrimEnd('\r').Split('\t')).ToList();
-                var l2 = new HttpListener();
-                l2.Prefixes.Add(new Uri(url).GetLeftPart(UriPartial.Authority) + "/");
-                try { l2.Start(); }
-                catch (Exception) { return; }
-                listener = l2;
-            }
-            new Thread(Accept) { IsBackground = true, Name = "BaiduTranslateServer" }.Start();
-        }
-
-        private static void Accept()
-        {
-            while (true)
-            {
-                HttpListenerContext context;
-                try { context = listener.GetContext(); }
-                catch (Exception) { return; }
-                var form = HttpUtility.ParseQueryString(new StreamReader(context.Request.InputStream, Encoding.UTF8).ReadToEnd(), Encoding.UTF8);
-                byte[] bytes = Encoding.UTF8.GetBytes(Translate(form["q"], form["from"], form["to"]).ToString());
-                context.Response.ContentType = "application/json; charset=utf-8";
-                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                context.Response.Close();
-            }
+            return Translate(form["q"], form["from"], form["to"]).ToString();
         }
 
         /// <summary>

@@ -1,5 +1,5 @@
-// 外部 HTTP 服务的进程内替代（stubs/Carrier、stubs/17Track）的共同部分：在 appSettings 所指的本机地址的端口上以 HttpListener 应答，
-// 答复为 JSON，由各替代按请求的路径、表单和正文算出；站点启动时由 Web.config 登记的 HttpModule 启动，测试由测试启动；端口已被占用时不启动。
+// 外部 HTTP 服务的进程内替代（stubs/Carrier、stubs/17Track、stubs/Marketplace、stubs/BaiduTranslate）的共同部分：在 appSettings 所指的本机地址的端口上以 HttpListener 应答，
+// 每个请求在线程池中答复，答复为 JSON，由各替代按请求的路径、表单和正文算出；站点启动时由 Web.config 登记的 HttpModule 启动，测试由测试启动；端口已被占用时不启动。
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -75,23 +75,28 @@ namespace stubs.Hosting
             while (true)
             {
                 HttpListenerContext context = listener.GetContext();
-                string body, answer;
-                using (StreamReader reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
-                    body = reader.ReadToEnd();
-                bool isForm = (context.Request.ContentType ?? "").StartsWith("application/x-www-form-urlencoded");
-                try
-                {
-                    answer = Answer(context.Request.Url.AbsolutePath.Trim('/'), isForm ? HttpUtility.ParseQueryString(body) : new NameValueCollection(), body);
-                }
-                catch (Exception ex)
-                {
-                    answer = Error(ex.Message);
-                }
-                byte[] bytes = Encoding.UTF8.GetBytes(answer);
-                context.Response.ContentType = "application/json; charset=utf-8";
-                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                context.Response.Close();
+                ThreadPool.QueueUserWorkItem(_ => Serve(context));
             }
+        }
+
+        private void Serve(HttpListenerContext context)
+        {
+            string body, answer;
+            using (StreamReader reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
+                body = reader.ReadToEnd();
+            bool isForm = (context.Request.ContentType ?? "").StartsWith("application/x-www-form-urlencoded");
+            try
+            {
+                answer = Answer(context.Request.Url.AbsolutePath.Trim('/'), isForm ? HttpUtility.ParseQueryString(body) : new NameValueCollection(), body);
+            }
+            catch (Exception ex)
+            {
+                answer = Error(ex.Message);
+            }
+            byte[] bytes = Encoding.UTF8.GetBytes(answer);
+            context.Response.ContentType = "application/json; charset=utf-8";
+            context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+            context.Response.Close();
         }
     }
 }

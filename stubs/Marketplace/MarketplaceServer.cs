@@ -6,78 +6,35 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
-using System.Configuration;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Text;
-using System.Threading;
-using System.Web;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace stubs.Marketplace
 {
-    public class MarketplaceServer : IHttpModule
+    public class MarketplaceServer : stubs.Hosting.HttpStandIn
     {
         private const string TimeFormat = "yyyy-MM-dd HH:mm:ss";
-        private static HttpListener listener;
 
-        public void Init(HttpApplication context)
+        protected override string UrlSetting
         {
-            Start();
+            get { return "MarketplaceUrl"; }
         }
 
-        public void Dispose()
+        protected override string Answer(string path, NameValueCollection form, string body)
         {
-        }
-
-        public static void Start()
-        {
-            lock (typeof(MarketplaceServer))
-            {
-                string url = ConfigurationManager.AppSettings["MarketplaceUrl"];
-                if (listener != null || string.IsNullOrEmpty(url))
-                    return;
-                var l = new HttpListener();
-                l.Prefixes.Add(url);
-                try { l.Start(); }
-                catch (Exception) { return; }
-                listener = l;
-            }
-            new Thread(Accept) { IsBackground = true, Name = "MarketplaceServer" }.Start();
-        }
-
-        private static void Accept()
-        {
-            while (true)
-            {
-                HttpListenerContext context;
-                try { context = listener.GetContext(); }
-                catch (Exception) { return; }
-                ThreadPool.QueueUserWorkItem(_ => Serve(context));
-            }
-        }
-
-        private static void Serve(HttpListenerContext context)
-        {
-            JObject answer;
             try
             {
-                string[] path = context.Request.Url.AbsolutePath.Trim('/').Split('/');
-                string body = new StreamReader(context.Request.InputStream, Encoding.UTF8).ReadToEnd();
-                NameValueCollection form = HttpUtility.ParseQueryString(body, Encoding.UTF8);
-                answer = Call(path[path.Length - 2], path[path.Length - 1], form);
+                string[] parts = path.Split('/');
+                return Call(parts[parts.Length - 2], parts[parts.Length - 1], form).ToString();
             }
             catch (Exception ex)
             {
-                answer = Error(ex.Message);
+                return Error(ex.Message).ToString();
             }
-            byte[] bytes = Encoding.UTF8.GetBytes(answer.ToString());
-            context.Response.ContentType = "application/json; charset=utf-8";
-            context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-            context.Response.Close();
         }
 
         /// <summary>
@@ -214,7 +171,7 @@ namespace stubs.Marketplace
             return new JObject { { "success", true }, { key, value } };
         }
 
-        private static JObject Error(string message)
+        private static new JObject Error(string message)
         {
             return new JObject { { "success", false }, { "errorMessage", message } };
         }

@@ -32,8 +32,8 @@ namespace calrivan.tests
         {
             TestSite.NewRequest();
             TestSite.Login("admin");
-            stubs.Marketplace.MarketplaceServer.Start();
-            stubs.BaiduTranslate.BaiduTranslateServer.Start();
+            new stubs.Marketplace.MarketplaceServer().Start();
+            new stubs.BaiduTranslate.BaiduTranslateServer().Start();
             if (!ViewEngines.Engines.OfType<MessageText>().Any())
                 ViewEngines.Engines.Add(new MessageText());
         }
