@@ -60,6 +60,61 @@ namespace calrivan.model.cms
         }
 
         /// <summary>
+        /// 保存一条内容：名称（value）为空时答复 key 的错误 message，否则在数据库上下文中保存，save 答复的值作为结果对象
+        /// </summary>
+        public static OperateResult Save(string value, string key, string message, Func<EntityCmsContainer, object> save)
+        {
+            OperateResult result = new OperateResult();
+            if (string.IsNullOrWhiteSpace(value))
+            {
+                result.HasError = true;
+                result.PutValue(key, message);
+                return result;
+            }
+            try
+            {
+                using (EntityCmsContainer context = new EntityCmsContainer())
+                {
+                    result.ResultObject = save(context);
+                }
+            }
+            catch (Exception ex)
+            {
+                result = ex.ToOperateResult();
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// 删除一条内容（不存在时答复“未发现编号为[id]的{name}”），之后执行 deleted（删除其文件、写日志）
+        /// </summary>
+        public static OperateResult Delete<T>(int id, string name, Action<T> deleted) where T : class
+        {
+            OperateResult result = new OperateResult();
+            try
+            {
+                using (EntityCmsContainer context = new EntityCmsContainer())
+                {
+                    T entity = context.Set<T>().Find(id);
+                    if (entity == null)
+                    {
+                        result.HasError = true;
+                        result.Message = string.Format("未发现编号为[{0}]的{1}", id, name);
+                        return result;
+                    }
+                    context.Set<T>().Remove(entity);
+                    context.SaveChanges();
+                    deleted(entity);
+                }
+            }
+            catch (Exception ex)
+            {
+                result = ex.ToOperateResult();
+            }
+            return result;
+        }
+
+        /// <summary>
         /// 写操作日志
         /// </summary>
         public static void Log(UserState userOperator, string title, object key, string table)

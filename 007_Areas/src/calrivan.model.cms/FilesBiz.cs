@@ -31,40 +31,25 @@ namespace calrivan.model.cms
         /// <param name="userOperator">操作人</param>
         public static OperateResult SaveFilesObject(CmsFiles files, string content, string img, string appPath, UserState userOperator)
         {
-            OperateResult result = new OperateResult();
-            if (string.IsNullOrWhiteSpace(files.Title))
+            return CmsContentBiz.Save(files.Title, "Title", "标题不允许为空", context =>
             {
-                result.HasError = true;
-                result.PutValue("Title", "标题不允许为空");
-                return result;
-            }
-            try
-            {
-                using (EntityCmsContainer context = new EntityCmsContainer())
+                CmsFiles entity = context.CmsFiles.Find(files.FileId);
+                if (entity == null)
                 {
-                    CmsFiles entity = context.CmsFiles.Find(files.FileId);
-                    if (entity == null)
-                    {
-                        entity = context.CmsFiles.Add(new CmsFiles { FilePath = string.IsNullOrWhiteSpace(files.FilePath) ? DateTime.Now.ToString("yyyy-MM-dd") : files.FilePath });
-                        context.SaveChanges();
-                    }
-                    entity.CatalogId = files.CatalogId;
-                    entity.Title = files.Title;
-                    entity.KeyBoard = files.KeyBoard;
-                    entity.Summary = files.Summary;
-                    string dir = appPath + "/FileData/files/" + entity.FilePath + "/" + entity.FileId + "/";
-                    entity.FileImg = CmsContentBiz.SaveImage(appPath, img, dir);
+                    entity = context.CmsFiles.Add(new CmsFiles { FilePath = string.IsNullOrWhiteSpace(files.FilePath) ? DateTime.Now.ToString("yyyy-MM-dd") : files.FilePath });
                     context.SaveChanges();
-                    CmsContentBiz.SaveContent(dir + "des/" + entity.FileId + ".shtml", content);
-                    CmsContentBiz.Log(userOperator, "编辑文件库文章:" + entity.Title, entity.FileId, "CmsFiles");
-                    result.ResultObject = entity.FileId;
                 }
-            }
-            catch (Exception ex)
-            {
-                result = ex.ToOperateResult();
-            }
-            return result;
+                entity.CatalogId = files.CatalogId;
+                entity.Title = files.Title;
+                entity.KeyBoard = files.KeyBoard;
+                entity.Summary = files.Summary;
+                string dir = appPath + "/FileData/files/" + entity.FilePath + "/" + entity.FileId + "/";
+                entity.FileImg = CmsContentBiz.SaveImage(appPath, img, dir);
+                context.SaveChanges();
+                CmsContentBiz.SaveContent(dir + "des/" + entity.FileId + ".shtml", content);
+                CmsContentBiz.Log(userOperator, "编辑文件库文章:" + entity.Title, entity.FileId, "CmsFiles");
+                return entity.FileId;
+            });
         }
 
         /// <summary>
@@ -75,29 +60,11 @@ namespace calrivan.model.cms
         /// <param name="userOperator">操作人</param>
         public static OperateResult DeleteFilesObject(int fileId, string filePath, UserState userOperator)
         {
-            OperateResult result = new OperateResult();
-            try
+            return CmsContentBiz.Delete<CmsFiles>(fileId, "文章", files =>
             {
-                using (EntityCmsContainer context = new EntityCmsContainer())
-                {
-                    CmsFiles files = context.CmsFiles.Find(fileId);
-                    if (files == null)
-                    {
-                        result.HasError = true;
-                        result.Message = string.Format("未发现编号为[{0}]的文章", fileId);
-                        return result;
-                    }
-                    context.CmsFiles.Remove(files);
-                    context.SaveChanges();
-                    FileOperate.DeleteDirectory(filePath + "/" + files.FilePath + "/" + fileId);
-                    CmsContentBiz.Log(userOperator, "删除文件库文章:" + files.Title, fileId, "CmsFiles");
-                }
-            }
-            catch (Exception ex)
-            {
-                result = ex.ToOperateResult();
-            }
-            return result;
+                FileOperate.DeleteDirectory(filePath + "/" + files.FilePath + "/" + fileId);
+                CmsContentBiz.Log(userOperator, "删除文件库文章:" + files.Title, fileId, "CmsFiles");
+            });
         }
     }
 }

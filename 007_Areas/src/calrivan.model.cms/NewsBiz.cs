@@ -71,39 +71,24 @@ namespace calrivan.model.cms
         /// <param name="userOperator">操作人</param>
         public static OperateResult SaveNewsObject(CmsNews news, string content, string img, string appPath, UserState userOperator)
         {
-            OperateResult result = new OperateResult();
-            if (string.IsNullOrWhiteSpace(news.Title))
+            return CmsContentBiz.Save(news.Title, "Title", "标题不允许为空", context =>
             {
-                result.HasError = true;
-                result.PutValue("Title", "标题不允许为空");
-                return result;
-            }
-            try
-            {
-                using (EntityCmsContainer context = new EntityCmsContainer())
+                CmsNews entity = context.CmsNews.Find(news.NewId);
+                if (entity == null)
                 {
-                    CmsNews entity = context.CmsNews.Find(news.NewId);
-                    if (entity == null)
-                    {
-                        entity = context.CmsNews.Add(new CmsNews { NewPath = DateTime.Now.ToString("yyyyMMdd"), BrowseNumber = 0 });
-                    }
-                    entity.CatalogId = news.CatalogId;
-                    entity.Title = news.Title;
-                    entity.KeyBoard = news.KeyBoard;
-                    entity.Summary = news.Summary;
-                    string dir = appPath + "/FileData/news/" + entity.NewPath + "/";
-                    entity.NewImg = CmsContentBiz.SaveImage(appPath, img, dir + "attach");
-                    context.SaveChanges();
-                    CmsContentBiz.SaveContent(dir + entity.NewId + ".shtml", content);
-                    CmsContentBiz.Log(userOperator, "编辑新闻:" + entity.Title, entity.NewId, "CmsNews");
-                    result.ResultObject = entity.NewId;
+                    entity = context.CmsNews.Add(new CmsNews { NewPath = DateTime.Now.ToString("yyyyMMdd"), BrowseNumber = 0 });
                 }
-            }
-            catch (Exception ex)
-            {
-                result = ex.ToOperateResult();
-            }
-            return result;
+                entity.CatalogId = news.CatalogId;
+                entity.Title = news.Title;
+                entity.KeyBoard = news.KeyBoard;
+                entity.Summary = news.Summary;
+                string dir = appPath + "/FileData/news/" + entity.NewPath + "/";
+                entity.NewImg = CmsContentBiz.SaveImage(appPath, img, dir + "attach");
+                context.SaveChanges();
+                CmsContentBiz.SaveContent(dir + entity.NewId + ".shtml", content);
+                CmsContentBiz.Log(userOperator, "编辑新闻:" + entity.Title, entity.NewId, "CmsNews");
+                return entity.NewId;
+            });
         }
 
         /// <summary>
@@ -114,32 +99,14 @@ namespace calrivan.model.cms
         /// <param name="userOperator">操作人</param>
         public static OperateResult DeleteNewsObject(int newId, string filePath, UserState userOperator)
         {
-            OperateResult result = new OperateResult();
-            try
+            return CmsContentBiz.Delete<CmsNews>(newId, "新闻", news =>
             {
-                using (EntityCmsContainer context = new EntityCmsContainer())
-                {
-                    CmsNews news = context.CmsNews.Find(newId);
-                    if (news == null)
-                    {
-                        result.HasError = true;
-                        result.Message = string.Format("未发现编号为[{0}]的新闻", newId);
-                        return result;
-                    }
-                    context.CmsNews.Remove(news);
-                    context.SaveChanges();
-                    string dir = filePath + "/" + news.NewPath + "/";
-                    FileOperate.DeleteFile(dir + newId + ".shtml");
-                    if (!string.IsNullOrEmpty(news.NewImg))
-                        FileOperate.DeleteFile(dir + "attach/" + news.NewImg);
-                    CmsContentBiz.Log(userOperator, "删除新闻:" + news.Title, newId, "CmsNews");
-                }
-            }
-            catch (Exception ex)
-            {
-                result = ex.ToOperateResult();
-            }
-            return result;
+                string dir = filePath + "/" + news.NewPath + "/";
+                FileOperate.DeleteFile(dir + newId + ".shtml");
+                if (!string.IsNullOrEmpty(news.NewImg))
+                    FileOperate.DeleteFile(dir + "attach/" + news.NewImg);
+                CmsContentBiz.Log(userOperator, "删除新闻:" + news.Title, newId, "CmsNews");
+            });
         }
     }
 }

@@ -27,27 +27,13 @@ namespace calrivan.model.cms
         /// </summary>
         public static OperateResult SaveNotesObject(CmsNotes notes, UserState userOperator)
         {
-            OperateResult result = new OperateResult();
-            if (string.IsNullOrWhiteSpace(notes.Title))
+            return CmsContentBiz.Save(notes.Title, "Title", "标题不允许为空", context =>
             {
-                result.HasError = true;
-                result.PutValue("Title", "标题不允许为空");
-                return result;
-            }
-            try
-            {
-                using (EntityCmsContainer context = new EntityCmsContainer())
-                {
-                    context.Entry(notes).State = notes.NoteId == 0 ? EntityState.Added : EntityState.Modified;
-                    context.SaveChanges();
-                    CmsContentBiz.Log(userOperator, "编辑期刊:" + notes.Title, notes.NoteId, "CmsNotes");
-                }
-            }
-            catch (Exception ex)
-            {
-                result = ex.ToOperateResult();
-            }
-            return result;
+                context.Entry(notes).State = notes.NoteId == 0 ? EntityState.Added : EntityState.Modified;
+                context.SaveChanges();
+                CmsContentBiz.Log(userOperator, "编辑期刊:" + notes.Title, notes.NoteId, "CmsNotes");
+                return null;
+            });
         }
 
         /// <summary>
@@ -55,28 +41,7 @@ namespace calrivan.model.cms
         /// </summary>
         public static OperateResult DeleteNotesObject(int noteId, UserState userOperator)
         {
-            OperateResult result = new OperateResult();
-            try
-            {
-                using (EntityCmsContainer context = new EntityCmsContainer())
-                {
-                    CmsNotes notes = context.CmsNotes.Find(noteId);
-                    if (notes == null)
-                    {
-                        result.HasError = true;
-                        result.Message = string.Format("未发现编号为[{0}]的期刊", noteId);
-                        return result;
-                    }
-                    context.CmsNotes.Remove(notes);
-                    context.SaveChanges();
-                    CmsContentBiz.Log(userOperator, "删除期刊:" + notes.Title, noteId, "CmsNotes");
-                }
-            }
-            catch (Exception ex)
-            {
-                result = ex.ToOperateResult();
-            }
-            return result;
+            return CmsContentBiz.Delete<CmsNotes>(noteId, "期刊", notes => CmsContentBiz.Log(userOperator, "删除期刊:" + notes.Title, noteId, "CmsNotes"));
         }
     }
 }

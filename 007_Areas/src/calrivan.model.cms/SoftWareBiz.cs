@@ -41,37 +41,22 @@ namespace calrivan.model.cms
         /// <param name="userOperator">操作人</param>
         public static OperateResult SaveNewsObject(CmsSoftWareService soft, string content, string picurl, string appPath, UserState userOperator)
         {
-            OperateResult result = new OperateResult();
-            if (string.IsNullOrWhiteSpace(soft.SoftName))
+            return CmsContentBiz.Save(soft.SoftName, "SoftName", "软件名称不允许为空", context =>
             {
-                result.HasError = true;
-                result.PutValue("SoftName", "软件名称不允许为空");
-                return result;
-            }
-            try
-            {
-                using (EntityCmsContainer context = new EntityCmsContainer())
+                CmsSoftWareService entity = context.CmsSoftWareService.Find(soft.SoftId);
+                if (entity == null)
                 {
-                    CmsSoftWareService entity = context.CmsSoftWareService.Find(soft.SoftId);
-                    if (entity == null)
-                    {
-                        entity = context.CmsSoftWareService.Add(new CmsSoftWareService { NewPath = DateTime.Now.ToString("yyyyMMdd") });
-                    }
-                    entity.SoftName = soft.SoftName;
-                    entity.ReleaseDate = soft.ReleaseDate == DateTime.MinValue ? DateTime.Now : soft.ReleaseDate;
-                    string dir = appPath + "/FileData/soft/" + entity.NewPath + "/";
-                    entity.Picurl = CmsContentBiz.SaveImage(appPath, picurl, dir + "attach");
-                    context.SaveChanges();
-                    CmsContentBiz.SaveContent(dir + entity.SoftId + ".shtml", content);
-                    CmsContentBiz.Log(userOperator, "编辑软件服务:" + entity.SoftName, entity.SoftId, "CmsSoftWareService");
-                    result.ResultObject = entity.SoftId;
+                    entity = context.CmsSoftWareService.Add(new CmsSoftWareService { NewPath = DateTime.Now.ToString("yyyyMMdd") });
                 }
-            }
-            catch (Exception ex)
-            {
-                result = ex.ToOperateResult();
-            }
-            return result;
+                entity.SoftName = soft.SoftName;
+                entity.ReleaseDate = soft.ReleaseDate == DateTime.MinValue ? DateTime.Now : soft.ReleaseDate;
+                string dir = appPath + "/FileData/soft/" + entity.NewPath + "/";
+                entity.Picurl = CmsContentBiz.SaveImage(appPath, picurl, dir + "attach");
+                context.SaveChanges();
+                CmsContentBiz.SaveContent(dir + entity.SoftId + ".shtml", content);
+                CmsContentBiz.Log(userOperator, "编辑软件服务:" + entity.SoftName, entity.SoftId, "CmsSoftWareService");
+                return entity.SoftId;
+            });
         }
 
         /// <summary>
@@ -82,32 +67,14 @@ namespace calrivan.model.cms
         /// <param name="userOperator">操作人</param>
         public static OperateResult DeleteObject(int softId, string filePath, UserState userOperator)
         {
-            OperateResult result = new OperateResult();
-            try
+            return CmsContentBiz.Delete<CmsSoftWareService>(softId, "软件服务", soft =>
             {
-                using (EntityCmsContainer context = new EntityCmsContainer())
-                {
-                    CmsSoftWareService soft = context.CmsSoftWareService.Find(softId);
-                    if (soft == null)
-                    {
-                        result.HasError = true;
-                        result.Message = string.Format("未发现编号为[{0}]的软件服务", softId);
-                        return result;
-                    }
-                    context.CmsSoftWareService.Remove(soft);
-                    context.SaveChanges();
-                    string dir = filePath + "/" + soft.NewPath + "/";
-                    FileOperate.DeleteFile(dir + softId + ".shtml");
-                    if (!string.IsNullOrEmpty(soft.Picurl))
-                        FileOperate.DeleteFile(dir + "attach/" + soft.Picurl);
-                    CmsContentBiz.Log(userOperator, "删除软件服务:" + soft.SoftName, softId, "CmsSoftWareService");
-                }
-            }
-            catch (Exception ex)
-            {
-                result = ex.ToOperateResult();
-            }
-            return result;
+                string dir = filePath + "/" + soft.NewPath + "/";
+                FileOperate.DeleteFile(dir + softId + ".shtml");
+                if (!string.IsNullOrEmpty(soft.Picurl))
+                    FileOperate.DeleteFile(dir + "attach/" + soft.Picurl);
+                CmsContentBiz.Log(userOperator, "删除软件服务:" + soft.SoftName, softId, "CmsSoftWareService");
+            });
         }
     }
 }
