@@ -134,15 +134,7 @@ namespace calrivan.model.erp
 
         public static OperateResult DeleteLogisticPlanObject(int logisticPlanId, UserState user)
         {
-            using (EntityErpContainer db = new EntityErpContainer())
-            {
-                ErpLogisticPlan plan = db.ErpLogisticPlan.Find(logisticPlanId);
-                if (plan == null)
-                    return new OperateResult { HasError = true, Message = "物流方案不存在" };
-                db.ErpLogisticPlan.Remove(plan);
-                db.SaveChanges();
-                return new OperateResult();
-            }
+            return OrderBiz.Remove<ErpLogisticPlan>(logisticPlanId, "物流方案不存在");
         }
 
         /// <summary>

@@ -104,15 +104,7 @@ namespace calrivan.model.erp
 
         public static OperateResult DeleteLogisticMode(int logisticModeId, UserState user)
         {
-            using (EntityErpContainer db = new EntityErpContainer())
-            {
-                ErpLogisticMode mode = db.ErpLogisticMode.Find(logisticModeId);
-                if (mode == null)
-                    return new OperateResult { HasError = true, Message = "物流方式不存在" };
-                db.ErpLogisticMode.Remove(mode);
-                db.SaveChanges();
-                return new OperateResult();
-            }
+            return OrderBiz.Remove<ErpLogisticMode>(logisticModeId, "物流方式不存在");
         }
 
         /// <summary>

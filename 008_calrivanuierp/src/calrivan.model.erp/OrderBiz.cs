@@ -45,6 +45,22 @@ namespace calrivan.model.erp
         }
 
         /// <summary>
+        /// 按编号删除一条记录，不存在时答复 notFound
+        /// </summary>
+        internal static OperateResult Remove<T>(int id, string notFound) where T : class
+        {
+            using (EntityErpContainer db = new EntityErpContainer())
+            {
+                T entity = db.Set<T>().Find(id);
+                if (entity == null)
+                    return new OperateResult { HasError = true, Message = notFound };
+                db.Set<T>().Remove(entity);
+                db.SaveChanges();
+                return new OperateResult();
+            }
+        }
+
+        /// <summary>
         /// 记录操作日志（订单详情、退货单按表名和主键读取）
         /// </summary>
         internal static void WriteLog(UserState user, string title, int id, string contentTable = "ErpOrder")
@@ -533,20 +549,7 @@ namespace calrivan.model.erp
 
         public static OperateResult DelInvoice(int invoiceId, UserState user)
         {
-            OperateResult result = new OperateResult();
-            using (EntityErpContainer db = new EntityErpContainer())
-            {
-                ErpInvoice invoice = db.ErpInvoice.Find(invoiceId);
-                if (invoice == null)
-                {
-                    result.HasError = true;
-                    result.Message = "发票信息不存在";
-                    return result;
-                }
-                db.ErpInvoice.Remove(invoice);
-                db.SaveChanges();
-            }
-            return result;
+            return Remove<ErpInvoice>(invoiceId, "发票信息不存在");
         }
 
         /// <summary>

@@ -182,15 +182,7 @@ namespace calrivan.model.erp
 
         public static OperateResult DeleteMessageTemplate(int templateId, UserState user)
         {
-            using (EntityErpContainer db = new EntityErpContainer())
-            {
-                ErpMessageTemplate template = db.ErpMessageTemplate.Find(templateId);
-                if (template == null)
-                    return new OperateResult { HasError = true, Message = "未发现指定的模板" };
-                db.ErpMessageTemplate.Remove(template);
-                db.SaveChanges();
-                return new OperateResult();
-            }
+            return OrderBiz.Remove<ErpMessageTemplate>(templateId, "未发现指定的模板");
         }
 
         private static List<SQLQuery> Platform(List<SQLQuery> filter, string platform)
