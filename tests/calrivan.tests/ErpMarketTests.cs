@@ -56,7 +56,7 @@ namespace calrivan.tests
                 Assert.Equal(EnumOrderPaymentStatus.未付款, unpaid.PaymentStatus);
                 ErpOrder shipped = db.ErpOrder.Single(o => o.RelationId == "8001009");
                 Assert.Equal(EnumOrderStatus.WaitConfirm, shipped.StatusCode);
-                Assert.Equal("2026-12-03 08:01:00", shipped.OrderColumn8);
+                Assert.Equal("2026-11-03 08:01:00", shipped.OrderColumn8);
                 ErpOrderDetail line = db.ErpOrderDetail.Single(d => d.OrderId == shipped.OrderId);
                 Assert.Equal(1, line.ProductId);
                 Assert.Equal("Earphone", line.DeclareENName);

@@ -336,7 +336,8 @@ namespace calrivan.tests
         {
             // 示例订单：12-01 耳机 1、壳 1（速卖通）；12-02 壳 2（速卖通）；12-03 耳机 2；12-05 耳机 20
             Assert.Equal(new[] { "BT-001 23 575", "CASE-01 3 15" }, Sales("ErpProductSalesReport", "txtDateBegin", "2026-12-01", "txtDateEnd", "2026-12-05"));
-            Assert.Equal(new[] { "BT-001 1 25", "CASE-01 3 15" }, Sales("ErpProductSalesReport", "txtDateBegin", "", "txtDateEnd", "2026-12-02"));
+            // 只给结束日期（线下账号：销售平台的替代导入的订单不在其中）
+            Assert.Equal(new[] { "BT-001 2 50" }, Sales("ErpProductSalesReport", "txtDateBegin", "", "txtDateEnd", "2026-12-03", "hidApiAccountItems", "1001"));
             Assert.Equal(new[] { "CASE-01 3 15" }, Sales("ErpProductSalesReport", "txtDateBegin", "2026-12-01", "txtDateEnd", "2026-12-05",
                 "hidApiAccountItems", "2002", "hidUserForms", "Aliexpress", "hidChoose", "SKU", "txtSearchKey", "CASE"));
             // 付款时间（OrderColumn8 的前 11 个字符）
