@@ -108,7 +108,7 @@ INSERT INTO HgMenu (MenuCode, MenuName, MenuLink, ParentMenuCode, LevelNo, Order
 (N'm_logistics', N'物流商', N'logistics/index', N'erp_logistic', 3, 44, 1, 0),
 (N'm_logisticmode', N'物流方式', N'logisticmode/index', N'erp_logistic', 3, 45, 1, 0),
 (N'm_trackingnumpool', N'运单号池', N'trackingnumpool/index', N'erp_logistic', 3, 46, 1, 0),
-(N'm_packagetrack', N'包裹跟踪', N'packagetrack/synctrack', N'erp_logistic', 3, 47, 0, 0),
+(N'm_packagetrack', N'包裹跟踪', N'packagetrack/synctrack', N'erp_logistic', 3, 47, 1, 0),
 (N'm_onlineproduct', N'在线商品', N'onlineproduct/index', N'erp_product', 3, 48, 1, 0),
 (N'm_report', N'销售报表', N'report/orderprofitreport', N'erp_product', 3, 49, 1, 0),
 (N'm_orderstatistics', N'订单统计', N'orderstatistics/jsonchart', N'erp_product', 3, 50, 0, 0),
