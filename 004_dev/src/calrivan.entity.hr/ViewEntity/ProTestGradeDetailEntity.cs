@@ -1,55 +1,17 @@
 using System;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace calrivan.entity.hr.ViewEntity
 {
     /// <summary>
     /// 考试记录（含学员、部门）
     /// </summary>
-    public class ProTestGradeDetailEntity
+    [NotMapped]
+    public class ProTestGradeDetailEntity : ProTestGrade
     {
         public string DeptName { get; set; }
 
         public string DeptIdPath { get; set; }
-
-        public string GradeId { get; set; }
-
-        public long AccountId { get; set; }
-
-        public long PaperId { get; set; }
-
-        public long TrainId { get; set; }
-
-        public long AttendPaperId { get; set; }
-
-        public EnumExamStatus StatusCode { get; set; }
-
-        public DateTime BeginTime { get; set; }
-
-        public DateTime EndTime { get; set; }
-
-        public DateTime LastUpdateTime { get; set; }
-
-        public int TestTime { get; set; }
-
-        public decimal TotalScore { get; set; }
-
-        public decimal GradeScore { get; set; }
-
-        public decimal GradeRate { get; set; }
-
-        public string IsPass { get; set; }
-
-        public string HasSaveAnswerToDb { get; set; }
-
-        public string IsReExam { get; set; }
-
-        public string UserAnswer { get; set; }
-
-        public string LastTestIp { get; set; }
-
-        public string IsValid { get; set; }
-
-        public decimal? EarnIntegral { get; set; }
 
         public string RealName { get; set; }
 

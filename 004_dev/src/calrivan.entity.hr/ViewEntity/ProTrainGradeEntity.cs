@@ -1,38 +1,14 @@
 using System;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace calrivan.entity.hr.ViewEntity
 {
     /// <summary>
     /// 课程学习成绩明细（含活动、课程、学员）
     /// </summary>
-    public class ProTrainGradeEntity
+    [NotMapped]
+    public class ProTrainGradeEntity : ProTrainGrade
     {
-        public long TrainGradeId { get; set; }
-
-        public long TrainId { get; set; }
-
-        public long LessonId { get; set; }
-
-        public int AccountId { get; set; }
-
-        public DateTime? BeginTime { get; set; }
-
-        public DateTime? EndTime { get; set; }
-
-        public int? AttendTimes { get; set; }
-
-        public decimal? AttendHour { get; set; }
-
-        public DateTime? LessonUpdateTime { get; set; }
-
-        public string GradeStatusCode { get; set; }
-
-        public decimal EarnIntegral { get; set; }
-
-        public int Creator { get; set; }
-
-        public DateTime CreateTime { get; set; }
-
         public string CatalogIdPath { get; set; }
 
         public string TrainName { get; set; }

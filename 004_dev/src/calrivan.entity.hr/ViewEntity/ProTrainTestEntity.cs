@@ -1,11 +1,13 @@
 using System;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace calrivan.entity.hr.ViewEntity
 {
     /// <summary>
     /// 活动考试项（含试卷、已考次数）
     /// </summary>
-    public class ProTrainTestEntity
+    [NotMapped]
+    public class ProTrainTestEntity : ProTrainTest
     {
         public string ResPaperName { get; set; }
 
@@ -16,33 +18,5 @@ namespace calrivan.entity.hr.ViewEntity
         public string Remarks { get; set; }
 
         public int HasExamCount { get; set; }
-
-        public int ItemId { get; set; }
-
-        public long TrainId { get; set; }
-
-        public long PaperId { get; set; }
-
-        public string PaperName { get; set; }
-
-        public DateTime? BeginTime { get; set; }
-
-        public DateTime? EndTime { get; set; }
-
-        public int TestTime { get; set; }
-
-        public int AllowTimes { get; set; }
-
-        public decimal PassGradeScore { get; set; }
-
-        public string IsOrderQuestion { get; set; }
-
-        public string GetScoreRule { get; set; }
-
-        public int? LateTime { get; set; }
-
-        public int? ProhibitTime { get; set; }
-
-        public DateTime? CreateTime { get; set; }
     }
 }

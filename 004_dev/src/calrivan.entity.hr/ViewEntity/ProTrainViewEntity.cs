@@ -1,39 +1,15 @@
 using System;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace calrivan.entity.hr.ViewEntity
 {
     /// <summary>
     /// 活动课程（含课程、讲师信息）
     /// </summary>
-    public class ProTrainViewEntity
+    [NotMapped]
+    public class ProTrainViewEntity : ProTrain
     {
         public long ItemId { get; set; }
-
-        public long TrainId { get; set; }
-
-        public string TrainNo { get; set; }
-
-        public string TrainName { get; set; }
-
-        public string TrainExt01 { get; set; }
-
-        public string Introduction { get; set; }
-
-        public long TrainTypeId { get; set; }
-
-        public int CatalogId { get; set; }
-
-        public DateTime? BeginTime { get; set; }
-
-        public DateTime? EndTime { get; set; }
-
-        public int? LearnCount { get; set; }
-
-        public int Creator { get; set; }
-
-        public DateTime CreateTime { get; set; }
-
-        public DateTime UpdateTime { get; set; }
 
         public long LessonId { get; set; }
 

@@ -1,38 +1,14 @@
 using System;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace calrivan.entity.hr.ViewEntity
 {
     /// <summary>
     /// 活动（含类型项目与考试设置）
     /// </summary>
-    public class ProitemViewEntity
+    [NotMapped]
+    public class ProitemViewEntity : ProTrain
     {
-        public long TrainId { get; set; }
-
-        public string TrainNo { get; set; }
-
-        public string TrainName { get; set; }
-
-        public string TrainExt01 { get; set; }
-
-        public string Introduction { get; set; }
-
-        public long TrainTypeId { get; set; }
-
-        public int CatalogId { get; set; }
-
-        public DateTime? BeginTime { get; set; }
-
-        public DateTime? EndTime { get; set; }
-
-        public int? LearnCount { get; set; }
-
-        public int Creator { get; set; }
-
-        public DateTime CreateTime { get; set; }
-
-        public DateTime UpdateTime { get; set; }
-
         public string ProItem { get; set; }
 
         public int? LateTime { get; set; }
