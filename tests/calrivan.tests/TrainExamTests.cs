@@ -339,7 +339,13 @@ namespace calrivan.tests
             ProTestGrade grade = TakeExam(P102, new Dictionary<string, string> { { "Q101", "A" }, { "Q102", "A" }, { "Q107", "A" }, { "Q104", "B" }, { "Q108", "B" } });
             Assert.Equal("100 Y", grade.GradeScore + " " + grade.IsPass);
             AccountTests.Ok(Ctrl<ProTestGradeController>("CreateGrade").CreateGrade(A003, P102));
+            // 部门里只有考试中的答卷（还没有是否通过）时，通过率图照常列出其余部门
+            using (var db = new EntityHrContainer())
+                db.Database.ExecuteSqlCommand("insert into ProTestGrade (GradeId, AccountId, PaperId, TrainId, AttendPaperId, StatusCode, BeginTime, EndTime, LastUpdateTime, TestTime, TotalScore, GradeScore, GradeRate, IsPass) " +
+                    "select 'inprogress', UserId, " + Id("select PaperId from ResPaper where PaperNo = 'P001'") + ", " + Id("select TrainId from ProTrain where TrainNo = 'A001'") + ", 0, 0, GETDATE(), GETDATE(), GETDATE(), 60, 0, 0, 0, '' from HgUser where LoginName = 'zhangsan'");
             var pass = (PagedList<ReportOrginPass>)((ViewResult)Ctrl<OrginChartInfoController>("Index").Index()).Model;
+            using (var db = new EntityHrContainer())
+                db.Database.ExecuteSqlCommand("delete from ProTestGrade where GradeId = 'inprogress'");
             Assert.Contains(pass, p => p.DeptName == "总部" && p.PaperName == "安全知识考试（随机卷）" && p.PassNums == 1 && p.NoPassNums == 0);
             var questions = (PagedList<ReportChart>)((ViewResult)Ctrl<QuestionChartController>("Index").Index()).Model;
             Assert.Contains(questions, q => q.RightNums >= 1);

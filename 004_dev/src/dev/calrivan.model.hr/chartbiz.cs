@@ -58,7 +58,7 @@ namespace calrivan.model.hr
   (select * from ProTestGrade a where a.IsPass='Y' and not exists(select 1 from ProTestGrade where IsPass='Y' and AccountId = a.AccountId and PaperId = a.PaperId and TrainId = a.TrainId and GradeScore > a.GradeScore) )b on a.AccountId=b.AccountId and a.PaperId=b.PaperId and a.TrainId=b.TrainId)Chart 
 
  join HgUser on HgUser.UserId=Chart.AccountId
- join HgDept on HgUser.DeptId=HgDept.DeptId
+ join HgDept on HgUser.DeptId=HgDept.DeptId where Chart.IsPass in ('Y','N')
  group by HgDept.DeptId,IsPass,PaperId,TrainId
  ) as c group by DeptId,PaperId,TrainId
  ) d
