@@ -4,8 +4,11 @@ using System.Collections.Specialized;
 using System.Data;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Text;
 using System.Web;
 using System.Web.Mvc;
+using System.Web.Routing;
 using calrivan.control;
 using calrivan.entity.framework;
 using calrivan.entity.hr;
@@ -182,6 +185,8 @@ namespace calrivan.tests
             string text = Path.Combine(Path.GetTempPath(), "questions.txt");
             File.WriteAllText(text, "1.题目");
             Assert.Equal("导入文件类型不对，只能导入xls和xlsx格式的文件", R(Q("UploasQuestion").UploasQuestion(new TestSite.PostedFile(text))).Message);
+            File.Copy(text, text = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".xlsx"));
+            Assert.StartsWith("加载文档出错,系统无法识别该文档", R(Q("UploasQuestion").UploasQuestion(new TestSite.PostedFile(text))).Message);
         }
 
         [Fact]
@@ -201,6 +206,25 @@ namespace calrivan.tests
             var wrong = R(Q("ImportProductWordData").ImportProductWordData("1.没有题型\r\nA.甲\r\n\r\n[题型]:单选题\r\n\r\n2.没有选项和答案", 0));
             Assert.Equal("第1题未设置题型（在其前面加一段“[题型]:单选题”）<br/>第2题（单选题）没有选项<br/>第2题没有答案<br/>", wrong.Message);
             Assert.Equal("请确认导入题库数据是否存在！", R(Q("ImportProductWordData").ImportProductWordData("", 0)).Message);
+
+            // 上标、下标（Word 中的 H₂O、E=mc²）以 HTML 提交，如站点中一样经过请求验证
+            string html = "[题型]:单选题\r\n\r\n1.H<sub>2</sub>O是？\r\nA.水\r\nB.盐\r\n[答案]:A\r\n\r\n2.E=mc<sup>2</sup>中c是？\r\nA.光速\r\nB.质量\r\n[答案]:A";
+            TestSite.Send(new TestSite.Worker("/questionmanage/importproductworddata", "POST", Encoding.UTF8.GetBytes("CatalogId=0&ImportData=" + HttpUtility.UrlEncode(html)), "application/x-www-form-urlencoded"));
+            var route = new RouteData();
+            route.Values["controller"] = "QuestionManage";
+            route.Values["action"] = "ImportProductWordData";
+            // 同站点 Web.config 的 requestValidationMode="2.0"：只在 ValidateInput 之后验证请求（测试宿主只读 machine.config）
+            FieldInfo validationMode = typeof(HttpRequest).GetField("validateRequestNewMode", BindingFlags.NonPublic | BindingFlags.Static);
+            validationMode.SetValue(null, false);
+            try
+            {
+                ((IController)new QuestionManageController()).Execute(new RequestContext(new HttpContextWrapper(HttpContext.Current), route));
+            }
+            finally
+            {
+                validationMode.SetValue(null, true);
+            }
+            using (var db = new EntityHrContainer()) Assert.Equal(2, db.ResQuestion.Count(q => q.QuestionText == "H<sub>2</sub>O是？" || q.QuestionText == "E=mc<sup>2</sup>中c是？"));
         }
 
         [Fact]

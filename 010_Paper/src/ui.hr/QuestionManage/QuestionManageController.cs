@@ -549,6 +549,7 @@ namespace calrivan.ui.hr.QuestionManage
         /// <param name="ImportData"></param>
         /// <returns></returns>
         [UserRight(CheckRight = true, ReplaceAction = "Edit")]
+        [ValidateInput(false)]
         public ActionResult ImportProductWordData(string ImportData,int? CatalogId=0)
         {
             OperateResult OR = new OperateResult();
