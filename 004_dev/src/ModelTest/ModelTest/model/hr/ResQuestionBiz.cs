@@ -374,6 +374,11 @@ namespace calrivan.model.hr
                     {
                         result.Append("加载文档出错,系统无法识别该文档!或未填写导入数据！请重新下载模版导入.\n");
                         flag = true;
+                        if (dt == null)
+                        {
+                            dtExcel = null;
+                            return result;
+                        }
                     }
 
                     var rowNum = 0;
