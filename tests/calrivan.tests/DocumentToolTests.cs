@@ -154,6 +154,10 @@ namespace calrivan.tests
             File.WriteAllText(Path.Combine(dir, "wrong.xls"), "不是 Excel 文件");
             using (var excel = new ExcelOperate(Path.Combine(dir, "wrong.xls")))
                 Assert.Null(excel.GetNumSheetToDataTable(2));
+            // 改名为 .xlsx 的 Word 文档（不是工作簿的 zip 包）
+            File.Copy(Path.Combine(TestSite.SitePath, "FileData/Model/ImportQuestionWord.docx"), Path.Combine(dir, "word.xlsx"));
+            using (var excel = new ExcelOperate(Path.Combine(dir, "word.xlsx")))
+                Assert.Null(excel.GetNumSheetToDataTable(2));
         }
 
         [Fact]

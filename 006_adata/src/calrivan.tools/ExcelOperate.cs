@@ -37,7 +37,7 @@ namespace calrivan.tools
         /// </summary>
         public DataTable GetNumSheetToDataTable(int headRowIndex)
         {
-            if (workbook == null)
+            if (workbook == null || workbook.NumberOfSheets == 0)
                 return null;
             ISheet sheet = workbook.GetSheetAt(0);
             DataTable dt = new DataTable(sheet.SheetName);
