@@ -1,8 +1,10 @@
 // 替代 itextsharp.xmlworker（NuGet 上不提供）：只含 ItextSharpHelp 调用的成员。
 // html 交给 iTextSharp.LGPLv2.Core 自带的 HtmlWorker 解析为段落、表格等元素，每段文字改用给定字体提供者的字体（中文字体），再加入文档；不读取 CSS 文件。
+// 同 XMLWorker，<title>、<style>、<script> 的内容不印出（HtmlWorker 会把它们当作文字）。
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
+using System.Text.RegularExpressions;
 using iTextSharp.text;
 using iTextSharp.text.html.simpleparser;
 using iTextSharp.text.pdf;
@@ -31,7 +33,8 @@ namespace iTextSharp.tool.xml
 
         public void ParseXHtml(PdfWriter writer, Document doc, Stream inp, Stream inCssFile, Encoding charset, IFontProvider fontProvider)
         {
-            List<IElement> elements = HtmlWorker.ParseToList(new StreamReader(inp, charset), null);
+            string html = Regex.Replace(new StreamReader(inp, charset).ReadToEnd(), @"<(title|style|script)\b.*?</\1\s*>", "", RegexOptions.Singleline | RegexOptions.IgnoreCase);
+            List<IElement> elements = HtmlWorker.ParseToList(new StringReader(html), null);
             SetFonts(elements, fontProvider);
             foreach (IElement element in elements)
                 doc.Add(element);

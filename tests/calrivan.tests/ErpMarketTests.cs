@@ -122,6 +122,7 @@ namespace calrivan.tests
             using (PdfDocument document = PdfDocument.Open(file))
             {
                 string text = string.Join(" ", document.GetPages().Select(p => p.Text));
+                Assert.StartsWith("SKU", text);
                 Assert.Contains("BT-001", text);
                 Assert.Contains("CASE-01", text);
             }
