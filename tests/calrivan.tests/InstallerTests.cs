@@ -29,6 +29,16 @@ namespace calrivan.tests
             Assert.True(UpgradeBiz.IsNumber("8080"));
             Assert.False(IISHelper.IsExistWebSite("MySite"));
             Assert.False(IISHelper.IsExistWebSiteBindings("*:8080:"));
+
+            // 定时升级：到时同“下一步”，检查后记下站点设置，再到数据库设置
+            var window = new MainWindow();
+            var setting = new UCSetting(window);
+            setting.txtSiteFolder.Text = NewFolder();
+            setting.txtSite.Text = "MySite";
+            setting.txtPort.Text = "8080";
+            setting.SetUpgradeTime(DateTime.Now);
+            Assert.True(window.DataSettingShown);
+            Assert.Equal(setting.txtSiteFolder.Text + "|MySite|8080|*", string.Join("|", UpgradeSetting.SiteFolder, UpgradeSetting.Site, UpgradeSetting.Port, UpgradeSetting.Host));
         }
 
         [Fact]
@@ -42,6 +52,11 @@ namespace calrivan.tests
             // IIS 的默认站点（stubs/IIS/applicationHost.config）
             Assert.True(IISHelper.IsExistWebSite("default web site"));
             Assert.True(IISHelper.IsExistWebSiteBindings("*:80:"));
+            var setting = new UCSetting(new MainWindow());
+            setting.txtSiteFolder.Text = NewFolder();
+            setting.txtSite.Text = "Default Web Site";
+            setting.txtPort.Text = "80";
+            Assert.Contains("该站点已经存在", Assert.Throws<InvalidOperationException>(() => setting.SetUpgradeTime(DateTime.Now)).Message);
         }
 
         [Fact]
@@ -110,7 +125,7 @@ namespace calrivan.tests
     }
 }
 
-// 测试中代替 WPF（Mono 没有 WPF）：释放数据包的控件 UCUnzipFiles 用到的成员，调度器直接在调用线程上执行
+// 测试中代替 WPF（Mono 没有 WPF）：站点设置 UCSetting 和释放数据包的控件 UCUnzipFiles 用到的成员，调度器直接在调用线程上执行
 namespace Upgrade
 {
     public class MainWindow
@@ -118,6 +133,25 @@ namespace Upgrade
         public readonly ManualResetEvent Finished = new ManualResetEvent(false);
         public System.Windows.Threading.Dispatcher Dispatcher = new System.Windows.Threading.Dispatcher();
         public void ShowUpgradeForm() { Finished.Set(); }
+        public bool DataSettingShown;
+        public void ShowDataSettingForm() { DataSettingShown = true; }
+        public void ShowUcWelcomeForm() { }
+    }
+
+    public partial class UCSetting
+    {
+        internal System.Windows.Controls.TextBox txtSiteFolder = new System.Windows.Controls.TextBox(), txtSite = new System.Windows.Controls.TextBox(),
+            txtPort = new System.Windows.Controls.TextBox(), txtHost = new System.Windows.Controls.TextBox();
+        internal System.Windows.Controls.Control gdUpgradeTime = new System.Windows.Controls.Control(), lblUpgradeTime = new System.Windows.Controls.Control(),
+            lblLastTime = new System.Windows.Controls.Control(), btnNext = new System.Windows.Controls.Control(), btnSelectFolder = new System.Windows.Controls.Control();
+        private void InitializeComponent() { }
+    }
+
+    public class FormSetTime
+    {
+        public FormSetTime(UCSetting ucs) { }
+        public System.Windows.Window Owner;
+        public void ShowDialog() { }
     }
 
     public partial class UCUnzipFiles
@@ -133,6 +167,11 @@ namespace System.Windows
     public enum MessageBoxButton { OK }
     public enum MessageBoxImage { Error, Warning, Exclamation }
     public class RoutedEventArgs : EventArgs { }
+    public enum Visibility { Visible, Hidden }
+    public class Window
+    {
+        public static Window GetWindow(object element) { return null; }
+    }
     public static class MessageBox
     {
         public static void Show(string text, string caption, MessageBoxButton button, MessageBoxImage image) { throw new InvalidOperationException(caption + "：" + text); }
@@ -150,11 +189,26 @@ namespace System.Windows.Threading
     {
         public void Invoke(Action action) { action(); }
     }
+
+    /// <summary>计时器：启动时即触发一次</summary>
+    public class DispatcherTimer
+    {
+        public TimeSpan Interval;
+        public event EventHandler Tick;
+        public void Start() { Tick(this, EventArgs.Empty); }
+        public void Stop() { }
+    }
 }
 
 namespace System.Windows.Controls
 {
     public class UserControl { }
+    public class Control
+    {
+        public System.Windows.Visibility Visibility;
+        public object Content;
+        public bool IsEnabled;
+    }
     public class ProgressBar
     {
         public System.Windows.Threading.Dispatcher Dispatcher = new System.Windows.Threading.Dispatcher();

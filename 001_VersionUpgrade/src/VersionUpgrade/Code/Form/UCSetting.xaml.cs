@@ -129,7 +129,7 @@ namespace Upgrade
             if (currentTime >= updateTime)
             {
                 mDataTimer.Stop();
-                ShowNextForm();
+                btnNext_Click(btnNext, null);
             }
             else
             {
