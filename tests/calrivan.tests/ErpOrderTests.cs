@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
+using System.IO;
 using System.Linq;
 using System.Web;
 using System.Web.Mvc;
@@ -67,6 +68,12 @@ namespace calrivan.tests
                 Assert.Equal(1, delivery.StoreId);
                 Assert.Equal("CPAM", delivery.LogisticModeCode);
             }
+            // 删除附件：新订单的临时文件（编号 0）与已存订单的文件
+            string temp = WebSite.EnterpricePhysicalPath + "/Order/Temp/" + user.User.UserId + "/file/", saved = WebSite.EnterpricePhysicalPath + "/Order/1/file/";
+            foreach (string dir in new[] { temp, saved }) { Directory.CreateDirectory(dir); File.WriteAllText(dir + "a.txt", ""); }
+            Post("DeleteFile").DeleteFile("0", "a.txt");
+            Post("DeleteFile").DeleteFile("1", "a.txt");
+            Assert.False(File.Exists(temp + "a.txt") || File.Exists(saved + "a.txt"));
         }
 
         [Fact]

@@ -84,10 +84,10 @@ namespace calrivan.tools
         /// <param name="fileName">文件名</param>
         public static void DeleteTempFileOrFile(string id, string fileName, string folderName, int userId)
         {
-            string filePath = WebSite.EnterpricePhysicalPath + "\\" + folderName + "\\Temp\\file\\" + userId;
+            string filePath = WebSite.EnterpricePhysicalPath + "/" + folderName + "/" + id + "/file/" + fileName;
             if (id.Equals("0"))//是临时文件删除该ID下的其中一个文件
             {
-                filePath = WebSite.EnterpricePhysicalPath + "\\" + folderName + "\\" + id + "\\file\\" + fileName;
+                filePath = WebSite.EnterpricePhysicalPath + "/" + folderName + "/Temp/" + userId + "/file/" + fileName;
             }
 
             if (FileOperate.IsExistFile(filePath))
