@@ -84,6 +84,10 @@ namespace calrivan.tests
             Assert.Equal(orderId, ((OrderViewEntity)details.Model).OrderId);
             Assert.Single((List<OrderViewDetailEntity>)details.ViewBag.OrderproductList);
             Assert.IsType<HttpNotFoundResult>(Order("OrderDetails").OrderDetails(-1));
+            // 没有收货地址的订单：详情与平台订单视图都以空地址打开（不取客户的默认地址）
+            int noAddress = NewOrder(EnumOrderStatus.新订单, 1, 1, 1, addressId: null);
+            Assert.Null(((OrderDefaultInfo)((ViewResult)Order("OrderDetails").OrderDetails(noAddress)).ViewBag.UserDefaultInfo).Contact);
+            Assert.Null(((ErpAddress)((ViewResult)Order("ViewOnlineOrder").ViewOnlineOrder(noAddress)).ViewBag.OrderAddress).Contact);
 
             Assert.False(TestSite.Result(Post("InsertComment", "content", "已电话确认", "typeCode", "").InsertComment(orderId)).HasError);
             var notes = (List<CommentViewEntity>)((PartialViewResult)Post("OrderComment").OrderComment(orderId)).Model;
@@ -304,7 +308,7 @@ namespace calrivan.tests
         /// <summary>
         /// 直接写入一个订单（客户 2 的默认地址，或指定地址）：一行商品及配送（storeId 为 0 时无配送）
         /// </summary>
-        private static int NewOrder(EnumOrderStatus status, int storeId, int productId, int num, int addressId = 2)
+        private static int NewOrder(EnumOrderStatus status, int storeId, int productId, int num, int? addressId = 2)
         {
             using (var db = new EntityErpContainer())
             {

@@ -18,14 +18,14 @@ namespace calrivan.model.erp
         }
 
         /// <summary>
-        /// 客户的收货地址：指定 addressId 时为该地址，否则为默认地址（没有默认时取第一个）
+        /// 客户的收货地址：指定 addressId 时为该地址（-1 为订单没有地址：空），为 0 时为默认地址（没有默认时取第一个）
         /// </summary>
         public static ErpAddress GetErpAddressDefault(int customerId, int addressId)
         {
             using (EntityErpContainer db = new EntityErpContainer())
             {
                 var list = db.ErpAddress.Where(a => a.RelationId == customerId && a.RelationType == "customer");
-                if (addressId > 0)
+                if (addressId != 0)
                     return list.FirstOrDefault(a => a.AddressId == addressId);
                 return list.OrderByDescending(a => a.IsDefault).ThenBy(a => a.AddressId).FirstOrDefault();
             }

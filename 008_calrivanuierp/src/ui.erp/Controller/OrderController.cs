@@ -52,7 +52,7 @@ namespace calrivan.ui.erp
                 ViewBag.PayMentData = alPaymentRecord;//显示付款记录
 
                 //开始编辑查找默认收获地址
-                ViewBag.UserDefaultInfo = CustomerBiz.GetOrderDefaultByUid(Convert.ToInt32(m.CustId), m.AddressId.Value, iInvoiceId, 0);//默认订单信息
+                ViewBag.UserDefaultInfo = CustomerBiz.GetOrderDefaultByUid(Convert.ToInt32(m.CustId), m.AddressId ?? -1, iInvoiceId, 0);//默认订单信息
                 ViewBag.OrderAmount = m.PayableAmount;//用户要支付的金额
 
                 return View(m);

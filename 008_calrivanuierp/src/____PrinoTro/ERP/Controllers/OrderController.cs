@@ -24,7 +24,7 @@ namespace calrivan.ui.erp
             if (order == null) return HttpNotFound();
             var idlist = new[] { order.OrderId };
             ViewBag.OrderDetailView = SyncOrderBiz.GetOrderDetailViewByOrderId(idlist, "");
-            var address = AddressBiz.GetAddressById((int)order.AddressId);
+            var address = AddressBiz.GetAddressById(order.AddressId ?? 0);
             ViewBag.OrderAddress = address ?? new ErpAddress();
             var delivery = OrderBiz.GetDeliveryByOrder(order.OrderId);
             if (delivery == null) delivery = new OrderDeliveryViewEntity();
