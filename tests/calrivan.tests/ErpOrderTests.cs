@@ -127,12 +127,16 @@ namespace calrivan.tests
             using (var db = new EntityErpContainer()) { db.ErpCustomer.Add(customer); db.SaveChanges(); }
             int id = customer.CustomerId;
             var first = new ErpAddress { RelationId = id, Contact = "Anna Müller", Country = "DE", Address = "Hauptstr. 1", IsDefault = true };
-            var second = new ErpAddress { RelationId = id, Contact = "Anna Müller", Country = "DE", Address = "Ringstr. 2", IsDefault = true };
+            var second = new ErpAddress { RelationId = id, Contact = "Anna Müller", Country = "DE", Address = "Ringstr. 2", IsDefault = true, FullAddress = "Ringstr. 2, Berlin", Email = "anna@example.de", Company = "Müller GmbH" };
             Assert.False(AddressBiz.EditAddress(first, user).HasError);
             Assert.False(AddressBiz.EditAddress(second, user).HasError);
             Assert.Equal(second.AddressId, CustomerBiz.GetErpAddressDefault(id, 0).AddressId);
             Assert.False(AddressBiz.GetAddressById(first.AddressId).IsDefault);
             Assert.Equal(3, AddressBiz.EditAddress(new ErpAddress { RelationId = id }, user).MapData.Count);
+            // 订单详情的地址表单不提交完整地址、邮箱、公司和默认标记：它们保持原值
+            Assert.False(TestSite.Result(Post("EditAddress", "address", JsonConvert.SerializeObject(new { second.AddressId, RelationId = id, Contact = "Anna M.", Country = "DE", Address = "Ringstr. 2" })).EditAddress(null)).HasError);
+            ErpAddress kept = AddressBiz.GetAddressById(second.AddressId);
+            Assert.Equal(new object[] { "Anna M.", "Ringstr. 2, Berlin", "anna@example.de", "Müller GmbH", true }, new object[] { kept.Contact, kept.FullAddress, kept.Email, kept.Company, kept.IsDefault });
 
             var invoices = new[] { new ErpInvoice { RelationId = id, InvoiceTitle = "Müller GmbH" }, new ErpInvoice { RelationId = id, InvoiceTitle = "Anna Müller" } };
             foreach (var invoice in invoices) Assert.False(OrderBiz.EditInvoice(invoice, user).HasError);

@@ -52,6 +52,10 @@ namespace calrivan.model.erp
                         entry.State = System.Data.Entity.EntityState.Modified;
                         entry.Property(a => a.CreateTime).IsModified = false;
                         entry.Property(a => a.Creator).IsModified = false;
+                        //表单没有提交的字段（null）及默认标记（另由设为默认修改）保持原值
+                        foreach (string name in entry.CurrentValues.PropertyNames.Where(n => entry.CurrentValues[n] == null))
+                            entry.Property(name).IsModified = false;
+                        entry.Property(a => a.IsDefault).IsModified = address.IsDefault;
                     }
                     db.SaveChanges();
                 }
