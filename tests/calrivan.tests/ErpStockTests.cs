@@ -178,6 +178,8 @@ namespace calrivan.tests
             File.WriteAllText(WebSite.EnterpricePhysicalPath + "/PurOrder/temp/" + ran + "/quote.txt", "报价");
             var saved = TestSite.Result(PurOrderEdit(Json(new { StoreId = store, SupplyId = 1, DiscountAmount = 10m }), false, ran));
             int id = (int)saved.ResultObject;
+            // 页面送来商品编号时也存下商品名称
+            Assert.Equal(new[] { "蓝牙耳机", "手机壳" }, ((List<ErpPurOrderDetailViewEntity>)((ViewResult)TestSite.Controller<PurOrderController>("PurOrder", "Edit").Edit(id)).ViewBag.PurOrderDetailList).Select(d => d.ProductName));
             Assert.Equal(new[] { "quote.txt" }, ((System.Collections.ArrayList)TestSite.Result(Post<PurOrderController>("PurOrder", "GetPurOrderFiles").GetPurOrderFiles(id, "PurOrder")).GetValue("FileList")).Cast<string>());
             Post<PurOrderController>("PurOrder", "DeleteFile").DeleteFile(id.ToString(), "quote.txt", "false");
             Assert.False(File.Exists(WebSite.EnterpricePhysicalPath + "/PurOrder/" + id + "/quote.txt"));
@@ -193,12 +195,12 @@ namespace calrivan.tests
             {
                 ISheet sheet = new HSSFWorkbook(ms).GetSheetAt(0);
                 Assert.Equal("采购单号", sheet.GetRow(1).GetCell(0).StringCellValue);
-                Assert.Equal(new[] { "已审核", "BT-001" }, new[] { sheet.GetRow(2).GetCell(9).StringCellValue, sheet.GetRow(2).GetCell(10).StringCellValue });
+                Assert.Equal(new[] { "已审核", "BT-001", "蓝牙耳机" }, new[] { sheet.GetRow(2).GetCell(9).StringCellValue, sheet.GetRow(2).GetCell(10).StringCellValue, sheet.GetRow(2).GetCell(11).StringCellValue });
                 Assert.Equal(2, sheet.LastRowNum - 1);
             }
             string pdf = (string)TestSite.Result(Post<PurOrderController>("PurOrder", "PrintPurOrder").PrintPurOrder(id.ToString(), "")).ResultObject;
             using (PdfDocument document = PdfDocument.Open(Path.Combine(TestSite.SitePath, pdf.TrimStart('/'))))
-                Assert.Contains(found[0].PurOrderNo, document.GetPage(1).Text);
+                Assert.All(new[] { found[0].PurOrderNo, "蓝牙耳机", "手机壳" }, text => Assert.Contains(text, document.GetPage(1).Text));
 
             int other = (int)TestSite.Result(PurOrderEdit(Json(new { StoreId = store, SupplyId = 2 }), true, "")).ResultObject;
             Assert.False(TestSite.Result(Post<PurOrderController>("PurOrder", "CancelPur", "purOrderIdList", other.ToString(), "remark", "不要了").CancelPur()).HasError);
@@ -504,7 +506,7 @@ namespace calrivan.tests
         private static ActionResult PurOrderEdit(string order, bool isConfirm, string ranFileStr)
         {
             return Post<PurOrderController>("PurOrder", "Edit", "ErpPurOrder", order, "isConfirm", isConfirm.ToString(), "RanFileStr", ranFileStr,
-                "productList", Json(new[] { new { Sku = "BT-001", PurNum = 50, Price = 12m }, new { Sku = "CASE-01", PurNum = 10, Price = 12m } })).Edit();
+                "productList", Json(new[] { new { ProductId = 1, Sku = "BT-001", PurNum = 50, Price = 12m }, new { ProductId = 2, Sku = "CASE-01", PurNum = 10, Price = 12m } })).Edit();
         }
 
         private static ActionResult PurReturnEdit(ErpPurReturnOrder returnOrder, IEnumerable<ErpPurReturnOrderDetailViewEntity> lines, string isConfirm)

@@ -43,10 +43,13 @@ namespace calrivan.model.erp
         }
 
         /// <summary>
-        /// 单据明细行按 SKU（规格或商品的 SKU）补上商品编号、规格和名称（已有商品编号时不变）；SKU 不存在时返回错误信息
+        /// 单据明细行按 SKU（规格或商品的 SKU）补上商品编号、规格和名称（已有商品编号时只按它补上名称）；SKU 不存在时返回错误信息
         /// </summary>
         internal static string FillProduct(EntityErpContainer db, dynamic line)
         {
+            int productId = line.ProductId;
+            if (productId > 0 && string.IsNullOrEmpty((string)line.ProductName))
+                line.ProductName = db.ErpProduct.Where(p => p.ProductId == productId).Select(p => p.ProductName).FirstOrDefault();
             if (line.ProductId > 0)
                 return null;
             string sku = line.Sku;
