@@ -342,8 +342,9 @@ namespace calrivan.tests
             Assert.Equal(new[] { "BT-001 2 50" }, Sales("ErpProductSalesReport", "txtDateBegin", "", "txtDateEnd", "2026-12-03", "hidApiAccountItems", "1001"));
             Assert.Equal(new[] { "CASE-01 3 15" }, Sales("ErpProductSalesReport", "txtDateBegin", "2026-12-01", "txtDateEnd", "2026-12-05",
                 "hidApiAccountItems", "2002", "hidUserForms", "Aliexpress", "hidChoose", "SKU", "txtSearchKey", "CASE"));
-            // 付款时间（OrderColumn8 的前 11 个字符）
-            Assert.Equal(new[] { "BT-001 2 50", "CASE-01 2 10" }, Sales("ErpProductSalesReportRank", "hidChoose", "PaymentDate", "txtDateBegin", "2026-12-01", "txtDateEnd", "2026-12-04"));
+            // 付款时间（OrderColumn8 的前 11 个字符）：含起始日，一天的范围为当天付款的
+            Assert.Equal(new[] { "BT-001 3 75", "CASE-01 3 15" }, Sales("ErpProductSalesReportRank", "hidChoose", "PaymentDate", "txtDateBegin", "2026-12-01", "txtDateEnd", "2026-12-04"));
+            Assert.Equal(new[] { "BT-001 1 25", "CASE-01 1 5" }, Sales("ErpProductSalesReportRank", "hidChoose", "PaymentDate", "txtDateBegin", "2026-12-01", "txtDateEnd", "2026-12-01"));
 
             var export = TestSite.Result(Post<ReportController>("Report", "ExportProductSalesExcel", "sku", "BT-001,CASE-01", "pageKey", "Report/ErpProductSalesReport", "viewName", "ProductSales",
                 "txtDateBegin", "2026-12-01", "txtDateEnd", "2026-12-05").ExportProductSalesExcel());

@@ -105,7 +105,6 @@ namespace calrivan.ui.erp.Controllers.erp
 
             if (!string.IsNullOrEmpty(timeend) && !string.IsNullOrEmpty(timebegin))
             {
-                timebegin = timebegin + " 00:00:00";
                 timeend = timeend + " 23:59:59";
             }
             else if (!string.IsNullOrEmpty(timeend) && timebegin == "")
