@@ -278,6 +278,8 @@ namespace calrivan.tests
             var all = (PagedList<ResPaperEntity>)((ViewResult)P("Index", "hidChoose", "PaperNo", "txtSearchKey", "P00").Index(1, 100)).Model;
             Assert.Contains(all, p => p.PaperNo == "P001" && p.PaperType == "固定试卷");
             Assert.Contains(all, p => p.PaperNo == "P002" && p.PaperType == "随机试卷");
+            // 示例随机卷在建库时已生成（同“保存并生成随机卷”）：10 份抽题结果
+            Assert.Equal(10, ((PagedList<ResRandPaperEntity>)((ViewResult)P("PaperRandom").PaperRandom(1, 100, all.Single(p => p.PaperNo == "P002").PaperId)).Model).Count);
             NewPaper("T-DRAFT", 1);
             var audited = (PagedList<ResPaperEntity>)((ViewResult)P("ChoosePaper").ChoosePaper(0, "single", 1, 100)).Model;
             Assert.All(audited, p => Assert.Equal(4, (int)p.StatusCode));

@@ -146,23 +146,10 @@ namespace calrivan.tests
         }
 
         /// <summary>
-        /// 试卷缓存（管理员保存试卷时 PaperManage.SavePaper/SaveRandPaper 生成）
-        /// </summary>
-        private static void PaperCaches()
-        {
-            string path = WebSite.EnterpricePhysicalPath + "/RsExam/";
-            if (!File.Exists(path + "PaperJson/" + P101 + "/paperJson.json"))
-                Assert.Equal(null, ResExamBiz.CreateExamPaperJson(path + "PaperJson/" + P101, P101).Message);
-            if (ResRandPaperBiz.GetRandExamPaper(P102) == null)
-                Assert.Equal(null, ResExamBiz.CreateExamRandPaperJson(path + "PaperRandJson/" + P102 + "/", P102, new calrivan.model.framework.UserState(1)).Message);
-        }
-
-        /// <summary>
-        /// 打开考试页并按试题编号作答、交卷，返回成绩记录
+        /// 打开考试页并按试题编号作答、交卷，返回成绩记录（示例试卷的缓存在建库时生成）
         /// </summary>
         internal static ProTestGrade TakeExam(long paperId, Dictionary<string, string> answers)
         {
-            PaperCaches();
             var info = (OperateResult)((ViewResult)Ctrl<OnLineExamController>("Index").Index(Exam(paperId))).ViewBag.PaperInfo;
             Assert.False(info.HasError, info.Message);
             var paper = (ResExamPaperEntity)info.GetValue("PaperData");

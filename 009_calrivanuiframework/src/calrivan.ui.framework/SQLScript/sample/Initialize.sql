@@ -322,7 +322,7 @@ INSERT INTO ErpDelivery (OrderId, StoreId, LogisticId, LogisticModeId, LogisticM
 SELECT OrderId, 2, 2, 2, 'YW-ZX', '', '', '', '', -1, 0, 0, 0, 0, '', NULL, 0 FROM ErpOrder WHERE OrderNo = 'SO202612090001'
 GO
 -- HR trainings and exams: 员工角色的学习记录菜单；活动标签、讲师、课程；试题分类“安全知识”的试题与一份固定卷（P101）、一份随机卷（P102，从该分类抽题）；
--- 考试活动 A003（两份试卷，研发部与 admin 参加）；课程评论、回复与学习笔记。试卷缓存、答题卡与学习记录由运行时生成
+-- 考试活动 A003（两份试卷，研发部与 admin 参加）；课程评论、回复与学习笔记。试卷缓存在建库后生成（App_Start/DatabaseConfig.cs），答题卡与学习记录由运行时生成
 INSERT INTO HgRolePermission (RoleId, PermissionCode) VALUES
 (1, 'm_historyexam'), (1, 'm_historyexam_index'), (1, 'm_historprain'), (1, 'm_historprain_index'), (1, 'm_historyrecord'), (1, 'm_historyrecord_index')
 GO
