@@ -313,6 +313,8 @@ namespace calrivan.tests
             long single = NewNode(pid, "一、单选题", "Single", 10), compose = NewNode(pid, "二、组合题", "Compose", 20), empty = NewNode(pid, "三、空", "Judge", 5);
             var chooser = (PagedList<ResQuestionEntity>)((ViewResult)Q("ChooseExamQuestion").ChooseExamQuestion(pid, "1", single.ToString(), "10", 1, 100)).Model;
             Assert.All(chooser, q => Assert.Equal("Single", q.QuestionBaseTypeCode));
+            var searched = (PagedList<ResQuestionEntity>)((ViewResult)Q("ChooseExamQuestion", "txtSearchKey", "Q10").ChooseExamQuestion(pid, "1", single.ToString(), "10", 1, 100)).Model;
+            Assert.Equal(new[] { "Q101", "Q102", "Q107" }, searched.Select(q => q.QuestionCode).OrderBy(c => c));   // 搜索编号时仍只列单选题
             var picked = new[] { "Q0001", "Q0002" }.Select((c, i) => new ResPaperNodeQuestion { PaperId = pid, PaperNodeId = single, QuestionId = Question(c).QuestionId, ListOrder = i + 1, PaperQuestionScore = 10 });
             Assert.False(R(P("InsertPaperQuestionList", "listquestion", JsonConvert.SerializeObject(picked)).InsertPaperQuestionList()).HasError);
             var composite = (List<ResPaperNodeQuestion>)R(P("InsertPaperQuestion").InsertPaperQuestion(new ResPaperNodeQuestion { PaperId = pid, PaperNodeId = compose, QuestionId = Question("Q0009").QuestionId, ListOrder = 1, PaperQuestionScore = 20 })).MapData["PaperNode"];

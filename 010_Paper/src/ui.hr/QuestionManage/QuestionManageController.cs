@@ -362,7 +362,7 @@ namespace calrivan.ui.hr.QuestionManage
 
             if (!string.IsNullOrEmpty(SearchKeyValue))
             {
-                SQLQueryList.Add(new SQLQuery(" QuestionCode like '%{0}%' or QuestionText like '%{0}%'", SearchKeyValue));
+                SQLQueryList.Add(new SQLQuery(" (QuestionCode like '%{0}%' or QuestionText like '%{0}%')", SearchKeyValue));
             }
             if (!string.IsNullOrEmpty(SearchCatalogIdPath))
             {
