@@ -276,6 +276,8 @@ namespace calrivan.tests
             var rescored = JsonConvert.DeserializeObject<ResExamPaperEntity>((string)TestSite.Result(Ctrl<ProTestJudgeController>("LoadExamData").LoadExamData(P101, A003, grade.GradeId, 1)).GetValue("PaperData"));
             var questions = rescored.PaperBodyInfo.SelectMany(n => n.QuestionList).ToDictionary(q => q.QuestionCode);
             Assert.Equal("error 0 right 25.0", questions["Q103"].UserAnswerIsRight + " " + questions["Q103"].UserQuestionGetValue + " " + questions["Q106"].UserAnswerIsRight + " " + questions["Q106"].UserQuestionGetValue);
+            using (var db = new EntityHrContainer())   // 成绩随之改为答题卡的新得分
+                Assert.Equal("65 Y", Math.Round(db.ProTestGrade.Single(g => g.GradeId == grade.GradeId).GradeScore, 2) + " " + db.ProTestGrade.Single(g => g.GradeId == grade.GradeId).IsPass);
         }
 
         [Fact]

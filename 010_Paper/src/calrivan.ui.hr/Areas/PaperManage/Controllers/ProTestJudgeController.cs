@@ -268,6 +268,20 @@ namespace calrivan.ui.hr.PaperManage
 
             //重新计算分数
             opResult = ResExamBiz.AutoSaveUserAnswer(datarule, spath);
+            if (!opResult.HasError)
+            {
+                //按答题卡的新得分更新成绩与是否通过
+                string message;
+                List<UserAnserJudge> datajudge = ResExamBiz.GetUserAnswer(spath, out message);
+                ProTestGrade gmodel = new ProTestGrade();
+                gmodel.GradeRate = datajudge.Count > 0 ? (decimal)datajudge.Count(p => p.JudgeResult == "right") / datajudge.Count : 0;
+                gmodel.GradeScore = datajudge.Sum(p => p.JudgeScore);
+                gmodel.GradeId = gradeid;
+                gmodel.IsPass = gmodel.GradeScore >= ProTrainBiz.GetProTrainTestByPid(trainid.Value, pid.Value).PassGradeScore ? "Y" : "N";
+                gmodel.AccountId = userid.Value;
+                gmodel.LastUpdateTime = DateTime.Now;
+                opResult = ProTestGradeBiz.OpeateProTestUserGrade(gmodel, this.UserState);
+            }
             return Json(opResult);
         }
 
