@@ -352,6 +352,12 @@ namespace calrivan.tests
             Assert.NotNull(new EntityHrContainer().ResComment.Find(1));
             var comments = (PagedList<ResComment>)((ViewResult)Ctrl<CommentController>("Index").Index()).Model;
             Assert.DoesNotContain(comments, c => c.Content == "课件请在学习页面查看。");
+            // 类型筛选只列课程评论；新闻评论一行的删除删去该回复，不动编号相同的课程评论
+            Assert.All((PagedList<ResComment>)((ViewResult)Ctrl<CommentController>("Index", new NameValueCollection { { "StatusCode", "Comment" } }).Index()).Model, c => Assert.Equal("评论", c.CommentType));
+            ResComment news = comments.First(c => c.CommentType == "新闻评论");
+            AccountTests.Ok(Ctrl<CommentController>("Delete").Delete(news.CommentId, news.CommentType));
+            using (var db = new EntityHrContainer())
+                Assert.Equal("True False", (db.ResComment.Find(news.CommentId) != null) + " " + (db.ResReply.Find(news.CommentId) != null));
 
             var notes = (PagedList<NoteEntity>)((ViewResult)Ctrl<NoteController>("Index", new NameValueCollection { { "hidChoose", "User" }, { "txtSearchKey", "admin" } }).Index()).Model;
             Assert.Equal(new[] { "注意考勤制度。" }, notes.Select(n => n.NoteContent));

@@ -331,14 +331,15 @@ namespace calrivan.model.hr
             using (var dbContext = new EntityHrContainer())
             {
                  StringBuilder sb = new StringBuilder();
-                 sb.AppendLine("SELECT ResReply.ReplyId as CommentId, ResReply.Content ,ResReply.ReplyUserName as CommentName, ResReply.ReplyUserId as CommentUserId,");
+                 //新闻评论与课程评论合并后再加查询条件
+                 sb.AppendLine("SELECT * FROM (SELECT ResReply.ReplyId as CommentId, ResReply.Content ,ResReply.ReplyUserName as CommentName, ResReply.ReplyUserId as CommentUserId,");
                  sb.AppendLine("ResReply.ReplyIp as CommentIp,ResReply.ReplyTime as CommentTime,CmsNews.NewId as TrainId ,'新闻评论' as CommentType,");
                  sb.AppendLine("null as Custom1 , CmsNews.NewPath as Custom2, CmsNews.Title as Custom3 FROM  ResReply ");
                  sb.AppendLine("JOIN CmsNews ON ResReply.ReplyCodeId=CmsNews.NewId AND ResReply.ReplyCode='" + default(ResplyType) + "'");
                  sb.AppendLine("UNION ALL");
                  sb.AppendLine("SELECT CommentId, Content, CommentName, CommentUserId, CommentIp, CommentTime, ResComment.TrainId, ");
                  sb.AppendLine("Case CommentType when  'Comment' then '评论' when 'Question' then '提问' when 'LessonComment' then '公开课件评论' when 'LessonQuiz' then '公开课件提问' end as CommentType,");
-                 sb.AppendLine(" Custom2, Custom3,ProTrain.TrainName as Custom1 from ResComment left join ProTrain on ProTrain.TrainId=ResComment.TrainId ");
+                 sb.AppendLine(" Custom2, Custom3,ProTrain.TrainName as Custom1 from ResComment left join ProTrain on ProTrain.TrainId=ResComment.TrainId) c ");
                 if (filter != null)
                 {
                     bool flag = true;

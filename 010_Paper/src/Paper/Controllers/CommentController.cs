@@ -38,7 +38,7 @@ namespace calrivan.ui.hr.PaperManage
             {
                 if (!string.IsNullOrEmpty(txtSearchKey))
                 {
-                    query.Add(new SQLQuery(" Custom1 like '%{0}%'", txtSearchKey));
+                    query.Add(new SQLQuery(" Custom3 like '%{0}%'", txtSearchKey));
                 }
             }
             else if (hidChoose == "User")
@@ -51,11 +51,11 @@ namespace calrivan.ui.hr.PaperManage
 
             if (StatusCode == "Comment")  //评论或者提问
             {
-                query.Add(new SQLQuery(" CommentType= 'Comment'", new string[0]));
+                query.Add(new SQLQuery(" CommentType= '评论'", new string[0]));
             }
             else if (StatusCode == "Question")
             {
-                query.Add(new SQLQuery(" CommentType = 'Question'", new string[0]));
+                query.Add(new SQLQuery(" CommentType = '提问'", new string[0]));
             }
 
             return query; 
@@ -84,8 +84,10 @@ namespace calrivan.ui.hr.PaperManage
         /// <param name="id"></param>
         /// <returns></returns>
         [HttpPost]
-        public ActionResult Delete(int id)
+        public ActionResult Delete(int id, string type = "")
         {
+           if (type == "新闻评论") //新闻评论是回复表的记录
+               return DeleteReply(id);
            return Json(ResReplyBiz.DeleteCommentById(id, this.UserState));
         }
 
