@@ -1,5 +1,5 @@
 // SQL Server 替代（stubs/SqlServer）：把项目自己的 T-SQL 改写为 SQLite 语法，执行 master 库的建库/删库语句，按名称运行存储过程文件。
-// 只收录项目 SQL 用到的规则：N'..'、'..'+ 字符串连接、TOP n、ISNULL、CONVERT(char(n), .., 样式)、CONVERT(类型, ..)、'别名'=表达式、@@ROWCOUNT、IF NOT EXISTS .. ELSE、[dbo].、WITH(NOLOCK)、IDENTITY(1,1)、(max)、@@IDENTITY、过程调用、
+// 只收录项目 SQL 用到的规则：N'..'、'..'+ 与 CAST(.. AS nvarchar(n))+ 字符串连接、TOP n、ISNULL、CONVERT(char(n), .., 样式)、CONVERT(类型, ..)、'别名'=表达式、@@ROWCOUNT、IF NOT EXISTS .. ELSE、[dbo].、WITH(NOLOCK)、IDENTITY(1,1)、(max)、@@IDENTITY、过程调用、
 // 换行分隔的多条 UPDATE/INSERT/DELETE（补 ;）、空格分隔的多条 DELETE、DELETE 表 WHERE（补 FROM）、UPDATE 表 .. FROM 表, ..（去掉 FROM 中的目标表）。
 using System;
 using System.Collections.Generic;
@@ -68,6 +68,8 @@ namespace stubs.SqlServer
                 {
                     case Kind.Code:
                         text = RewriteCode(text, master);
+                        text = Regex.Replace(text, @"\+(\s*)(?=" + StringCast + ")", "||$1", Options);         // x + CAST(.. AS nvarchar(n)) -> x || CAST(..)
+                        text = Regex.Replace(text, "(" + StringCast + @")(\s*)\+", "$1$2||", Options);        // CAST(.. AS nvarchar(n)) + x -> CAST(..) || x
                         if (i + 1 < tokens.Count && tokens[i + 1].Kind == Kind.Literal)
                         {
                             text = Regex.Replace(text, @"(?<![\w@#$])N$", "", Options);   // N'..' -> '..'
@@ -88,6 +90,11 @@ namespace stubs.SqlServer
             }
             return RewriteConvertAndAlias(RewriteTop(output.ToString()));
         }
+
+        /// <summary>
+        /// 字符串类型的 CAST（SQL Server 中其旁的 + 为字符串连接）：CAST(表达式 AS [n][var]char[(n)])，表达式中可有两层括号
+        /// </summary>
+        private const string StringCast = @"\bCAST\s*\((?:[^()]|\((?:[^()]|\([^()]*\))*\))*?\bAS\s+n?(?:var)?char\s*(?:\(\s*\d+\s*\))?\s*\)";
 
         private static string RewriteCode(string code, bool master)
         {

@@ -37,6 +37,10 @@ namespace calrivan.tests
                 Assert.Equal(new[] { "市场部" }, names);
                 int count = db.Database.SqlQuery<int>("select count(*) from HgUser where LoginName = N'zhangsan'").Single();
                 Assert.Equal(1, count);
+                // 字符串列 + CAST(.. AS nvarchar(n)) 为连接（示例子目录的路径），数值的 + 仍为加法
+                foreach (var catalog in db.HgCatalog.Where(c => c.CatalogName == "安全知识" || c.CatalogName == "手机配件").ToList())
+                    Assert.Equal(db.HgCatalog.Find(catalog.ParentCatalogId).CatalogIdPath + catalog.CatalogId + "/", catalog.CatalogIdPath);
+                Assert.Equal(3, db.Database.SqlQuery<int>("select CatalogId + 2 from HgCatalog where CatalogId = 1").Single());
             }
         }
     }
