@@ -201,7 +201,13 @@ namespace calrivan.tests
             Assert.Equal(EnumEnterpriseState.未分配, enterprise.EnterpriseState);
             Assert.Equal(DateTime.Today.AddDays(15), enterprise.TryoutEndTime.Value.Date);
             Assert.True(DatabaseBiz.CheckDatabase(enterprise.DatabaseName));
-            // 验证通过的试用企业（未分配）的管理员即可登录，试用的日期照旧
+            Assert.Equal("当前企业处于非正常状态，不允许登陆", UserLogin("t_trial", "admin", "123456").Message);
+
+            // 平台管理员启用试用企业（编辑表单带回试用的日期）后，其管理员可以登录
+            NewRequest();
+            Assert.False(TestSite.Result(Get<LoginController>("Manage", "txtLoginName", "sysadmin", "txtPassword", "123456").Manage()).HasError);
+            enterprise.EnterpriseState = EnumEnterpriseState.使用中;
+            Post<EnterpriseController>("Edit").Edit(enterprise);
             NewRequest();
             Assert.False(UserLogin("t_trial", "admin", "123456").HasError);
             Assert.Equal(DateTime.Today.AddDays(15), Convert.ToDateTime(WebSite.CurrentEnterpriseTryoutEndTime).Date);

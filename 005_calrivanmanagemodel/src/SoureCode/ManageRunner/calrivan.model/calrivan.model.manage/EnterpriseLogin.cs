@@ -360,7 +360,7 @@ namespace calrivan.model.manage
                 if (enterpriseCode != "__hg_enterprise_code__")            //企业代码：__hg_enterprise_code__ 系统管理员 sysadmin
                 {
                     //检查企业是否处于正常状态
-                    if (enterprise.EnterpriseState != EnumEnterpriseState.Normal && enterprise.EnterpriseState != EnumEnterpriseState.未分配)
+                    if (enterprise.EnterpriseState != EnumEnterpriseState.Normal)
                     {
                         result.HasError = true;
                         result.Message = "当前企业处于非正常状态，不允许登陆";
