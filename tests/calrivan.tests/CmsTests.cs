@@ -178,8 +178,17 @@ namespace calrivan.tests
             Kjs("Lesson").Lesson(1, 1);
             Assert.Equal("密码输入不正确", Loging("cms_login", "wrong").Message);
             Assert.Equal("/KJS/Lesson/1", Loging("cms_login", "abc123").ResultObject);
-            Assert.Equal("/KJS/index", ((RedirectResult)Kjs("Logout").Logout()).Url);
+            // 注销请求带着登录的 Cookie，其结果不把已缓存的登录用户写回 Cookie（浏览器留下的是过期的 Cookie）
+            HttpCookie login = HttpContext.Current.Response.Cookies["__user_state_cookie__"];
+            TestSite.NewRequest().Request.Cookies.Add(login);
+            var kjs = Kjs("Logout");
+            Assert.NotNull(kjs.UserState);
+            var logout = kjs.Logout();
+            ((IResultFilter)kjs).OnResultExecuting(new ResultExecutingContext(kjs.ControllerContext, logout));
+            Assert.Equal("/KJS/index", ((RedirectResult)logout).Url);
             Assert.Null(HttpContext.Current.Session["__hg_service_user_login_session__"]);
+            HttpCookieCollection cookies = HttpContext.Current.Response.Cookies;
+            Assert.True(Enumerable.Range(0, cookies.Count).Select(i => cookies[i]).Last(c => c.Name == "__user_state_cookie__").Expires < DateTime.Now);
         }
 
         [Fact]

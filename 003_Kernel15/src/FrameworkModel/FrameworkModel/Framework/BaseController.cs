@@ -270,7 +270,7 @@ namespace calrivan.model.framework
 
         protected override void OnResultExecuting(ResultExecutingContext filterContext)
         {
-            if (this.UserState != null)
+            if (this.UserState != null && HttpContext.Session["__hg_service_user_login_session__"] != null)     //本次请求中已注销的用户不再写回Cookie
             {
                 LoadViewBag(this);
                 UserCookie.UpdateUserCookie(this.UserState);
