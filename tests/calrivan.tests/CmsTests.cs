@@ -88,11 +88,12 @@ namespace calrivan.tests
             var started = TestSite.Result(Kjs("UpdateStudyHour").UpdateStudyHour(new ProTrainGradeDetail { TrainGradeId = gradeId, AttendHour = 0.5m }, 0));
             var detailId = (int)started.MapData["TrainGradeDetailId"];
             Assert.False(TestSite.Result(Kjs("UpdateStudyHour").UpdateStudyHour(new ProTrainGradeDetail { Id = detailId, TrainGradeId = gradeId, AttendHour = 1.5m, CurrentPoint = "600" }, 1)).HasError);
+            Kjs("LessonDetail").LessonDetail(null, 1, 1);    // 编号同为 1 的课程章节，浏览记录与课程分开
             using (var db = new EntityHrContainer())
             {
                 ProTrainGrade grade = db.ProTrainGrade.Find(gradeId);
                 Assert.Equal("1.5 complete " + userId, grade.AttendHour.Value.ToString("0.#") + " " + grade.GradeStatusCode + " " + grade.AccountId);
-                Assert.Equal("跨境店铺运营实战", db.ProHistoryRecord.Single(h => h.UserId == userId).RecordName);
+                Assert.Equal(new[] { "公开课 速卖通开店入门", "活动课程 跨境店铺运营实战" }, db.ProHistoryRecord.Where(h => h.UserId == userId).Select(h => h.RecordType + " " + h.RecordName).AsEnumerable().OrderBy(r => r, StringComparer.Ordinal));
             }
         }
 

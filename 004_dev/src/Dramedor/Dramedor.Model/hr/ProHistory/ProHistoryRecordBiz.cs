@@ -56,9 +56,9 @@ namespace calrivan.model.hr
                 {
                     if (userOperator != null)
                     {
-                        if (Type == "Train")
+                        if (Type == "Train" || Type == EnumResType.kcfw.ToString())        //门户的课程
                             Type = "活动课程";
-                        else if (Type == "Lesson")
+                        else if (Type == "Lesson" || Type == EnumResType.kczj.ToString())  //门户的课程章节
                             Type = "公开课";
                         else
                             Type = "活动考试";
