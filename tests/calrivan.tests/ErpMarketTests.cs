@@ -291,8 +291,12 @@ namespace calrivan.tests
         {
             Sync(Account("cn1001"), "Aliexpress");
             HgTask task = SysSettingBiz.GetSysSettingRemindPayment();
-            OperateResult saved = Result<OrderController>("Order", "OrderRemindPaymentEdit", c => (JsonResult)c.OrderRemindPaymentEdit(new ErpMessageTemplate { Content = "Dear [客户名称], order [订单号] ([订单金额]) awaits payment." }),
+            Func<ErpMessageTemplate, OperateResult> save = t => Result<OrderController>("Order", "OrderRemindPaymentEdit", c => (JsonResult)c.OrderRemindPaymentEdit(t),
                 "taskId", task.TaskId.ToString(), "RemindPaymentState", "on", "RemindTime", "30", "RemindOrderValue1", "1", "RemindOrderValue2", "100");
+            Assert.False(save(new ErpMessageTemplate { Content = "Please pay." }).HasError);
+            // 再次保存（页面只提交模板编号和内容）：标题不变，催付用新的内容
+            int templateId = ((ErpMessageTemplate)((ViewResult)Controller<OrderController>("Order", "OrderRemindPaymentEdit").OrderRemindPaymentEdit()).Model).TemplateId;
+            OperateResult saved = save(new ErpMessageTemplate { TemplateId = templateId, Content = "Dear [客户名称], order [订单号] ([订单金额]) awaits payment." });
             Assert.False(saved.HasError, saved.Message);
             Assert.Equal("1-100", AutoOperationOrder.GetSysSettingValueByGroupAndKey("RemindPayment", "RemindOrderValue"));
             Assert.True(TaskBiz.GetAllEnterpriseTask().Single(e => e.EnterpriseCode == WebSite.CurrentEnterpriseCode).Task.Single(t => t.TaskId == task.TaskId).IsActive);
@@ -328,6 +332,11 @@ namespace calrivan.tests
 
             HgTask task = SysSettingBiz.GetSysSettingOrderEvaluationt();
             Result<OrderController>("Order", "OrderAutoEvaluationEdit", c => (JsonResult)c.OrderAutoEvaluationEdit(new ErpMessageTemplate { Content = "Thanks!" }), "taskId", task.TaskId.ToString(), "score", "4");
+            int templateId = ((ErpMessageTemplate)((ViewResult)Controller<OrderController>("Order", "OrderAutoEvaluationEdit").OrderAutoEvaluationEdit()).Model).TemplateId;
+            Result<OrderController>("Order", "OrderAutoEvaluationEdit", c => (JsonResult)c.OrderAutoEvaluationEdit(new ErpMessageTemplate { TemplateId = templateId, Content = "Thanks again!" }), "taskId", task.TaskId.ToString(), "score", "4");
+            // 再次保存：按标题找到的仍是这个模板，仍启用，内容为新的
+            var template = (ErpMessageTemplate)((ViewResult)Controller<OrderController>("Order", "OrderAutoEvaluationEdit").OrderAutoEvaluationEdit()).Model;
+            Assert.Equal(new object[] { templateId, true, "Thanks again!" }, new object[] { template.TemplateId, template.IsActive, template.Content });
             Assert.Equal("4", AutoOperationOrder.GetSysSettingValueByGroupAndKey("AutoEvaluation", "EvaluationScore"));
             Assert.False(TaskBiz.GetAllEnterpriseTask().Single(e => e.EnterpriseCode == WebSite.CurrentEnterpriseCode).Task.Single(t => t.TaskId == task.TaskId).IsActive);
         }

@@ -282,8 +282,7 @@ namespace calrivan.ui.erp
                         }
                         else
                         {
-                            var entity = erpContext.Entry<ErpMessageTemplate>(template);
-                            entity.State = EntityState.Modified;
+                            erpContext.ErpMessageTemplate.Find(template.TemplateId).Content = template.Content;
                         }
                         erpContext.SaveChanges();
                     }

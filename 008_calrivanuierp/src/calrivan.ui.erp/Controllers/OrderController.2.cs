@@ -140,7 +140,7 @@ namespace calrivan.ui.erp
                         }
                         else
                         {
-                            hgDb.Entry(template).State = System.Data.Entity.EntityState.Modified;
+                            hgDb.ErpMessageTemplate.Find(template.TemplateId).Content = template.Content;
                         }
                         hgDb.SaveChanges();
 
