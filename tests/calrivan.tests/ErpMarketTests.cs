@@ -169,6 +169,12 @@ namespace calrivan.tests
             Assert.Equal(new[] { "110000000002-2000000002", "110000000001-2000000001" }, list.Select(o => o.RelationId).ToArray());
             var found = (PagedList<OrderViewEntity>)((PartialViewResult)Controller<EbayOrderController>("EbayOrder", "Index", "txtOrderNO", list[1].OrderNo).Index()).Model;
             Assert.Equal("Mike Jones", found.Single().Contact);
+            // 列表（共用速卖通的视图）中 eBay 订单的留言、配送链接指向订单管理中服务任一平台订单的动作
+            string links = File.ReadAllLines(Path.Combine(TestSite.SitePath, "Views", "AliexpressOrder", "_indexSearchPost.cshtml")).Single(l => l.Contains("\"/ebayorder\""));
+            Assert.Contains("@order/viewonlineorder/@o.OrderId", links);
+            Assert.Contains("@order/editdelivery?orderId=@o.OrderId", links);
+            Assert.Equal(list[1].RelationId, ((ErpOrder)((ViewResult)Controller<OrderController>("Order", "ViewOnlineOrder").ViewOnlineOrder(list[1].OrderId)).ViewBag.OrderObject).RelationId);
+            Assert.Equal(list[1].OrderId, ((ErpOrder)((PartialViewResult)Controller<OrderController>("Order", "EditDelivery").EditDelivery(list[1].OrderId)).ViewBag.OrderObject).OrderId);
         }
 
         [Fact]
