@@ -131,7 +131,12 @@ namespace calrivan.tests
         [Fact]
         public void SiteMessageReplyComesBackFromTheMarketplace()
         {
-            Assert.False(Result<AliexpressOrderController>("AliexpressOrder", "LoadMessage", c => c.LoadMessage()).HasError);
+            Func<int> count = () => { using (var db = new EntityErpContainer()) return db.ErpMessage.Count(m => m.RelationType == "Aliexpress"); };
+            int before = count();
+            string loaded = Result<AliexpressOrderController>("AliexpressOrder", "LoadMessage", c => c.LoadMessage()).Message;
+            // 每个账号的结果：示例的第一个账号有站内信，第二个没有
+            Assert.Contains("demo-aliexpress：同步了" + (count() - before) + "条新留言", loaded);
+            Assert.Contains("demo-aliexpress-2：同步了0条新留言", loaded);
             Assert.Equal("留言内容不允许为空", Result<AliexpressOrderController>("AliexpressOrder", "InsertMessage", c => c.InsertMessage("c-us2001"), "content", " ").Message);
             OperateResult reply = Result<AliexpressOrderController>("AliexpressOrder", "InsertMessage", c => c.InsertMessage("c-us2001"), "content", "Yes, black is available.");
             Assert.False(reply.HasError, reply.Message);
@@ -180,7 +185,7 @@ namespace calrivan.tests
         [Fact]
         public void InboxListsReadsAndAnswersBuyerMessagesAndEbayNotices()
         {
-            Assert.False(Result<OrderMessageController>("OrderMessage", "LoadMessage", c => c.LoadMessage()).HasError);
+            Assert.Contains("demo-aliexpress-2：同步了0条新留言", Result<OrderMessageController>("OrderMessage", "LoadMessage", c => c.LoadMessage()).Message);
             var groups = (PagedList<AliexpressMessageEntity>)((ViewResult)Controller<OrderMessageController>("OrderMessage", "Index").Index()).Model;
             Assert.Subset(new HashSet<string>(groups.Select(g => g.GroupKey)), new HashSet<string> { "c-ru1001", "c-us2001" });
             var unread = (PagedList<AliexpressMessageEntity>)((PartialViewResult)Controller<OrderMessageController>("OrderMessage", "Index", "hidStatus", "notRead").Index()).Model;

@@ -148,6 +148,7 @@ namespace calrivan.ui.erp.Controllers.erp
             try
             {
                 var accounts = ApiUserBiz.GetCurrentApiUserList(UserState).Where(u => u.UserFrom == "Aliexpress").ToList();
+                var messages = "";
                 foreach (var account in accounts)
                 {
                     opResult = SyncMessageBiz.SyncMessages(account, "Aliexpress");
@@ -155,7 +156,9 @@ namespace calrivan.ui.erp.Controllers.erp
                     {
                         return Json(opResult);
                     }
+                    messages += account.UserName + "：" + opResult.Message + "<br/>";
                 }
+                opResult.Message = messages;
             }
             catch (Exception ex)
             {

@@ -149,6 +149,7 @@ namespace calrivan.ui.erp.Controllers.sync
             try
             {
                 List<ErpApiUser> _APIUsers = ApiUserBiz.GetAPIUserListByType(syncSource);
+                string _messages = "";
                 foreach (var user in _APIUsers)
                 {
                     _result = SyncMessageBiz.SyncMessages(user, syncSource);
@@ -156,7 +157,9 @@ namespace calrivan.ui.erp.Controllers.sync
                     {
                         return Json(_result);
                     }
+                    _messages += user.UserName + "：" + _result.Message + "<br/>";
                 }
+                _result.Message = _messages;
             }
             catch (Exception e)
             {
