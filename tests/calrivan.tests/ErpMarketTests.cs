@@ -356,6 +356,7 @@ namespace calrivan.tests
         public void TranslationAnswersEachLine()
         {
             Assert.Equal("Hello\nThank you\n", Controller<OrderController>("Order", "BaiduTranslateApi").BaiduTranslateApi("你好\n谢谢", "zh", "en").Data);
+            Assert.Equal("Phone case & Bluetooth earphone + 1\n", Controller<OrderController>("Order", "BaiduTranslateApi").BaiduTranslateApi("手机壳 & 蓝牙耳机 + 1", "zh", "en").Data);
         }
 
         #region 辅助

@@ -339,7 +339,7 @@ namespace calrivan.ui.erp
 
             String url = System.Configuration.ConfigurationManager.AppSettings["BaiduTranslateUrl"];
 
-            string queryStr = "q=" + query + "&client_id=YOUR_CLIENT_ID&from=" + from + "&to=" + to;
+            string queryStr = "q=" + HttpUtility.UrlEncode(query) + "&client_id=YOUR_CLIENT_ID&from=" + from + "&to=" + to;
 
             var result = calrivan.tools.BaiduTranslateApi.request(url, queryStr);
             var json = Newtonsoft.Json.Linq.JObject.Parse(result);
