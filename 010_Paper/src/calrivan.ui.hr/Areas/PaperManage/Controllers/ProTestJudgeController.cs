@@ -210,7 +210,24 @@ namespace calrivan.ui.hr.PaperManage
 
             //解析题目
             List<UserAnserJudge> datajudge = JsonConvert.DeserializeObject<List<UserAnserJudge>>(datalist);
+            ProTestGrade gmodel = GetJudgeGrade(datajudge, gradeid, trainid, pid, userid);
+            //保存试卷
+            opResult = ResExamBiz.SaveJudgeUserAnswer(spath, datajudge);
+            if (!opResult.HasError)
+            {
+                opResult = ResExamBiz.Stringsql(datajudge, gradeid);
+            }
 
+            if (!opResult.HasError)
+                opResult= ProTestGradeBiz.OpeateProTestUserGrade(gmodel, this.UserState);
+            return Json(opResult);
+        }
+
+        /// <summary>
+        /// 按答题卡各题的评分算出成绩：得分、正确率、是否通过
+        /// </summary>
+        private static ProTestGrade GetJudgeGrade(List<UserAnserJudge> datajudge, string gradeid, long? trainid, long? pid, long? userid)
+        {
             //重新计算分数
             int rights = datajudge.Where(p => p.JudgeResult == "right").Count();
             int totalnum = datajudge.Count;
@@ -235,16 +252,7 @@ namespace calrivan.ui.hr.PaperManage
             gmodel.TrainId = trainid.Value;
             gmodel.AccountId = userid.Value;
             gmodel.LastUpdateTime = DateTime.Now;
-            //保存试卷
-            opResult = ResExamBiz.SaveJudgeUserAnswer(spath, datajudge);
-            if (!opResult.HasError)
-            {
-                opResult = ResExamBiz.Stringsql(datajudge, gradeid);
-            }
-
-            if (!opResult.HasError)
-                opResult= ProTestGradeBiz.OpeateProTestUserGrade(gmodel, this.UserState);
-            return Json(opResult);
+            return gmodel;
         }
 
         [HttpPost]
@@ -273,14 +281,7 @@ namespace calrivan.ui.hr.PaperManage
                 //按答题卡的新得分更新成绩与是否通过
                 string message;
                 List<UserAnserJudge> datajudge = ResExamBiz.GetUserAnswer(spath, out message);
-                ProTestGrade gmodel = new ProTestGrade();
-                gmodel.GradeRate = datajudge.Count > 0 ? (decimal)datajudge.Count(p => p.JudgeResult == "right") / datajudge.Count : 0;
-                gmodel.GradeScore = datajudge.Sum(p => p.JudgeScore);
-                gmodel.GradeId = gradeid;
-                gmodel.IsPass = gmodel.GradeScore >= ProTrainBiz.GetProTrainTestByPid(trainid.Value, pid.Value).PassGradeScore ? "Y" : "N";
-                gmodel.AccountId = userid.Value;
-                gmodel.LastUpdateTime = DateTime.Now;
-                opResult = ProTestGradeBiz.OpeateProTestUserGrade(gmodel, this.UserState);
+                opResult = ProTestGradeBiz.OpeateProTestUserGrade(GetJudgeGrade(datajudge, gradeid, trainid, pid, userid), this.UserState);
             }
             return Json(opResult);
         }
