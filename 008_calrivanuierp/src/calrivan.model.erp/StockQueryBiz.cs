@@ -48,10 +48,12 @@ namespace calrivan.model.erp
         internal static string FillProduct(EntityErpContainer db, dynamic line)
         {
             int productId = line.ProductId;
-            if (productId > 0 && string.IsNullOrEmpty((string)line.ProductName))
-                line.ProductName = db.ErpProduct.Where(p => p.ProductId == productId).Select(p => p.ProductName).FirstOrDefault();
-            if (line.ProductId > 0)
+            if (productId > 0)
+            {
+                if (string.IsNullOrEmpty((string)line.ProductName))
+                    line.ProductName = db.ErpProduct.Where(p => p.ProductId == productId).Select(p => p.ProductName).FirstOrDefault();
                 return null;
+            }
             string sku = line.Sku;
             ErpProductSpec spec = db.ErpProductSpec.FirstOrDefault(s => s.Sku == sku);
             ErpProduct product = spec != null ? db.ErpProduct.Find(spec.ProductId) : db.ErpProduct.FirstOrDefault(p => p.Sku == sku);
