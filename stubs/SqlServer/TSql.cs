@@ -108,7 +108,7 @@ namespace stubs.SqlServer
             code = Regex.Replace(code, @"\bdelete\s+(?!from\b)(?=\w+\s+where\b)", "delete from ", Options);    // DELETE 表 WHERE
             code = Regex.Replace(code, @"\b(update\s+(\w+)\s+set\b[\s\S]*?\bfrom\s+)\2\s*,\s*", "$1", Options);   // UPDATE 表 SET .. FROM 表, (..) 别名
             code = Regex.Replace(code, @"\bISNULL\s*\(", "IFNULL(", Options);
-            code = Regex.Replace(code, @"\bCONVERT\s*\(\s*n?(?:var)?char\s*\(\s*(\d+)\s*\)\s*,", "CONVERT($1,", Options);   // CONVERT(char(n), x, 样式) -> CONVERT(n, x, 样式)
+            code = Regex.Replace(code, @"\bCONVERT\s*\(\s*n?(?:var)?char\s*\(\s*(\d+)\s*\)\s*,", "CONVERT($1 COLLATE RTRIM,", Options);   // CONVERT(char(n), x, 样式) -> CONVERT(n, x, 样式)，比较时同 SQL Server 不计尾部空格
             code = Regex.Replace(code, @"(?<=[^;\s])([ \t]*\r?\n\s*)(?=(?:update|insert|delete)\s)", ";$1", Options);   // 换行分隔、无 ; 的一批语句
             code = Regex.Replace(code, @"(?<=[^;\s])(\s+)(?=delete\s+from\s+\w+\s+where\b)", ";$1", Options);   // 空格分隔、无 ; 的 DELETE
             if (master)

@@ -356,6 +356,12 @@ namespace calrivan.tests
                 Assert.Equal(new[] { "BT-001", "CASE-01" }, new[] { sheet.GetRow(3).GetCell(1).StringCellValue, sheet.GetRow(4).GetCell(1).StringCellValue });
             }
             Assert.True(TestSite.Result(Post<ReportController>("Report", "ExportProductSalesRankExcel", "sku", "BT-001", "pageKey", "Nope", "viewName", "Nope").ExportProductSalesRankExcel()).HasError);
+            // 按付款时间导出一天的范围：含当天付款的（付款时间的前 11 个字符尾部有空格）
+            var rank = TestSite.Result(Post<ReportController>("Report", "ExportProductSalesRankExcel", "sku", "BT-001", "pageKey", "Report/ErpProductSalesReport", "viewName", "ProductSales",
+                "hidChoose", "PaymentDate", "txtDateBegin", "2026-12-01", "txtDateEnd", "2026-12-01").ExportProductSalesRankExcel());
+            Assert.False(rank.HasError, rank.Message);
+            using (FileStream stream = File.OpenRead(WebSite.EnterpricePhysicalPath + "/Tem/" + user.User.UserId + "/" + rank.ResultObject))
+                Assert.Equal("BT-001", new HSSFWorkbook(stream).GetSheetAt(0).GetRow(3).GetCell(1).StringCellValue);
         }
 
         [Fact]
