@@ -117,6 +117,10 @@ namespace Upgrade
             btnNext.IsEnabled = false;
             btnSelectFolder.IsEnabled = false;
 
+            if (mDataTimer != null)
+            {
+                mDataTimer.Stop();
+            }
             mDataTimer = new DispatcherTimer();
             mDataTimer.Interval = new TimeSpan(0, 0, 1);
             mDataTimer.Tick += new EventHandler(mDataTimer_Tick);
