@@ -75,23 +75,33 @@ namespace Upgrade
 
         private void DoUnZipThread(string sourceFolder, string zipFile)
         {
-            using (ZipFile zip = ZipFile.Read(zipFile))
+            try
             {
-                unzipByte = 0;
-                totalBytes = zip.Entries.Sum(e => e.UncompressedSize);
-                this.prUnzipProgress.Dispatcher.Invoke(new Action(() =>
-                    {
-                        this.prUnzipProgress.Minimum = 0;
-                        this.prUnzipProgress.Maximum = totalBytes;
-                    }));
-                zip.ExtractProgress += (zip_ExtractProgress);
-                zip.ExtractAll(sourceFolder, ExtractExistingFileAction.OverwriteSilently);
-            }
+                using (ZipFile zip = ZipFile.Read(zipFile))
+                {
+                    unzipByte = 0;
+                    totalBytes = zip.Entries.Sum(e => e.UncompressedSize);
+                    this.prUnzipProgress.Dispatcher.Invoke(new Action(() =>
+                        {
+                            this.prUnzipProgress.Minimum = 0;
+                            this.prUnzipProgress.Maximum = totalBytes;
+                        }));
+                    zip.ExtractProgress += (zip_ExtractProgress);
+                    zip.ExtractAll(sourceFolder, ExtractExistingFileAction.OverwriteSilently);
+                }
 
-            minWindow.Dispatcher.Invoke(new Action(() =>
+                minWindow.Dispatcher.Invoke(new Action(() =>
+                {
+                    minWindow.ShowUpgradeForm();
+                }));
+            }
+            catch (ThreadAbortException)
             {
-                minWindow.ShowUpgradeForm();
-            }));
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("释放安装数据包失败，请检查磁盘空间或文件是否被占用后重新安装！  [" + ex.Message + "]", "系统安装出现错误", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
         }
 
         void zip_ExtractProgress(object sender, ExtractProgressEventArgs e)
