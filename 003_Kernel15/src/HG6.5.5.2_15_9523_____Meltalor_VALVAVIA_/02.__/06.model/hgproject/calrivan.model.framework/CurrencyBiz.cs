@@ -225,7 +225,7 @@ namespace calrivan.model.framework
         {
             var curR = fromRate/ cnyRate;
             var toR = toRate / cnyRate;
-            return fromValue / curR * toR;
+            return fromValue * curR / toR;
         }
 
         /// <summary>
@@ -246,7 +246,7 @@ namespace calrivan.model.framework
                 var cur = db.HgCurrency.Find(fromCurrencyName);
                 var toC = db.HgCurrency.Find(toCurrencyName);
                 
-                if (toC != null)
+                if (toC != null && cur != null)
                 {
                     return ToCurrency(cur.MiddleRate.Value, cnyRate, fromValue, toC.MiddleRate.Value);
                     
