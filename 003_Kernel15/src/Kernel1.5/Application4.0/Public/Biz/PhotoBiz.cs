@@ -65,7 +65,10 @@ namespace calrivan.model.framework
 
                 using (Stream photoDataStream = new System.IO.FileStream(sourceUrl, System.IO.FileMode.Open, System.IO.FileAccess.Read))//：将图像的所有数据读到流对象中
                 {
-                    sourceImg = Image.FromStream(photoDataStream);//： 可以从流对象中创建出图像
+                    using (Image streamImg = Image.FromStream(photoDataStream))//： 可以从流对象中创建出图像
+                    {
+                        sourceImg = new Bitmap(streamImg);
+                    }
                     photoDataStream.Close();
                 }
 
