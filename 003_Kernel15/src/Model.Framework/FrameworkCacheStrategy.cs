@@ -95,6 +95,7 @@ namespace calrivan.model.framework
                 catch (Exception ex)
                 {
                     ex.ToOperateResult();
+                    return null;
                 }
                 return list;
             }
