@@ -63,6 +63,13 @@ namespace calrivan.model.framework
                     return null;
                 }
 
+                DateTime loginTime;
+                if (!DateTime.TryParse(jO.Property("LoginTime").Value.ToString(), out loginTime)
+                    || DateTime.Now - loginTime > new TimeSpan(0, 1, 0, 0))
+                {
+                    return null;
+                }
+
                 var enterpriseCode = jO.Property("EnterpriseCode").Value.ToString();
                 var databaseName = jO.Property("DatabaseName").Value.ToString();
 
