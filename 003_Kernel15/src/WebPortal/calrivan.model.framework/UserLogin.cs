@@ -27,7 +27,7 @@ namespace calrivan.model.framework
                 using (EntityFrameworkContainer entities = new EntityFrameworkContainer())
                 {
                     var user = entities.HgUser.FirstOrDefault(u => u.LoginName == loginName);
-                    if (user == null)
+                    if (user == null || string.IsNullOrEmpty(loginName))
                     {
                         re.HasError = true;
                         re.Message = "当前用户名不存在";
