@@ -197,9 +197,13 @@ namespace calrivan.model.framework
                         c.HgColumnOption.Add(u);
                     }
 
-                    c.Database.ExecuteSqlCommand("delete from HgColumnOption where TableName=@tableName and ColumnName=@columnName and AllowEdit=1",
-                        new SqlParameter("@tableName", tableName), new SqlParameter("@columnName", columnName));
-                    c.SaveChanges();
+                    using (var tran = c.Database.BeginTransaction())
+                    {
+                        c.Database.ExecuteSqlCommand("delete from HgColumnOption where TableName=@tableName and ColumnName=@columnName and AllowEdit=1",
+                            new SqlParameter("@tableName", tableName), new SqlParameter("@columnName", columnName));
+                        c.SaveChanges();
+                        tran.Commit();
+                    }
                     FrameworkCacheStrategy.ColumnOptionCache.ClearCache(tableName, columnName);
                 }
             }
