@@ -261,6 +261,7 @@ namespace calrivan.model.framework
                         });
                     }
 
+                    var transaction = dbContext.Database.BeginTransaction();
                     //删除角色关联的权限
                     dbContext.Database.ExecuteSqlCommand("delete from HgRolePermission where RoleId = @roleId", new SqlParameter("@roleId", roleId));
 
@@ -281,6 +282,7 @@ namespace calrivan.model.framework
 
                     //保存集合
                     dbContext.SaveChanges();
+                    transaction.Commit();
                 }
             }
             catch (Exception ex)
@@ -312,6 +314,7 @@ namespace calrivan.model.framework
                         operateResult.Message = string.Format("未发现编号为[{0}]的角色", roleId);
                         return operateResult;
                     }
+                    var transaction = dbContext.Database.BeginTransaction();
                     //删除角色关联的权限
                     dbContext.Database.ExecuteSqlCommand("delete from HgRolePermission where RoleId = @roleId", new SqlParameter("@roleId", roleId));
 
@@ -338,6 +341,7 @@ namespace calrivan.model.framework
 
                     //保存集合
                     dbContext.SaveChanges();
+                    transaction.Commit();
                 }
             }
             catch (Exception ex)
