@@ -203,6 +203,8 @@ namespace calrivan.model.framework
                         return opResult;
                     }
 
+                    var tran = c.Database.BeginTransaction();
+
                     //删除操作 编号为当前组织编号的子组织
                     if (dept.HasChild == true)
                     {
@@ -235,6 +237,7 @@ namespace calrivan.model.framework
                     c.HgOperateLog.Add(log);
 
                     c.SaveChanges();
+                    tran.Commit();
                 }
             }
             catch (Exception ex)
