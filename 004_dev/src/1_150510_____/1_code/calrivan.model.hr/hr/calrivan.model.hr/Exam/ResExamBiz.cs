@@ -261,14 +261,17 @@ namespace calrivan.model.hr
                     else
                     {
 
-                        for (int i = 0; i < arrays1.Length; i++)
+                        if (!arrays2.Any(p => !arrays1.Contains(p)))
                         {
-                            if (arrays2.Contains(arrays1[i]))
+                            for (int i = 0; i < arrays1.Length; i++)
                             {
-                                UserGetScore = UserGetScore + spase;
+                                if (arrays2.Contains(arrays1[i]))
+                                {
+                                    UserGetScore = UserGetScore + spase;
+                                }
                             }
                         }
-                        isRight = "part";
+                        isRight = UserGetScore > 0 ? "part" : "error";
                     }
                 }
             }
@@ -1235,6 +1238,7 @@ namespace calrivan.model.hr
                                     }
                                     int questionNum = 0;
                                     decimal TotalScore = 0;
+                                    bool paperError = false;
                                     foreach (var item in paperNodeList)
                                     {
                                         List<RandomPaperItem> itemnew = GetQuestionByItem(ResPaperItemList.Where(p => p.PaperNodeId == item.PaperNodeId).ToList(), ref RandomPaperListClone);
@@ -1340,22 +1344,22 @@ namespace calrivan.model.hr
                                             }
                                             else
                                             {
-                                                result.HasError = true;
+                                                paperError = true;
                                                 hasError2 = true;
                                             }
                                         }
 
                                     }
-                                    if (!result.HasError)
+                                    if (!result.HasError && !paperError)
                                     {
                                         paper.ExamPaperInfo.TotalScore = TotalScore;
                                         paper.ExamPaperInfo.QuestionNum = questionNum;
                                         paper.PaperBodyInfo = paperNodeList;
                                         totalScore = questionNum;
                                         totalScoreDesign = TotalScore;
-                                        result = ResExamBiz.SaveJson(url, paper, newJsonGuidFileName.Trim() + ".json");
+                                        OperateResult saveResult = ResExamBiz.SaveJson(url, paper, newJsonGuidFileName.Trim() + ".json");
 
-                                        if (!result.HasError)
+                                        if (!saveResult.HasError)
                                         {
                                             //生成试卷成功
                                             oncenum++;
@@ -1375,7 +1379,15 @@ namespace calrivan.model.hr
                                             errornum++;
                                         }
                                     }
+                                    else if (paperError)
+                                    {
+                                        errornum++;
+                                    }
 
+                                }
+                                if (oncenum == 0 && errornum > 0)
+                                {
+                                    result.HasError = true;
                                 }
                             }
                             else
