@@ -344,8 +344,8 @@ namespace calrivan.model.hr
                         {
                             var trainLessonCount = db.ProTrainLesson.Where(w => w.TrainId == test.TrainId).ToList().Count();
 
-                            sqlStr.AppendFormat(" delete ProTrainGradeDetail where TrainGradeId in (select TrainGradeId from ProTrainGrade where TrainId=@trainId);"); //删除培训班成绩明细
-                            sqlStr.AppendFormat(" delete dbo.ProTrainGrade where TrainId=@trainId;"); //删除培训班成绩
+                            sqlStr.AppendFormat(" delete ProTrainGradeDetail where TrainGradeId in (select TrainGradeId from ProTrainGrade where TrainId=@trainId and LessonId=@lessonId);"); //删除培训班成绩明细
+                            sqlStr.AppendFormat(" delete dbo.ProTrainGrade where TrainId=@trainId and LessonId=@lessonId;"); //删除培训班成绩
                             sqlStr.AppendFormat(" delete dbo.ProTrainLesson where LessonId=@lessonId;"); //删除要课程设置信息
 
                             if (trainLessonCount <= 1)
