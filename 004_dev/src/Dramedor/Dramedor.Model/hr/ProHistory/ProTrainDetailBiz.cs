@@ -285,6 +285,7 @@ namespace calrivan.model.hr
             }
             catch (Exception)
             {
+                calrivan = null;
             }
             return calrivan;
         }
