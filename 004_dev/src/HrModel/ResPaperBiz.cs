@@ -439,12 +439,14 @@ namespace calrivan.model.hr
                         strSql.AppendFormat(" DELETE FROM ResPaper WHERE PaperId=@PaperId;");
                         strSql.AppendFormat("DELETE dbo.ProGrade where TrainId=@trainId;");
                         int number =0;
+                        int baseLength = strSql.Length;
                         //获得当前试卷的关联活动
                         List<ProTrainTest> list = context.ProTrainTest.Where(w => w.PaperId == item.PaperId).ToList();
                         foreach (ProTrainTest test in list)
                         {
-                          var  number2 = context.ProTrainTest.Where(w => w.TrainId == test.TrainId).Count();
-                          if (number2 <= 1)
+                          strSql.Length = baseLength;
+                          var  number2 = context.ProTrainTest.Where(w => w.TrainId == test.TrainId && w.PaperId != item.PaperId).Count();
+                          if (number2 < 1)
                           {
                               strSql.AppendFormat(" DELETE dbo.ProHistoryRecord where RecordType='活动考试' and TypeCodeId=@trainId;");
                               strSql.AppendFormat(" delete dbo.ProHistoryRecord where RecordType='活动课程' and TypeCodeId=@trainId;");
