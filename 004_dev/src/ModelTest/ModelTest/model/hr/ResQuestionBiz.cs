@@ -636,7 +636,7 @@ namespace calrivan.model.hr
                         else
                             rowNYR.QuestionText = row.Field<string>("试题内容");
 
-                        if (dQInfo.Columns.Contains("试题目录") && row.Field<string>("试题目录").Trim() != "")
+                        if (dQInfo.Columns.Contains("试题目录") && !string.IsNullOrWhiteSpace(row.Field<string>("试题目录")))
                         {
                             var CatalogNameTree = row.Field<string>("试题目录");
                             if (CatalogNameTree.Contains("/") || CatalogNameTree.Contains("\\"))
@@ -680,7 +680,7 @@ namespace calrivan.model.hr
                         }
                         if (dQInfo.Columns.Contains("答题时间") && row.Field<string>("答题时间") != null)
                         {
-                            rowNYR.ExamTime = row.Field<short>("答题时间");
+                            rowNYR.ExamTime = Convert.ToInt16(row.Field<string>("答题时间"));
                         }
                         if (dQInfo.Columns.Contains("难度") && row.Field<string>("难度") != null)
                         {
@@ -694,11 +694,11 @@ namespace calrivan.model.hr
                         }
                         if (dQInfo.Columns.Contains("上级试题编号") && row.Field<string>("上级试题编号") != null)
                         {
-                            rowNYR.ParentQuestionId = row.Field<int>("上级试题编号");
+                            rowNYR.ParentQuestionId = Convert.ToInt32(row.Field<string>("上级试题编号"));
                         }
                         if (dQInfo.Columns.Contains("每选项得扣分") && row.Field<string>("每选项得扣分") != null)
                         {
-                            rowNYR.EachOptionScore = row.Field<decimal>("每选项得扣分");
+                            rowNYR.EachOptionScore = Convert.ToDecimal(row.Field<string>("每选项得扣分"));
                         }
                         if (dQInfo.Columns.Contains("试题解析") && row.Field<string>("试题解析") != null)
                         {
@@ -716,7 +716,7 @@ namespace calrivan.model.hr
                         }
                         if (dQInfo.Columns.Contains("分数") && row.Field<string>("分数") != null)
                         {
-                            rowNYR.Score = row.Field<decimal>("分数");
+                            rowNYR.Score = Convert.ToDecimal(row.Field<string>("分数"));
                         }
                         if (dQInfo.Columns.Contains("答案") && row.Field<string>("答案") != null)
                         {
@@ -731,6 +731,8 @@ namespace calrivan.model.hr
                         rowNYR.ModifyTime = DateTime.Now;
                         if (IsEdit)
                         {
+                            if (isExist)
+                                dbEntry.Entry(rowNYR).State = EntityState.Detached;
                             continue;
                         }
                         if (isExist)
@@ -762,6 +764,7 @@ namespace calrivan.model.hr
             catch (DbEntityValidationException ex)
             {
                 operateResult = ex.ToOperateResult();
+                operateResult.HasError = true;
                 operateResult.Message = "程序导入出现异常：" + ex.Message;
             }
             if (errCount > 0)
@@ -769,7 +772,7 @@ namespace calrivan.model.hr
                 operateResult.HasError = true;
                 operateResult.Message = sbErrorLists.ToString();
             }
-            else
+            else if (!operateResult.HasError)
             {
                 operateResult.Message = string.Format("成功录入{0}条，更新{1}条", sucessCount, EditSucessCount);
             }
