@@ -945,7 +945,7 @@ namespace calrivan.model.hr
             {
                 using (var conn = new EntityHrContainer())
                 {
-                    var proTrainLesson = conn.ProTrainLesson.Find(id);
+                    var proTrainLesson = conn.ProTrainLesson.Find((long)id);
                     if (proTrainLesson == null)
                     {
                         result.HasError = true;
