@@ -22,14 +22,14 @@ namespace calrivan.model.hr
             using (EntityHrContainer ser = new EntityHrContainer())
             {
                 StringBuilder sbsql = new StringBuilder();
-                sbsql.AppendFormat(" select top {0} * from (  select top {0} ProTrain.TrainName,ProTrainType.ProItem,ProTrainTest.* from ProTrain ", top);
+                sbsql.AppendFormat(" select {0} * from (  select {0} ProTrain.TrainName,ProTrainType.ProItem,ProTrainTest.* from ProTrain ", top > 0 ? "top " + top : "");
                 sbsql.Append(" join  ProTrainAccount on ProTrain.TrainId=ProTrainAccount.TrainId ");
                 sbsql.Append(" join ProTrainTest on ProTrain.TrainId=ProTrainTest.TrainId");
                 sbsql.Append(" join  ProTrainType on ProTrainType.TrainTypeId=ProTrain.TrainTypeId ");
                 sbsql.Append(" where   GETDATE() between ProTrain.BeginTime and  ProTrain.EndTime and  ProTrainAccount.OwnerTypeCode=1  and OwnerId=" + operateUser.User.UserId);
                 sbsql.AppendFormat(" and  ProItem='test'");
                 sbsql.Append(" union  ");
-                sbsql.AppendFormat(" select top {0} ProTrain.TrainName,ProTrainType.ProItem,ProTrainTest.* from ProTrain ", top);
+                sbsql.AppendFormat(" select {0} ProTrain.TrainName,ProTrainType.ProItem,ProTrainTest.* from ProTrain ", top > 0 ? "top " + top : "");
                 sbsql.Append(" join ProTrainTest on ProTrain.TrainId=ProTrainTest.TrainId");
                 sbsql.Append(" join ProTrainType on ProTrainType.TrainTypeId=ProTrain.TrainTypeId ");
                 sbsql.AppendFormat(" where  GETDATE() between ProTrain.BeginTime and  ProTrain.EndTime and  exists( select DeptIdPath from   ProTrainAccount join HgDept on HgDept.DeptId=ProTrainAccount.OwnerId where ProTrainAccount.TrainId=ProTrain.TrainId and OwnerTypeCode=2  and  ({0} )  and  ProItem='{1}') ) as Temp order by BeginTime desc", GetSearchOrginStr(operateUser.Dept.DeptIdPath), "test");
@@ -42,13 +42,13 @@ namespace calrivan.model.hr
             using (EntityHrContainer ser = new EntityHrContainer())
             {
                 StringBuilder sbsql = new StringBuilder();
-                sbsql.AppendFormat(" select top {0} * from ( select top {0} ProTrain.TrainName,ProTrainType.ProItem,ProTrain.BeginTime,ProTrain.EndTime,ProTrain.TrainId from ProTrain ", top);
+                sbsql.AppendFormat(" select {0} * from ( select {0} ProTrain.TrainName,ProTrainType.ProItem,ProTrain.BeginTime,ProTrain.EndTime,ProTrain.TrainId from ProTrain ", top > 0 ? "top " + top : "");
                 sbsql.Append(" join  ProTrainAccount on ProTrain.TrainId=ProTrainAccount.TrainId ");
                 sbsql.Append(" join  ProTrainType on ProTrainType.TrainTypeId=ProTrain.TrainTypeId ");
                 sbsql.Append(" where   GETDATE() between ProTrain.BeginTime and  ProTrain.EndTime and ProTrainAccount.OwnerTypeCode=1  and OwnerId=" + operateUser.User.UserId);
                 sbsql.AppendFormat(" and  ProItem='{0}'", "lesson");
                 sbsql.Append(" union  ");
-                sbsql.AppendFormat(" select top {0} ProTrain.TrainName,ProTrainType.ProItem,ProTrain.BeginTime,ProTrain.EndTime,ProTrain.TrainId from ProTrain ", top);
+                sbsql.AppendFormat(" select {0} ProTrain.TrainName,ProTrainType.ProItem,ProTrain.BeginTime,ProTrain.EndTime,ProTrain.TrainId from ProTrain ", top > 0 ? "top " + top : "");
                 sbsql.Append("    join  ProTrainType on ProTrainType.TrainTypeId=ProTrain.TrainTypeId   ");
                 sbsql.AppendFormat(" where  GETDATE() between ProTrain.BeginTime and  ProTrain.EndTime and  exists( select DeptIdPath from   ProTrainAccount join HgDept on HgDept.DeptId=ProTrainAccount.OwnerId where ProTrainAccount.TrainId=ProTrain.TrainId and OwnerTypeCode=2  and  ({0} )  and  ProItem='{1}') ) as Temp order by BeginTime desc", GetSearchOrginStr(operateUser.Dept.DeptIdPath), "lesson");
                 return ser.Database.SqlQuery<ProTrainManageTrainEntity>(sbsql.ToString()).ToList();
