@@ -114,7 +114,8 @@ namespace calrivan.model.hr
                     }
                 }
                 if (!string.IsNullOrEmpty(orderBy)) sb.Append(orderBy);
-                return db.Database.SqlQuery<TrainOrLessonEntity>(sb.ToString()).Take(top).ToList();
+                var query = db.Database.SqlQuery<TrainOrLessonEntity>(sb.ToString());
+                return top > 0 ? query.Take(top).ToList() : query.ToList();
             }
         }
 
