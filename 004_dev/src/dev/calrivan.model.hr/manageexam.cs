@@ -80,7 +80,7 @@ namespace calrivan.model.hr
                     }
                 }
 
-                var order = "ProTestGrade" + ".BeginTime desc";
+                var order = "ProTrainGrade" + ".BeginTime desc";
 
                 return db.Database.ProcedurePager<ProHistoryTrain>(sb.ToString(), order, pageIndex, pageSize);
             }
@@ -117,7 +117,7 @@ namespace calrivan.model.hr
                     }
                 }
 
-                var order = "ProTestGrade" + ".BeginTime desc";
+                var order = "ProTrain" + ".BeginTime desc";
 
                 return db.Database.ProcedurePager<ProHistoryActive>(sb.ToString(), order, pageIndex, pageSize);
             }
