@@ -137,6 +137,7 @@ namespace calrivan.model.hr
             }
             catch (Exception)
             {
+                Model = null;
                
             }
             return Model;
