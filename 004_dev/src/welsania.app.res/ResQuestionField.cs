@@ -45,7 +45,7 @@ namespace welsania.app.res
         public const string SelectAnswerScoreT = "ResQuestion.SelectAnswerScore";
 
         public const string EachOptionScore = "EachOptionScore";
-        public const string EachOptionScoreT = "ResQuestion.EachOptionScoreT";
+        public const string EachOptionScoreT = "ResQuestion.EachOptionScore";
 
         public const string AnswerNum = "AnswerNum";
         public const string AnswerNumT = "ResQuestion.AnswerNum";
@@ -87,7 +87,7 @@ namespace welsania.app.res
         public const string QuestionExt03 = "QuestionExt03";
         public const string QuestionExt03T = "ResQuestion.QuestionExt03";
 
-        public const string QuestionExt04 = "question_ext04";
+        public const string QuestionExt04 = "QuestionExt04";
         public const string QuestionExt04T = "ResQuestion.QuestionExt04";
 
         public const string QuestionExt05 = "QuestionExt05";
