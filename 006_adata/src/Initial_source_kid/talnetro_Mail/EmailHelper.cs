@@ -41,15 +41,17 @@ namespace calrivan.tools
                                                  string[] fileList = null)
         {
             OperateResult result = new OperateResult();
+            SmtpClient client = null;
+            MailMessage objMail = null;
 
             try
             {
                 Encoding encoding = Encoding.UTF8;
 
-                SmtpClient client = new SmtpClient(mailServerName);
+                client = new SmtpClient(mailServerName);
                 MailAddress from = new MailAddress(mailFrom, senderDisplayName, encoding);
                 MailAddress to = new MailAddress(mailTo, receiveDisplayName, encoding);
-                MailMessage objMail = new MailMessage(from, to);//创建新的电子邮件信息
+                objMail = new MailMessage(from, to);//创建新的电子邮件信息
 
                 //判断是否有附件
                 if (fileList != null && fileList.Length > 0)
@@ -91,6 +93,17 @@ namespace calrivan.tools
             catch (Exception ex)
             {
                 result = ex.ToOperateResult();
+            }
+            finally
+            {
+                if (objMail != null)
+                {
+                    objMail.Dispose();
+                }
+                if (client != null)
+                {
+                    client.Dispose();
+                }
             }
 
             return result;
