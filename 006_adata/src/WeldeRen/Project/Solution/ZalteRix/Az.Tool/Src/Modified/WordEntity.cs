@@ -305,6 +305,7 @@ namespace welsania.utility
             }
 
             #region 修改word文档上下标格式，#使其正常显示
+            lock (supAndSub)
             if (supAndSub.Keys.Count > 0)
             {
                 foreach (var item in supAndSub)
@@ -360,9 +361,12 @@ namespace welsania.utility
                     appendStr = "{sub" + num + "sub}";
                 }
 
-                if (!supAndSub.Keys.Contains(num))
+                lock (supAndSub)
                 {
-                    supAndSub.Add(num, appendStr);
+                    if (!supAndSub.Keys.Contains(num))
+                    {
+                        supAndSub.Add(num, appendStr);
+                    }
                 }
             }
             return appendStr;
