@@ -24,7 +24,7 @@ namespace calrivan.tools
             }
             catch (Exception)
             {
-
+                throw;
             }
         }
 
