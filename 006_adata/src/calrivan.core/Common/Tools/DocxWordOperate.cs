@@ -239,6 +239,7 @@ namespace calrivan.tools
                     }
                     catch (Exception ec)
                     {
+                        arry++;
 
                     }
                 }
