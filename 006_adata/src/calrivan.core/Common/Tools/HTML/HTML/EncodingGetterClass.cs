@@ -25,7 +25,7 @@ namespace welsania.html
 		public static System.Text.Encoding GetEncoding(string fileName,
 			System.Text.Encoding defaultEncoding)
 		{
-			FileStream fs =new  FileStream(fileName, FileMode.Open);
+			FileStream fs =new  FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
 			Encoding targetEncoding = GetEncoding(fs, defaultEncoding);
 			fs.Close();
 			return targetEncoding;
