@@ -249,7 +249,7 @@ namespace calrivan.tools
                             }
 
                             cell.FixedHeight = 35f;
-                            tables.AddCell(img);
+                            tables.AddCell(cell);
                             tables.AddCell(new Phrase(dtnew.sku, new UnicodeFontFactory().GetFont("", "", false, 12, 0, iTextSharp.text.BaseColor.Black, false)));
 
                             tables.AddCell(dtnew.num.ToString());
@@ -273,7 +273,7 @@ namespace calrivan.tools
                                 productname = string.IsNullOrEmpty(newinfo.First().Field<string>("ProductName1")) ? newinfo.First().Field<string>("ProductName") : newinfo.First().Field<string>("ProductName1"),
                                 productimg = newinfo.First().Field<string>("ProductPictureUrl")
                             });
-                            var dtcontexts = dtContext.AsEnumerable().GroupBy(groupInfo => groupInfo.Field<string>("Context")).Select(newinfo => new
+                            var dtcontexts = dtContext.AsEnumerable().GroupBy(groupInfo => new { Context = groupInfo.Field<string>("Context"), OrderId = groupInfo.Field<int>("OrderId") }).Select(newinfo => new
                             {
                                 Context = newinfo.First().Field<string>("Context"),
                                 OrderId = newinfo.First().Field<int>("OrderId")
@@ -286,9 +286,9 @@ namespace calrivan.tools
                                 //订单号 
                                 string ordercode = dtSource.AsEnumerable().Where(p => p.Field<int>("OrderId") == Convert.ToInt32(orderids)).FirstOrDefault().Field<string>("OrderNo");
                                 //物流单号
-                                string wlcode = dtlogistic.AsEnumerable().Where(p => p.Field<int>("OrderId") == Convert.ToInt32(orderids)).FirstOrDefault().Field<string>("LogisticTransitNo");
+                                string wlcode = dtlogistic.AsEnumerable().Where(p => p.Field<int>("OrderId") == Convert.ToInt32(orderids)).Select(p => p.Field<string>("LogisticTransitNo")).FirstOrDefault();
                                 //仓库
-                                string storename = dtlogistic.AsEnumerable().Where(p => p.Field<int>("OrderId") == Convert.ToInt32(orderids)).FirstOrDefault().Field<string>("StoreName");
+                                string storename = dtlogistic.AsEnumerable().Where(p => p.Field<int>("OrderId") == Convert.ToInt32(orderids)).Select(p => p.Field<string>("StoreName")).FirstOrDefault();
                                 ParagraphSpacingBefore(doc, 2f, 2f);
                                 tables = new PdfPTable(new float[] { 50F, 55f, 80F, 80f, 250f });//创建表格对象
                                 Paragraph paragraph = null;
