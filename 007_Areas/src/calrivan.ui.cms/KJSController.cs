@@ -14,6 +14,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Web;
 using System.Web.Mvc;
 using System.Data;
@@ -126,7 +127,7 @@ namespace calrivan.ui.cms
 
             string ids = "";
 
-            var list = KJSBiz.GetCatalogList(typeCode).Where(w => w.CatalogIdPath.Contains(CatalongId)).ToList();
+            var list = KJSBiz.GetCatalogList(typeCode).Where(w => Regex.IsMatch(w.CatalogIdPath, @"(^|\D)" + Regex.Escape(CatalongId) + @"(\D|$)")).ToList();
 
             foreach (HgCatalog item in list)
             {
