@@ -96,6 +96,8 @@ namespace calrivan.ui.cms
             var result = new ArrayList();
             try
             {
+                if (!IsSafeRelativePath(directoryPath))
+                    return Json(new { data = result }, JsonRequestBehavior.AllowGet);
                 var files = FileOperate.GetFileNameList(HttpRuntime.AppDomainAppPath + "\\" + FileOperate.FormatUrlToPath(directoryPath));
                 foreach (string file in files)
                 {
@@ -110,7 +112,15 @@ namespace calrivan.ui.cms
         //删除指定文件
         public void DeleteFiles(string filePath)
         {
+            if (!IsSafeRelativePath(filePath))
+                return;
             FileOperate.DeleteFile(HttpRuntime.AppDomainAppPath + "\\" + FileOperate.FormatUrlToPath(filePath));
+        }
+
+        //路径中不得包含上级目录段
+        private static bool IsSafeRelativePath(string path)
+        {
+            return path == null || !path.Split('/', '\\').Any(s => s.Contains("..") && s.Trim(' ', '.').Length == 0);
         }
         #endregion
 
