@@ -47,7 +47,7 @@ namespace calrivan.ui.cms
 
         }
 
-        [UserRight(CheckRight=false)]
+        [UserRight(CheckRight=true)]
         public JsonResult DelForum(int id)
         {
             var result = new OperateResult();
@@ -80,7 +80,7 @@ namespace calrivan.ui.cms
             return Json(result);
         }
 
-        [UserRight(CheckRight = false)]
+        [UserRight(CheckRight = true)]
         public JsonResult DelReply(int id)
         {
             var result = new OperateResult();
