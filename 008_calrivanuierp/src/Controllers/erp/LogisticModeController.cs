@@ -862,7 +862,7 @@ namespace calrivan.ui.erp.Controllers.erp
 
                 var targetFolder = HttpContext.Request.Form["targetFolder"];
                 var isRename = HttpContext.Request.Form["isRename"];
-                if (string.IsNullOrWhiteSpace(targetFolder))
+                if (string.IsNullOrWhiteSpace(targetFolder) || !IsUnderFolder(targetFolder, WebSite.WebPhysicalPath))
                     targetFolder = UserBiz.GetUserTemFolder(UserState.User.UserId, "");
                 var fileName = fileData.FileName;
                 var fileExt = Path.GetExtension(fileName);
@@ -927,7 +927,7 @@ namespace calrivan.ui.erp.Controllers.erp
                 {
                     try
                     {
-                        if (!string.IsNullOrEmpty(imgAddr))
+                        if (!string.IsNullOrEmpty(imgAddr) && IsUnderFolder(destinFolder, WebSite.EnterpricePhysicalPath))
                         {
                             if (System.IO.File.Exists(destinAddr))
                             {
@@ -962,7 +962,7 @@ namespace calrivan.ui.erp.Controllers.erp
         /// 删除物流方式
         /// </summary>
         /// <returns></returns>
-        [UserRight(CheckRight = false)]
+        [UserRight(CheckRight = true, ReplaceAction = "Edit")]
         [HttpPost]
         public JsonResult Delete()
         {
@@ -1008,6 +1008,15 @@ namespace calrivan.ui.erp.Controllers.erp
             var logisticModeList = JsonConvert.DeserializeObject<List<ErpLogisticMode>>(param);
             var result = LogisticModeBiz.ChangeActiveStatus(logisticModeList, UserState.User.UserName);
             return Json(result);
+        }
+
+        /// <summary>
+        /// 判断路径是否位于指定目录之内
+        /// </summary>
+        private static bool IsUnderFolder(string path, string rootFolder)
+        {
+            var root = Path.GetFullPath(rootFolder).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            return Path.GetFullPath(path).StartsWith(root, StringComparison.OrdinalIgnoreCase);
         }
 
         /// <summary>
