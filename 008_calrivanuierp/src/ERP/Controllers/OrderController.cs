@@ -171,6 +171,7 @@ namespace calrivan.ui.erp
                     #endregion
                     #region  订单配送明细
                     /* 这里暂时默认是空，所有得字段都是Null值 */
+                    if (delivery == null) delivery = new ErpDelivery();
                     delivery.OrderId = erporder.OrderId;
                     dal.ErpDelivery.Add(delivery);
                     #endregion
