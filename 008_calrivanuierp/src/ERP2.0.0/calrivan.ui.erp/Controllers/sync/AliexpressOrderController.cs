@@ -404,6 +404,13 @@ namespace calrivan.ui.erp.Controllers.sync
             if (!string.IsNullOrEmpty(hidApiAccountItems))
             {
                 string[] _userhcodes = hidApiAccountItems.Trim(',').Split(',');
+                if (!UserState.User.IsAdmin)
+                {
+                    List<string> _allowed = ApiUserBiz.GetCurrentApiUserList(UserState).Select(a => a.UserHashCode.ToString()).ToList();
+                    _userhcodes = _userhcodes.Where(c => _allowed.Contains(c.Trim())).ToArray();
+                    if (_userhcodes.Length == 0)
+                        _userhcodes = new string[] { "0" };
+                }
                 string[] _userhcodeargs = _userhcodes.Select((string s, int i) => "'{" + i.ToString() + "}'").ToArray();
                 _queries.Add(new SQLQuery("ErpOrder.UserHashCode in (" + string.Join(",", _userhcodeargs) + ")", _userhcodes));
             }
@@ -478,7 +485,7 @@ namespace calrivan.ui.erp.Controllers.sync
         }
         #endregion
         [HttpPost]
-        [UserRight(CheckRight = false, ReplaceAction = "MessageList")]
+        [UserRight(CheckRight = true, ReplaceAction = "MessageList")]
         public JsonResult BatchEditLogistic()
         {
             OperateResult _result = new OperateResult();
