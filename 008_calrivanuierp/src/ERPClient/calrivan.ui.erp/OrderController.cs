@@ -137,7 +137,7 @@ namespace calrivan.ui.erp
         /// <param name="scode"></param>
         /// <param name="msgContent"></param>
         /// <returns></returns>
-        [UserRight(CheckRight = true, ReplaceAction = "OrderRemindPayment")]
+        [UserRight(CheckRight = true, ReplaceAction = "OrderAutoEvaluation")]
         public JsonResult SendEvaluation(string orderIds, string scode, string msgContent)
         {
             StringBuilder html = new StringBuilder();
