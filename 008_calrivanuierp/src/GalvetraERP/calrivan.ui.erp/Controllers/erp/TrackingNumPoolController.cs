@@ -321,7 +321,7 @@ namespace calrivan.ui.erp.Controllers.erp
             if (fileName != null)
             {
                 string serverPath = WebSite.EnterpricePhysicalPath + "/" + UserState.User.UserId + "/trackingNumPool/";
-                string localServerPath = Path.Combine(serverPath, fileName);
+                string localServerPath = Path.Combine(serverPath, Path.GetFileName(fileName));
                 if (FileOperate.IsExistFile(localServerPath))
                 {
                     List<HgViewSource> viewSourceList = ExcelBiz.GetHgViewSourceList("TrackingNumPool/Import", "TrackingNumPool");
