@@ -145,11 +145,11 @@ namespace calrivan.ui.erp
             string hidApiAccountItems = GetRequestFormValue("hidApiAccountItems");
             if (!string.IsNullOrEmpty(hidApiAccountItems))
             {
-                string[] userIds = hidApiAccountItems.Trim(',').Split(',');
+                string[] userIds = hidApiAccountItems.Trim(',').Split(',').Select(s => { long n; return long.TryParse(s, out n) ? n.ToString() : "0"; }).ToArray();
                 string[] placeholders = userIds.Select((s, i) => "'{" + i + "}'").ToArray();
                 queryList.Add(new SQLQuery("ErpOrder.UserHashCode in (" + string.Join(",", placeholders) + ")", userIds));
             }
-            else
+            //非管理员仅可查看关联账号的订单
             {
                 if (!UserState.User.IsAdmin)
                 {
@@ -209,13 +209,15 @@ namespace calrivan.ui.erp
 
             //物流方式
             string hidLogisticMode = GetRequestFormValue("hidLogisticMode");
-            if (!string.IsNullOrEmpty(hidLogisticMode))
-                queryList.Add(new SQLQuery("ErpDelivery.LogisticModeId={0}", hidLogisticMode));
+            long logisticModeId;
+            if (long.TryParse(hidLogisticMode, out logisticModeId))
+                queryList.Add(new SQLQuery("ErpDelivery.LogisticModeId={0}", logisticModeId.ToString()));
 
             //发货仓库
             string hidStore = GetRequestFormValue("hidStore");
-            if (!string.IsNullOrEmpty(hidStore))
-                queryList.Add(new SQLQuery("ErpDelivery.StoreId={0}", hidStore));
+            long storeId;
+            if (long.TryParse(hidStore, out storeId))
+                queryList.Add(new SQLQuery("ErpDelivery.StoreId={0}", storeId.ToString()));
 
             //sku种类数 1 多 0一
             string hidSkus = GetRequestFormValue("hidSkus");
@@ -296,8 +298,9 @@ namespace calrivan.ui.erp
 
             //查询标记关联的订单
             string hidMark = GetRequestFormValue("hidMark");
-            if (!string.IsNullOrEmpty(hidMark))
-                queryList.Add(new SQLQuery("ErpOrder.OrderId IN (SELECT RelationId FROM HgMarkRelation WHERE MarkGroup='Order' AND MarkId={0})", hidMark));
+            long markId;
+            if (long.TryParse(hidMark, out markId))
+                queryList.Add(new SQLQuery("ErpOrder.OrderId IN (SELECT RelationId FROM HgMarkRelation WHERE MarkGroup='Order' AND MarkId={0})", markId.ToString()));
 
             #endregion
 
