@@ -113,6 +113,13 @@ namespace calrivan.ui.erp.Controllers.erp
             if (!string.IsNullOrEmpty(strItems))
             {
                 string[] items = strItems.Trim(',').Split(',');
+                if (!UserState.User.IsAdmin)
+                {
+                    var ownedCodes = ApiUserBiz.GetCurrentApiUserList(UserState).Select(a => a.UserHashCode.ToString()).ToList();
+                    items = items.Select(s => s.Trim()).Where(s => ownedCodes.Contains(s)).ToArray();
+                    if (items.Length == 0)
+                        items = new string[] { "0" };
+                }
                 string[] items2 = items.Select((s, i) => "'{" + i + "}'").ToArray<string>();
 
                 list.Add(new SQLQuery("ErpApiUser.UserHashCode in (" + string.Join(",", items2) + ")", items));
