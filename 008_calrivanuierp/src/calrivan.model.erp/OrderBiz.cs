@@ -229,7 +229,7 @@ namespace calrivan.model.erp
                     int storeId = StoreIdOf(db, order.OrderId);
                     List<ErpStock> stocks = db.ErpStock.Where(s => s.StoreId == storeId).ToList();
                     List<ErpOrderDetail> details = db.ErpOrderDetail.Where(d => d.OrderId == order.OrderId).ToList();
-                    if (storeId == 0 || details.Any(d => StockOf(stocks, d).Sum(s => s.StockNum - s.AllocationNum) < d.Num - d.AllocationNum))
+                    if (storeId == 0 || details.GroupBy(d => new { d.ProductId, Spec = d.ProductSpecId ?? 0 }).Any(g => StockOf(stocks, g.First()).Sum(s => s.StockNum - s.AllocationNum) < g.Sum(d => d.Num - d.AllocationNum)))
                     {
                         order.AllocationStatus = EnumAllocationStatus.OutOfStock;
                         db.SaveChanges();
