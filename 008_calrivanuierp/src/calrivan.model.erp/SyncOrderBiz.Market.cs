@@ -61,14 +61,18 @@ namespace calrivan.model.erp
             {
                 List<ErpOrderChange> changes = manage.ErpOrderChange.Where(c => c.UserId == apiUser.UserId && c.RelationType == platform && !c.IsSync).ToList();
                 List<JToken> orders = new List<JToken>();
+                HashSet<string> fetched = new HashSet<string>();
                 foreach (string relationId in changes.Select(c => c.RelationId).Distinct())
                 {
                     JObject answer = MarketplaceApi.Call(apiUser, platform, "order.get", "orderId", relationId);
-                    if ((bool)answer["success"])
+                    if (answer != null && (bool?)answer["success"] == true)
+                    {
                         orders.Add(answer["order"]);
+                        fetched.Add(relationId);
+                    }
                 }
                 OperateResult result = ImportOrders(apiUser, platform, orders);
-                changes.ForEach(c => c.IsSync = true);
+                changes.Where(c => fetched.Contains(c.RelationId)).ToList().ForEach(c => c.IsSync = true);
                 manage.SaveChanges();
                 return result;
             }
