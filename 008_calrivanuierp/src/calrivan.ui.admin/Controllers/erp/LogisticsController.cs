@@ -302,6 +302,7 @@ namespace calrivan.ui.erp.Controllers.erp
         {
             return GetLogisticInfo(logisticsCode);
         }
+        [UserRight(CheckRight = true, ReplaceAction = "Edit")]
         [ValidateAntiForgeryToken]
         [HttpPost]
         public JsonResult EMSEdit(ErpLogistic model)
