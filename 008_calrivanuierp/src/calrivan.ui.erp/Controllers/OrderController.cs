@@ -66,7 +66,9 @@ namespace calrivan.ui.erp
             string hidSortj = GetRequestFormValue("hidSort");
 
             string hidSortTypej = GetRequestFormValue("hidSortType");
-            if (!string.IsNullOrEmpty(hidSortj))
+            if (!string.Equals(hidSortTypej, "ASC", StringComparison.OrdinalIgnoreCase) && !string.Equals(hidSortTypej, "DESC", StringComparison.OrdinalIgnoreCase))
+                hidSortTypej = string.Empty;
+            if (!string.IsNullOrEmpty(hidSortj) && hidSortj.All(ch => char.IsLetterOrDigit(ch) || ch == '.' || ch == '_'))
                 sortj = hidSortj + " " + hidSortTypej;
             #endregion
             var listj = OrderBiz.GetOrderTableList(queryListj, pageIndex, pageSize, sortj, "");
@@ -130,6 +132,13 @@ namespace calrivan.ui.erp
             if (!string.IsNullOrEmpty(apiAccountItems))
             {
                 string[] accountArr = apiAccountItems.Trim(',').Split(',');
+                if (!UserState.User.IsAdmin)
+                {
+                    string[] ownCodes = ApiUserBiz.GetCurrentApiUserList(UserState).Select(a => a.UserHashCode.ToString()).ToArray();
+                    accountArr = accountArr.Where(a => ownCodes.Contains(a)).ToArray();
+                    if (accountArr.Length == 0)
+                        accountArr = new string[] { "0" };
+                }
                 string[] userHashNames = accountArr.Select((s, i) => ("'{" + i.ToString() + "}'")).ToArray();
                 searchList.Add(new calrivan.tools.SQLQuery("ErpOrder.UserHashCode in (" + string.Join(",", userHashNames) + ")", accountArr));
             }
@@ -172,7 +181,9 @@ namespace calrivan.ui.erp
             string accordingStates = GetRequestFormValue("hidAccordingState");
             if (!string.IsNullOrEmpty(accordingStates))
             {
-                searchList.Add(new calrivan.tools.SQLQuery("ErpOrder.AllocationStatus IN ({0})", new string[] { accordingStates }));
+                string[] stateArr = accordingStates.Trim(',').Split(',').Select(s => s.Replace("'", "''")).ToArray();
+                string[] stateNames = stateArr.Select((s, i) => ("'{" + i.ToString() + "}'")).ToArray();
+                searchList.Add(new calrivan.tools.SQLQuery("ErpOrder.AllocationStatus IN (" + string.Join(",", stateNames) + ")", stateArr));
             }
             string countryName = GetRequestFormValue("hidCountrys");
             if (!string.IsNullOrEmpty(countryName) && countryName != "Other")
@@ -187,13 +198,13 @@ namespace calrivan.ui.erp
             string logisticMode = GetRequestFormValue("hidLogisticMode");
             if (!string.IsNullOrEmpty(logisticMode))
             {
-                searchList.Add(new calrivan.tools.SQLQuery("ErpLogisticMode.LogisticModeId={0}", new string[] { logisticMode }));
+                searchList.Add(new calrivan.tools.SQLQuery("ErpLogisticMode.LogisticModeId='{0}'", new string[] { logisticMode.Replace("'", "''") }));
             }
 
             string store = GetRequestFormValue("hidStore");
             if (!string.IsNullOrEmpty(store))
             {
-                searchList.Add(new calrivan.tools.SQLQuery("ErpDelivery.StoreId={0}", new string[] { store }));
+                searchList.Add(new calrivan.tools.SQLQuery("ErpDelivery.StoreId='{0}'", new string[] { store.Replace("'", "''") }));
             }
 
             string skus = GetRequestFormValue("hidSkus");
@@ -212,7 +223,7 @@ namespace calrivan.ui.erp
             string mark = GetRequestFormValue("hidMark");
             if (!string.IsNullOrEmpty(mark))
             {
-                searchList.Add(new calrivan.tools.SQLQuery("ErpOrder.OrderId IN (SELECT RelationId FROM HgMarkRelation WHERE MarkGroup='Order' AND MarkId={0})", new string[] { mark }));
+                searchList.Add(new calrivan.tools.SQLQuery("ErpOrder.OrderId IN (SELECT RelationId FROM HgMarkRelation WHERE MarkGroup='Order' AND MarkId='{0}')", new string[] { mark.Replace("'", "''") }));
             }
 
             return searchList;
