@@ -301,7 +301,7 @@ namespace calrivan.ui.erp.Controllers.erp
             if (fileName != null)
             {
                 string inStoreSavePath = calrivan.tools.WebSite.EnterpricePhysicalPath + "\\" + UserState.User.UserId + "\\instore\\";
-                string excelFile = System.IO.Path.Combine(inStoreSavePath, fileName);
+                string excelFile = System.IO.Path.Combine(inStoreSavePath, System.IO.Path.GetFileName(fileName));
 
                 if (calrivan.tools.FileOperate.IsExistFile(excelFile))
                 {
