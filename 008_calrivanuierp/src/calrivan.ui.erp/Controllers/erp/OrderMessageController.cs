@@ -214,7 +214,7 @@ namespace calrivan.ui.erp.Controllers.erp
                         return Json(opResult);
                     }
                     var account = ApiUserBiz.GetApiUserByUserHashCode(group.UserHashCode);
-                    if (account == null)
+                    if (account == null || (UserState.User.IsAdmin == false && !ApiUserBiz.GetCurrentApiUserList(UserState).Any(u => u.UserHashCode == account.UserHashCode)))
                     {
                         opResult.HasError = true;
                         opResult.Message = "未发现指定的帐户";
@@ -329,7 +329,7 @@ namespace calrivan.ui.erp.Controllers.erp
                     return Json(opResult);
                 }
                 var account = ApiUserBiz.GetApiUserByUserHashCode(group.UserHashCode);
-                if (account == null)
+                if (account == null || (UserState.User.IsAdmin == false && !ApiUserBiz.GetCurrentApiUserList(UserState).Any(u => u.UserHashCode == account.UserHashCode)))
                 {
                     opResult.HasError = true;
                     opResult.Message = "未发现指定的帐户";
@@ -376,7 +376,7 @@ namespace calrivan.ui.erp.Controllers.erp
             var hidApiAccountItems = GetRequestFormValue("hidApiAccountItems");
             if (!string.IsNullOrEmpty(hidApiAccountItems))
             {
-                var apiArr = hidApiAccountItems.Trim(',').Split(',');
+                var apiArr = FilterOwnedHashCodes(hidApiAccountItems.Trim(',').Split(','));
                 var apiArrPars = apiArr.Select((s, i) => "'{" + i + "}'").ToArray();
                 sqlQueryList.Add(new SQLQuery("ErpMessageGroup.UserHashCode in (" + string.Join(",", apiArrPars) + ")", apiArr));
             }
@@ -435,7 +435,7 @@ namespace calrivan.ui.erp.Controllers.erp
             var hidApiAccountItems = GetRequestFormValue("hidApiAccountItems");
             if (!string.IsNullOrEmpty(hidApiAccountItems))
             {
-                var apiArr = hidApiAccountItems.Trim(',').Split(',');
+                var apiArr = FilterOwnedHashCodes(hidApiAccountItems.Trim(',').Split(','));
                 var apiArrPars = apiArr.Select((s, i) => "'{" + i + "}'").ToArray();
                 sqlQueryList.Add(new SQLQuery("ErpSaleSiteMessage.UserHashCode in (" + string.Join(",", apiArrPars) + ")", apiArr));
             }
@@ -482,6 +482,16 @@ namespace calrivan.ui.erp.Controllers.erp
             gKeyArr = gKeyArr.Substring(0, gKeyArr.Length - 1);
             var isSuccess = SyncMessageBiz.SetMessageIsRead(gKeyArr);
             return Json(isSuccess);
+        }
+
+        private string[] FilterOwnedHashCodes(string[] hashCodes)
+        {
+            if (UserState.User.IsAdmin == false)
+            {
+                var ownedCodes = ApiUserBiz.GetCurrentApiUserList(UserState).Select(a => a.UserHashCode.ToString()).ToList();
+                return hashCodes.Where(h => ownedCodes.Contains(h)).DefaultIfEmpty("0").ToArray();
+            }
+            return hashCodes;
         }
                 
         #region 订单留言
@@ -539,7 +549,7 @@ namespace calrivan.ui.erp.Controllers.erp
             var hidApiAccountItems = GetRequestFormValue("hidApiAccountItems");
             if (!string.IsNullOrEmpty(hidApiAccountItems))
             {
-                var apiArr = hidApiAccountItems.Trim(',').Split(',');
+                var apiArr = FilterOwnedHashCodes(hidApiAccountItems.Trim(',').Split(','));
                 var apiArrPars = apiArr.Select((s, i) => "'{" + i + "}'").ToArray();
                 sqlQueryList.Add(new SQLQuery("ErpMessageGroup.UserHashCode in (" + string.Join(",", apiArrPars) + ")", apiArr));
             }
