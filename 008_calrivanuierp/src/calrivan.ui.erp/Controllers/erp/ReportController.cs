@@ -65,7 +65,7 @@ namespace calrivan.ui.erp.Controllers.erp
                     lstsqlquery = new List<SQLQuery>();
                     if (lstapiuserInit.Count > 0)
                     {
-                        var obj = lstapiuserInit.Select(a => a.UserId).ToArray();
+                        var obj = lstapiuserInit.Select(a => a.UserHashCode.ToString()).ToArray();
                         var objStr = obj.Select((s, i) => "'{" + i.ToString() + "}'").ToArray();
                         lstsqlquery.Add(new SQLQuery("ErpOrder.UserHashCode in (" + string.Join(",", objStr) + ")", obj));
                     }
@@ -127,7 +127,7 @@ namespace calrivan.ui.erp.Controllers.erp
                     lstsqlquery = new List<SQLQuery>();
                     if (lstapiuserInit.Count > 0)
                     {
-                        var obj = lstapiuserInit.Select(a => a.UserId).ToArray();
+                        var obj = lstapiuserInit.Select(a => a.UserHashCode.ToString()).ToArray();
                         var objStr = obj.Select((s, i) => "'{" + i.ToString() + "}'").ToArray();
                         lstsqlquery.Add(new SQLQuery("ErpOrder.UserHashCode in (" + string.Join(",", objStr) + ")", obj));
                     }
