@@ -158,7 +158,7 @@ namespace calrivan.ui.erp
                 string[] SQLParms = tempArry.Select((s, i) => "'{" + i + "}'").ToArray();
                 list.Add(new SQLQuery("ErpOrder.UserHashCode in (" + string.Join(",", SQLParms) + ")", tempArry));
             }
-            else// fetch orders belong to the current user
+            // fetch orders belong to the current user
             {
                 if (!base.UserState.User.IsAdmin)
                 {
@@ -232,14 +232,16 @@ namespace calrivan.ui.erp
 
             //物流方式
             string logisticModeId = base.GetRequestFormValue("hidLogisticMode");
-            if (!string.IsNullOrEmpty(logisticModeId))
+            int logisticModeValue;
+            if (int.TryParse(logisticModeId, out logisticModeValue))
             {
                 list.Add(new SQLQuery("ErpLogisticMode.LogisticModeId={0}", new string[] { logisticModeId }));
             }
 
             //商品备货仓库
             string storeId = base.GetRequestFormValue("hidStore");
-            if (!string.IsNullOrEmpty(storeId))
+            int storeValue;
+            if (int.TryParse(storeId, out storeValue))
             {
                 list.Add(new SQLQuery("ErpDelivery.StoreId={0}", new string[] { storeId }));
             }
@@ -376,7 +378,8 @@ namespace calrivan.ui.erp
 
             //订单标记
             string requestMarks = base.GetRequestFormValue("hidMark");
-            if (!string.IsNullOrEmpty(requestMarks))
+            int markValue;
+            if (int.TryParse(requestMarks, out markValue))
             {
                 list.Add(new SQLQuery(@"ErpOrder.OrderId IN (SELECT RelationId FROM HgMarkRelation WHERE MarkGroup='Order' AND MarkId={0})", new string[] { requestMarks }));
             }
