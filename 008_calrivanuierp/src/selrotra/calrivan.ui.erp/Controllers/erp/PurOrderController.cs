@@ -305,7 +305,7 @@ namespace calrivan.ui.erp.Controllers.erp
                 {
                     FileOperate.CreateDirectory(fileFolder);
                 }
-                if (Directory.Exists(fileTemp))
+                if (IsUnderFolder(fileTemp, WebSite.EnterpricePhysicalPath + @"/PurOrder/temp/") && Directory.Exists(fileTemp))
                 {
                     
                     string[] fileNameArr = Directory.GetFiles(fileTemp);
@@ -402,7 +402,7 @@ namespace calrivan.ui.erp.Controllers.erp
                 Dictionary<string, string> index = new Dictionary<string, string>();
 
                 string fileFolder = WebSite.EnterpricePhysicalPath + @"/" + folderName + @"/" + id ;
-                ArrayList arr = FileOperate.GetFileNameList(fileFolder);
+                ArrayList arr = IsUnderFolder(fileFolder, WebSite.EnterpricePhysicalPath) ? FileOperate.GetFileNameList(fileFolder) : null;
                 if (arr != null)
                     opResult.PutValue("FileList", arr);
             }
@@ -607,9 +607,15 @@ namespace calrivan.ui.erp.Controllers.erp
                     targetFolder = WebSite.EnterpricePhysicalPath + "/";
 
                 physicalFolder = Server.MapPath(targetFolder);
+                if (!IsUnderFolder(physicalFolder, WebSite.EnterpricePhysicalPath))
+                {
+                    opResult.HasError = true;
+                    opResult.Message = "上传目录无效";
+                    return Json(opResult);
+                }
                 FileOperate.CreateDirectory(physicalFolder);
 
-                string fileName = fileData.FileName;
+                string fileName = Path.GetFileName(fileData.FileName);
                 string fileExt = Path.GetExtension(fileName);
                 string saveFileName = string.Empty;
 
@@ -658,7 +664,8 @@ namespace calrivan.ui.erp.Controllers.erp
                 }
 
                 string filePath = fileMapPath;
-                FileOperate.DeleteFile(filePath);
+                if (IsUnderFolder(filePath, WebSite.EnterpricePhysicalPath + @"/PurOrder/"))
+                    FileOperate.DeleteFile(filePath);
             }
             catch (Exception ex)
             {
@@ -850,7 +857,7 @@ namespace calrivan.ui.erp.Controllers.erp
                 {
                     FileOperate.CreateDirectory(fileFolder);
                 }
-                if (Directory.Exists(fileTemp))
+                if (IsUnderFolder(fileTemp, WebSite.EnterpricePhysicalPath + @"/PurReturnOrder/temp/") && Directory.Exists(fileTemp))
                 {
 
                     string[] fileNameArr = Directory.GetFiles(fileTemp);
@@ -906,7 +913,8 @@ namespace calrivan.ui.erp.Controllers.erp
                 }
 
                 string filePath = fileMapPath;
-                FileOperate.DeleteFile(filePath);
+                if (IsUnderFolder(filePath, WebSite.EnterpricePhysicalPath + @"/PurReturnOrder/"))
+                    FileOperate.DeleteFile(filePath);
             }
             catch (Exception ex)
             {
@@ -1018,6 +1026,21 @@ namespace calrivan.ui.erp.Controllers.erp
         private static bool IsSafeColumnName(string columnName)
         {
             return !string.IsNullOrEmpty(columnName) && Regex.IsMatch(columnName, @"^[A-Za-z_][A-Za-z0-9_\.]*$");
+        }
+
+        private static bool IsUnderFolder(string path, string folder)
+        {
+            try
+            {
+                string fullPath = Path.GetFullPath(path).TrimEnd('\\', '/');
+                string fullFolder = Path.GetFullPath(folder).TrimEnd('\\', '/');
+                return fullPath.Equals(fullFolder, StringComparison.OrdinalIgnoreCase)
+                    || fullPath.StartsWith(fullFolder + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase);
+            }
+            catch
+            {
+                return false;
+            }
         }
 
         /// <summary>
@@ -1534,6 +1557,7 @@ namespace calrivan.ui.erp.Controllers.erp
                                 {
                                     optResult.Message = "编号为【" + m.PurPlanNo +"】必须状态是已提交才能审核";
                                     optResult.HasError = true;
+                                    isSuccess = false;
                                     break;
                                 }
                                 query.FirstOrDefault().StatusCode = EnumPurPlanStatusCode.Approved;
