@@ -460,6 +460,13 @@ namespace calrivan.ui.erp.Controllers.sync
             if (!String.IsNullOrEmpty(hidApiAccountItems))
             {
                 string[] userIds = hidApiAccountItems.Trim(',').Split(',');
+                if (!UserState.User.IsAdmin)
+                {
+                    string[] allowedIds = ApiUserBiz.GetCurrentApiUserList(UserState).Select(a => a.UserId).ToArray();
+                    userIds = userIds.Where(u => allowedIds.Contains(u)).ToArray();
+                    if (userIds.Length == 0)
+                        userIds = new[] { "no_record" };
+                }
                 string[] tmp = userIds.Select((s, i) => "'{" + i + "}'").ToArray();
 
                 //用户范围
@@ -547,7 +554,7 @@ namespace calrivan.ui.erp.Controllers.sync
         }
 
         //批量修改物流
-        [UserRight(CheckRight = false,ReplaceAction="MessageList")]
+        [UserRight(CheckRight = true,ReplaceAction="MessageList")]
         [HttpPost]
         public JsonResult BatchEditLogistic()
         {
