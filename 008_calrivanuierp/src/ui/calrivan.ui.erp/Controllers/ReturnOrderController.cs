@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Web.Mvc;
 using calrivan.control;
@@ -33,7 +34,8 @@ namespace calrivan.ui.erp
             var  statuCode=GetRequestFormValue("choose");
             if (statuCode!="")
             {
-                filters.Add(new SQLQuery(" ErpReturnOrder.StatusCode in ({0})", statuCode));
+                var safeCodes = String.Join(",", statuCode.Split(',').Select(s => "'" + s.Trim().Trim('\'').Replace("'", "''") + "'"));
+                filters.Add(new SQLQuery(" ErpReturnOrder.StatusCode in ({0})", safeCodes));
             }
             return filters;
         }
@@ -243,7 +245,7 @@ namespace calrivan.ui.erp
             try
             {
                 Dictionary<string, string> imageList = new Dictionary<string, string>();
-                string subPath = WebSite.EnterpriceVirtualPath + "/ReturnOrder/" + id + "/file/" + fileName;
+                string subPath = WebSite.EnterpriceVirtualPath + "/ReturnOrder/" + Convert.ToInt32(id) + "/file/" + Path.GetFileName(fileName);
                 string path = Server.MapPath(subPath);
                
                 FileOperate.DeleteFile(path);
