@@ -77,7 +77,7 @@ namespace calrivan.ui.framework.Controllers.shared
             }
         }
 
-        [UserRight(CheckRight = false)]
+        [UserRight(CheckRight = true)]
         public ActionResult Delete(string Group, string key)
         {
             using (EntityFrameworkContainer db = new EntityFrameworkContainer())
