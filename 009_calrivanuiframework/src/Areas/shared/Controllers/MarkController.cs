@@ -71,7 +71,7 @@ namespace calrivan.ui.framework.Controllers.shared
             }
         }
 
-        [UserRight(CheckRight = false)]
+        [UserRight(CheckRight = true)]
         public ActionResult Delete(string markGroup, int markId)
         {
             OperateResult result = new OperateResult();
