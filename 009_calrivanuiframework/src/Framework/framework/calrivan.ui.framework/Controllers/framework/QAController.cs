@@ -79,6 +79,15 @@ namespace calrivan.ui.framework.Controllers.framework
                         return PartialView("_lookForumList", ViewBag.ForumList);
                     }
                 }
+                else
+                {
+                    result = new ResForum
+                    {
+                        ForumId = -1,
+                        Subject = "该贴子已经不存在！",
+                        Content = "该贴子已经不存在，请关闭此页面，预览其他帖子！"
+                    };
+                }
             }
             else
             {
