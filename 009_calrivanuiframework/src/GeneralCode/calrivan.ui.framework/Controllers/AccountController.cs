@@ -67,7 +67,7 @@ namespace calrivan.ui.framework.Controllers.framework
             }
         }
 
-        [UserRight(CheckRight = false)]
+        [UserRight(CheckRight = true)]
         [HttpPost]
         public JsonResult Edit(HgUser user)
         {
@@ -160,7 +160,7 @@ namespace calrivan.ui.framework.Controllers.framework
                 }
             }
 
-            photoType.PhotoFolder = string.Format(photoType.PhotoFolder, WebSite.CurrentEnterpriseCode, UserState.User.UserId);
+            photoType.PhotoFolder = string.Format(PhotoTypeEntity.GetPhotoTypeEntity("user").PhotoFolder, WebSite.CurrentEnterpriseCode, UserState.User.UserId);
             or = PhotoBiz.SaveObjectPhoto(photoType.PhotoTypeName, photoType.PhotoFolder, photoType.HidSourceImage, photoType.SourceImageUrl, photoType.PhotoRate, photoType.PointX, photoType.PointY, (int)photoType.SelectedWidth, (int)photoType.SelectedHeight);
 
             if (!or.HasError)
@@ -189,7 +189,7 @@ namespace calrivan.ui.framework.Controllers.framework
         [HttpPost]
         public ActionResult UserPhoto(Photoinfo photoType)
         {
-            photoType.PhotoFolder = string.Format(photoType.PhotoFolder, WebSite.CurrentEnterpriseCode, UserState.User.UserId);
+            photoType.PhotoFolder = string.Format(PhotoTypeEntity.GetPhotoTypeEntity("user").PhotoFolder, WebSite.CurrentEnterpriseCode, UserState.User.UserId);
             OperateResult or = PhotoBiz.SaveObjectPhoto(photoType.PhotoTypeName, photoType.PhotoFolder, photoType.HidSourceImage, photoType.SourceImageUrl, photoType.PhotoRate, photoType.PointX, photoType.PointY, (int)photoType.SelectedWidth, (int)photoType.SelectedHeight);
             return Json(or);
         }
