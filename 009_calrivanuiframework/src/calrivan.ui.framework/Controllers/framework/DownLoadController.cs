@@ -11,8 +11,11 @@ namespace calrivan.ui.framework
             try
             {
                 string filePath = calrivan.tools.WebSite.EnterpriceVirtualPath + "/" + directoryName + "/" + id + "/file/" + fileName;
-                string realPath = Server.MapPath(filePath);
-                System.IO.FileStream stream = new System.IO.FileStream(realPath, System.IO.FileMode.Open);
+                string realPath = System.IO.Path.GetFullPath(Server.MapPath(filePath));
+                string rootPath = System.IO.Path.GetFullPath(Server.MapPath(calrivan.tools.WebSite.EnterpriceVirtualPath));
+                if (!realPath.StartsWith(rootPath.TrimEnd(System.IO.Path.DirectorySeparatorChar) + System.IO.Path.DirectorySeparatorChar, System.StringComparison.OrdinalIgnoreCase))
+                    throw new System.UnauthorizedAccessException();
+                System.IO.FileStream stream = new System.IO.FileStream(realPath, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read);
                 byte[] bytes = new byte[(int)stream.Length];
                 stream.Read(bytes, 0, bytes.Length);
                 stream.Close();
