@@ -117,6 +117,7 @@ namespace calrivan.ui.framework.Controllers.framework
             }
             else
             {
+                System.Web.Helpers.AntiForgery.Validate();
                 string ids = GetRequestFormValue("permissionIds");
                 OperateResult result = RoleBiz.SaveRolePermission(id.Value, ids, UserState);
                 return Json(result);
