@@ -43,6 +43,12 @@ namespace calrivan.ui.framework.Controllers.shared
                 string newFilename = System.Web.HttpContext.Current.Request.Form["newFilename"];//新文件名【不包含扩展名】
                 if (string.IsNullOrWhiteSpace(targetFolder)) targetFolder = "~/UploadFiles/";//默认为UploadFiles目录
                 string targetDir = Server.MapPath(targetFolder);
+                if (!IsInUploadRoot(targetDir))
+                {
+                    result.HasError = true;
+                    result.Message = "目标路径不正确";
+                    return Json(result);
+                }
                 FileOperate.CreateDirectory(targetDir);
                 string OldFilename = fileData.FileName;
                 string extName = Path.GetExtension(OldFilename);//后缀名 后缀名 .mp4
@@ -63,6 +69,13 @@ namespace calrivan.ui.framework.Controllers.shared
 
                 string contentType = fileData.ContentType;
                 int totalLen = fileData.ContentLength;
+                Newname = Path.GetFileName(Newname);
+                if (IsScriptFile(Newname))
+                {
+                    result.HasError = true;
+                    result.Message = "不允许上传该类型的文件";
+                    return Json(result);
+                }
                 fileData.SaveAs(Path.Combine(targetDir, Newname));
                 result.PutValue("FileName", Newname);
 
@@ -101,6 +114,12 @@ namespace calrivan.ui.framework.Controllers.shared
                  string newFilename = HttpContext.Request.Form["newFilename"];//新文件名【不包含扩展名】
                  if (string.IsNullOrWhiteSpace(targetFolder)) targetFolder = "~/UploadFiles/";//默认为UploadFiles目录
                  string targetDir = Server.MapPath(targetFolder);
+                 if (!IsInUploadRoot(targetDir))
+                 {
+                     result.HasError = true;
+                     result.Message = "目标路径不正确";
+                     return Json(result);
+                 }
                  FileOperate.CreateDirectory(targetDir);
                  string OldFilename = fileData.FileName;
                  string extName = Path.GetExtension(OldFilename);//后缀名 .mp4
@@ -127,6 +146,13 @@ namespace calrivan.ui.framework.Controllers.shared
                  int totalLen = fileData.ContentLength;
                  #endregion
 
+                 Newname = Path.GetFileName(Newname);
+                 if (IsScriptFile(Newname))
+                 {
+                     result.HasError = true;
+                     result.Message = "不允许上传该类型的文件";
+                     return Json(result);
+                 }
                  fileData.SaveAs(Path.Combine(targetDir, Newname).Replace('\\', Path.DirectorySeparatorChar));//路径中的 \ 按本机的目录分隔符处理
 
                   #region 更新课件信息
@@ -339,10 +365,16 @@ namespace calrivan.ui.framework.Controllers.shared
                 string targetFolder = System.Web.HttpContext.Current.Request.Form["targetFolder"];//目标物理文件夹
                 string isRename = System.Web.HttpContext.Current.Request.Form["isRename"];//是否重命名
                 if (string.IsNullOrWhiteSpace(targetFolder)) targetFolder = UserBiz.GetUserTemFolder(base.UserState.User.UserId, "");
+                else if (!IsInUploadRoot(targetFolder))
+                {
+                    result.HasError = true;
+                    result.Message = "目标路径不正确.";
+                    return Json(result);
+                }
                 string oldfilename  = fileData.FileName;//原始文件名
                 string extName = Path.GetExtension(oldfilename);//后缀名
                 //验证是否为图片格式
-                if (extName.Equals(".jpg") || extName.Equals(".png") || extName.Equals(".bmp"))
+                if (extName.Equals(".jpg", StringComparison.OrdinalIgnoreCase) || extName.Equals(".jpeg", StringComparison.OrdinalIgnoreCase) || extName.Equals(".png", StringComparison.OrdinalIgnoreCase) || extName.Equals(".bmp", StringComparison.OrdinalIgnoreCase))
                 {
                     FileOperate.CreateDirectory(targetFolder);
 
@@ -419,6 +451,21 @@ namespace calrivan.ui.framework.Controllers.shared
             }
         }
 
+        private static readonly string[] ScriptExtensions = { ".asp", ".aspx", ".asa", ".asax", ".ascx", ".ashx", ".asmx", ".axd", ".cer", ".cdx", ".cs", ".vb", ".cshtml", ".vbhtml", ".config", ".master", ".svc", ".rem", ".soap", ".shtml", ".shtm", ".stm", ".dll", ".exe", ".bat", ".cmd", ".php", ".jsp" };
+
+        private bool IsInUploadRoot(string path)
+        {
+            string root = Path.GetFullPath(Server.MapPath("~/UploadFiles/")).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            string full = Path.GetFullPath(path).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            return full.StartsWith(root, StringComparison.OrdinalIgnoreCase);
+        }
+
+        private static bool IsScriptFile(string fileName)
+        {
+            string ext = Path.GetExtension(fileName.TrimEnd('.', ' '));
+            return Array.IndexOf(ScriptExtensions, ext.ToLowerInvariant()) != -1;
+        }
+
         [UserRight(CheckRight = false)]
         public JsonResult UploadOperateOfficeFile(HttpPostedFileBase fileData)
         {
@@ -433,6 +480,12 @@ namespace calrivan.ui.framework.Controllers.shared
                 }
 
                 string SaveUsr = System.Web.HttpContext.Current.Request["SaveUsr"];
+                if (!IsInUploadRoot(SaveUsr) || IsScriptFile(SaveUsr))
+                {
+                    result.HasError = true;
+                    result.Message = "目标路径不正确";
+                    return Json(result);
+                }
                 fileData.SaveAs(SaveUsr);
             }
             catch (Exception ex)
@@ -447,6 +500,21 @@ namespace calrivan.ui.framework.Controllers.shared
 
     public class UploadOperateController : Controller
     {
+        private static readonly string[] ScriptExtensions = { ".asp", ".aspx", ".asa", ".asax", ".ascx", ".ashx", ".asmx", ".axd", ".cer", ".cdx", ".cs", ".vb", ".cshtml", ".vbhtml", ".config", ".master", ".svc", ".rem", ".soap", ".shtml", ".shtm", ".stm", ".dll", ".exe", ".bat", ".cmd", ".php", ".jsp" };
+
+        private bool IsInUploadRoot(string path)
+        {
+            string root = Path.GetFullPath(Server.MapPath("~/UploadFiles/")).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            string full = Path.GetFullPath(path).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            return full.StartsWith(root, StringComparison.OrdinalIgnoreCase);
+        }
+
+        private static bool IsScriptFile(string fileName)
+        {
+            string ext = Path.GetExtension(fileName.TrimEnd('.', ' '));
+            return Array.IndexOf(ScriptExtensions, ext.ToLowerInvariant()) != -1;
+        }
+
         public JsonResult UploadOperateOfficeFile(HttpPostedFileBase fileData)
         {
             OperateResult result = new OperateResult();
@@ -460,6 +528,12 @@ namespace calrivan.ui.framework.Controllers.shared
                 }
 
                 string SaveUsr = System.Web.HttpContext.Current.Request["SaveUsr"];
+                if (!IsInUploadRoot(SaveUsr) || IsScriptFile(SaveUsr))
+                {
+                    result.HasError = true;
+                    result.Message = "目标路径不正确";
+                    return Json(result);
+                }
                 fileData.SaveAs(SaveUsr);
             }
             catch (Exception ex)
