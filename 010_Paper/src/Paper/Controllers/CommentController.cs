@@ -31,21 +31,21 @@ namespace calrivan.ui.hr.PaperManage
 
                 if (!string.IsNullOrEmpty(txtSearchKey))
                 {
-                    query.Add(new SQLQuery("Content like '%{0}%'", txtSearchKey));//按照内容搜索
+                    query.Add(new SQLQuery("Content like '%{0}%'", txtSearchKey.Replace("'", "''")));//按照内容搜索
                 }
             }
             else if (hidChoose == "trainName")
             {
                 if (!string.IsNullOrEmpty(txtSearchKey))
                 {
-                    query.Add(new SQLQuery(" Custom3 like '%{0}%'", txtSearchKey));
+                    query.Add(new SQLQuery(" Custom3 like '%{0}%'", txtSearchKey.Replace("'", "''")));
                 }
             }
             else if (hidChoose == "User")
             { 
                 if (!string.IsNullOrEmpty(txtSearchKey))
                 {
-                    query.Add(new SQLQuery(" CommentName like '%{0}%'", txtSearchKey));
+                    query.Add(new SQLQuery(" CommentName like '%{0}%'", txtSearchKey.Replace("'", "''")));
                 }
             }
 
