@@ -25,12 +25,12 @@ namespace calrivan.ui.hr.PaperManage
 
             if (!string.IsNullOrEmpty(txtCatalogIdPath))
             {
-                query.Add(new SQLQuery(" CatalogIdPath LIKE '%{0}%'", txtCatalogIdPath));
+                query.Add(new SQLQuery(" CatalogIdPath LIKE '%{0}%'", txtCatalogIdPath.Replace("'", "''")));
             }
             string txtSearchKey = GetRequestFormValue("txtSearchKey");//右侧搜索部分
             if (!string.IsNullOrEmpty(txtSearchKey))
             {
-                query.Add(new SQLQuery(" RESPAPER.PAPERNAME like '%{0}%'", txtSearchKey));
+                query.Add(new SQLQuery(" RESPAPER.PAPERNAME like '%{0}%'", txtSearchKey.Replace("'", "''")));
             }
             //固定连接部分
             query.Add(new SQLQuery(" ProTestGrade.AccountId={0} ", UserState.User.UserId.ToString()));
