@@ -27,7 +27,7 @@ namespace calrivan.ui.hr.PaperManage
             string txtSearchKey = GetRequestFormValue("txtSearchKey");//右侧搜索部分
             if (!string.IsNullOrEmpty(txtSearchKey))
             {
-                query.Add(new SQLQuery("RecordName like '%{0}%'", txtSearchKey));
+                query.Add(new SQLQuery("RecordName like '%{0}%'", txtSearchKey.Replace("'", "''")));
             }
             //固定连接部分
             query.Add(new SQLQuery("ProHistoryRecord.UserId={0}", UserState.User.UserId.ToString()));
