@@ -389,7 +389,7 @@ namespace calrivan.ui.hr.PaperManage
         public ActionResult PostUserAnswer(long? id = 0, long? trainid = 0, string datalist = "", string ScoreRule = "", string type = "", string paperid = "")
         {
             OperateResult plateResult = new OperateResult();
-            string paperPath = string.Format("{0}/UserExam/{1}/{2}/{3}/", WebSite.EnterpricePhysicalPath, trainid, id, UserState.User.UserId) + string.Format("{0}.xml", paperid);
+            string paperPath = string.Format("{0}/UserExam/{1}/{2}/{3}/", WebSite.EnterpricePhysicalPath, trainid, id, UserState.User.UserId) + string.Format("{0}.xml", SafeSegment(paperid));
             //*************提交答案***************
             if (!string.IsNullOrEmpty(datalist) || id == 0 || trainid == 0)
             {
@@ -479,6 +479,11 @@ namespace calrivan.ui.hr.PaperManage
         [HttpGet]
         public ActionResult OperateQuestion(string qid, string trainid, string paperid, string operateType, string SaveCode)
         {
+            trainid = SafeSegment(trainid);
+            paperid = SafeSegment(paperid);
+            SaveCode = SafeSegment(SaveCode);
+            qid = SafeSegment(qid);
+            operateType = SafeSegment(operateType);
             string operateDir = (WebSite.EnterpricePhysicalPath.Replace("\\", "/") + "/UserOperateExam/{0}/{1}/{2}/{3}");
             string filePath = string.Format(operateDir, trainid, paperid, UserState.User.UserId, SaveCode); ;
             FileOperate.CreateDirectory(filePath);
@@ -524,6 +529,12 @@ namespace calrivan.ui.hr.PaperManage
             }
         }
         #endregion
+
+        private static string SafeSegment(string value)
+        {
+            string name = Path.GetFileName(value);
+            return (name == "." || name == "..") ? "_" : name;
+        }
 
         public class UserExamStateInfo
         {
