@@ -30,12 +30,12 @@ namespace calrivan.ui.hr.PaperManage
         private List<SQLQuery> GetSQLQueryList()
         {
             List<SQLQuery> sql = new List<SQLQuery>();
-            string sCatalogIdPath = GetRequestFormValue("txtCatalogIdPath");
+            string sCatalogIdPath = GetRequestFormValue("txtCatalogIdPath").Replace("'", "''");
             if (!string.IsNullOrEmpty(sCatalogIdPath))
             {
                 sql.Add(new SQLQuery(" CatalogIdPath LIKE '%{0}%'", sCatalogIdPath));
             }
-            string sSearchKey = GetRequestFormValue("txtSearchKey");
+            string sSearchKey = GetRequestFormValue("txtSearchKey").Replace("'", "''");
             string sChoose = GetRequestFormValue("hidChoose");
             //根据班次号码或者班次名称进行查询
             if (sChoose == "TrainNo")
@@ -117,12 +117,12 @@ namespace calrivan.ui.hr.PaperManage
         private List<SQLQuery> GetSQLQueryUserInfoList()
         {
             List<SQLQuery> sql = new List<SQLQuery>();
-            string sCatalogIdPath = GetRequestFormValue("txtCatalogIdPath");
+            string sCatalogIdPath = GetRequestFormValue("txtCatalogIdPath").Replace("'", "''");
             if (!string.IsNullOrEmpty(sCatalogIdPath))
             {
                 sql.Add(new SQLQuery(" DeptIdPath LIKE '%{0}%'", sCatalogIdPath));
             }
-            string sSearchKey = GetRequestFormValue("txtSearchKey");
+            string sSearchKey = GetRequestFormValue("txtSearchKey").Replace("'", "''");
             string sChoose = GetRequestFormValue("hidChoose");
             //根据人员编号或者人员名称进行查询
             if (sChoose == "UserNo")
@@ -199,7 +199,7 @@ namespace calrivan.ui.hr.PaperManage
                 result.Message = "参数丢失";
                 return Json(result);
             }
-            string filePath = string.Format("{0}/UserExam/{1}/{2}/{3}/{4}.xml", WebSite.EnterpricePhysicalPath, trainid, pid, userid, gradeid);
+            string filePath = string.Format("{0}/UserExam/{1}/{2}/{3}/{4}.xml", WebSite.EnterpricePhysicalPath, trainid, pid, userid, Path.GetFileName(gradeid));
             if (System.IO.File.Exists(filePath))
             {
                 result = ResExamBiz.ReadUserPaperXml(filePath);
@@ -257,12 +257,12 @@ namespace calrivan.ui.hr.PaperManage
         private List<SQLQuery> GetSQLQueryProNoExamListUser()
         {
             List<SQLQuery> sql = new List<SQLQuery>();
-            string sCatalogIdPath = GetRequestFormValue("txtCatalogIdPath");
+            string sCatalogIdPath = GetRequestFormValue("txtCatalogIdPath").Replace("'", "''");
             if (!string.IsNullOrEmpty(sCatalogIdPath))
             {
                 sql.Add(new SQLQuery(" DeptIdPath LIKE '%{0}%'", sCatalogIdPath));
             }
-            string sSearchKey = GetRequestFormValue("txtSearchKey");
+            string sSearchKey = GetRequestFormValue("txtSearchKey").Replace("'", "''");
             string sChoose = GetRequestFormValue("hidChoose");
             //根据人员编号或者人员名称进行查询
             if (sChoose == "UserNo")
