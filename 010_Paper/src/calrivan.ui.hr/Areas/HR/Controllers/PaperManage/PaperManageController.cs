@@ -419,7 +419,7 @@ namespace calrivan.ui.hr.PaperManage
                 oRes = ResPaperBiz.DeletePaperObj(rpList, UserState);
                 return Json(oRes);
             }
-            return Json(ProTrainBiz.DelProTrainById(id, UserState));
+            return Json(ResPaperBiz.DelResPaperById(id, UserState));
         }
 
          
@@ -615,7 +615,7 @@ namespace calrivan.ui.hr.PaperManage
 
             List<ResPaperNode> paperNodeList = ResQuestionTypeBiz.QueryQuestionList(id.Value);
             ViewBag.QueryQuestionTypeList = paperNodeList;
-            return PartialView("_ExamQuestion", ResPaperNodeQuestionBiz.QueryResPaperNodeQuestion(id.Value, paperNodeList[0].PaperNodeId));
+            return PartialView("_ExamQuestion", ResPaperNodeQuestionBiz.QueryResPaperNodeQuestion(id.Value, (paperNodeList != null && paperNodeList.Count > 0) ? paperNodeList[0].PaperNodeId : 0));
         }
 
         /// <summary>
@@ -781,7 +781,7 @@ namespace calrivan.ui.hr.PaperManage
             }
             else
             {
-                jsonfile = string.Format("{0}/RsExam/PaperRandJson/{1}/{2}.json", WebSite.EnterpricePhysicalPath,id,Server.HtmlDecode(Server.HtmlDecode(jsonid)));
+                jsonfile = string.Format("{0}/RsExam/PaperRandJson/{1}/{2}.json", WebSite.EnterpricePhysicalPath,id,Path.GetFileName(Server.HtmlDecode(Server.HtmlDecode(jsonid))));
 
             }
             return Json(ResExamBiz.GetPaperJson(jsonfile));
