@@ -172,7 +172,7 @@ namespace calrivan.ui.hr.PaperManage
             }
 
             string spath = string.Format("{0}/UserExam/{1}/{2}/{3}/{4}.xml",
-               WebSite.EnterpricePhysicalPath, trainid, pid, userid, gradeid);
+               WebSite.EnterpricePhysicalPath, trainid, pid, userid, Path.GetFileName(gradeid));
             if (System.IO.File.Exists(spath))
             {
                 //加载用户试卷数据
@@ -206,7 +206,7 @@ namespace calrivan.ui.hr.PaperManage
             }
 
             string spath = string.Format("{0}/UserExam/{1}/{2}/{3}/{4}.xml",
-                WebSite.EnterpricePhysicalPath, trainid, pid, userid, gradeid);
+                WebSite.EnterpricePhysicalPath, trainid, pid, userid, Path.GetFileName(gradeid));
 
             //解析题目
             List<UserAnserJudge> datajudge = JsonConvert.DeserializeObject<List<UserAnserJudge>>(datalist);
@@ -269,7 +269,7 @@ namespace calrivan.ui.hr.PaperManage
             }
 
             string spath = string.Format("{0}/UserExam/{1}/{2}/{3}/{4}.xml",
-                WebSite.EnterpricePhysicalPath, trainid, pid, userid, gradeid);
+                WebSite.EnterpricePhysicalPath, trainid, pid, userid, Path.GetFileName(gradeid));
 
             //解析规则
             ScoreRule datarule = JsonConvert.DeserializeObject<ScoreRule>(rule);
