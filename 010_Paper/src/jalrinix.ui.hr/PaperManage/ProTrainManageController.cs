@@ -489,7 +489,7 @@ namespace calrivan.ui.hr
                     {
                         FileOperate.CreateDirectory(path);
                     }
-                    string fileName = fileData.FileName;
+                    string fileName = System.IO.Path.GetFileName(fileData.FileName);
                     string fileExt = System.IO.Path.GetExtension(fileName);
                     string[] excTypeID = ".xls,.xlsx".Split(',');
                     if (!excTypeID.Contains(fileExt))
@@ -559,11 +559,11 @@ namespace calrivan.ui.hr
                     {
                         if (markList.Find(d => d.MarkId == mark.MarkId) == null)
                         {
-                            sb.AppendLine("<span itemid=" + mark.MarkId + ">" + mark.MarkKey + "</span>");
+                            sb.AppendLine("<span itemid=" + mark.MarkId + ">" + HttpUtility.HtmlEncode(mark.MarkKey) + "</span>");
                         }
                         else
                         {
-                            sb.AppendLine("<span itemid=" + mark.MarkId + " class='active'>" + mark.MarkKey + "</span>");
+                            sb.AppendLine("<span itemid=" + mark.MarkId + " class='active'>" + HttpUtility.HtmlEncode(mark.MarkKey) + "</span>");
                         }
                     }
                     var strId = string.Empty;
