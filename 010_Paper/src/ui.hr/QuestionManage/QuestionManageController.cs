@@ -40,7 +40,7 @@ namespace calrivan.ui.hr.QuestionManage
             //没有内容时不需要
             if (SearchType != "CreateTime")
             {
-                if (!String.IsNullOrEmpty(SearchKeyValue))
+                if (!String.IsNullOrEmpty(SearchKeyValue) && SearchType.All(c => char.IsLetterOrDigit(c) || c == '_' || c == '.'))
                 {
                     SQLQueryList.Add(new SQLQuery(" {1} like '%{0}%'", SearchKeyValue, SearchType));
                 }
@@ -77,7 +77,7 @@ namespace calrivan.ui.hr.QuestionManage
             string QuestionBaseType = this.GetRequestFormValue("QuestionBaseType");  //左侧树试题类型查询
             if (!string.IsNullOrEmpty(QuestionBaseType))
             {
-                SQLQueryList.Add(new SQLQuery(" ResQuestion.QuestionTypeId ={0}", QuestionBaseType.Split('_')[0]));
+                SQLQueryList.Add(new SQLQuery(" ResQuestion.QuestionTypeId ='{0}'", QuestionBaseType.Split('_')[0].Replace("'", "''")));
             }
 
             return SQLQueryList;
@@ -113,7 +113,8 @@ namespace calrivan.ui.hr.QuestionManage
             SQLQueryList = GetViewSQLQueryList();
             if (!String.IsNullOrEmpty(id))
             {
-                SQLQueryList.Add(new SQLQuery("QuestionId in ({0})", id.ToString()));
+                var ids = id.Trim(',').Split(',').Select(v => v.Replace("'", "''")).ToArray();
+                SQLQueryList.Add(new SQLQuery("QuestionId in (" + string.Join(",", ids.Select((v, i) => "'{" + i + "}'")) + ")", ids));
             }
             PagedList<ResPaperEntity> ResPaperList = ResPaperBiz.GetPaperAssociationByPaging(SQLQueryList, pageIndex, pageSize);
 
@@ -205,7 +206,8 @@ namespace calrivan.ui.hr.QuestionManage
             SQLQueryList = GetActiveSQLQueryList();
             if (!String.IsNullOrEmpty(id))
             {
-                SQLQueryList.Add(new SQLQuery("ProTrainTest.PaperId in ({0})", id.ToString()));
+                var ids = id.Trim(',').Split(',').Select(v => v.Replace("'", "''")).ToArray();
+                SQLQueryList.Add(new SQLQuery("ProTrainTest.PaperId in (" + string.Join(",", ids.Select((v, i) => "'{" + i + "}'")) + ")", ids));
             }
             ViewBag.listTrainType = ProTrainBiz.QueryProTrainTypeList();
             PagedList<ProTrainManageEntity> ResProTrainTestList = ProTrainBiz.GetConnectionTrainViewByPaging(SQLQueryList, pageIndex, pageSize);
@@ -391,7 +393,7 @@ namespace calrivan.ui.hr.QuestionManage
 
             if (TypeCode != "-1")  //查询全部还是单独试题类型  -1是全部
             {
-                SQLQueryList.Add(new SQLQuery(" ResQuestion.QuestionTypeId={0}", TypeCode));
+                SQLQueryList.Add(new SQLQuery(" ResQuestion.QuestionTypeId='{0}'", TypeCode.Replace("'", "''")));
             }
             SQLQueryList.Add(new SQLQuery(" (ResQuestion.OutdatedDate>'{0}' or  ResQuestion.OutdatedDate is NULL) ", DateTime.Now.ToString()));
             PagedList<ResQuestionEntity> ResQuestionList = ResQuestionBiz.GetResQuestionViewByPaging(SQLQueryList, pageIndex, pageSize);
@@ -435,7 +437,7 @@ namespace calrivan.ui.hr.QuestionManage
                 {
                     FileOperate.CreateDirectory(strUploadPath);
                 }
-                string fileExtension = fileData.FileName;//获取文件名名称
+                string fileExtension = Path.GetFileName(fileData.FileName);//获取文件名名称
                 string filetype = Path.GetExtension(fileExtension);
                 string types = ".xls,.xlsx,.doc,.docx";
                 if (!types.Contains(filetype))
@@ -504,7 +506,7 @@ namespace calrivan.ui.hr.QuestionManage
             if (fileName != null)
             {
                 string strUploadPath = WebSite.EnterpricePhysicalPath + "/" + this.UserState.User.UserId + "/question/"; //文档上传的物理路径
-                string filepath = System.IO.Path.Combine(strUploadPath, fileName); //获取文档上传名称
+                string filepath = System.IO.Path.Combine(strUploadPath, Path.GetFileName(fileName)); //获取文档上传名称
                 bool flag = FileOperate.IsExistFile(filepath);
                 //拼接完整路径,判断文件是否存在
                 if (flag)
