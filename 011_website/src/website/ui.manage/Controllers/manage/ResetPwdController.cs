@@ -44,7 +44,9 @@ namespace calrivan.ui.manage.Controllers.manage
                 result.Message = "参数丢失，请重新进行此操作";
                 return Json(result);
             }
-            if (Session["ValidateCode"] == null || Session["ValidateCode"].ToString().ToLower() != validateCode.ToLower())
+            object storedCode = Session["ValidateCode"];
+            Session.Remove("ValidateCode");
+            if (storedCode == null || storedCode.ToString().ToLower() != validateCode.ToLower())
             {
                 result.HasError = true;
                 result.PutValue("txtValidateCode", "验证码不正确");
