@@ -246,6 +246,10 @@ namespace calrivan.tests
             Assert.Equal(EnumAllocationStatus.NotAllocated, back.AllocationStatus);
             Assert.Equal(0, Stock(storeId).AllocationNum);
             Assert.True(OrderBiz.ClearAllocation(Orders(5), user).HasError);
+            int twoLines = NewOrder(EnumOrderStatus.Treat, storeId, 1, 3);
+            using (var db = new EntityErpContainer()) { db.ErpOrderDetail.Add(new ErpOrderDetail { OrderId = twoLines, ProductId = 1, Sku = "BT-001", ProductName = "蓝牙耳机", Price = 25, Num = 3, Amount = 75 }); db.SaveChanges(); }
+            Assert.Contains("库存不足", OrderBiz.AccordingOrder(Orders(twoLines), user).Message);
+            Assert.Equal(0, Stock(storeId).AllocationNum);
         }
 
         [Fact]

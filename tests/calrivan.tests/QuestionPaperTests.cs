@@ -414,6 +414,21 @@ namespace calrivan.tests
             Assert.Equal("1份试卷已删除。", R(P("DeleteBatchPaper", "paperList", JsonConvert.SerializeObject(new[] { new { PaperId = other } })).DeleteBatchPaper()).Message);
             Assert.Null(Paper(saved));
             Assert.Null(Paper(other));
+            long single = NewPaper("T-A4", 1);
+            Assert.False(R(P("DeletePaperByPaperIds").DeletePaperByPaperIds((int)single)).HasError);
+            Assert.Null(Paper(single));
+
+            // 试卷关联两个活动：本卷独用的活动随卷删除，与另一份试卷共用的活动保留
+            long twoTrainings = NewPaper("T-A5", 1), sharing = NewPaper("T-A6", 1);
+            using (var db = new EntityHrContainer())
+            {
+                db.Database.ExecuteSqlCommand("INSERT INTO ProTrain (TrainName) VALUES ('T-A5 独用'); INSERT INTO ProTrain (TrainName) VALUES ('T-A5 共用')");
+                long own = db.ProTrain.Single(t => t.TrainName == "T-A5 独用").TrainId, shared = db.ProTrain.Single(t => t.TrainName == "T-A5 共用").TrainId;
+                db.Database.ExecuteSqlCommand(string.Format("INSERT INTO ProTrainTest (TrainId, PaperId) VALUES ({0}, {2}), ({1}, {2}), ({1}, {3})", own, shared, twoTrainings, sharing));
+            }
+            R(P("DeleteBatchPaper", "paperList", JsonConvert.SerializeObject(new[] { new { PaperId = twoTrainings } })).DeleteBatchPaper());
+            using (var db = new EntityHrContainer())
+                Assert.Equal(new[] { "T-A5 共用" }, db.ProTrain.Where(t => t.TrainName.StartsWith("T-A5")).Select(t => t.TrainName).ToArray());
         }
     }
 }

@@ -201,6 +201,9 @@ namespace calrivan.tests
             ResExamBiz.GetMorChoose("1", "A,B,D", "A,B", 30, ref right, ref score);
             Assert.Equal("part 20", right + " " + score);
             score = 0;
+            ResExamBiz.GetMorChoose("1", "A,B,D", "A,B,C", 30, ref right, ref score);
+            Assert.Equal("error 0", right + " " + score);
+            score = 0;
             ResExamBiz.GetMorChoose("2", "A,B,D", "A,B", 30, ref right, ref score);
             Assert.Equal("error 0", right + " " + score);
             score = 0;
