@@ -344,7 +344,7 @@ CREATE TABLE [HgViewSource](
 )
 GO
 
--- issue11 ERP 表（订单、退货、库存、采购、物流、销售平台）：每个企业的业务数据库及平台管理库（ErpOrderChange）
+-- ERP 表（订单、退货、库存、采购、物流、销售平台）：每个企业的业务数据库及平台管理库（ErpOrderChange）
 CREATE TABLE [ErpApiUser](
     [ApiUserId] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [UserId] nvarchar(200) NULL,
@@ -1040,7 +1040,7 @@ CREATE TABLE [ErpPurProposal](
 )
 GO
 
--- issue13 ERP 物流：面单参数、包裹跟踪记录
+-- ERP 物流：面单参数、包裹跟踪记录
 CREATE TABLE [ErpLogisticParam](
     [ParamId] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [ParamCode] nvarchar(100) NULL,

@@ -844,7 +844,7 @@ INSERT INTO HgPermission (PermissionCode, PermissionName, ParentPermissionCode, 
 (N'm_erpcustominfosyssetting', N'报关信息', N'erp_order', N'', N'', 0, 0),
 (N'm_erpcustominfosyssetting_erpcustominfosyssetting', N'报关信息-ErpCustomInfoSysSetting', N'm_erpcustominfosyssetting', N'Common', N'ErpCustomInfoSysSetting', 1, 0)
 GO
--- issue3-b 分类、系统设置、字段设置、标签：报关信息设置、论坛标签、用户表的字段设置与选项、编号规则
+-- 分类、系统设置、字段设置、标签：报关信息设置、论坛标签、用户表的字段设置与选项、编号规则
 INSERT INTO HgSysSetting (SettingGroup, SettingKey, SettingValue, SettingTitle, SettingType, SettingOption, OrderNo, AllowEdit, Remarks) VALUES
 ('ErpCustomInfo', 'DeclareCNName', N'礼品', N'申报中文名', 0, '', 1, 1, N''),
 ('ErpCustomInfo', 'DeclareENName', 'Gift', N'申报英文名', 0, '', 2, 1, N''),
@@ -867,7 +867,7 @@ INSERT INTO HgColumnCode (TableName, ColumnName, Prefixion, PrefixionConnect, Da
 ('HgUser', 'UserCode', 'E', '', 'yyyy', 3),
 ('ResPaper', 'PaperNo', 'P', '-', 'yyyyMMdd', 3)
 GO
--- issue3-c 邮件通知、定时任务、币种汇率、地区与国家: 通知模板（发送方 EnterpriseBiz、EnterpriseApplyBiz、ResetPwdBiz 按编码读取）、任务类型及其选项、币种、地区、国家
+-- 邮件通知、定时任务、币种汇率、地区与国家: 通知模板（发送方 EnterpriseBiz、EnterpriseApplyBiz、ResetPwdBiz 按编码读取）、任务类型及其选项、币种、地区、国家
 INSERT INTO HgNotifyType (TypeCode, TypeName, MailTitleTemplate, MailContentTemplate) VALUES
 ('EnterpriseSendEmail', N'企业群发邮件', N'[企业名称]：平台通知', N'<p>[联系人]，您好：</p><p>贵企业（编码 [企业编码]）在 [访问域名] 的账户已于 [申请时间] 开通，请使用电子邮件 [电子邮件] 联系我们。</p>'),
 ('EnterpriseApplyVerify', N'企业申请验证', N'[企业名称]的帐号申请验证', N'<p>[联系人]，您好：</p><p>请在 [验证过期时间] 前打开 <a href="[验证链接地址]">[验证链接地址]</a> 完成验证，验证码 [验证码]。</p><p>申请进度：<a href="[查询进度地址]">[查询进度地址]</a>（[验证状态]）</p>'),
@@ -913,7 +913,7 @@ INSERT INTO HgCountry (DoubleCharacterCode, ThreeCharacterCode, Abbreviation, Na
 ('DE', 'DEU', 'GER', N'德国', 'Germany'),
 ('JP', 'JPN', 'JA', N'日本', 'Japan')
 GO
--- issue7 平台后台：到期企业、版本管理、试用申请的菜单与权限；企业信息（InfoSetting）作为企业可开通的应用 m_infosetting
+-- 平台后台：到期企业、版本管理、试用申请的菜单与权限；企业信息（InfoSetting）作为企业可开通的应用 m_infosetting
 INSERT INTO HgMenu (MenuCode, MenuName, MenuLink, ParentMenuCode, LevelNo, OrderNo, IsActive, IsTryout) VALUES
 (N'm_enterprise_outdate', N'到期企业', N'enterprise/outdate', N'mng_enterprise', 3, 83, 1, 0),
 (N'm_edition', N'版本管理', N'edition/index', N'mng_enterprise', 3, 84, 1, 0),
@@ -933,7 +933,7 @@ INSERT INTO HgPermission (PermissionCode, PermissionName, ParentPermissionCode, 
 GO
 UPDATE HgPermission SET ParentPermissionCode = N'm_infosetting' WHERE PermissionCode = N'm_enterprise_infosetting'
 GO
--- issue11 ERP：单据编号规则、订单国家筛选用到的国家、平台物流服务名称
+-- ERP：单据编号规则、订单国家筛选用到的国家、平台物流服务名称
 INSERT INTO HgColumnCode (TableName, ColumnName, Prefixion, PrefixionConnect, DateFormat, IdentityBit) VALUES
 ('ErpOrder', 'OrderNo', 'SO', '', 'yyyyMMdd', 4),
 ('ErpReturnOrder', 'ReturnOrderNo', 'RO', '', 'yyyyMMdd', 4),
@@ -953,12 +953,12 @@ INSERT INTO HgColumnOption (TableName, ColumnName, OptionValue, TableTitle, Colu
 ('ErpLogisticMode', 'Aliexpress', 'CPAM', N'物流方式', N'速卖通', N'中国邮政挂号小包', '', 1, 1),
 ('ErpLogisticMode', 'Aliexpress', 'EMS', N'物流方式', N'速卖通', N'EMS', '', 2, 1)
 GO
--- issue11 订单审核页及审核操作的权限（订单控制器的其余动作已在上面的权限中）
+-- 订单审核页及审核操作的权限（订单控制器的其余动作已在上面的权限中）
 INSERT INTO HgPermission (PermissionCode, PermissionName, ParentPermissionCode, ControllerName, ActionName, PermissionType, IsTryout) VALUES
 (N'm_order_orderapprove', N'订单管理-OrderApprove', N'm_order', N'Order', N'OrderApprove', 1, 0),
 (N'm_order_approveorder', N'订单管理-ApproveOrder', N'm_order', N'Order', N'ApproveOrder', 1, 0)
 GO
--- issue14 ERP 销售平台：商品分类（在线商品转为本地商品时选择）；延长收货时间借用的“收货管理”权限（OrderReceipt）
+-- ERP 销售平台：商品分类（在线商品转为本地商品时选择）；延长收货时间借用的“收货管理”权限（OrderReceipt）
 INSERT INTO HgCatalogType (TypeCode, ContentTable) VALUES ('product', 'ErpProduct')
 GO
 INSERT INTO HgCatalog (CatalogName, ParentCatalogId, CatalogIdPath, TypeCode, LevelNum, OrderNo, HasChild, Remarks, CreateTime, Creator) VALUES
@@ -969,7 +969,7 @@ GO
 INSERT INTO HgPermission (PermissionCode, PermissionName, ParentPermissionCode, ControllerName, ActionName, PermissionType, IsTryout) VALUES
 (N'm_order_orderreceipt', N'订单管理-OrderReceipt', N'm_order', N'Order', N'OrderReceipt', 1, 0)
 GO
--- issue13 ERP 物流：面单参数（ParamCode 为订单面单数据的列名）、运单号导入的列定义
+-- ERP 物流：面单参数（ParamCode 为订单面单数据的列名）、运单号导入的列定义
 INSERT INTO ErpLogisticParam (ParamCode, ParamName, ParamType, OrderNo) VALUES
 ('RecipientName', N'收件人', 'Recipient', 1), ('RecipientCompany', N'收件公司', 'Recipient', 2), ('RecipientAddress', N'收件地址', 'Recipient', 3),
 ('RecipientCity', N'收件城市', 'Recipient', 4), ('RecipientProvince', N'收件省州', 'Recipient', 5), ('RecipientZipCode', N'收件邮编', 'Recipient', 6),
@@ -991,7 +991,7 @@ GO
 INSERT INTO HgViewSource (PageKey, ViewName, FieldName, ChinaName, OrderNo, IsMust, IsEmpty) VALUES
 ('TrackingNumPool/Import', 'TrackingNumPool', 'TrackingNum', N'运单号', 1, 1, 0)
 GO
--- issue12 仓储、采购与报表：采购建议（ErpPurModule）与批次号（ErpStockModule）的设置；收货单导入、产品销售导出的列定义
+-- 仓储、采购与报表：采购建议（ErpPurModule）与批次号（ErpStockModule）的设置；收货单导入、产品销售导出的列定义
 INSERT INTO HgSysSetting (SettingGroup, SettingKey, SettingValue, SettingTitle, SettingType, SettingOption, OrderNo, AllowEdit, Remarks) VALUES
 ('ErpPurModule', 'SaleDays', '30', N'统计销量的天数', 2, '', 1, 1, N'按最近这些天的日均销量备货'),
 ('ErpPurModule', 'StockDays', '15', N'备货天数', 2, '', 2, 1, N'建议数量 = 这些天的销量 + 待配货订单的数量 - 可用库存 - 在途采购'),

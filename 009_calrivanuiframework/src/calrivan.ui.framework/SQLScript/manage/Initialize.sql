@@ -172,7 +172,7 @@ SELECT 'demo', N'演示企业', CatalogId, N'张经理', '13800000000', '010-800
 GO
 INSERT INTO MngEnterpriseApp (EnterpriseId, AppCode) SELECT 1, AppCode FROM MngApp
 GO
--- issue7 企业信息页（m_infosetting）：可开通的应用，两个版本及演示企业都有
+-- 企业信息页（m_infosetting）：可开通的应用，两个版本及演示企业都有
 INSERT INTO MngApp (AppCode, OrderNo) VALUES ('m_infosetting', 99)
 GO
 INSERT INTO MngEditionApp (EditionId, AppCode) VALUES (1, 'm_infosetting'), (2, 'm_infosetting')

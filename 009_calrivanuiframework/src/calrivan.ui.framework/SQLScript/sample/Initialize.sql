@@ -39,12 +39,12 @@ GO
 INSERT INTO CmsNews (CatalogId, Title, KeyBoard, Summary, NewPath, NewImg, BrowseNumber)
 SELECT CatalogId, N'年度培训计划发布', N'培训', N'2026年度培训计划', '', '', 0 FROM HgCatalog WHERE TypeCode = 'news' AND ParentCatalogId = 0
 GO
--- issue3-b 标签：课程标签两个
+-- 标签：课程标签两个
 INSERT INTO HgMark (MarkGroup, MarkKey, MarkTitle, MarkColor, OrderNo, IsSystem, CreateTime, Creator) VALUES
 ('Lesson', N'必修', N'必修', '#cc0000', 1, 0, GETDATE(), N'系统管理员'),
 ('Lesson', N'选修', N'选修', '#009900', 2, 0, GETDATE(), N'系统管理员')
 GO
--- issue3-c 邮件通知、定时任务: 演示企业的两条邮件发送记录（一条成功、一条地址有误而失败）和两个定时任务
+-- 邮件通知、定时任务: 演示企业的两条邮件发送记录（一条成功、一条地址有误而失败）和两个定时任务
 INSERT INTO HgNotifyMail (NotifyType, RelativeId, MallAddress, DisplayName, Title, Content, IsSend, IsSuccess, TrySendTimer, Message, Outtime, SendTime, CreateTime, Creator) VALUES
 ('EnterpriseSendEmail', 0, 'zhangsan@calrivan.local', N'张三', N'演示企业：平台通知', N'<p>张三，您好：</p><p>贵企业（编码 demo）的账户已开通。</p>', 1, 1, 0, N'', '2099-12-31 00:00:00', '2026-05-01 09:00:00', '2026-05-01 09:00:00', N'系统管理员'),
 ('EnterpriseSendEmail', 0, 'lisi#calrivan.local', N'李四', N'演示企业：平台通知', N'<p>李四，您好：</p><p>贵企业（编码 demo）的账户已开通。</p>', 1, 0, 1, N'邮件地址格式不正确', '2099-12-31 00:00:00', '2026-05-01 09:00:00', '2026-05-01 09:00:00', N'系统管理员')
@@ -53,7 +53,7 @@ INSERT INTO HgTask (TaskName, TypeCode, TaskPeriod, PeriodUnit, PeriodValue, IsA
 (N'订单自动评价', 'AutoEvaluation', 0, 0, '1', 1, GETDATE(), N'系统管理员'),
 (N'订单自动催付', 'AutoRemindPayment', 0, 0, '1', 0, GETDATE(), N'系统管理员')
 GO
--- issue3-d 图片库与问答论坛: 两个图片分类各一张图片；论坛标签（EbcForum 组尚无标签时补两条）；两个帖子各一条回复
+-- 图片库与问答论坛: 两个图片分类各一张图片；论坛标签（EbcForum 组尚无标签时补两条）；两个帖子各一条回复
 INSERT INTO HgCatalog (CatalogName, ParentCatalogId, CatalogIdPath, TypeCode, LevelNum, OrderNo, HasChild, Remarks, CreateTime, Creator)
 SELECT N'产品图片', CatalogId, '', 'photobank', 2, 1, 0, N'', GETDATE(), N'系统管理员' FROM HgCatalog WHERE TypeCode = 'photobank' AND ParentCatalogId = 0
 GO
@@ -83,7 +83,7 @@ GO
 INSERT INTO ResReply (ReplyCode, ReplyCodeId, Content, ReplyUserId, ReplyUserName, ReplyIp, ReplyTime)
 SELECT 'Forum', ForumId, CASE WHEN Subject LIKE N'考试%' THEN N'考试时长由活动设置决定，请联系管理员。' ELSE N'请换用最新版浏览器后重试。' END, 1, N'系统管理员', '127.0.0.1', GETDATE() FROM ResForum
 GO
--- issue3-a（J4–J9 用户、部门、角色）: 第二个部门“市场部”和第二个角色“部门经理”，使部门和角色列表各有两项
+-- 用户、部门、角色: 第二个部门“市场部”和第二个角色“部门经理”，使部门和角色列表各有两项
 INSERT INTO HgDept (DeptName, ParentDeptId, DeptIdPath, LevelNum, OrderNo, HasChild, Remarks, CreateTime, Creator) VALUES
 (N'市场部', 1, '1/3/', 2, 2, 0, N'', GETDATE(), N'系统')
 GO
@@ -109,7 +109,7 @@ INSERT INTO CmsSoftWareService (SoftName, ReleaseDate, NewPath, Picurl, Content)
 (N'考试客户端', '2026-05-01 00:00:00', '', '', N''),
 (N'课件播放器', '2026-06-01 00:00:00', '', '', N'')
 GO
--- issue11 ERP 示例数据：线下与速卖通两个账号、两个客户（地址、发票、银行账户）、三种商品（含组合商品）、两个仓库及库存、
+-- ERP 示例数据：线下与速卖通两个账号、两个客户（地址、发票、银行账户）、三种商品（含组合商品）、两个仓库及库存、
 -- 物流商与物流方式、默认物流方案、不同状态的六个订单（待审核两个，其中俄罗斯收货人姓名不完整；已审核待配货两个，其中一个库存不足；已发货；等待买家确认）、
 -- 一条已确认的收款、一张订单出库单、一张待确认的退货单、订单标记
 INSERT INTO ErpApiUser (UserId, UserHashCode, UserFrom, UserName, AuthorizeUserIds, IsActive, CreateTime, Creator) VALUES
@@ -251,7 +251,7 @@ GO
 INSERT INTO ResPaperItem (PaperId, PaperNodeId, QuestionTypeId, CatalogIds, CatalogId, CatalogName, QuestionNum, QuestionScore, ExamTime, RubOne, RubTwo, RubThree, RubFour, RubFive, NotLimit, CreateTime)
 SELECT 2, PaperNodeId, QuestionTypeId, (SELECT CAST(MIN(CatalogId) AS nvarchar(20)) + ',' + CAST(MAX(CatalogId) AS nvarchar(20)) FROM HgCatalog WHERE TypeCode = 'examquestion' AND ParentCatalogId > 0), '', N'安全生产,消防知识', QuestionNum, QuestionScore, 0, 1, QuestionNum - 1, 0, 0, 0, 0, GETDATE() FROM ResPaperNode WHERE PaperId = 2
 GO
--- issue14 ERP 销售平台：第二个速卖通账号、亚马逊与 eBay 账号（订单、留言、在线商品在销售平台的替代 stubs/Marketplace 中），
+-- ERP 销售平台：第二个速卖通账号、亚马逊与 eBay 账号（订单、留言、在线商品在销售平台的替代 stubs/Marketplace 中），
 -- 两个回复模板，一个商品子分类
 INSERT INTO ErpApiUser (UserId, UserHashCode, UserFrom, UserName, AuthorizeUserIds, IsActive, CreateTime, Creator) VALUES
 ('cn1002', 2003, 'Aliexpress', 'demo-aliexpress-2', ',1,', 1, GETDATE(), N'系统管理员'),
@@ -269,7 +269,7 @@ UPDATE HgCatalog SET CatalogIdPath = CatalogIdPath + CAST(CatalogId AS nvarchar(
 GO
 UPDATE HgCatalog SET HasChild = 1 WHERE TypeCode = 'product' AND ParentCatalogId = 0
 GO
--- issue13 ERP 物流示例数据：燕文的接口凭据；未启用的 4PX、顺丰国际、微递物流（凭据在物流商页面设置）；中国邮政小包的地址面单模板；
+-- ERP 物流示例数据：燕文的接口凭据；未启用的 4PX、顺丰国际、微递物流（凭据在物流商页面设置）；中国邮政小包的地址面单模板；
 -- 速卖通俄罗斯订单的物流方案（没有规则的方案 RuleJson 为 []，物流方案编辑页按此判断）；中国邮政小包的运单号池（三个号码）
 UPDATE ErpLogistic SET LogisticColumn4 = '1001', LogisticColumn6 = 'yw-token-1001' WHERE LogisticCode = 'YANWEN'
 GO
@@ -294,7 +294,7 @@ GO
 INSERT INTO ErpTrackingNum (TrackingNumPoolId, TrackingNum, IsUsed, OrderId, CreateTime) VALUES
 (1, 'RR100000001CN', 0, NULL, GETDATE()), (1, 'RR100000002CN', 0, NULL, GETDATE()), (1, 'RR100000003CN', 0, NULL, GETDATE())
 GO
--- issue12 仓储与采购示例数据：两个供应商、商品的供应商报价及最小起订量、两个仓库的货位（其中一个停用）、
+-- 仓储与采购示例数据：两个供应商、商品的供应商报价及最小起订量、两个仓库的货位（其中一个停用）、
 -- 一个从义乌仓发货、两种商品都缺货的已审核速卖通订单
 INSERT INTO ErpSupplier (SupplierCode, SupplierName, Contact, Telephone, Address, Remarks, CreateTime, Creator) VALUES
 ('SUP001', N'深圳华强电子', N'陈经理', '0755-83000000', N'深圳市福田区华强北', N'', GETDATE(), N'系统管理员'),
