@@ -266,28 +266,28 @@ namespace calrivan.model.hr
         //添加笔记
         public static HgNote EditNote(string content, int lessionId, string playtime, UserState userOperator)
         {
-            HgNote calrivan = null;
+            HgNote note = null;
             try
             {
                 using (EntityHrContainer context = new EntityHrContainer())
                 {
-                    calrivan = new HgNote();
-                    calrivan.MemberId = userOperator.User.UserId;
-                    calrivan.LessionId = lessionId;
-                    calrivan.NoteContent = content;
-                    calrivan.PlayTime = playtime;
-                    calrivan.NoteCustomer1 = playtime;
-                    context.HgNote.Add(calrivan);
+                    note = new HgNote();
+                    note.MemberId = userOperator.User.UserId;
+                    note.LessionId = lessionId;
+                    note.NoteContent = content;
+                    note.PlayTime = playtime;
+                    note.NoteCustomer1 = playtime;
+                    context.HgNote.Add(note);
                     HgPermission actionpermission = FrameworkCacheStrategy.PermissionCache.GetPermissionByAction(userOperator.Controller, userOperator.Action);
-                    OperateLogBiz.SubmitCreateOperateLog(userOperator.User.UserId, userOperator.User.RealName, "新增hgNote信息：" + calrivan.Id, actionpermission == null ? "" : actionpermission.PermissionCode, calrivan.Id.ToString(), "HgNote", "");
+                    OperateLogBiz.SubmitCreateOperateLog(userOperator.User.UserId, userOperator.User.RealName, "新增hgNote信息：" + note.Id, actionpermission == null ? "" : actionpermission.PermissionCode, note.Id.ToString(), "HgNote", "");
                     context.SaveChanges();
                 }
             }
             catch (Exception)
             {
-                calrivan = null;
+                note = null;
             }
-            return calrivan;
+            return note;
         }
         #endregion
     }
