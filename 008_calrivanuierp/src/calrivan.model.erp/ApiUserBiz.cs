@@ -27,6 +27,17 @@ namespace calrivan.model.erp
             }
         }
 
+        /// <summary>
+        /// 页面提交的账号（UserHashCode）：管理员原样返回，其他用户只保留自己可查看的账号，一个也没有时为 "0"（查不到数据）
+        /// </summary>
+        public static string[] FilterOwnedHashCodes(UserState user, string[] hashCodes)
+        {
+            if (user.User.IsAdmin)
+                return hashCodes;
+            List<string> ownedCodes = GetCurrentApiUserList(user).Select(a => a.UserHashCode.ToString()).ToList();
+            return hashCodes.Where(h => ownedCodes.Contains(h)).DefaultIfEmpty("0").ToArray();
+        }
+
         public static ErpApiUser GetApiUserByUserHashCode(long userHashCode)
         {
             using (EntityErpContainer db = new EntityErpContainer())

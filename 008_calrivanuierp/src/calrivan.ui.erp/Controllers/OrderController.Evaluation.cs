@@ -332,11 +332,7 @@ namespace calrivan.ui.erp
             if (!string.IsNullOrEmpty(apiAccountItems))
             {
                 string[] param = apiAccountItems.Trim(',').Split(',');
-                if (!UserState.User.IsAdmin)
-                {
-                    List<string> ownCodes = ApiUserBiz.GetCurrentApiUserList(UserState).Select(a => a.UserHashCode.ToString()).ToList();
-                    param = param.Where(c => ownCodes.Contains(c)).DefaultIfEmpty("0").ToArray();
-                }
+                param = ApiUserBiz.FilterOwnedHashCodes(UserState, param);
                 string[] paraSus = param.Select((s, i) => "'{" + i.ToString() + "}'").ToArray();
                 parameters.Add(new SQLQuery("ErpOrder.UserHashCode in (" + string.Join(",", paraSus) + ")", param));
             }

@@ -260,15 +260,7 @@ namespace calrivan.ui.erp
             if (!string.IsNullOrEmpty(apiAccountItems))
             {
                 var keyArray = apiAccountItems.Trim(',').Split(',');
-                if (UserState.User.IsAdmin == false)
-                {
-                    var ownCodes = ApiUserBiz.GetCurrentApiUserList(UserState).Select(a => a.UserHashCode.ToString()).ToList();
-                    keyArray = keyArray.Where(k => ownCodes.Contains(k)).ToArray();
-                    if (keyArray.Length == 0)
-                    {
-                        keyArray = new[] { "0" };
-                    }
-                }
+                keyArray = ApiUserBiz.FilterOwnedHashCodes(UserState, keyArray);
                 var jointStr = keyArray.Select((s, i) => "'{" + i + "}'").ToArray();
                 queryList.Add(new SQLQuery("ErpOrder.UserHashCode in (" + String.Join(",", jointStr) + ")", keyArray));
             }

@@ -158,12 +158,7 @@ namespace calrivan.ui.erp
             if (!string.IsNullOrEmpty(useingIds))
             {
                 var arrayIds = useingIds.Trim(',').Split(',');
-                if (!UserState.User.IsAdmin)
-                {
-                    var allowedIds = ApiUserBiz.GetCurrentApiUserList(UserState).Select(a => a.UserHashCode.ToString()).ToList();
-                    arrayIds = arrayIds.Where(s => allowedIds.Contains(s)).ToArray();
-                    if (arrayIds.Length == 0) arrayIds = new string[] { "0" };
-                }
+                arrayIds = ApiUserBiz.FilterOwnedHashCodes(UserState, arrayIds);
                 var idArray = arrayIds.Select((s, i) => "'{" + i + "}'").ToArray();
                 queryList.Add(new SQLQuery("ErpOrder.UserHashCode in (" + string.Join(",", idArray) + ")", arrayIds));
 

@@ -132,13 +132,7 @@ namespace calrivan.ui.erp
             if (!string.IsNullOrEmpty(apiAccountItems))
             {
                 string[] accountArr = apiAccountItems.Trim(',').Split(',');
-                if (!UserState.User.IsAdmin)
-                {
-                    string[] ownCodes = ApiUserBiz.GetCurrentApiUserList(UserState).Select(a => a.UserHashCode.ToString()).ToArray();
-                    accountArr = accountArr.Where(a => ownCodes.Contains(a)).ToArray();
-                    if (accountArr.Length == 0)
-                        accountArr = new string[] { "0" };
-                }
+                accountArr = ApiUserBiz.FilterOwnedHashCodes(UserState, accountArr);
                 string[] userHashNames = accountArr.Select((s, i) => ("'{" + i.ToString() + "}'")).ToArray();
                 searchList.Add(new calrivan.tools.SQLQuery("ErpOrder.UserHashCode in (" + string.Join(",", userHashNames) + ")", accountArr));
             }

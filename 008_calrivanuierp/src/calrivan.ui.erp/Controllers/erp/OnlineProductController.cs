@@ -209,11 +209,7 @@ namespace calrivan.ui.erp.Controllers.erp
             if (!string.IsNullOrEmpty(strItems))
             {
                 string[] items = strItems.Trim(',').Split(',');
-                if (!UserState.User.IsAdmin)
-                {
-                    List<string> ownCodes = ApiUserBiz.GetCurrentApiUserList(UserState).Select(a => a.UserHashCode.ToString()).ToList();
-                    items = items.Where(c => ownCodes.Contains(c)).DefaultIfEmpty("0").ToArray();
-                }
+                items = ApiUserBiz.FilterOwnedHashCodes(UserState, items);
                 string[] items2 = items.Select((s, i) => "'{" + i + "}'").ToArray<string>();
 
                 list.Add(new SQLQuery("ErpApiUser.UserHashCode in (" + string.Join(",", items2) + ")", items));

@@ -376,7 +376,7 @@ namespace calrivan.ui.erp.Controllers.erp
             var hidApiAccountItems = GetRequestFormValue("hidApiAccountItems");
             if (!string.IsNullOrEmpty(hidApiAccountItems))
             {
-                var apiArr = FilterOwnedHashCodes(hidApiAccountItems.Trim(',').Split(','));
+                var apiArr = ApiUserBiz.FilterOwnedHashCodes(UserState, hidApiAccountItems.Trim(',').Split(','));
                 var apiArrPars = apiArr.Select((s, i) => "'{" + i + "}'").ToArray();
                 sqlQueryList.Add(new SQLQuery("ErpMessageGroup.UserHashCode in (" + string.Join(",", apiArrPars) + ")", apiArr));
             }
@@ -435,7 +435,7 @@ namespace calrivan.ui.erp.Controllers.erp
             var hidApiAccountItems = GetRequestFormValue("hidApiAccountItems");
             if (!string.IsNullOrEmpty(hidApiAccountItems))
             {
-                var apiArr = FilterOwnedHashCodes(hidApiAccountItems.Trim(',').Split(','));
+                var apiArr = ApiUserBiz.FilterOwnedHashCodes(UserState, hidApiAccountItems.Trim(',').Split(','));
                 var apiArrPars = apiArr.Select((s, i) => "'{" + i + "}'").ToArray();
                 sqlQueryList.Add(new SQLQuery("ErpSaleSiteMessage.UserHashCode in (" + string.Join(",", apiArrPars) + ")", apiArr));
             }
@@ -482,16 +482,6 @@ namespace calrivan.ui.erp.Controllers.erp
             gKeyArr = gKeyArr.Substring(0, gKeyArr.Length - 1);
             var isSuccess = SyncMessageBiz.SetMessageIsRead(gKeyArr);
             return Json(isSuccess);
-        }
-
-        private string[] FilterOwnedHashCodes(string[] hashCodes)
-        {
-            if (UserState.User.IsAdmin == false)
-            {
-                var ownedCodes = ApiUserBiz.GetCurrentApiUserList(UserState).Select(a => a.UserHashCode.ToString()).ToList();
-                return hashCodes.Where(h => ownedCodes.Contains(h)).DefaultIfEmpty("0").ToArray();
-            }
-            return hashCodes;
         }
                 
         #region 订单留言
@@ -549,7 +539,7 @@ namespace calrivan.ui.erp.Controllers.erp
             var hidApiAccountItems = GetRequestFormValue("hidApiAccountItems");
             if (!string.IsNullOrEmpty(hidApiAccountItems))
             {
-                var apiArr = FilterOwnedHashCodes(hidApiAccountItems.Trim(',').Split(','));
+                var apiArr = ApiUserBiz.FilterOwnedHashCodes(UserState, hidApiAccountItems.Trim(',').Split(','));
                 var apiArrPars = apiArr.Select((s, i) => "'{" + i + "}'").ToArray();
                 sqlQueryList.Add(new SQLQuery("ErpMessageGroup.UserHashCode in (" + string.Join(",", apiArrPars) + ")", apiArr));
             }

@@ -1105,11 +1105,7 @@ namespace calrivan.ui.erp.Controllers.erp
             if (!string.IsNullOrEmpty(apiAccountItems))
             {
                 string[] apiUserSkuItem = apiAccountItems.Trim(',').Split(',');
-                if (!UserState.User.IsAdmin)
-                {
-                    List<string> ownCodes = ApiUserBiz.GetCurrentApiUserList(UserState).Select(a => a.UserHashCode.ToString()).ToList();
-                    apiUserSkuItem = apiUserSkuItem.Where(c => ownCodes.Contains(c)).DefaultIfEmpty("0").ToArray();
-                }
+                apiUserSkuItem = ApiUserBiz.FilterOwnedHashCodes(UserState, apiUserSkuItem);
                 string[] placeholder = apiUserSkuItem.Select((s, i) => "'{" + i.ToString() + "}'").ToArray();
                 queryList.Add(new SQLQuery("ErpOrder.UserHashCode in (" + string.Join(",",placeholder) + ")", apiUserSkuItem));
 

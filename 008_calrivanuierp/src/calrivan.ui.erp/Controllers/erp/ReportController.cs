@@ -198,11 +198,7 @@ namespace calrivan.ui.erp.Controllers.erp
             if (!string.IsNullOrEmpty(hidApiAccountItems))
             {
                 var accountList = hidApiAccountItems.Trim(',').Split(',');
-                if (!UserState.User.IsAdmin)
-                {
-                    List<string> ownCodes = ApiUserBiz.GetCurrentApiUserList(UserState).Select(a => a.UserHashCode.ToString()).ToList();
-                    accountList = accountList.Where(c => ownCodes.Contains(c)).DefaultIfEmpty("0").ToArray();
-                }
+                accountList = ApiUserBiz.FilterOwnedHashCodes(UserState, accountList);
                 var paramesterJson = accountList.Select((s, i) => "'{" + i.ToString() + "}'").ToArray();
                 lstsqlquery.Add(new SQLQuery("ErpOrderDetail.OrderId IN(SELECT DISTINCT(OrderId) FROM ErpOrder WHERE ErpOrder.UserHashCode in (" + string.Join(",", paramesterJson) + "))", accountList));
             }
@@ -563,11 +559,7 @@ namespace calrivan.ui.erp.Controllers.erp
             if (!string.IsNullOrEmpty(hidApiAccountItems))
             {
                 var accountList = hidApiAccountItems.Trim(',').Split(',');
-                if (!UserState.User.IsAdmin)
-                {
-                    List<string> ownCodes = ApiUserBiz.GetCurrentApiUserList(UserState).Select(a => a.UserHashCode.ToString()).ToList();
-                    accountList = accountList.Where(c => ownCodes.Contains(c)).DefaultIfEmpty("0").ToArray();
-                }
+                accountList = ApiUserBiz.FilterOwnedHashCodes(UserState, accountList);
                 var paramesterJson = accountList.Select((s, i) => "'{" + i.ToString() + "}'").ToArray();
                 lstsqlquery.Add(new SQLQuery("ErpOrder.UserHashCode in (" + string.Join(",", paramesterJson) + ")", accountList));
             }
