@@ -43,7 +43,7 @@ namespace calrivan.ui.framework.Controllers.shared
                 string newFilename = System.Web.HttpContext.Current.Request.Form["newFilename"];//新文件名【不包含扩展名】
                 if (string.IsNullOrWhiteSpace(targetFolder)) targetFolder = "~/UploadFiles/";//默认为UploadFiles目录
                 string targetDir = Server.MapPath(targetFolder);
-                if (!IsInUploadRoot(targetDir))
+                if (!IsInUploadRoot(Server, targetDir))
                 {
                     result.HasError = true;
                     result.Message = "目标路径不正确";
@@ -114,7 +114,7 @@ namespace calrivan.ui.framework.Controllers.shared
                  string newFilename = HttpContext.Request.Form["newFilename"];//新文件名【不包含扩展名】
                  if (string.IsNullOrWhiteSpace(targetFolder)) targetFolder = "~/UploadFiles/";//默认为UploadFiles目录
                  string targetDir = Server.MapPath(targetFolder);
-                 if (!IsInUploadRoot(targetDir))
+                 if (!IsInUploadRoot(Server, targetDir))
                  {
                      result.HasError = true;
                      result.Message = "目标路径不正确";
@@ -365,7 +365,7 @@ namespace calrivan.ui.framework.Controllers.shared
                 string targetFolder = System.Web.HttpContext.Current.Request.Form["targetFolder"];//目标物理文件夹
                 string isRename = System.Web.HttpContext.Current.Request.Form["isRename"];//是否重命名
                 if (string.IsNullOrWhiteSpace(targetFolder)) targetFolder = UserBiz.GetUserTemFolder(base.UserState.User.UserId, "");
-                else if (!IsInUploadRoot(targetFolder))
+                else if (!IsInUploadRoot(Server, targetFolder))
                 {
                     result.HasError = true;
                     result.Message = "目标路径不正确.";
@@ -453,14 +453,14 @@ namespace calrivan.ui.framework.Controllers.shared
 
         private static readonly string[] ScriptExtensions = { ".asp", ".aspx", ".asa", ".asax", ".ascx", ".ashx", ".asmx", ".axd", ".cer", ".cdx", ".cs", ".vb", ".cshtml", ".vbhtml", ".config", ".master", ".svc", ".rem", ".soap", ".shtml", ".shtm", ".stm", ".dll", ".exe", ".bat", ".cmd", ".php", ".jsp" };
 
-        private bool IsInUploadRoot(string path)
+        internal static bool IsInUploadRoot(HttpServerUtilityBase server, string path)
         {
-            string root = Path.GetFullPath(Server.MapPath("~/UploadFiles/")).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            string root = Path.GetFullPath(server.MapPath("~/UploadFiles/")).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
             string full = Path.GetFullPath(path).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
             return full.StartsWith(root, StringComparison.OrdinalIgnoreCase);
         }
 
-        private static bool IsScriptFile(string fileName)
+        internal static bool IsScriptFile(string fileName)
         {
             string ext = Path.GetExtension(fileName.TrimEnd('.', ' '));
             return Array.IndexOf(ScriptExtensions, ext.ToLowerInvariant()) != -1;
@@ -480,7 +480,7 @@ namespace calrivan.ui.framework.Controllers.shared
                 }
 
                 string SaveUsr = System.Web.HttpContext.Current.Request["SaveUsr"];
-                if (!IsInUploadRoot(SaveUsr) || IsScriptFile(SaveUsr))
+                if (!IsInUploadRoot(Server, SaveUsr) || IsScriptFile(SaveUsr))
                 {
                     result.HasError = true;
                     result.Message = "目标路径不正确";
@@ -500,21 +500,6 @@ namespace calrivan.ui.framework.Controllers.shared
 
     public class UploadOperateController : Controller
     {
-        private static readonly string[] ScriptExtensions = { ".asp", ".aspx", ".asa", ".asax", ".ascx", ".ashx", ".asmx", ".axd", ".cer", ".cdx", ".cs", ".vb", ".cshtml", ".vbhtml", ".config", ".master", ".svc", ".rem", ".soap", ".shtml", ".shtm", ".stm", ".dll", ".exe", ".bat", ".cmd", ".php", ".jsp" };
-
-        private bool IsInUploadRoot(string path)
-        {
-            string root = Path.GetFullPath(Server.MapPath("~/UploadFiles/")).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
-            string full = Path.GetFullPath(path).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
-            return full.StartsWith(root, StringComparison.OrdinalIgnoreCase);
-        }
-
-        private static bool IsScriptFile(string fileName)
-        {
-            string ext = Path.GetExtension(fileName.TrimEnd('.', ' '));
-            return Array.IndexOf(ScriptExtensions, ext.ToLowerInvariant()) != -1;
-        }
-
         public JsonResult UploadOperateOfficeFile(HttpPostedFileBase fileData)
         {
             OperateResult result = new OperateResult();
@@ -528,7 +513,7 @@ namespace calrivan.ui.framework.Controllers.shared
                 }
 
                 string SaveUsr = System.Web.HttpContext.Current.Request["SaveUsr"];
-                if (!IsInUploadRoot(SaveUsr) || IsScriptFile(SaveUsr))
+                if (!UploadController.IsInUploadRoot(Server, SaveUsr) || UploadController.IsScriptFile(SaveUsr))
                 {
                     result.HasError = true;
                     result.Message = "目标路径不正确";
