@@ -43,7 +43,10 @@ namespace calrivan.ui.framework
         {
             try
             {
-                filePath = Server.MapPath(filePath);
+                filePath = System.IO.Path.GetFullPath(Server.MapPath(filePath));
+                string rootPath = System.IO.Path.GetFullPath(Server.MapPath(calrivan.tools.WebSite.EnterpriceVirtualPath));
+                if (!filePath.StartsWith(rootPath.TrimEnd(System.IO.Path.DirectorySeparatorChar) + System.IO.Path.DirectorySeparatorChar, System.StringComparison.OrdinalIgnoreCase))
+                    throw new System.UnauthorizedAccessException();
                 calrivan.tools.FileOperate.RemoveFileReadOnly(filePath);
                 System.IO.FileStream stream = new System.IO.FileStream(filePath, System.IO.FileMode.Open);
                 byte[] bytes = new byte[(int)stream.Length];
