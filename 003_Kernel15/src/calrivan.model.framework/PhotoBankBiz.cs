@@ -18,6 +18,22 @@ namespace calrivan.model.framework
 {
    public class PhotoBankBiz
    {
+       /// <summary>
+       /// 判断文件路径是否位于图片银行目录之内
+       /// </summary>
+       private static bool IsInPhotoBankFolder(string path)
+       {
+           try
+           {
+               string folder = System.IO.Path.GetFullPath(WebSite.EnterpricePhysicalPath + "/hgPhotoBank/");
+               return System.IO.Path.GetFullPath(path.Replace('\\', '/')).StartsWith(folder, StringComparison.OrdinalIgnoreCase);
+           }
+           catch
+           {
+               return false;
+           }
+       }
+
        public class  UrlList
        {
            public string url { get; set; }
@@ -291,7 +307,8 @@ namespace calrivan.model.framework
                        return result; 
                    }
                    string pathserver = WebSite.EnterpricePhysicalPath + "\\hgPhotoBank\\" +  entity.Url;
-                   FileOperate.DeleteFile(pathserver);
+                   if (IsInPhotoBankFolder(pathserver))
+                       FileOperate.DeleteFile(pathserver);
                    context.HgPhotoBank.Remove(entity);
                    HgPermission permission = FrameworkCacheStrategy.PermissionCache.GetPermissionByAction(userOperator.Controller, userOperator.Action);
                    OperateLogBiz.SubmitCreateOperateLog(userOperator.User.UserId, userOperator.User.RealName, "删除图片银行记录：" + entity.DisplayName, permission == null ? "" : permission.PermissionCode, entity.PhotoBankId.ToString(), "HgPhotoBank", ""); 
@@ -339,7 +356,8 @@ namespace calrivan.model.framework
                    foreach (var entity in context.HgPhotoBank.Where(p=>photobankid.Contains(p.PhotoBankId)).Where(p=>!cantphotobankid.Contains(p.PhotoBankId))) {
                        var item = entity;
                        string pathserver = WebSite.EnterpricePhysicalPath + "\\hgPhotoBank\\" + item.Url;
-                       FileOperate.DeleteFile(pathserver);
+                       if (IsInPhotoBankFolder(pathserver))
+                           FileOperate.DeleteFile(pathserver);
                    }
                    context.HgPhotoBank.RemoveRange(context.HgPhotoBank.Where(p => photobankid.Contains(p.PhotoBankId)).Where(p => !cantphotobankid.Contains(p.PhotoBankId)));
                    HgPermission permission = FrameworkCacheStrategy.PermissionCache.GetPermissionByAction(userOperator.Controller, userOperator.Action);
