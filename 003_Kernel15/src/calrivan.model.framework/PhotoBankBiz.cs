@@ -202,7 +202,9 @@ namespace calrivan.model.framework
                req.Timeout = 180000;
                req.Method = "GET";
                res = (HttpWebResponse)req.GetResponse();
-               img = new Bitmap(res.GetResponseStream());
+               //复制一份图片，不依赖随后关闭的响应流
+               using (Bitmap source = new Bitmap(res.GetResponseStream()))
+                   img = new Bitmap(source);
            }
            catch (System.Exception ex)
            {
