@@ -226,6 +226,10 @@ namespace calrivan.ui.framework.Controllers.shared
                  saveUrl = aspxUrl + "/" + path1111;
              }
              string dirPath = context.Server.MapPath(savePath);
+             if (!IsInUploadRoot(Server, dirPath))
+             {
+                 return showError("上传目录不正确。");
+             }
              if (!Directory.Exists(dirPath))
              {
                  FileOperate.CreateDirectory(dirPath);
