@@ -21,8 +21,6 @@ namespace calrivan.tests
     /// </summary>
     public class TrainExamTests
     {
-        private const string Rule = "{\"MoreChooseRule\":\"1\",\"BoxRule\":\"1\"}";
-
         public TrainExamTests()
         {
             TestSite.NewRequest();
@@ -137,6 +135,8 @@ namespace calrivan.tests
             TestSite.Login("admin");
             var lectuer = new ResLectuer { LectuerCode = "T-T1", LectuerName = "孙消防" };
             AccountTests.Ok(Ctrl<LectuerManageController>("Edit").Edit(lectuer, new Photoinfo()));
+            using (var db = new EntityFrameworkContainer())
+                Assert.Equal(lectuer.LectuerId.ToString(), db.HgOperateLog.Where(l => l.ContentTable == "ResLectuer").OrderByDescending(l => l.LogId).First().PrimaryKeyValue);
             Assert.True(TestSite.Result(Ctrl<LectuerManageController>("ValitaeProLectuerCode").ValitaeProLectuerCode("T-T1", 0)).HasError);
             Assert.False(TestSite.Result(Ctrl<LectuerManageController>("ValitaeProLectuerCode").ValitaeProLectuerCode("T-T1", lectuer.LectuerId)).HasError);
             var picked = (ViewResult)Ctrl<LectuerManageController>("SelectLectuer", new NameValueCollection { { "txtSearchKey", "孙" } }).SelectLectuer();
@@ -155,7 +155,7 @@ namespace calrivan.tests
             var paper = (ResExamPaperEntity)info.GetValue("PaperData");
             var datalist = paper.PaperBodyInfo.SelectMany(n => n.QuestionList.Select(q => new { q.QuestionId, isComPose = 0, UserAnswer = answers.ContainsKey(q.QuestionCode) ? answers[q.QuestionCode] : "", q.ListOrder, pnodeid = n.PaperNodeId, parentQuestinid = 0 }));
             string guid = (string)info.GetValue("guid");
-            AccountTests.Ok(Ctrl<OnLineExamController>("PostUserAnswer").PostUserAnswer(paperId, A003, JsonConvert.SerializeObject(datalist), Rule, "1", guid));
+            AccountTests.Ok(Ctrl<OnLineExamController>("PostUserAnswer").PostUserAnswer(paperId, A003, JsonConvert.SerializeObject(datalist), "", "1", guid));
             using (var db = new EntityHrContainer())
                 return db.ProTestGrade.Single(g => g.GradeId == guid);
         }
@@ -170,6 +170,7 @@ namespace calrivan.tests
             Assert.Equal(new[] { "安全知识考试（固定卷） 2", "安全知识考试（随机卷） 1" }, exams.Select(e => e.ResPaperName + " " + e.AllowTimes));
 
             // 固定卷：单选 10+0、多选按比例 2/3×20、判断 10、填空 20，问答题待阅卷；53.33 分不及格（及格 60）
+            // 计分规则按活动设定（按比例），考试页不提交规则
             ProTestGrade grade = TakeExam(P101, Answers);
             Assert.Equal("53.33 N 1", Math.Round(grade.GradeScore, 2) + " " + grade.IsPass + " " + (int)grade.StatusCode);
 
@@ -178,7 +179,7 @@ namespace calrivan.tests
             var loaded = TestSite.Result(Ctrl<OnLineExamController>("LoadPaper").LoadPaper(P101, 1, A003));
             Assert.Equal(second.GetValue("guid"), loaded.GetValue("guid"));
             Assert.Equal(ExamStatus.IsExam, loaded.GetValue("ExamStatus"));
-            AccountTests.Ok(Ctrl<OnLineExamController>("PostUserAnswer").PostUserAnswer(P101, A003, "[]", Rule, "1", (string)second.GetValue("guid")));
+            AccountTests.Ok(Ctrl<OnLineExamController>("PostUserAnswer").PostUserAnswer(P101, A003, "[]", "", "1", (string)second.GetValue("guid")));
             var third = (OperateResult)((ViewResult)Ctrl<OnLineExamController>("Index").Index(Exam(P101))).ViewBag.PaperInfo;
             Assert.Equal("该考试活动您已参加过了，目前受次数限制无法继续！如果需要，请联系管理员", third.Message);
 

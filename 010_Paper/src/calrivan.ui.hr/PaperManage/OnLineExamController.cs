@@ -394,7 +394,9 @@ namespace calrivan.ui.hr.PaperManage
             if (!string.IsNullOrEmpty(datalist) || id == 0 || trainid == 0)
             {
                 string Minutes = "";
-                ScoreRule scoreInfo = JsonConvert.DeserializeObject<ScoreRule>(ScoreRule);
+                //计分规则取该活动试卷设定的规则，不取页面提交的
+                ProTestitemViewEntity testInfo = ProTrainBiz.GetProTrainTestByPid(trainid.Value, id.Value);
+                ScoreRule scoreInfo = JsonConvert.DeserializeObject<ScoreRule>(testInfo == null ? "{}" : testInfo.GetScoreRule ?? "{}");
 
                 plateResult = ResExamBiz.SaveUserAnswer(type, scoreInfo, paperPath, JsonConvert.DeserializeObject<List<ResExamBiz.UserAnser>>(datalist));
                 if (!plateResult.HasError && (type == "1" || type == "2"))
