@@ -195,12 +195,14 @@ namespace calrivan.tests
         [Fact]
         public void RegistrationGivesAPictureCodeRefusesEmptyAndTakenNamesAndTheNewUserLogsIn()
         {
-            var register = Kjs("Register");
-            register.Register();
-            string code = register.ViewBag.code;
+            Kjs("Register").Register();
+            string code = (string)HttpContext.Current.Session["RegisterCode"];
             Assert.Equal(5, code.Length);
-            var image = (FileContentResult)Kjs("Image").Image(code);
+            var image = (FileContentResult)Kjs("Image").Image(null);
             Assert.Equal("image/jpeg FF-D8", image.ContentType + " " + BitConverter.ToString(image.FileContents, 0, 2));
+            // 验证码只在服务端：GetCode 不把它交给页面，注册时核对，填错不能注册
+            Assert.False(TestSite.Result(Kjs("GetCode").GetCode()).HasError);
+            Assert.Equal("验证码错误！", TestSite.Result(Kjs("ToRegister", "user", "cms_nocode", "password", "abc123", "code", code == "AAAAA" ? "BBBBB" : "AAAAA").ToRegister()).Message);
 
             Assert.Equal("数据丢失，请重新刷新注册！", ToRegister("", "x@calrivan.local").Message);
             Assert.Equal("当前登陆名已经存在", ToRegister("sysadmin", "s@calrivan.local").Message);
@@ -372,7 +374,9 @@ namespace calrivan.tests
 
         private static OperateResult ToRegister(string user, string email)
         {
-            return TestSite.Result(Kjs("ToRegister", "user", user, "email", email, "phone", "13900000000", "password", "abc123").ToRegister());
+            Kjs("GetCode").GetCode();
+            string code = (string)HttpContext.Current.Session["RegisterCode"];
+            return TestSite.Result(Kjs("ToRegister", "user", user, "email", email, "phone", "13900000000", "password", "abc123", "code", code).ToRegister());
         }
 
         private static OperateResult Loging(string name, string password)

@@ -494,32 +494,32 @@ namespace calrivan.ui.cms
         public ActionResult Register()
         {
             string result = StringHelper.CreateRandomCode(5);
-            ViewBag.code = result;
+            Session["RegisterCode"] = result;
             return View();
         }
 
         /// <summary>
-        /// 得到验证码图片
+        /// 得到验证码图片（画出 Session["RegisterCode"] 中的验证码）
         /// </summary>
         /// <param name="code"></param>
         /// <returns></returns>
         [UserRight(CheckRight = false)]
         public FileResult Image(string code)
         {
-            byte[] result = StringHelper.CreateImage(code);
+            byte[] result = StringHelper.CreateImage(Convert.ToString(Session["RegisterCode"]));
             return new FileContentResult(result, "image/jpeg");
         }
 
         /// <summary>
-        /// 获得验证码(ajax)
+        /// 换一个验证码(ajax)，验证码存入 Session["RegisterCode"]，不交给页面
         /// </summary>
         /// <returns></returns>
         [UserRight(CheckRight = false)]
         public JsonResult GetCode()
         {
             string result = StringHelper.CreateRandomCode(5);
-
-            return Json(result);
+            Session["RegisterCode"] = result;
+            return Json(new OperateResult());
         }
 
 
@@ -540,6 +540,14 @@ namespace calrivan.ui.cms
 
                 result.HasError = true;
                 result.Message = "数据丢失，请重新刷新注册！";
+                return Json(result);
+            }
+            object registerCode = Session["RegisterCode"];
+            Session.Remove("RegisterCode");
+            if (registerCode == null || !registerCode.ToString().Equals(Request.Form["code"], StringComparison.OrdinalIgnoreCase))
+            {
+                result.HasError = true;
+                result.Message = "验证码错误！";
                 return Json(result);
             }
 
