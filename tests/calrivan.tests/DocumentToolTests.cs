@@ -56,7 +56,7 @@ namespace calrivan.tests
             Assert.Equal("1.水的化学式是H<sub>2</sub>O\r\n\r\n2.2<sup>3</sup>等于几？\r\n", WordEntity.ReadToWord(dir + "\\questions.docx", dir));
 
             File.WriteAllText(Path.Combine(dir, "wrong.docx"), "不是 Word 文档");
-            Assert.Equal("", WordEntity.ReadToWord(Path.Combine(dir, "wrong.docx"), dir));
+            Assert.ThrowsAny<Exception>(() => WordEntity.ReadToWord(Path.Combine(dir, "wrong.docx"), dir));
         }
 
         [Fact]

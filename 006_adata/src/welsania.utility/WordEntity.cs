@@ -301,7 +301,7 @@ namespace welsania.utility
             }
             catch (Exception)
             {
-
+                throw;
             }
 
             #region 修改word文档上下标格式，#使其正常显示
