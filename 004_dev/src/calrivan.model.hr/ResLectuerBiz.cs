@@ -124,10 +124,10 @@ namespace calrivan.model.hr
                         entry.Property(s => s.CreateTime).IsModified = false;
 					}
 
+					db.SaveChanges();
 					var permission = FrameworkCacheStrategy.PermissionCache.GetPermissionByAction(userOperator.Controller, userOperator.Action);
 					OperateLogBiz.SubmitCreateOperateLog(userOperator.User.UserId, userOperator.User.RealName, "编辑ResLectuer信息：" + resLectuer.LectuerId,
 						 permission == null ? "" : permission.PermissionCode, resLectuer.LectuerId.ToString(), "ResLectuer");
-					db.SaveChanges();
 				}
 				if (!string.IsNullOrEmpty(photoType.SourceImageUrl) && !photoType.SourceImageUrl.Contains("DefaultImg"))
 				{
