@@ -6,15 +6,24 @@ namespace calrivan.ui.framework
 {
     public class DownLoadController : Controller
     {
+        /// <summary>
+        /// 虚拟路径对应的物理路径，不在当前企业的上传目录之内时拒绝
+        /// </summary>
+        private string EnterpriseFilePath(string virtualPath)
+        {
+            string realPath = System.IO.Path.GetFullPath(Server.MapPath(virtualPath));
+            string rootPath = System.IO.Path.GetFullPath(Server.MapPath(calrivan.tools.WebSite.EnterpriceVirtualPath));
+            if (!realPath.StartsWith(rootPath.TrimEnd(System.IO.Path.DirectorySeparatorChar) + System.IO.Path.DirectorySeparatorChar, System.StringComparison.OrdinalIgnoreCase))
+                throw new System.UnauthorizedAccessException();
+            return realPath;
+        }
+
         public ActionResult IndexDownLoad(string id, string fileName, string directoryName)
         {
             try
             {
                 string filePath = calrivan.tools.WebSite.EnterpriceVirtualPath + "/" + directoryName + "/" + id + "/file/" + fileName;
-                string realPath = System.IO.Path.GetFullPath(Server.MapPath(filePath));
-                string rootPath = System.IO.Path.GetFullPath(Server.MapPath(calrivan.tools.WebSite.EnterpriceVirtualPath));
-                if (!realPath.StartsWith(rootPath.TrimEnd(System.IO.Path.DirectorySeparatorChar) + System.IO.Path.DirectorySeparatorChar, System.StringComparison.OrdinalIgnoreCase))
-                    throw new System.UnauthorizedAccessException();
+                string realPath = EnterpriseFilePath(filePath);
                 System.IO.FileStream stream = new System.IO.FileStream(realPath, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read);
                 byte[] bytes = new byte[(int)stream.Length];
                 stream.Read(bytes, 0, bytes.Length);
@@ -43,10 +52,7 @@ namespace calrivan.ui.framework
         {
             try
             {
-                filePath = System.IO.Path.GetFullPath(Server.MapPath(filePath));
-                string rootPath = System.IO.Path.GetFullPath(Server.MapPath(calrivan.tools.WebSite.EnterpriceVirtualPath));
-                if (!filePath.StartsWith(rootPath.TrimEnd(System.IO.Path.DirectorySeparatorChar) + System.IO.Path.DirectorySeparatorChar, System.StringComparison.OrdinalIgnoreCase))
-                    throw new System.UnauthorizedAccessException();
+                filePath = EnterpriseFilePath(filePath);
                 calrivan.tools.FileOperate.RemoveFileReadOnly(filePath);
                 System.IO.FileStream stream = new System.IO.FileStream(filePath, System.IO.FileMode.Open);
                 byte[] bytes = new byte[(int)stream.Length];
