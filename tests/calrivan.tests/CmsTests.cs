@@ -198,7 +198,7 @@ namespace calrivan.tests
             Kjs("Register").Register();
             string code = (string)HttpContext.Current.Session["RegisterCode"];
             Assert.Equal(5, code.Length);
-            var image = (FileContentResult)Kjs("Image").Image(null);
+            var image = (FileContentResult)Kjs("Image").Image();
             Assert.Equal("image/jpeg FF-D8", image.ContentType + " " + BitConverter.ToString(image.FileContents, 0, 2));
             // 验证码只在服务端：GetCode 不把它交给页面，注册时核对，填错不能注册
             Assert.False(TestSite.Result(Kjs("GetCode").GetCode()).HasError);

@@ -155,7 +155,7 @@ namespace calrivan.tests
             var paper = (ResExamPaperEntity)info.GetValue("PaperData");
             var datalist = paper.PaperBodyInfo.SelectMany(n => n.QuestionList.Select(q => new { q.QuestionId, isComPose = 0, UserAnswer = answers.ContainsKey(q.QuestionCode) ? answers[q.QuestionCode] : "", q.ListOrder, pnodeid = n.PaperNodeId, parentQuestinid = 0 }));
             string guid = (string)info.GetValue("guid");
-            AccountTests.Ok(Ctrl<OnLineExamController>("PostUserAnswer").PostUserAnswer(paperId, A003, JsonConvert.SerializeObject(datalist), "", "1", guid));
+            AccountTests.Ok(Ctrl<OnLineExamController>("PostUserAnswer").PostUserAnswer(paperId, A003, JsonConvert.SerializeObject(datalist), "1", guid));
             using (var db = new EntityHrContainer())
                 return db.ProTestGrade.Single(g => g.GradeId == guid);
         }
@@ -179,7 +179,7 @@ namespace calrivan.tests
             var loaded = TestSite.Result(Ctrl<OnLineExamController>("LoadPaper").LoadPaper(P101, 1, A003));
             Assert.Equal(second.GetValue("guid"), loaded.GetValue("guid"));
             Assert.Equal(ExamStatus.IsExam, loaded.GetValue("ExamStatus"));
-            AccountTests.Ok(Ctrl<OnLineExamController>("PostUserAnswer").PostUserAnswer(P101, A003, "[]", "", "1", (string)second.GetValue("guid")));
+            AccountTests.Ok(Ctrl<OnLineExamController>("PostUserAnswer").PostUserAnswer(P101, A003, "[]", "1", (string)second.GetValue("guid")));
             var third = (OperateResult)((ViewResult)Ctrl<OnLineExamController>("Index").Index(Exam(P101))).ViewBag.PaperInfo;
             Assert.Equal("该考试活动您已参加过了，目前受次数限制无法继续！如果需要，请联系管理员", third.Message);
 

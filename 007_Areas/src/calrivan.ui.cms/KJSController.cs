@@ -501,10 +501,9 @@ namespace calrivan.ui.cms
         /// <summary>
         /// 得到验证码图片（画出 Session["RegisterCode"] 中的验证码）
         /// </summary>
-        /// <param name="code"></param>
         /// <returns></returns>
         [UserRight(CheckRight = false)]
-        public FileResult Image(string code)
+        public FileResult Image()
         {
             byte[] result = StringHelper.CreateImage(Convert.ToString(Session["RegisterCode"]));
             return new FileContentResult(result, "image/jpeg");

@@ -386,7 +386,7 @@ namespace calrivan.ui.hr.PaperManage
         /// <returns></returns>
         [HttpPost]
         [UserRight(CheckRight = false)]
-        public ActionResult PostUserAnswer(long? id = 0, long? trainid = 0, string datalist = "", string ScoreRule = "", string type = "", string paperid = "")
+        public ActionResult PostUserAnswer(long? id = 0, long? trainid = 0, string datalist = "", string type = "", string paperid = "")
         {
             OperateResult plateResult = new OperateResult();
             string paperPath = string.Format("{0}/UserExam/{1}/{2}/{3}/", WebSite.EnterpricePhysicalPath, trainid, id, UserState.User.UserId) + string.Format("{0}.xml", SafeSegment(paperid));
